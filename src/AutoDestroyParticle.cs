@@ -1,0 +1,164 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+public class AutoDestroyParticle : MonoBehaviour
+{
+	private float endTime
+	{
+		get
+		{
+			return this.startTime + this.Lifetime;
+		}
+	}
+
+	private void OnEnable()
+	{
+		// The first OnEnable comes before Start and only marks init. Disabling the object stops
+		// its coroutines, so a later enable after the lifetime has passed kills the effect at
+		// once.
+		if (!this.init)
+		{
+			this.init = true;
+			return;
+		}
+		if (this.Lifetime > 0f && Time.time > this.endTime)
+		{
+			base.StopAllCoroutines();
+			this.KillEffect(0f);
+		}
+	}
+
+	private void Start()
+	{
+		// Cached for the alive check in Update.
+		this.ps = base.transform.GetComponentsInChildren<ParticleSystem>();
+		// With Lifetime 0 or less nothing is timed; the object goes only when every particle
+		// system is dead or KillEffect runs.
+		if (this.Lifetime > 0f)
+		{
+			this.startTime = Time.time;
+			base.StartCoroutine(this._WaitForSecondsThenDestroy(this.Lifetime));
+			if (this.EmitterLifetimePct < 1f)
+			{
+				ParticleSystem[] componentsInChildren = base.transform.GetComponentsInChildren<ParticleSystem>();
+				foreach (ParticleSystem ps in componentsInChildren)
+				{
+					// Emission stops early so the last particles can finish before the destroy.
+					// Lifetime 4, startLifetime 1 and pct 0.5 give min(3, 2) = 2 seconds.
+					float duration = Mathf.Min(this.Lifetime - ps.startLifetime, this.Lifetime * this.EmitterLifetimePct);
+					base.StartCoroutine(this._WaitForSecondsThenStopEmitter(duration, ps));
+				}
+			}
+			FadeInOutShaderColor[] componentsInChildren2 = base.transform.GetComponentsInChildren<FadeInOutShaderColor>();
+			foreach (FadeInOutShaderColor fadeInOutShaderColor in componentsInChildren2)
+			{
+				if (fadeInOutShaderColor.FadeOutSpeed != 0f)
+				{
+					// If fade in and fade out fit inside Lifetime, the delay fills the rest:
+					// Lifetime 4, in 1, out 1 gives a delay of 2. Otherwise Lifetime is split
+					// evenly with no hold.
+					if (fadeInOutShaderColor.FadeInSpeed + fadeInOutShaderColor.FadeOutSpeed < this.Lifetime)
+					{
+						fadeInOutShaderColor.FadeOutDelay = this.Lifetime - (fadeInOutShaderColor.FadeInSpeed + fadeInOutShaderColor.FadeOutSpeed);
+					}
+					else
+					{
+						fadeInOutShaderColor.FadeInSpeed = this.Lifetime / 2f;
+						fadeInOutShaderColor.FadeOutSpeed = this.Lifetime / 2f;
+						fadeInOutShaderColor.FadeOutDelay = 0f;
+					}
+				}
+			}
+			LineRendererFadeInOut[] componentsInChildren3 = base.transform.GetComponentsInChildren<LineRendererFadeInOut>();
+			foreach (LineRendererFadeInOut lineRendererFadeInOut in componentsInChildren3)
+			{
+				if (lineRendererFadeInOut.FadeOutSpeed != 0f)
+				{
+					if (lineRendererFadeInOut.FadeInSpeed + lineRendererFadeInOut.FadeOutSpeed < this.Lifetime)
+					{
+						lineRendererFadeInOut.FadeOutDelay = this.Lifetime - (lineRendererFadeInOut.FadeInSpeed + lineRendererFadeInOut.FadeOutSpeed);
+					}
+					else
+					{
+						lineRendererFadeInOut.FadeInSpeed = this.Lifetime / 2f;
+						lineRendererFadeInOut.FadeOutSpeed = this.Lifetime / 2f;
+						lineRendererFadeInOut.FadeOutDelay = 0f;
+					}
+					lineRendererFadeInOut.Init();
+				}
+			}
+			RFX4_ShaderFloatCurve[] componentsInChildren4 = base.GetComponentsInChildren<RFX4_ShaderFloatCurve>();
+			for (int k = 0; k < componentsInChildren4.Length; k++)
+			{
+				// Curves and gradients are stretched over Lifetime.
+				componentsInChildren4[k].GraphTimeMultiplier = this.Lifetime;
+			}
+			RFX4_ShaderColorGradient[] componentsInChildren5 = base.GetComponentsInChildren<RFX4_ShaderColorGradient>();
+			for (int l = 0; l < componentsInChildren5.Length; l++)
+			{
+				componentsInChildren5[l].TimeMultiplier = this.Lifetime;
+			}
+		}
+	}
+
+	private void Update()
+	{
+		// An empty array never triggers the destroy.
+		if (this.ps != null && this.ps.Length > 0)
+		{
+			bool flag = true;
+			for (int i = 0; i < this.ps.Length; i++)
+			{
+				if (this.ps[i].IsAlive())
+				{
+					flag = false;
+				}
+			}
+			if (flag)
+			{
+				UnityEngine.Object.Destroy(base.gameObject);
+			}
+		}
+	}
+
+	public void KillEffect(float fadeTime)
+	{
+		foreach (ParticleSystem particleSystem in base.transform.GetComponentsInChildren<ParticleSystem>())
+		{
+			// New emission and looping stop, so existing particles can finish within fadeTime.
+			particleSystem.enableEmission = false;
+			particleSystem.loop = false;
+		}
+		base.StartCoroutine(this._WaitForSecondsThenDestroy(fadeTime));
+		FMODPlayEnvironmentSound component = base.GetComponent<FMODPlayEnvironmentSound>();
+		if (component != null)
+		{
+			component.StopSound();
+		}
+	}
+
+	private IEnumerator _WaitForSecondsThenDestroy(float duration)
+	{
+		yield return new WaitForSeconds(duration);
+		UnityEngine.Object.Destroy(base.gameObject);
+		yield break;
+	}
+
+	private IEnumerator _WaitForSecondsThenStopEmitter(float duration, ParticleSystem ps)
+	{
+		yield return new WaitForSeconds(duration);
+		ps.enableEmission = false;
+		yield break;
+	}
+
+	public float Lifetime;
+
+	public float EmitterLifetimePct = 0.5f;
+
+	private ParticleSystem[] ps;
+
+	private float startTime;
+
+	private bool init;
+}

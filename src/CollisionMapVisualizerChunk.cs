@@ -1,0 +1,8 @@
+using UnityEngine;
+using CoreUtil;
+
+/// <summary>
+/// Has no members, so adding it to an object adds no behaviour.
+/// </summary>
+public class CollisionMapVisualizerChunk : MonoBehaviour {
+}

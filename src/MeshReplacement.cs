@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+// Token: 0x0200023D RID: 573
+public class MeshReplacement : MonoBehaviour
+{
+	// Token: 0x06000F0C RID: 3852 RVA: 0x00045DE7 File Offset: 0x00043FE7
+	public void OnEquip(Transform objectRoot)
+	{
+		this.DoReplacement(objectRoot, false);
+	}
+
+	// Token: 0x06000F0D RID: 3853 RVA: 0x00045DF1 File Offset: 0x00043FF1
+	public void OnUnequip(Transform objectRoot)
+	{
+		this.DoReplacement(objectRoot, true);
+	}
+
+	// Token: 0x06000F0E RID: 3854 RVA: 0x00045DFC File Offset: 0x00043FFC
+	public bool Hides(Transform otherSkinnedMesh)
+	{
+		// Names must match exactly; ReplaceMeshes must not be null here.
+		foreach (string b in this.ReplaceMeshes)
+		{
+			if (otherSkinnedMesh.name == b)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	// Token: 0x06000F0F RID: 3855 RVA: 0x00045E34 File Offset: 0x00044034
+	private void DoReplacement(Transform objectRoot, bool isActive)
+	{
+		// Despite its name, isActive true means restore (unequip) and false means hide (equip).
+		if (this.ReplaceMeshes != null)
+		{
+			foreach (string value in this.ReplaceMeshes)
+			{
+				// The query is lazy, so it runs again for each use below. The replacement's own
+				// transform is never touched.
+				IEnumerable<Transform> objArray = from item in UnityUtil.SearchHierarchyForTransforms(objectRoot, value)
+				where item != null && item != base.transform
+				select item;
+				if (!isActive)
+				{
+					foreach (Transform transform in objArray)
+					{
+						transform.gameObject.SetActive(false);
+					}
+				}
+				else
+				{
+					// On restore only one match is shown, preferring one whose parent name
+					// contains "Equipment", so duplicates stay hidden.
+					Transform transform2 = (from item in objArray
+					where item.parent.name.Contains("Equipment")
+					select item).FirstOrDefault<Transform>();
+					if (transform2 != null)
+					{
+						transform2.gameObject.SetActive(true);
+					}
+					else
+					{
+						Transform transform3 = (from item in objArray
+						select item).FirstOrDefault<Transform>();
+						if (transform3 != null)
+						{
+							transform3.gameObject.SetActive(true);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	public string[] ReplaceMeshes;
+}

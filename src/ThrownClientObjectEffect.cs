@@ -1,0 +1,97 @@
+using System;
+using System.Globalization;
+using UnityEngine;
+
+// Token: 0x02000118 RID: 280
+public class ThrownClientObjectEffect : ProjectileEffect
+{
+	// Token: 0x0600076C RID: 1900 RVA: 0x00032480 File Offset: 0x00030680
+	private void Start()
+	{
+		// Any arg read below is null when absent; float.Parse uses the current culture and throws
+		// on bad text.
+		base.DoStart();
+		string value = UnityUtil.ExtractEffectArg(this.EffectArgs, "ThrowOnGround");
+		string text = UnityUtil.ExtractEffectArg(this.EffectArgs, "DestroyDelay");
+		if (text != null)
+		{
+			this.DestroyDelay = float.Parse(text);
+		}
+		string text2 = UnityUtil.ExtractEffectArg(this.EffectArgs, "InitialRotation");
+		if (text2 != null)
+		{
+			this.initialRotationZ = float.Parse(text2);
+		}
+		// ThrowOnGround only has to be present, its value is ignored, and it swaps the flight
+		// curve for throwGround.
+		if (value != null)
+		{
+			this.hittingGround = true;
+			this.curveY = this.throwGround;
+		}
+		string text3 = UnityUtil.ExtractEffectArg(this.EffectArgs, "RotationSpeed");
+		string value2 = UnityUtil.ExtractEffectArg(this.EffectArgs, "ClientId");
+		string value3 = UnityUtil.ExtractEffectArg(this.EffectArgs, "Hue");
+		string text4 = UnityUtil.ExtractEffectArg(this.EffectArgs, "Scale");
+		if (text4 == null)
+		{
+			// This default is never parsed in the code shown.
+			text4 = "1.0f";
+		}
+		if (text3 != null)
+		{
+			this.rotationSpeed = float.Parse(text3);
+		}
+		string assetBundle = UnityUtil.ExtractEffectArg(this.EffectArgs, "CustomAssetBundle");
+		// ClientId and Hue have no fallback, so a missing one makes int.Parse or uint.Parse throw.
+		// The object spawns one unit below this effect.
+		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(ClientObjectManager.Instance.LoadClientObject(int.Parse(value2), assetBundle), base.gameObject.transform.position - new Vector3(0f, 1f, 0f), default(Quaternion));
+		gameObject.transform.parent = base.gameObject.transform;
+		// The spin is applied to the local Y angle even though the field is named Z.
+		gameObject.transform.localEulerAngles = new Vector3(gameObject.transform.localEulerAngles.x, gameObject.transform.localEulerAngles.y + this.initialRotationZ, gameObject.transform.localEulerAngles.z);
+		this.projectile = gameObject;
+		// Hue is parsed as plain hex digits; a "0x" prefix is not accepted.
+		gameObject.GetComponent<DynamicObject>().Color = UnityUtil.ConvertToColor(uint.Parse(value3, NumberStyles.AllowHexSpecifier));
+	}
+
+	// Token: 0x0600076D RID: 1901 RVA: 0x000326C4 File Offset: 0x000308C4
+	private void Update()
+	{
+		base.DoUpdate();
+		// Once the destroy countdown starts with a live target, the object attaches to the target
+		// and stops spinning.
+		if (this.DestroyCounter > 0f && this.TargetObject != null)
+		{
+			this.projectile.transform.parent = this.TargetObject.transform;
+			return;
+		}
+		// The spin is in degrees per second, so it does not depend on frame rate.
+		this.projectile.transform.localEulerAngles = new Vector3(this.projectile.transform.localEulerAngles.x, this.projectile.transform.localEulerAngles.y + this.rotationSpeed * Time.deltaTime, this.projectile.transform.localEulerAngles.z);
+	}
+
+	// Token: 0x0600076E RID: 1902 RVA: 0x0000A888 File Offset: 0x00008A88
+	private void OnDestroy()
+	{
+		// A ground throw owns its target, so the target is destroyed along with it.
+		if (this.hittingGround)
+		{
+			UnityEngine.Object.Destroy(this.TargetObject);
+		}
+		UnityEngine.Object.Destroy(this.projectile);
+	}
+
+	// Token: 0x04000770 RID: 1904
+	public float initialRotationZ = 90f;
+
+	// Token: 0x04000771 RID: 1905
+	private float rotationSpeed;
+
+	// Token: 0x04000772 RID: 1906
+	private GameObject projectile;
+
+	// Token: 0x04000773 RID: 1907
+	private bool hittingGround;
+
+	// Token: 0x04000774 RID: 1908
+	public AnimationCurve throwGround;
+}
