@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using MessageCore;
-using ObjectPreviewer;
+using static ObjectPreviewer;
 using CoreUtil.ShardEngineMath;
 using Client.Commerce;
 using FMODUnity;
@@ -1027,7 +1027,7 @@ public class ApplicationController : GameObjectSingleton<ApplicationController>
         DynamicObject[] allObjs = ClientObjectManager.Instance.AllObjects.ToArray();
         foreach(DynamicObject obj in allObjs) {
             if(ClientObjectManager.Instance.GetTopLevelObject(obj) != GameObjectSingleton<ApplicationController>.Instance.Player) {
-                ClientObjectManager.Instance.DestroyObject(obj);   // this object is still in our parent's list -- we can't modify it till after.
+                ClientObjectManager.Instance.DestroyObject(obj, false);   // this object is still in our parent's list -- we can't modify it till after.
             }
         }
     }
@@ -1158,7 +1158,7 @@ public class ApplicationController : GameObjectSingleton<ApplicationController>
     /// Quitting only shuts the network down. Otherwise the session state is reset; only a return to
     /// login also unloads bundles and loads the Login scene.
     /// </summary>
-    public void ExitGame(bool _shouldQuit, bool _returnToLogin)
+    public void ExitGame(bool _shouldQuit, bool _returnToLogin = true)
     {
         Debug.Log("[ApplicationController::ExitGame] Exiting game");
         IsExitingScene = true;
@@ -1358,11 +1358,11 @@ public class ApplicationController : GameObjectSingleton<ApplicationController>
         if (PlayerPrefs.HasKey("mouseControlScheme"))
         {
             string curControlScheme = PlayerPrefs.GetString("mouseControlScheme");
-            // Any saved scheme other than "Default" is treated as TopDown.
+            // Any saved scheme other than "Default" is treated as WASD.
             if (curControlScheme == "Default")
                 InputController.Instance.CurControlScheme = InputController.MouseControlScheme.Default;
             else
-                InputController.Instance.CurControlScheme = InputController.MouseControlScheme.TopDown;
+                InputController.Instance.CurControlScheme = InputController.MouseControlScheme.WASD;
         }
         else
             InputController.Instance.CurControlScheme = InputController.MouseControlScheme.Default;

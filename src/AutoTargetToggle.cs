@@ -14,7 +14,7 @@ public class AutoTargetToggle : MonoBehaviour
 
     public bool IsEnabled
     {
-        get { return ToggleAutoTarget.IsActive; }
+        get { return ToggleAutoTargetAction.IsActive; }
     }
 
     public void OnMouseEnter()

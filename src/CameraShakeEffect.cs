@@ -50,7 +50,7 @@ public class CameraShakeEffect : MonoBehaviour
 		else
 		{
 			this.shakeDuration = 0f;
-			base.gameObject.transform.localPosition = this.originalPos;
+			this.camTransform.localPosition = this.originalPos;
 		}
 	}
 

@@ -503,7 +503,7 @@ public class ClientModule : MessageModule
             return;
         }
 
-        var message = messageSystem.DeserializeData<ShardsMessages.RegionToClient.OpenContainerMessage>(_message.Message.Data);
+        var message = messageSystem.DeserializeData<ShardsMessages.RegionToClient.CloseContainerMessage>(_message.Message.Data);
         GameObject container = ClientObjectManager.Instance.GetObjectById(message.ContainerId);
         if (container == null)
         {
@@ -638,7 +638,7 @@ public class ClientModule : MessageModule
             return;
         }
 
-        var message = messageSystem.DeserializeData<ShardsMessages.RegionToClient.OpenHtmlWindowMessage>(_message.Message.Data);
+        var message = messageSystem.DeserializeData<ShardsMessages.RegionToClient.CloseHtmlWindowMessage>(_message.Message.Data);
         FloatingPanelManager.Instance.RemovePanel("html_" + message.WindowId);
     }
 
@@ -675,7 +675,7 @@ public class ClientModule : MessageModule
         string[] menuItems = message.MenuItems != null ? message.MenuItems : new string[] { };
 
         Debug.Log("HandleContextMenuItemsMessage " + message.ObjectId + " " +  menuItems.Length);
-        ContextMenu contextMenu = GameObjectSingleton<ApplicationController>.Instance.GameUI.ContextMenuPanel;
+        ContextMenuPanel contextMenu = GameObjectSingleton<ApplicationController>.Instance.GameUI.ContextMenuPanel;
         contextMenu.Initialize(menuItems, (string menuItem) =>
         {
             GameObjectSingleton<ApplicationController>.Instance.ClientModule.SendScriptCommand("use " + message.ObjectId + " " + menuItem);
@@ -692,7 +692,7 @@ public class ClientModule : MessageModule
 
         ShardsMessages.RegionToClient.OpenCustomContextMenuMessage message = messageSystem.DeserializeData<ShardsMessages.RegionToClient.OpenCustomContextMenuMessage>(_message.Message.Data);
 
-        ContextMenu contextMenu = GameObjectSingleton<ApplicationController>.Instance.GameUI.ContextMenuPanel;
+        ContextMenuPanel contextMenu = GameObjectSingleton<ApplicationController>.Instance.GameUI.ContextMenuPanel;
         contextMenu.Initialize(message.MenuItems, (string menuItem) =>
         {
             GameObjectSingleton<ApplicationController>.Instance.ClientModule.SendCustomContextMenuResponse(message.ResponseObj, message.ResponseId, menuItem);
@@ -1366,7 +1366,7 @@ public class ClientModule : MessageModule
                          new InGameStoreFinalizeGemPurchaseMessage
                          {
                              UUID = uuid,
-                             OrderId = (ulong)args[0],
+                             OrderId = Convert.ToUInt64(args[0]),
                              AuthToken = SteamModule.Instance.LastAuthTokenReceived
                          });
                 }
@@ -1401,7 +1401,7 @@ public class ClientModule : MessageModule
                          new InGameStoreFinalizeSubscriptionPurchaseMessage
                          {
                              UUID = uuid,
-                             OrderId = (ulong)args[0],
+                             OrderId = Convert.ToUInt64(args[0]),
                              AuthToken = SteamModule.Instance.LastAuthTokenReceived
                          });
                 }

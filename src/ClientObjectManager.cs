@@ -1785,7 +1785,7 @@ public class ClientObjectManager : MonoBehaviour
         _dynObject.IsCloaked = baseEntity.IsCloaked;
         _dynObject.Hue = (int)baseEntity.Hue;
         _dynObject.Color = UnityUtil.ConvertToColor(baseEntity.Color);
-        UnityEngine.Vector3 scaleUpdate = baseEntity.Scale;
+        UnityEngine.Vector3 scaleUpdate = UnityUtil.CreateFromVec3(baseEntity.Scale);
 
         // if not in container, update scale
         if (_dynObject.ContainerId == 0)
@@ -1826,7 +1826,7 @@ public class ClientObjectManager : MonoBehaviour
         {
             // Only changed values are written and signalled, and the tooltip is refreshed at most
             // once.
-            if (!_dynObject.GetObjectProperty(entry.Key).Equals(entry.Value))
+            if (!object.Equals(_dynObject.GetObjectProperty(entry.Key), entry.Value))
             {
                 _dynObject.SetObjectProperty(entry.Key, entry.Value);
                 _dynObject.OnObjectPropertyChanged(entry.Key, entry.Value);

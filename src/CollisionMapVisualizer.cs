@@ -1,5 +1,6 @@
 using UnityEngine;
 using CoreUtil;
+using ShardEngineMath = CoreUtil.ShardEngineMath;
 using System.Collections.Generic;
 using System.Linq;
 

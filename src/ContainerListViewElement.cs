@@ -93,7 +93,7 @@ public class ContainerListViewElement : MonoBehaviour
 				{
 					GameObjectSingleton<ApplicationController>.Instance.ClientModule.SendRequestDrop(carriedObject.ObjectId, new Vector3?(this.objRef.transform.localPosition), this.objRef.ObjectId, false);
 				}
-				else if (InputController.Instance.CurControlScheme == InputController.ControlScheme.KEYMOUSE && Input.GetKey(KeyCode.LeftAlt))
+				else if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && Input.GetKey(KeyCode.LeftAlt))
 				{
 					this.objRef.HandleMouseAltClick();
 				}

@@ -660,7 +660,7 @@ public class ContainerPanel : FloatingPanel
         }
         else if (mouseOverObject != null && mouseOverObject.IsPermanent == false && mouseOverObject.DynamicInst.ContainerId == containerObjectRef.ObjectId)
         {
-            if (InputController.Instance.CurControlScheme == ControlSchemes.KeyboardMouse && Input.GetKey(KeyCode.LeftAlt))
+            if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && Input.GetKey(KeyCode.LeftAlt))
             {
                 mouseOverObject.DynamicInst.HandleMouseAltClick();
             }

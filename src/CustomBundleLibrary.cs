@@ -26,6 +26,7 @@ public class CustomBundleLibrary
 	public void AddBundleToLoad(ModBundleData data)
 	{
 		bundlesToLoad.Enqueue(data);
+		customBundles[data.ModBundleName] = data;
 	}
 
 	public IEnumerator LoadCustomBundles()

@@ -29,7 +29,7 @@ public class CycleTargetAction : PlayerAction
     #region Methods
     public override bool Equals(object obj)
     {
-        return obj is ClearTargetAction;
+        return obj is CycleTargetAction;
     }
 
     public override void Execute()

@@ -2,6 +2,7 @@ using CoreUtil.ShardEngineMath;
 using ShardsMessages.RegionToClient;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 

@@ -1275,7 +1275,7 @@ public class DynamicObject : MonoBehaviour
         // Touch id -1 is the left mouse button and -2 the right, as in NGUI.
         if (UICamera.currentTouchID == -1)
         {
-            if(InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Direct && Input.GetKey(KeyCode.LeftAlt))
+            if(InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && Input.GetKey(KeyCode.LeftAlt))
                 HandleMouseAltClick();
             else
                 HandleClick();
@@ -1403,24 +1403,24 @@ public class DynamicObject : MonoBehaviour
         // pick-up.
         if (ContainerId != 0 || Weight != -1)
         {
-            keyHints.Add(Tooltip.KeyHint.MouseHint(Tooltip.KeyHint.MouseButton.LeftClick, "Pick Up"));
+            keyHints.Add(Tooltip.KeyHint.MouseHint(0, "Pick Up"));
         }
 
         else if (DefaultInteraction == "ShowInteractionMenu")
         {
-            keyHints.Add(Tooltip.KeyHint.MouseHint(Tooltip.KeyHint.MouseButton.LeftClick, "Interaction Menu"));
+            keyHints.Add(Tooltip.KeyHint.MouseHint(0, "Interaction Menu"));
         }
         else
         {
-            keyHints.Add(Tooltip.KeyHint.MouseHint(Tooltip.KeyHint.MouseButton.LeftClick, DefaultInteraction));
+            keyHints.Add(Tooltip.KeyHint.MouseHint(0, DefaultInteraction));
         }
 
         if (DefaultInteraction != "ShowInteractionMenu")
         {
             if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.WASD)
-                keyHints.Add(Tooltip.KeyHint.MouseHint(Tooltip.KeyHint.MouseButton.RightClick, "Interaction Menu"));
+                keyHints.Add(Tooltip.KeyHint.MouseHint(1, "Interaction Menu"));
             else
-                keyHints.Add(Tooltip.KeyHint.MouseHint(Tooltip.KeyHint.MouseButton.LeftClick, "(Hold Alt) Interaction Menu"));
+                keyHints.Add(Tooltip.KeyHint.MouseHint(0, "(Hold Alt) Interaction Menu"));
         }
 
                 return keyHints.ToArray();

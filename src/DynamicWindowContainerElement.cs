@@ -288,7 +288,7 @@ public class DynamicWindowContainerElement : MonoBehaviour
 		}
 		else if (mouseOverObject != null && mouseOverObject.DynamicInst.ContainerId == containerObjectRef.ObjectId)
 		{
-			if (InputController.Instance.CurControlScheme == ControlScheme.PC && Input.GetKey(KeyCode.LeftAlt))
+			if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && Input.GetKey(KeyCode.LeftAlt))
 			{
 				mouseOverObject.DynamicInst.HandleMouseAltClick();
 			}

@@ -211,7 +211,7 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 			if (Input.GetMouseButtonDown(0) && mouseOverEquipmentObject != null && ClientObjectManager.Instance.GetCarriedObject() == null && mouseOverEquipmentObject != (DynamicObject)mobileRef)
 			{
 				// Regular click to equip or pickup object that's been clicked on
-				if (InputController.Instance.CurControlScheme == ControlScheme.Advanced && Input.GetKey(KeyCode.LeftAlt))
+				if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && Input.GetKey(KeyCode.LeftAlt))
 				{
 					mouseOverEquipmentObject.HandleMouseAltClick();
 				}

@@ -139,7 +139,7 @@ public class DynamicWindowSkillSlider : MonoBehaviour
 			if (targetObject != null && targetObject.SkillValues.TryGetValue(skillName, out data))
 			{
 				// Sends the cap in skill units, not the 0..1 slider value.
-				parent.SendWindowResponse("SkillSlider|" + skillName, new KeyValuePair<string, string>("SliderValue", (value * data.SkillMax).ToString()));
+				parent.SendWindowResponse("SkillSlider|" + skillName, new[] { new KeyValuePair<string, string>("SliderValue", (value * data.SkillMax).ToString()) });
 			}
 		}
 	}

@@ -159,7 +159,7 @@ public class EquipmentScene : MonoBehaviour
                             }
                             // anim is the same Animator as modelAnim; the last equipped item with
                             // a grip sets the WeaponGrip float.
-                            if (eo.WeaponGrip != EquipmentObject.EWeaponGrip.None)
+                            if (eo.WeaponGrip != EquipmentObject.WeaponGripTypes.None)
                             {
                                 anim.SetFloat("WeaponGrip", (float)eo.WeaponGrip);
 

@@ -192,7 +192,7 @@ public class GameUI : MonoBehaviour
         {
             foreach (var kvp in GameObjectSingleton<ApplicationController>.Instance.CustomBundleLibrary.Bundles)
             {
-                if (kvp.Value.ModBundleType == ModBundleData.ModBundleTypes.None)
+                if (kvp.Value.ModBundleType == ModBundleData.BundleType.None)
                 {
                     continue;
                 }
@@ -206,13 +206,13 @@ public class GameUI : MonoBehaviour
 
                 if (newTexture != null)
                 {
-                    // A mod map may carry an optional "<name>Info.prefab" whose MapLibraryInfo is
+                    // A mod map may carry an optional "<name>Info.prefab" whose CustomMapLibrary is
                     // applied as a side effect of loading the texture.
                     GameObject mapInfoGO = kvp.Value.LoadedBundle.LoadAsset<GameObject>("Assets/UI/Maps/" + mapName + "Info.prefab");
 
                     if (mapInfoGO != null)
                     {
-                        MapLibraryInfo mapLibInfo = mapInfoGO.GetComponent<MapLibraryInfo>();
+                        CustomMapLibrary mapLibInfo = mapInfoGO.GetComponent<CustomMapLibrary>();
                         mapLibInfo.Apply();
                     }
 
@@ -232,7 +232,7 @@ public class GameUI : MonoBehaviour
         {
             foreach (var kvp in GameObjectSingleton<ApplicationController>.Instance.CustomBundleLibrary.Bundles)
             {
-                if (kvp.Value.ModBundleType == ModBundleData.ModBundleTypes.None)
+                if (kvp.Value.ModBundleType == ModBundleData.BundleType.None)
                 {
                     continue;
                 }
@@ -264,7 +264,7 @@ public class GameUI : MonoBehaviour
         {
             foreach (var kvp in GameObjectSingleton<ApplicationController>.Instance.CustomBundleLibrary.Bundles)
             {
-                if (kvp.Value.ModBundleType == ModBundleData.ModBundleTypes.None)
+                if (kvp.Value.ModBundleType == ModBundleData.BundleType.None)
                 {
                     continue;
                 }
@@ -325,7 +325,7 @@ public class GameUI : MonoBehaviour
         {
             foreach (var kvp in GameObjectSingleton<ApplicationController>.Instance.CustomBundleLibrary.Bundles)
             {
-                if (kvp.Value.ModBundleType == ModBundleData.ModBundleTypes.None)
+                if (kvp.Value.ModBundleType == ModBundleData.BundleType.None)
                 {
                     continue;
                 }

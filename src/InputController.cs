@@ -225,7 +225,6 @@ public class InputController : MonoBehaviour
         new KeyMapping { defaultKeyCode = KeyCode.Semicolon, action = new CycleCameraFocus(), id = "CycleCameraFocus" },
         new KeyMapping { defaultKeyCode = KeyCode.Quote, action = new ResetCameraFocus(), id = "ResetCameraFocus" },
         new KeyMapping { defaultKeyCode = KeyCode.Equals, action = new ToggleHidePlayer(), id = "ToggleHidePlayer" },
-        new KeyMapping { defaultKeyCode = KeyCode.None, action = new ToggleFreezeTime(), id = "ToggleFreezeTime" },
         new KeyMapping { defaultKeyCode = KeyCode.None, action = new ToggleSkyboxAction(), id = "ToggleSkybox" },
     };
 
@@ -612,8 +611,7 @@ public class InputController : MonoBehaviour
                 Enum.TryParse(key, true, out code);
                 mapping.remappedKeyCode = code;
                 mapping.ShouldRefreshInKeyList = true;
-                // Only the first mapping with a matching id is changed. GodKeyMappings contains
-                // "ToggleFreezeTime" twice, so the second entry is never reached.
+                // Only the first mapping with a matching id is changed.
                 break;
             }
         }
@@ -791,7 +789,7 @@ public class InputController : MonoBehaviour
         player.StopPathing(0.0f);
 
         RaycastHit mouseRayHit;
-        if (UnityUtil.GetSurfaceHit(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseRayHit, UnityUtil.SurfaceType.StaticAndDynamic) != false)
+        if (UnityUtil.GetSurfaceHit(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseRayHit, UnityUtil.SurfaceType.StaticAndDynamic) != UnityUtil.SurfaceHitType.None)
         {
             player.TurnTo(mouseRayHit.point);
 
@@ -868,7 +866,7 @@ public class InputController : MonoBehaviour
 
         // Player is clicking on the ground, so send move request if we aren't clicking on UI
         RaycastHit mouseRayHit;
-        if (UnityUtil.GetSurfaceHit(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseRayHit, UnityUtil.SurfaceType.StaticAndDynamic) != false)
+        if (UnityUtil.GetSurfaceHit(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseRayHit, UnityUtil.SurfaceType.StaticAndDynamic) != UnityUtil.SurfaceHitType.None)
         {
             bool isWalking = GameObjectSingleton<ApplicationController>.Instance.Player.IsWalking;
             player.SetPathLocation(mouseRayHit.point, isWalking);

@@ -830,7 +830,7 @@ public class MobileInstance : DestructibleInstance
         SetRendererLayerRecursively(UnityUtil.MobilesLayer);
 
         string title = GetObjectProperty<string>("Title");
-        if (title != null || title != "")
+        if (title != null && title != "")
         {
             SetTitle(title);
         }
@@ -901,7 +901,7 @@ public class MobileInstance : DestructibleInstance
                 worldPos.WorldPos,
                 worldPos.Rotation,
                 worldPos.ContainerId,
-                worldPos.IsEquipped);
+                worldPos.IsEquipped, true);
         }
     }
 
@@ -937,7 +937,7 @@ public class MobileInstance : DestructibleInstance
     {
         if (UICamera.currentTouchID == -1) // mouse
         {
-            if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Traditional && Input.GetKey(KeyCode.LeftAlt))
+            if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && Input.GetKey(KeyCode.LeftAlt))
             {
                 HandleMouseAltClick(); // Alt + Click
             }
@@ -1692,7 +1692,7 @@ public class MobileInstance : DestructibleInstance
     {
         if (!IsDead)
         {
-            SetOverrideGlow(_color);
+            SetOverrideGlow(_color, false);
             if (overheadPanel != null)
             {
                 overheadPanel.SetQuickKey(_key, _color);

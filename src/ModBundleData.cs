@@ -6,6 +6,7 @@ public class ModBundleData
 {
 	public enum BundleType
 	{
+        None,
         Scene,
         ClientObjects
 	}

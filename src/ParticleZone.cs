@@ -118,7 +118,7 @@ public class ParticleZone : EffectZone
 		{
 			// The effect hangs off the local player's "ground" hit point, which is looked up once
 			// and cached.
-			effectPoint = localPlayer.GetEffectHitPoint(null, "ground");
+			effectPoint = localPlayer.GetEffectHitPoint(null, "Ground");
 		}
 
 		// A child already carrying the prefab's name is reused instead of instantiating another

@@ -13,7 +13,7 @@ public class SettingsButton : MonoBehaviour
         menuPanel = menuObj.GetComponent<ContextMenuPanel>();
         // The option strings must match the switch cases in OnOptionClicked exactly. A label with
         // no matching case does nothing.
-        menuPanel.Initialize(new string[] {"Settings", "Help", "Stuck", "Help Report", "Bug Report", "Logout", "Exit"}, OnOptionClicked, absolutePos:false);
+        menuPanel.Initialize(new string[] {"Settings", "Help", "Stuck", "Help Report", "Bug Report", "Logout", "Exit"}, OnOptionClicked, false, false);
         menuPanel.gameObject.SetActive(false);
 		menuObj.transform.localPosition = new Vector3(-menuObj.transform.Find("Background").GetComponent<UISprite>().width, 0, 0);
     }

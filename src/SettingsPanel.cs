@@ -340,10 +340,10 @@ public class SettingsPanel : MonoBehaviour
         }
 
         // Create a list of key bindings
-        KeyboardControlEntries = new KeyboardControlEntryWidget[GameObjectSingleton<InputController>.Instance.AllKeyMappings.Length];
+        KeyboardControlEntries = new KeyboardControlEntryWidget[InputController.Instance.AllKeyMappings.Length];
 
         int index = 0;
-        foreach (InputController.KeyMapping mapping in GameObjectSingleton<InputController>.Instance.AllKeyMappings)
+        foreach (InputController.KeyMapping mapping in InputController.Instance.AllKeyMappings)
         {
             KeyboardControlEntryWidget control = NGUITools.AddChild(KeyboardControlListRoot, KeyboardControlEntryPrefab).GetComponent<KeyboardControlEntryWidget>();
             if (mapping.action is HotbarItemAction)
@@ -751,9 +751,9 @@ public class SettingsPanel : MonoBehaviour
 
     public void OnWASDSchemePressed()
     {
-        if (WASDButton.value && GameObjectSingleton<InputController>.Instance.CurControlScheme != InputController.MouseControlScheme.WASD)
+        if (WASDButton.value && InputController.Instance.CurControlScheme != InputController.MouseControlScheme.WASD)
         {
-            GameObjectSingleton<InputController>.Instance.CurControlScheme = InputController.MouseControlScheme.WASD;
+            InputController.Instance.CurControlScheme = InputController.MouseControlScheme.WASD;
             PlayerPrefs.SetString("mouseControlScheme", "WASD");
 
             WASDControlsRoot.SetActive(true);
@@ -791,9 +791,9 @@ public class SettingsPanel : MonoBehaviour
 
     public void OnDefaultSchemePressed()
     {
-        if (DefaultButton.value && GameObjectSingleton<InputController>.Instance.CurControlScheme != InputController.MouseControlScheme.Default)
+        if (DefaultButton.value && InputController.Instance.CurControlScheme != InputController.MouseControlScheme.Default)
         {
-            GameObjectSingleton<InputController>.Instance.CurControlScheme = InputController.MouseControlScheme.Default;
+            InputController.Instance.CurControlScheme = InputController.MouseControlScheme.Default;
             PlayerPrefs.SetString("mouseControlScheme", "Default");
 
             WASDControlsRoot.SetActive(false);
@@ -818,21 +818,21 @@ public class SettingsPanel : MonoBehaviour
             if (AutoattackButton.value)
             {
                 AutoattackButton.value = false;
-                GameObjectSingleton<InputController>.Instance.AutoattackEnabled = false;
+                InputController.Instance.AutoattackEnabled = false;
                 PlayerPrefs.SetInt("autoattackEnabled", 0);
             }
             AutoattackButton.gameObject.SetActive(false);
         }
         PlayerPrefs.SetInt("pathfindingEnabled", (PathfindingButton.value? 1 : 0));
 
-        GameObjectSingleton<InputController>.Instance.PathfindingEnabled = PathfindingButton.value;
+        InputController.Instance.PathfindingEnabled = PathfindingButton.value;
     }
 
     public void OnAutoattackPressed()
     {
         PlayerPrefs.SetInt("autoattackEnabled", (AutoattackButton.value ? 1 : 0));
 
-        GameObjectSingleton<InputController>.Instance.AutoattackEnabled = AutoattackButton.value;
+        InputController.Instance.AutoattackEnabled = AutoattackButton.value;
     }
 
     public void OnAutotargetPressed()

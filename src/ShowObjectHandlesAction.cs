@@ -184,7 +184,7 @@ public class CancelAction : PlayerAction
             return;
         }
 
-        if (GameObjectSingleton<ApplicationController>.Instance.InputController.CurTargetRequestType != TargetType.Invalid)
+        if (GameObjectSingleton<ApplicationController>.Instance.InputController.CurTargetRequestType != InputController.TargetRequestType.None)
         {
             GameObjectSingleton<ApplicationController>.Instance.InputController.CancelTargetRequest();
             return;

@@ -72,6 +72,7 @@ public class ThrownClientObjectEffect : ProjectileEffect
 	// Token: 0x0600076E RID: 1902 RVA: 0x0000A888 File Offset: 0x00008A88
 	private void OnDestroy()
 	{
+		base.DoOnDestroy();
 		// A ground throw owns its target, so the target is destroyed along with it.
 		if (this.hittingGround)
 		{

@@ -27,11 +27,10 @@ public class ToggleSoundObjectProperty : MonoBehaviour
     void NotifyObjectPropertyChanged(System.Object[] args)
     {
         string key          = (string)args[0];
-        bool value          = (bool)args[1];
 
         if(key == propertyName)
         {
-            Toggle(value);
+            Toggle((bool)args[1]);
         }
     }
 

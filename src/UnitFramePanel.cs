@@ -116,7 +116,7 @@ public class UnitFramePanel : FloatingPanel
 		var test = ClientObjectManager.Instance.GetDestructibleObjectById(targetId);
 		if (test != null)
 		{
-			if (InputController.Instance.CurControlScheme == InputController.ControlScheme.WoW && 
+			if (InputController.Instance.CurControlScheme == InputController.MouseControlScheme.Default && 
 			    Input.GetKey(KeyCode.LeftAlt))
 			{
 				test.HandleMouseAltClick();

@@ -47,7 +47,7 @@ public class UseCustomAction : PlayerAction
     #region Methods
     public override bool Equals(object obj)
     {
-        return obj is ToggleMapWindowAction;
+        return obj is UseCustomAction other && other.CustomActionId == CustomActionId;
     }
 
     public override void Execute()

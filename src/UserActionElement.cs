@@ -103,7 +103,7 @@ public class UserActionElement : MonoBehaviour
     private static int activeHotbarIndex = 0;
 
     /// <summary>Returns the overall index of the active hotbar slot</summary>
-    public static int ActiveHotbarSlot { get { return activeHotbarIndex + 10 * HotbarItemAction.CurrentPage; } }
+    public static int ActiveHotbarSlot { get { return activeHotbarIndex < 0 ? -1 : activeHotbarIndex + 10 * HotbarItemAction.CurrentPage; } }
 
     /// <summary>Get any keyboard assigned keys</summary>
     public string KeyMappingStr { 

@@ -280,7 +280,7 @@ public static class ScriptMessageHandler
                 {
                     if (element.AssignedHotbarAction != null)
                     {
-                        if (element.AssignedHotbarAction.HotbarIndex == slot)
+                        if (HotbarItemAction.CurrentPage * 10 + element.AssignedHotbarAction.HotbarIndex == slot)
                         {
                             element.UpdateAppearance();
                         }
