@@ -9,7 +9,6 @@ namespace SymetiaFramework.Utility { }
 namespace Assets.Scripts.Modeling { }
 namespace Assets.Scripts.WindowEvents { }
 namespace ShardsMessage { }
-namespace ShardsXml { }
 
 public static class ClientUtil
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Modeling;
-using ShardsXml;
+using ShardsXML;
 using UnityEngine;
 
 /// <summary>

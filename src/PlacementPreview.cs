@@ -1,5 +1,5 @@
 using Assets.Scripts.Modeling;
-using ShardsXml;
+using ShardsXML;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using ShardsXml;
+using ShardsXML;
 using UnityEngine;
 using Assets.Scripts.Modeling;
 class TextureSet

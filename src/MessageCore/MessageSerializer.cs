@@ -13,8 +13,7 @@ namespace MessageCore
 {
     internal static class MessageSerializer
     {
-        // Every message has the same root element, so data can be read as a type with matching
-        // fields (the client reads CloseContainerMessage data as OpenContainerMessage).
+        // Every message has the same root element, so data can be read as a type with matching fields.
         private const string RootName = "Data";
         private const string MessageNamespacePrefix = "ShardsMessages";
 
