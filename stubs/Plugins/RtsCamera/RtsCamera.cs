@@ -38,6 +38,11 @@ public class RtsCamera : MonoBehaviour
     public void SetEnabled(bool isEnabled)
     {
         enabled = isEnabled;
+        Camera cam = GetComponent<Camera>();
+        if (cam != null)
+        {
+            cam.enabled = isEnabled;
+        }
     }
 
     public void JumpTo(Vector3 toPosition, bool smooth = true)

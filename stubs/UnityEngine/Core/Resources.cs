@@ -282,20 +282,25 @@ namespace UnityEngine
         private static GameObject LoadPrefab(string file)
         {
             EngineLoop.s_CreatingAssets++;
+            List<Action<GameObject>> outerReferences = s_References;
             try
             {
                 using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
                 {
-                    return PrefabNode(doc.RootElement, null, Path.GetFileNameWithoutExtension(file));
+                    s_References = new List<Action<GameObject>>();
+                    GameObject root = PrefabNode(doc.RootElement, null, Path.GetFileNameWithoutExtension(file));
+                    s_References.ForEach(resolve => resolve(root));
+                    return root;
                 }
             }
             catch (Exception e)
             {
-                Debug.LogError("Prefab " + file + " could not be read: " + e.Message);
+                Debug.LogError("Prefab " + file + " could not be read: " + e);
                 return null;
             }
             finally
             {
+                s_References = outerReferences;
                 EngineLoop.s_CreatingAssets--;
             }
         }
@@ -405,6 +410,49 @@ namespace UnityEngine
             return found;
         }
 
+        // A field of object type (or array of them) names objects of the same prefab by "@path" from its root ("@" is the root).
+        private static List<Action<GameObject>> s_References;
+
+        private static bool IsReference(JsonElement value, Type type)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type;
+            JsonElement first = value;
+            if (value.ValueKind == JsonValueKind.Array)
+            {
+                if (!type.IsArray || value.GetArrayLength() == 0)
+                {
+                    return false;
+                }
+                first = value[0];
+            }
+            return typeof(Object).IsAssignableFrom(element) && first.ValueKind == JsonValueKind.String && first.GetString().StartsWith("@");
+        }
+
+        private static object ResolveReference(GameObject root, JsonElement value, Type type)
+        {
+            if (type.IsArray)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), value.GetArrayLength());
+                for (int i = 0; i < array.Length; i++)
+                {
+                    array.SetValue(ResolveReference(root, value[i], type.GetElementType()), i);
+                }
+                return array;
+            }
+            string path = value.GetString().Substring(1);
+            Transform t = path.Length == 0 ? root.transform : root.transform.Find(path);
+            if (t == null)
+            {
+                Debug.LogWarning("Prefab " + root.name + ": no object at " + value.GetString());
+                return null;
+            }
+            if (type == typeof(GameObject) || type == typeof(Object))
+            {
+                return t.gameObject;
+            }
+            return type == typeof(Transform) ? t : t.GetComponent(type);
+        }
+
         private static void SetMembers(object target, JsonElement fields)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -418,6 +466,13 @@ namespace UnityEngine
                 }
                 try
                 {
+                    if (f != null && s_References != null && IsReference(p.Value, f.FieldType))
+                    {
+                        FieldInfo field = f;
+                        JsonElement refs = p.Value.Clone();
+                        s_References.Add(root => field.SetValue(target, ResolveReference(root, refs, field.FieldType)));
+                        continue;
+                    }
                     if (f != null)
                     {
                         f.SetValue(target, ConvertValue(p.Value, f.FieldType));
@@ -447,6 +502,10 @@ namespace UnityEngine
             if (type == typeof(string))
             {
                 return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
+            }
+            if (value.ValueKind == JsonValueKind.String && typeof(Object).IsAssignableFrom(type))
+            {
+                return Load(value.GetString(), type);
             }
             if (type == typeof(bool))
             {

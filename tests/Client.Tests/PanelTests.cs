@@ -1,0 +1,178 @@
+using System.IO;
+using System.Linq;
+using ShardsMessages;
+using ShardsMessages.RegionToClient;
+using UnityEngine;
+using Xunit;
+
+namespace Client.Tests
+{
+    // What InputController.Update does for the floating panels each frame (InputController.cs:704-706).
+    public class PanelPointer : MonoBehaviour
+    {
+        private void Update()
+        {
+            FloatingPanelManager.Instance.SendPanelUpdates(FloatingPanelManager.Instance.GetMouseOverPanel(Input.mousePosition));
+        }
+    }
+
+    public class PanelTests : UiTest
+    {
+        private void StartPanels()
+        {
+            StandInHost.SetScreenSize(1280, 720);
+            StartGame();
+            new GameObject("ClientObjectManager").AddComponent<ClientObjectManager>();
+            new GameObject("InputController").AddComponent<PanelPointer>();
+        }
+
+        private static void Mouse(float _x, float _y, bool _down)
+        {
+            StandInHost.SetMousePosition(new Vector3(_x, _y, 0));
+            StandInHost.SetMouseButton(0, _down);
+            StandInHost.RunFrame();
+        }
+
+        private static int Depth(FloatingPanel _panel)
+        {
+            return _panel.GetComponent<UIPanel>().depth;
+        }
+
+        [Fact]
+        public void PanelsStackComeToFrontWhenClickedAndTheirDraggedPositionIsSaved()
+        {
+            StartPanels();
+            LabelFormat label = new LabelFormat { Text = "x" };
+            Open("a", 1, label);
+            Open("b", 1, label);
+            FloatingPanel a = Panels.GetPanel("a"), b = Panels.GetPanel("b");
+            Assert.Equal((100, 120), (Depth(a), Depth(b)));
+            Vector3 start = a.transform.localPosition;
+            Assert.Equal(start + new Vector3(20, -20, 0), b.transform.localPosition);
+
+            float x = start.x + 5, y = 720 + start.y - 5;
+            Mouse(x, y, true);
+            Assert.Equal((120, 100), (Depth(a), Depth(b)));
+            Assert.Same(a, Panels.FrontPanel);
+
+            a.StartDragging();
+            Mouse(x + 30, y - 20, true);
+            Mouse(x + 30, y - 20, false);
+            Mouse(x + 90, y - 90, false);
+            Assert.Equal(start + new Vector3(30, -20, 0), a.transform.localPosition);
+
+            Panels.SaveFloatingPanelLayout();
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, App.UserId, "1000", "WindowData.xml")));
+            FloatingPanelXMLData saved = FloatingPanelXMLContainer.Read().FloatingPanels.Single(p => p.PanelId == "a");
+            Assert.Equal(((int)start.x + 30, (int)start.y - 20, true), (saved.PanelPosX, saved.PanelPosY, saved.PanelOpen));
+            Assert.Contains(FloatingPanelXMLContainer.Read().FloatingPanels, p => p.PanelId == "PlayerBackpack" && !p.PanelOpen);
+        }
+
+        [Fact]
+        public void UnitFrameFollowsTheMouseAndIsReopenedFromTheSavedLayout()
+        {
+            StartPanels();
+            GameObject prefab = Prefab("UnitFrame");
+            prefab.AddComponent<UIPanel>();
+            UnitFramePanel frame = prefab.AddComponent<UnitFramePanel>();
+            frame.NameLabel = Add<UILabel>(prefab, "Name");
+            frame.BGSprite = Add<UISprite>(prefab, "BG");
+            frame.BGSprite.width = 150;
+            frame.BGSprite.height = 30;
+            frame.Slider = Add<UISlider>(prefab, "Health");
+            Panels.UnitFramePrefab = frame;
+
+            Mouse(200, 500, true);
+            UnitFramePanel unit = (UnitFramePanel)Panels.AddPanel(Panels.UnitFramePrefab, "UnitFrame77");
+            unit.Initialize(77, true);
+            Assert.Equal(new Vector3(180, -200, -0.5f), unit.transform.localPosition);
+            Mouse(260, 450, true);
+            Mouse(260, 450, false);
+            Assert.Equal(new Vector3(240, -250, -0.5f), unit.transform.localPosition);
+            Assert.Equal((0f, Color.gray), (unit.Slider.value, unit.NameLabel.color));
+
+            unit.NameLabel.text = "Wolf";
+            Panels.SaveFloatingPanelLayout();
+            StandInHost.SetMousePosition(new Vector3(260, 450, 0));
+            StandInHost.SetMouseButton(1, true);
+            StandInHost.RunFrame();
+            StandInHost.SetMouseButton(1, false);
+            StandInHost.RunFrame();
+            Assert.False(Panels.HasPanel("UnitFrame77"));
+
+            Panels.ClearCachedPanelPositions();
+            Panels.LoadFloatingPanelLayout();
+            UnitFramePanel reopened = (UnitFramePanel)Panels.GetPanel("UnitFrame77");
+            Assert.Equal("Wolf", reopened.NameLabel.text);
+            Assert.Equal(new Vector3(240, -250, 0), reopened.transform.localPosition);
+        }
+
+        [Fact]
+        public void ShowDialogSendsTheChosenButtonWithItsTargetAndCloses()
+        {
+            StartGame();
+            GameObject prefab = Prefab("TwoButtonDialog");
+            prefab.AddComponent<UIPanel>();
+            TwoButtonDialog dialog = prefab.AddComponent<TwoButtonDialog>();
+            dialog.TitleLabel = Add<UILabel>(prefab, "Title");
+            dialog.DescLabel = Add<UILabel>(prefab, "Desc");
+            Add<UISprite>(prefab, "FrameSprite");
+            foreach (int i in new[] { 1, 2 })
+            {
+                GameObject button = Clickable(Child(prefab, "Button" + i), "OnButton" + i);
+                button.GetComponent<UIButtonMessage>().target = prefab;
+                UILabel text = Add<UILabel>(button, "Label");
+                if (i == 1) dialog.Button1Label = text; else dialog.Button2Label = text;
+            }
+            Panels.TwoButtonDialogPrefab = dialog;
+
+            ClientMessageData[] values = { new ClientMessageData<ulong>(42), new ClientMessageData<string>("confirm"), new ClientMessageData<string>("Leave guild"),
+                new ClientMessageData<string>("Are you sure?"), new ClientMessageData<string>("Yes"), new ClientMessageData<string>("No") };
+            Peer.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ShowDialog", MessageData = new ClientMessageData<ClientMessageData[]>(values) } } });
+            Assert.True(Pump(() => Panels.HasPanel("42confirm")));
+            TwoButtonDialog shown = (TwoButtonDialog)Panels.GetPanel("42confirm");
+            Assert.Equal(("Leave guild", "Are you sure?", "Yes", "No"), (shown.TitleLabel.text, shown.DescLabel.text, shown.Button1Label.text, shown.Button2Label.text));
+
+            Assert.True(NGUIStandInHost.Click(shown.button2.gameObject));
+            Assert.True(Pump(() => Peer.Chat.Count == 1));
+            Assert.Equal(".xo 42 dialogResult confirm 1", Peer.Chat[0]);
+            Assert.False(Panels.HasPanel("42confirm"));
+        }
+
+        [Fact]
+        public void TooltipsShowOnTheInstanceTheIdNamesAndNotOverAnOpenMenu()
+        {
+            StartGame();
+            Tooltip.mInstances.Clear();
+            Tooltip.mDefaultTooltip = null;
+            Tooltip Make(string _name)
+            {
+                GameObject go = new GameObject(_name);
+                go.SetActive(false);
+                Tooltip tip = go.AddComponent<Tooltip>();
+                tip.text = Add<UILabel>(go, "Text");
+                tip.text.width = 60;
+                tip.background = Add<UISprite>(go, "Background");
+                go.SetActive(true);
+                return tip;
+            }
+            Tooltip plain = Make("DefaultTooltip"), action = Make("ActionTooltip");
+            StandInHost.RunFrame();
+
+            Tooltip.ShowText("Opens the vault");
+            StandInHost.RunFrames(60);
+            Assert.Equal("Opens the vault", plain.text.text);
+            Assert.Equal((150, 1f), (plain.background.width, plain.text.color.a));
+
+            Tooltip.ShowText("Fireball", "ActionTooltip");
+            StandInHost.RunFrames(60);
+            Assert.Equal("Fireball", action.text.text);
+            Assert.Equal((1f, 0f), (action.text.color.a, plain.text.color.a));
+
+            Peer.Send(ContextMenuItemsMessage.MessageName, new ContextMenuItemsMessage { ObjectId = 5, MenuItems = new[] { "Open" } });
+            Assert.True(Pump(() => Ui.ContextMenuPanel.gameObject.activeSelf));
+            Tooltip.ShowText("Hidden while the menu is open");
+            Assert.Equal("Opens the vault", plain.text.text);
+        }
+    }
+}

@@ -1,0 +1,434 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using CoreUtil.ShardEngineMath;
+using MessageCore;
+using ShardsMessages.RegionToClient;
+using UnityEngine;
+using Xunit;
+using ClientToRegion = ShardsMessages.ClientToRegion;
+
+namespace Client.Tests
+{
+    // The game scene as LoadMap leaves it (ApplicationController in the Game state, MapData, camera,
+    // GameUI, input, panels, ClientObjectManager from its prefab) and a game server peer on loopback.
+    internal sealed class ObjectWorld : IDisposable
+    {
+        public readonly ApplicationController App;
+        public readonly ObjectServerPeer Server;
+        private readonly MessageSystem serverSystem = new MessageSystem();
+        public readonly List<string> Errors = new List<string>();
+
+        public ObjectWorld()
+        {
+            Application.logMessageReceived += OnLog;
+            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
+            App.FMODButtonClickPath = "event:/UI/Click";
+            Server = new ObjectServerPeer(serverSystem);
+            serverSystem.RegisterModule(Server);
+            RemoteMessageProcessor listener = RemoteMessageProcessor.InstantiateServer(serverSystem, "GameServer", 0);
+            App.StartMultiplayer("127.0.0.1:" + listener.Port);
+            Assert.True(Pump(() => listener.SessionIds.Count > 0));
+            App.CurGameState = ApplicationController.GameState.Game;
+
+            new GameObject("MapData").AddComponent<MapData>();
+            GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>();
+            InputController input = new GameObject("InputController").AddComponent<InputController>();
+            input.enabled = false;
+            Child(input.gameObject, "CameraRotation").AddComponent<CameraRotation>().enabled = false;
+            App.InputController = input;
+            BuildGameUI();
+            UnityEngine.Object.Instantiate(Resources.Load("Prefabs/ClientObjectManager")).name = "ClientObjectManager";
+            StandInHost.RunFrames(2);
+        }
+
+        public ClientObjectManager Com => ClientObjectManager.Instance;
+
+        private void BuildGameUI()
+        {
+            GameObject ui = new GameObject("GameUI");
+            ui.AddComponent<UIRoot>();
+            GameUI gameUI = ui.AddComponent<GameUI>();
+            App.GameUI = gameUI;
+            gameUI.OverheadPanelParent = NGUITools.AddChild(ui);
+            GameObject templates = NGUITools.AddChild(ui);
+            templates.name = "Templates";
+            templates.SetActive(false);
+            gameUI.ObjectOverheadPanelPrefab = OverheadPanelTemplate(templates);
+            FloatingPanelManager panels = NGUITools.AddChild(ui).AddComponent<FloatingPanelManager>();
+            foreach (UIAnchor.Side side in Enum.GetValues(typeof(UIAnchor.Side)))
+            {
+                Child(panels.gameObject, side + "Anchor").AddComponent<UIAnchor>().side = side;
+            }
+            panels.ContainerWindowPrefab = ContainerTests.ContainerWindowTemplate(templates);
+        }
+
+        private static GameObject OverheadPanelTemplate(GameObject _parent)
+        {
+            GameObject go = NGUITools.AddChild(_parent);
+            go.name = "ObjectOverheadPanel";
+            OverheadPanel panel = go.AddComponent<OverheadPanel>();
+            panel.FactionIcons = new OverheadPanel.IconEntry[0];
+            panel.StatusIcons = new OverheadPanel.IconEntry[0];
+            Child(go, "DisplayName").AddComponent<UILabel>().gameObject.AddComponent<TweenAlpha>();
+            Child(go, "Title").AddComponent<UILabel>().gameObject.AddComponent<TweenAlpha>();
+            panel.IconParent = Child(go, "Icons").transform;
+            panel.FactionIconSprite = Child(panel.IconParent.gameObject, "Faction").AddComponent<UISprite>();
+            panel.FactionIconSprite.gameObject.AddComponent<TweenAlpha>();
+            panel.StatusIconSprite = Child(panel.IconParent.gameObject, "Status").AddComponent<UISprite>();
+            panel.StatusIconSprite.gameObject.AddComponent<TweenAlpha>();
+            panel.QuickKeyUI = Child(go, "QuickKey");
+            GameObject bars = Child(go, "StatusBars");
+            bars.AddComponent<TweenAlpha>();
+            foreach (string bar in new[] { "HealthBar", "BossHealthBar", "PartyHealthBar", "GuildHealthBar" })
+            {
+                Child(bars, bar).AddComponent<UISlider>();
+            }
+            bars.AddComponent<MobileStatusBars>();
+            return go;
+        }
+
+        public static GameObject Child(GameObject _parent, string _name)
+        {
+            GameObject go = NGUITools.AddChild(_parent);
+            go.name = _name;
+            return go;
+        }
+
+        private void OnLog(string _condition, string _stackTrace, LogType _type)
+        {
+            if (_type == LogType.Exception)
+            {
+                Errors.Add(_condition + "\n" + _stackTrace);
+            }
+        }
+
+        public bool Pump(Func<bool> _condition, int _maxFrames = 2000)
+        {
+            for (int i = 0; i < _maxFrames; i++)
+            {
+                StandInHost.RunFrame();
+                if (_condition())
+                {
+                    return true;
+                }
+                Thread.Sleep(1);
+            }
+            return false;
+        }
+
+        public void Send(string _name, object _message)
+        {
+            serverSystem.SerializeAndSendMessage(_name, _message);
+        }
+
+        public void Objects(params ObjectUpdateData[] _updates)
+        {
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = _updates });
+        }
+
+        public void Events(params ObjectEventData[] _events)
+        {
+            Send(ObjectEventMessage.MessageName, new ObjectEventMessage { ObjectEvents = _events });
+        }
+
+        public GameObject WaitFor(ulong _id)
+        {
+            Assert.True(Pump(() => Com.GetObjectById(_id) != null), "object " + _id + " was not created");
+            return Com.GetObjectById(_id);
+        }
+
+        public MobileInstance Spawn(ulong _id, uint _clientId, string _name, Vec3 _pos, bool _local = false, params ComponentEntity[] _extra)
+        {
+            Objects(Mobile(_id, _clientId, _name, _pos, _local, _extra));
+            return WaitFor(_id).GetComponent<MobileInstance>();
+        }
+
+        public static ObjectUpdateData Item(ulong _id, uint _clientId, string _name, Vec3 _pos, ulong _container = 0, bool _equipped = false, params SharedObjectProperty[] _props)
+        {
+            return new ObjectUpdateData
+            {
+                ObjectId = _id,
+                ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE,
+                ComponentEntities = new ComponentEntity[]
+                {
+                    Base(_name, _clientId),
+                    new WorldPositionEntity { WorldPos = _pos, ContainerId = _container, IsEquipped = _equipped },
+                    new SharedPropertyEntity { ObjectProperties = _props },
+                },
+            };
+        }
+
+        public static ObjectUpdateData Mobile(ulong _id, uint _clientId, string _name, Vec3 _pos, bool _local = false, params ComponentEntity[] _extra)
+        {
+            return new ObjectUpdateData
+            {
+                ObjectId = _id,
+                ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE,
+                AttachedUser = _local ? new GameUser { IsLocal = true } : null,
+                ComponentEntities = new ComponentEntity[]
+                {
+                    Base(_name, _clientId),
+                    new MobilePositionEntity { StartPos = _pos },
+                    new MobileEntity { MobileType = "Friendly", MoveSpeedFeetPerSecond = 6 },
+                }.Concat(_extra).ToArray(),
+            };
+        }
+
+        public static BaseEntity Base(string _name, uint _clientId)
+        {
+            return new BaseEntity { Name = _name, ClientId = _clientId, Color = 0xFFFFFFFF, Scale = new Vec3(1, 1, 1) };
+        }
+
+        public static ObjectUpdateData Update(ulong _id, params ComponentEntity[] _entities)
+        {
+            return new ObjectUpdateData { ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.UPDATE, ComponentEntities = _entities };
+        }
+
+        public static ObjectUpdateData Destroy(ulong _id)
+        {
+            return new ObjectUpdateData { ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.DESTROY };
+        }
+
+        public static SharedPropertyEntity Props(params SharedObjectProperty[] _props)
+        {
+            return new SharedPropertyEntity { ObjectProperties = _props };
+        }
+
+        public static SharedObjectProperty Str(string _name, string _value) => new SharedObjectPropertyString { Name = _name, Value = _value };
+        public static SharedObjectProperty Bool(string _name, bool _value) => new SharedObjectPropertyBool { Name = _name, Value = _value };
+        public static SharedObjectProperty Dbl(string _name, double _value) => new SharedObjectPropertyDouble { Name = _name, Value = _value };
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            serverSystem.Shutdown();
+            App.ShutdownNetwork();
+        }
+    }
+
+    // The game server's side of the link: keeps what the client sends.
+    internal sealed class ObjectServerPeer : MessageModule
+    {
+        private readonly List<MessageFrame> received = new List<MessageFrame>();
+
+        public ObjectServerPeer(MessageSystem _system) : base(_system, "gameplay", new List<string> { "Gameplay" })
+        {
+            foreach (string name in new[] { ClientToRegion.ChatMessage.MessageName, ClientToRegion.RequestPickUpMessage.MessageName,
+                ClientToRegion.RequestDropMessage.MessageName, ClientToRegion.CloseContainerMessage.MessageName })
+            {
+                RegisterHandler(name, _m => received.Add(_m.Message));
+            }
+        }
+
+        public List<T> All<T>(string _name)
+        {
+            ProcessMessages();
+            return received.Where(f => f.Name == _name).Select(f => messageSystem.DeserializeData<T>(f.Data)).ToList();
+        }
+    }
+
+    public class PropertyRecorder : MonoBehaviour
+    {
+        public readonly List<object[]> Seen = new List<object[]>();
+
+        private void NotifyObjectPropertyChanged(object[] _args)
+        {
+            Seen.Add(_args);
+        }
+    }
+
+    public class WorldObjectTests : EngineTest
+    {
+        private readonly ObjectWorld world;
+
+        public WorldObjectTests()
+        {
+            world = new ObjectWorld();
+        }
+
+        public override void Dispose()
+        {
+            world.Dispose();
+            base.Dispose();
+        }
+
+        [Fact]
+        public void ObjectUpdatesCreateFromTheClientObjectTableApplyPropertiesAndDestroy()
+        {
+            world.Objects(ObjectWorld.Item(10, 3, "Chest", new Vec3(5, 0, 7), 0, false, ObjectWorld.Str("DisplayName", "Old Chest"), ObjectWorld.Bool("IsLocked", false)));
+            GameObject chest = world.WaitFor(10);
+            DynamicObject dyn = chest.GetComponent<DynamicObject>();
+            Assert.Equal("Object10-Chest", chest.name);
+            Assert.Equal(typeof(DynamicObject), dyn.GetType());
+            Assert.Equal("Old Chest", dyn.DisplayName);
+            Assert.Equal(new Vector2(5, 7), new Vector2(chest.transform.position.x, chest.transform.position.z));
+            Assert.Contains(dyn, world.Com.AllWorldObjects);
+
+            PropertyRecorder recorder = chest.AddComponent<PropertyRecorder>();
+            world.Objects(ObjectWorld.Update(10, ObjectWorld.Props(ObjectWorld.Bool("IsLocked", true))));
+            Assert.True(world.Pump(() => recorder.Seen.Count > 0));
+            Assert.Equal(new object[] { "IsLocked", true }, recorder.Seen[0]);
+            Assert.True(dyn.GetObjectProperty<bool>("IsLocked"));
+
+            world.Objects(ObjectWorld.Destroy(10));
+            Assert.True(world.Pump(() => chest == null));
+            Assert.Null(world.Com.GetObjectById(10));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        // Mend ClientObjectManager.cs:1829: a property the object did not have at creation.
+        [Fact]
+        public void PropertyUpdateAddsAPropertyTheObjectDidNotHave()
+        {
+            world.Objects(ObjectWorld.Item(11, 3, "Chest", new Vec3(1, 0, 1)));
+            GameObject chest = world.WaitFor(11);
+            PropertyRecorder recorder = chest.AddComponent<PropertyRecorder>();
+
+            world.Objects(ObjectWorld.Update(11, ObjectWorld.Props(ObjectWorld.Bool("IsOpen", true)), ObjectWorld.Base("Big Chest", 3)));
+            Assert.True(world.Pump(() => recorder.Seen.Count > 0, 300));
+            Assert.True(chest.GetComponent<DynamicObject>().GetObjectProperty<bool>("IsOpen"));
+            Assert.Equal("Big Chest", chest.GetComponent<DynamicObject>().DisplayName);
+        }
+
+        [Fact]
+        public void LocalPlayerIsMadeAtOnceAndSwitchedToAnotherMobile()
+        {
+            world.Objects(ObjectWorld.Mobile(2, 2, "Guard", new Vec3(4, 0, 0)), ObjectWorld.Mobile(1, 1, "Hero", new Vec3(0, 0, 0), true));
+            StandInHost.RunFrame();
+            Assert.True(world.Pump(() => world.App.Player != null));
+            LocalPlayer hero = world.App.Player;
+            Assert.Equal(1ul, hero.ObjectId);
+            Assert.Equal("Player", hero.tag);
+            GameObject guard = world.WaitFor(2);
+            Assert.Equal(typeof(MobileInstance), guard.GetComponent<MobileInstance>().GetType());
+
+            world.Send(ChangeAttachedObjectMessage.MessageName, new ChangeAttachedObjectMessage { TargetId = 2 });
+            Assert.True(world.Pump(() => world.App.Player != hero));
+            StandInHost.RunFrame();
+            Assert.Equal(2ul, world.App.Player.ObjectId);
+            Assert.Same(guard, world.App.Player.gameObject);
+            Assert.Null(hero.gameObject.GetComponent<LocalPlayer>());
+            Assert.Equal(1ul, hero.gameObject.GetComponent<MobileInstance>().ObjectId);
+            Assert.Equal("Guard", guard.GetComponent<LocalPlayer>().DisplayName);
+        }
+
+        [Fact]
+        public void PermanentObjectStatesReachTheirStateHandlers()
+        {
+            GameObject lever = new GameObject("Lever");
+            lever.AddComponent<ClientObject>().PermanentId = 77;
+            HideMeshStateHandler handler = lever.AddComponent<HideMeshStateHandler>();
+            handler.HideMesh = ObjectWorld.Child(lever, "Mesh");
+            Assert.True(world.Pump(() => world.Com.GetPermanentObjectById(77) != null));
+
+            world.Send(PermanentObjectStateUpdateMessage.MessageName, new PermanentObjectStateUpdateMessage { PermanentObjectStateUpdates = new PermanentObjectStateUpdateData[0] });
+            Assert.True(world.Pump(() => world.Com.PermanentObjectsInitialized));
+            world.Send(PermanentObjectStateUpdateMessage.MessageName, new PermanentObjectStateUpdateMessage
+            {
+                PermanentObjectStateUpdates = new[] { new PermanentObjectStateUpdateData { PermanentId = 77, StateIndex = 1 } },
+            });
+            Assert.True(world.Pump(() => !handler.HideMesh.activeSelf));
+        }
+
+        [Fact]
+        public void MobileMovesAlongItsPathAndShowsNameTitleStatsEquipmentAndDeath()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0), false,
+                ObjectWorld.Props(ObjectWorld.Str("Title", "Captain")),
+                new ObjectStatsEntity { StatEntries = new StatEntry[] { new RegeneratingStatEntry { Name = "Health", CurValue = 50, MaxValue = 100 } } });
+            OverheadPanel overhead = guard.OverheadPanelRef;
+            Assert.Equal("Guard", overhead.transform.Find("DisplayName").GetComponent<UILabel>().text);
+            Assert.Equal("Captain", overhead.transform.Find("Title").GetComponent<UILabel>().text);
+            Assert.Equal(50, guard.GetStatByName("Health"));
+
+            world.Objects(ObjectWorld.Update(2, new MobilePositionEntity { StartPos = new Vec3(10, 0, 0), Path = new[] { new Vec3(20, 0, 0) }, MoveSpeedModifier = 1 }));
+            Assert.True(world.Pump(() => guard.transform.position.x > 11));
+            StandInHost.RunFrames(20);
+            Assert.InRange(guard.transform.position.x, 11, 19.9f);
+            Assert.Equal(90, guard.transform.eulerAngles.y, 1);
+
+            world.Objects(ObjectWorld.Item(3, 5, "Short Sword", new Vec3(0, 0, 0), 2, true));
+            world.WaitFor(3);
+            Transform model = guard.transform.Find("Model");
+            Assert.NotNull(model.Find("Equipment3"));
+            Animator animator = model.GetComponent<Animator>();
+            Assert.Equal((float)EquipmentObject.WeaponGripTypes.OneHanded, animator.GetFloat("WeaponGrip"));
+
+            world.Objects(ObjectWorld.Update(2, ObjectWorld.Props(ObjectWorld.Bool("IsDead", true))));
+            Assert.True(world.Pump(() => animator.GetBool("IsDead")));
+            Assert.False(overhead.StatusBars.gameObject.activeSelf);
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        [Fact]
+        public void MountCarriesTheRiderOnItsBone()
+        {
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Objects(ObjectWorld.Mobile(4, 8, "Horse", new Vec3(10, 0, 0)));
+            GameObject horse = world.WaitFor(4);
+            world.Objects(ObjectWorld.Update(4, new WorldPositionEntity { ContainerId = 2, IsEquipped = true }));
+            Assert.True(world.Pump(() => horse.transform.parent == guard.transform));
+            Transform model = guard.transform.Find("Model") ?? horse.transform.Find("Model/Saddle/Model");
+            Assert.Equal("Saddle", model.parent.name);
+            Assert.Equal(1f, model.GetComponent<Animator>().GetFloat("MountType"));
+        }
+
+        // Mend MobileInstance.cs:833: a mobile without a title keeps the name on its base line.
+        [Fact]
+        public void MobileWithoutTitleKeepsItsNameOnTheBaseLine()
+        {
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            Transform name = guard.OverheadPanelRef.transform.Find("DisplayName");
+            Assert.Equal(0f, name.localPosition.y);
+        }
+
+        [Fact]
+        public void ObjectEventsPlayAnimationsEffectsSoundsAndMusic()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Events(
+                new ObjectEventAnimationData { ObjectId = 2, AnimationName = "attack" },
+                new ObjectEventEffectData { SourceObjectId = 2, EffectName = "Sparkle" },
+                new ObjectEventEffectData { EffectName = "Sparkle", SourceLocation = new Vec3(3, 0, 4), DurationSecs = 2 },
+                new ObjectEventEffectData { SourceObjectId = 1, TargetObjectId = 2, EffectName = "Arrow", VelocityUnitsPerSecond = 20, DurationSecs = 1, FlightSound = "" },
+                new ObjectEventSoundData { ObjectId = 2, SoundName = "event:/Mobiles/Human_hit" },
+                new ObjectEventMusicData { MusicName = "event:/Music/Town" });
+            Transform hitPoint = guard.transform.Find("EffectHitPoint");
+            Assert.True(world.Pump(() => hitPoint.Find("Sparkle") != null));
+            Animator animator = guard.transform.Find("Model").GetComponent<Animator>();
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("attack"));
+            GameObject atLocation = UnityEngine.Object.FindObjectsOfType<AutoDestroyParticle>().Select(p => p.gameObject).Single(g => g.transform.parent == null);
+            Assert.Equal(new Vector3(3, 0, 4), atLocation.transform.position);
+            ProjectileEffect arrow = UnityEngine.Object.FindObjectOfType<ProjectileEffect>();
+            Assert.Same(guard.gameObject, arrow.TargetObject);
+            Assert.Contains(FMODUnity.FMODHost.Instances, i => i.Path == "event:/Mobiles/Human_hit" && i.StartCount == 1);
+            Assert.Contains(FMODUnity.FMODHost.Instances, i => i.Path == "event:/Music/Town" && i.StartCount == 1);
+
+            world.Events(new ObjectEventStopEffectData { SourceObjectId = 2, EffectName = "Sparkle" });
+            Assert.True(world.Pump(() => hitPoint.Find("Sparkle") == null));
+            Assert.True(world.Pump(() => arrow == null));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        // Mend ThrownClientObjectEffect.cs:75: a thrown object's flight sound stops with it.
+        [Fact]
+        public void ThrownObjectStopsItsFlightSoundWhenDestroyed()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Events(new ObjectEventEffectData
+            {
+                SourceObjectId = 1, TargetObjectId = 2, EffectName = "ThrownObject", VelocityUnitsPerSecond = 20,
+                DurationSecs = 0.5f, EffectArgs = "ClientId=4 Hue=FFFFFF", FlightSound = "event:/Projectiles/Whoosh",
+            });
+            Assert.True(world.Pump(() => FMODUnity.FMODHost.Instances.Any(i => i.Path == "event:/Projectiles/Whoosh")));
+            Assert.True(world.Pump(() => UnityEngine.Object.FindObjectOfType<ThrownClientObjectEffect>() == null));
+            Assert.Equal(1, FMODUnity.FMODHost.Instances.Single(i => i.Path == "event:/Projectiles/Whoosh").StopCount);
+        }
+    }
+}
