@@ -1,0 +1,107 @@
+using ShardsMessages.ClientToRegion;
+using ShardsMessages.RegionToClient;
+using UnityEngine;
+using Xunit;
+
+namespace Client.Tests
+{
+    public class CameraTests : EngineTest
+    {
+        private InputRig rig;
+        private MobileInstance player;
+
+        public CameraTests()
+        {
+            ToggleGodView.IsOn = false;
+            rig = new InputRig("God");
+            player = rig.AddMobile(1, new Vector3(2f, 0f, 2f), true);
+        }
+
+        public override void Dispose()
+        {
+            rig.Dispose();
+            ToggleGodView.IsOn = false;
+            base.Dispose();
+        }
+
+        private float Yaw()
+        {
+            return rig.Input.CameraRotator.transform.eulerAngles.y;
+        }
+
+        private float Zoom()
+        {
+            return Vector3.Distance(rig.Camera.transform.position, rig.Input.transform.position);
+        }
+
+        [Fact]
+        public void TheCameraFollowsTheFocusRotatesAndZooms()
+        {
+            MobileInstance other = rig.AddMobile(20, new Vector3(10f, 0f, 4f));
+            StandInHost.RunFrames(5);
+            Assert.Equal(player.transform.position, rig.Input.transform.position);
+            InputRig.Tap(KeyCode.Semicolon);
+            Assert.Equal(other.transform.position, rig.Input.transform.position);
+            InputRig.Tap(KeyCode.Quote);
+            Assert.Equal(player.transform.position, rig.Input.transform.position);
+
+            float yaw = Yaw();
+            StandInHost.SetKey(KeyCode.LeftArrow, true);
+            StandInHost.RunFrames(20);
+            StandInHost.SetKey(KeyCode.LeftArrow, false);
+            StandInHost.RunFrames(30);
+            Assert.NotEqual(yaw, Yaw(), 1);
+            InputRig.Tap(KeyCode.Z);
+            StandInHost.RunFrames(60);
+            Assert.Equal(315f, Yaw(), 1);
+
+            float zoom = Zoom();
+            StandInHost.SetAxis("Mouse ScrollWheel", 0.5f);
+            StandInHost.RunFrame();
+            StandInHost.SetAxis("Mouse ScrollWheel", 0f);
+            StandInHost.RunFrames(60);
+            Assert.True(Zoom() < zoom - 1f, "zoomed from " + zoom + " to " + Zoom());
+        }
+
+        [Fact]
+        public void GodViewTogglesTheRtsCameraAndTheServerRange()
+        {
+            InputRig.Tap(KeyCode.Backslash);
+            Assert.True(ToggleGodView.IsOn);
+            Assert.True(RtsCamera.Instance.enabled);
+            Assert.Same(RtsCamera.Instance.GetComponent<Camera>(), Camera.main);
+            Assert.False(rig.Input.GetComponent<FMODUnity.StudioListener>().enabled);
+            Assert.Equal(player.transform.position, RtsCamera.Instance.transform.position);
+
+            Vector3 spot = new Vector3(40f, 0f, 30f);
+            rig.Script("SetRTSCameraPosition", new ClientMessageData<CoreUtil.ShardEngineMath.Vec3>(UnityUtil.ConvertToServerPos(spot)));
+            Assert.Equal(spot, RtsCamera.Instance.LookAt);
+            var range = rig.Expect<UpdateRangeOverrideMessage>();
+            Assert.True(range.ShouldOverride);
+            Assert.Equal(spot, UnityUtil.ConvertToClientPos(range.OverridePosition));
+
+            InputRig.Tap(KeyCode.Backslash);
+            Assert.False(ToggleGodView.IsOn);
+            Assert.Same(rig.Camera, Camera.main);
+            Assert.False(rig.Expect<UpdateRangeOverrideMessage>().ShouldOverride);
+        }
+
+        [Fact]
+        public void AShakeMovesTheCameraAndPutsItBackWhenItEnds()
+        {
+            rig.Input.ReleaseCameraPath.enabled = false;
+            Vector3 home = rig.Camera.transform.localPosition;
+            GameObject effect = new GameObject("CameraShake");
+            effect.transform.position = new Vector3(50f, 0f, 50f);
+            effect.AddComponent<AutoDestroyParticle>().Lifetime = 0.5f;
+            effect.AddComponent<CameraShakeEffect>();
+            effect.SendMessage("InitEffect", "Magnitude=3");
+
+            StandInHost.RunFrames(10);
+            Assert.NotEqual(home, rig.Camera.transform.localPosition);
+            StandInHost.RunFrames(120);
+            Assert.Equal(home, rig.Camera.transform.localPosition);
+            Assert.Equal(new Vector3(50f, 0f, 50f), effect.transform.position);
+        }
+    }
+}

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CoreUtil.ShardEngineMath;
+using MessageCore;
+using ShardsMessages.ClientToRegion;
+using ShardsMessages.SharedClientMessages;
+using ShardsMessages.RegionToClient;
+using ChatMessage = ShardsMessages.ClientToRegion.ChatMessage;
+using UnityEngine;
+
+namespace Client.Tests
+{
+    // The game scene as the map and its prefabs give it, built in code, joined to a loopback gameplay peer.
+    public sealed class InputRig : IDisposable
+    {
+        private sealed class Peer : MessageModule
+        {
+            public readonly ConcurrentQueue<object> Received = new ConcurrentQueue<object>();
+
+            public Peer(MessageSystem _system) : base(_system, "gameplay", new List<string>())
+            {
+                Record<LoginMessage>(LoginMessage.MessageName);
+                Record<ChatMessage>(ChatMessage.MessageName);
+                Record<ClientTargetResponseMessage>(ClientTargetResponseMessage.MessageName);
+                Record<UpdateRangeOverrideMessage>(UpdateRangeOverrideMessage.MessageName);
+                Record<RequestPickUpMessage>(RequestPickUpMessage.MessageName);
+            }
+
+            private void Record<T>(string _name)
+            {
+                RegisterHandler(_name, m => Received.Enqueue(messageSystem.DeserializeData<T>(m.Message.Data)));
+            }
+        }
+
+        private readonly MessageSystem peerSystem = new MessageSystem();
+        private readonly Peer peer;
+        private readonly List<object> seen = new List<object>();
+        private readonly string resources;
+
+        public ApplicationController App;
+        public InputController Input;
+        public GameUI UI;
+        public ClientObjectManager Objects;
+        public Camera Camera;
+        public LocalPlayer Player;
+
+        public InputRig(string _accessLevel = "Mortal")
+        {
+            resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
+            Directory.CreateDirectory(resources);
+            File.WriteAllText(Path.Combine(resources, "Mobile.prefab"), "{\"name\":\"Mobile\",\"components\":[{\"type\":\"Mobile\"}]}");
+            StandInHost.ResourcesPath = resources;
+            StandInHost.SetScreenSize(1920, 1080);
+
+            peer = new Peer(peerSystem);
+            peerSystem.RegisterModule(peer);
+            int port = RemoteMessageProcessor.InstantiateServer(peerSystem, "Gameplay", 0).Port;
+
+            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
+            App.AccessLevel = _accessLevel;
+            App.FMODButtonClickPath = "event:/UI/Click";
+            App.FMODButtonHoverPath = "event:/UI/Hover";
+            App.FMODButtonClosePath = "event:/UI/Close";
+            new GameObject("FloatingPanelManager").AddComponent<FloatingPanelManager>();
+            UI = BuildGameUI();
+
+            GameObject rig = new GameObject("CameraPrefab");
+            Input = rig.AddComponent<InputController>();
+            GameObject rotation = new GameObject("CameraRotationPoint");
+            rotation.transform.parent = rig.transform;
+            rotation.AddComponent<CameraRotation>();
+            GameObject path = Child(rotation, "CameraPath");
+            Child(path, "Node0").transform.localPosition = new Vector3(0f, 5f, -5f);
+            Child(path, "Node1").transform.localPosition = new Vector3(0f, 25f, -25f);
+            Input.ReleaseCameraPath = path.AddComponent<ZoomCameraSpline>();
+            Input.ReleaseCameraPath.LookAtTarget = rig.transform;
+            GameObject cam = Child(Child(rotation, "CameraPosition"), "Main Camera");
+            cam.tag = "MainCamera";
+            cam.transform.localPosition = new Vector3(0f, 20f, -20f);
+            cam.transform.LookAt(rig.transform);
+            Camera = cam.AddComponent<Camera>();
+            rig.AddComponent<FMODUnity.StudioListener>();
+            GameObject rts = Child(rotation, "RtsCamera");
+            rts.AddComponent<RtsCamera>();
+            rts.tag = "MainCamera";
+            rts.AddComponent<Camera>().enabled = false;
+            rts.AddComponent<RtsCameraMouse>();
+
+            Objects = new GameObject("ClientObjectManager").AddComponent<ClientObjectManager>();
+            Objects.ClientObjectLibrary = new[] { "", "Mobile" };
+            Objects.ClientObjectLibraryCache = new GameObject[0];
+
+            App.CurGameState = ApplicationController.GameState.Game;
+            App.InputController = Input;
+            App.GameCamera = Camera;
+            StandInHost.RunFrame();
+            App.StartMultiplayer("127.0.0.1:" + port);
+            Expect<LoginMessage>();
+        }
+
+        private GameUI BuildGameUI()
+        {
+            GameObject root = new GameObject("GameUI");
+            root.AddComponent<UIRoot>();
+            GameUI ui = root.AddComponent<GameUI>();
+            ui.ChatWindow = Child(root, "ChatWindow").AddComponent<ChatWindow>();
+            ui.ChatWindow.ChatEntryInput = Child(ui.ChatWindow.gameObject, "ChatEntry").AddComponent<UIInput>();
+            GameObject store = Child(root, "InGameStore");
+            ui.InGameStorePanel = store.AddComponent<InGameStore>();
+            var pointer = store.AddComponent<ZenFulcrum.EmbeddedBrowser.PointerUIGUI>();
+            pointer.enableInput = false;
+            SetField(ui.InGameStorePanel, "uiGui", pointer);
+            ui.TargetObjPanel = Child(root, "TargetObjPanel");
+            ui.TargetLocPanel = Child(root, "TargetLocPanel");
+            ui.HUDParent = Child(root, "HUD");
+            ui.CommonUIParent = Child(root, "CommonUI");
+            ui.OverheadPanelParent = Child(root, "OverheadPanels");
+            GameObject overhead = new GameObject("ObjectOverheadPanel");
+            OverheadPanel panel = overhead.AddComponent<OverheadPanel>();
+            Child(overhead, "StatusBars").AddComponent<MobileStatusBars>();
+            foreach (string label in new[] { "DisplayName", "Title" })
+            {
+                GameObject go = Child(overhead, label);
+                go.AddComponent<UILabel>();
+                go.AddComponent<TweenAlpha>();
+            }
+            panel.FactionIconSprite = Child(overhead, "FactionIcon").AddComponent<UISprite>();
+            panel.StatusIconSprite = Child(overhead, "StatusIcon").AddComponent<UISprite>();
+            panel.FactionIconSprite.gameObject.AddComponent<TweenAlpha>();
+            panel.StatusIconSprite.gameObject.AddComponent<TweenAlpha>();
+            panel.QuickKeyUI = Child(overhead, "QuickKey");
+            panel.IconParent = Child(overhead, "Icons").transform;
+            overhead.SetActive(false);
+            ui.ObjectOverheadPanelPrefab = overhead;
+            App.GameUI = ui;
+            return ui;
+        }
+
+        // A serialized private field, as the prefab sets it.
+        public static void SetField(object _target, string _name, object _value)
+        {
+            _target.GetType().GetField(_name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_target, _value);
+        }
+
+        public static GameObject Child(GameObject _parent, string _name)
+        {
+            GameObject go = new GameObject(_name);
+            go.transform.parent = _parent.transform;
+            return go;
+        }
+
+        // Sends one object-create update as the gameplay server does, and waits for the mobile to exist.
+        public MobileInstance AddMobile(ulong _id, Vector3 _pos, bool _isLocal = false)
+        {
+            var entities = new ComponentEntity[]
+            {
+                new BaseEntity { Name = "Mob" + _id, ClientId = 1, Scale = new Vec3(1f, 1f, 1f) },
+                new MobileEntity { MobileType = "Friendly" },
+                new MobilePositionEntity { StartPos = UnityUtil.ConvertToServerPos(_pos), Path = new Vec3[0] },
+            };
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage
+            {
+                ObjectUpdates = new[] { new ObjectUpdateData { ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE, AttachedUser = _isLocal ? new GameUser { IsLocal = true } : null, ComponentEntities = entities } }
+            });
+            MobileInstance mobile = null;
+            StandInHost.RunUntil(() => (mobile = Objects.AllMobiles.FirstOrDefault(m => m != null && m.ObjectId == _id)) != null, 200);
+            Assert(mobile != null, "mobile " + _id + " was not created");
+            if (_isLocal)
+            {
+                Player = App.Player;
+            }
+            return mobile;
+        }
+
+        public void Script(string _name, ClientMessageData _data)
+        {
+            Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = _name, MessageData = _data } } });
+            StandInHost.RunFrames(3);
+        }
+
+        // One server hotbar entry, as the server's "UpdateUserAction" script message carries it.
+        public static ClientMessageData HotbarEntry(double _slot, string _command)
+        {
+            var entry = new Dictionary<ClientMessageData, ClientMessageData>
+            {
+                { Data("Slot"), new ClientMessageData<double>(_slot) },
+                { Data("ID"), Data("action" + _slot) },
+                { Data("ServerCommand"), Data(_command) },
+                { Data("Enabled"), new ClientMessageData<bool>(true) },
+            };
+            return new ClientMessageData<Dictionary<ClientMessageData, ClientMessageData>>(entry);
+        }
+
+        public static ClientMessageData Data(string _value)
+        {
+            return new ClientMessageData<string>(_value);
+        }
+
+        public void Send(string _name, object _message)
+        {
+            peerSystem.SerializeAndSendMessage(_name, _message);
+        }
+
+        // Runs frames until a message of type T arrives at the peer, and returns it.
+        public T Expect<T>(Func<T, bool> _match = null) where T : class
+        {
+            T found = null;
+            StandInHost.RunUntil(() => (found = Take(_match)) != null, 300);
+            Assert(found != null, "no " + typeof(T).Name + " reached the server; got: " + string.Join(", ", seen.Select(Describe)));
+            return found;
+        }
+
+        // The chat lines the server got since the last call, waiting a few frames for late ones.
+        public List<string> Chat()
+        {
+            int quiet = 0;
+            int count = -1;
+            for (int i = 0; i < 40 && quiet < 4; i++)
+            {
+                StandInHost.RunFrame();
+                Drain();
+                int now = seen.Count;
+                quiet = now == count ? quiet + 1 : 0;
+                count = now;
+            }
+            List<string> lines = seen.OfType<ChatMessage>().Select(m => m.ChatString).ToList();
+            seen.RemoveAll(m => m is ChatMessage);
+            return lines;
+        }
+
+        private T Take<T>(Func<T, bool> _match) where T : class
+        {
+            Drain();
+            T found = seen.OfType<T>().FirstOrDefault(m => _match == null || _match(m));
+            if (found != null)
+            {
+                seen.Remove(found);
+            }
+            return found;
+        }
+
+        private void Drain()
+        {
+            System.Threading.Thread.Sleep(2);
+            peer.ProcessMessages();
+            object m;
+            while (peer.Received.TryDequeue(out m))
+            {
+                seen.Add(m);
+            }
+        }
+
+        private static string Describe(object _m)
+        {
+            return _m is ChatMessage chat ? "chat '" + chat.ChatString + "'" : _m.GetType().Name;
+        }
+
+        // Presses and releases a key over three frames, as a user tap.
+        public static void Tap(KeyCode _key)
+        {
+            StandInHost.SetKey(_key, true);
+            StandInHost.RunFrame();
+            StandInHost.SetKey(_key, false);
+            StandInHost.RunFrame();
+            StandInHost.RunFrame();
+        }
+
+        private static void Assert(bool _ok, string _why)
+        {
+            if (!_ok)
+            {
+                throw new Xunit.Sdk.XunitException(_why);
+            }
+        }
+
+        public void Dispose()
+        {
+            App.ShutdownNetwork();
+            peerSystem.Shutdown();
+            StandInHost.ResourcesPath = null;
+        }
+    }
+}

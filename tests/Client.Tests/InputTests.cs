@@ -1,0 +1,228 @@
+using System.Linq;
+using ShardsMessages.ClientToRegion;
+using ShardsMessages.RegionToClient;
+using ChatMessage = ShardsMessages.ClientToRegion.ChatMessage;
+using UnityEngine;
+using Xunit;
+
+namespace Client.Tests
+{
+    public class TargetingTests : EngineTest
+    {
+        private InputRig rig;
+
+        public TargetingTests()
+        {
+            rig = new InputRig();
+            rig.AddMobile(1, Vector3.zero, true);
+        }
+
+        public override void Dispose()
+        {
+            rig.Dispose();
+            base.Dispose();
+        }
+
+        private void Request(RequestClientTargetMessage.TargetType _type)
+        {
+            rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = _type });
+            StandInHost.RunUntil(() => rig.Input.CurTargetRequestType != InputController.TargetRequestType.None, 200);
+        }
+
+        [Fact]
+        public void TabTargetsTheNearestMobileAndServerRequestsAreAnsweredOrCancelled()
+        {
+            MobileInstance near = rig.AddMobile(20, new Vector3(3f, 0f, 0f));
+            rig.AddMobile(21, new Vector3(8f, 0f, 0f));
+
+            InputRig.Tap(KeyCode.Tab);
+            Assert.Same(near, rig.Input.CurrentTarget);
+            Assert.Contains(".x targetObject 20", rig.Chat());
+            Assert.NotNull(near.GetComponent<HighlightingSystem.Highlighter>());
+
+            Request(RequestClientTargetMessage.TargetType.TargetServerDynObj);
+            Assert.True(rig.UI.TargetObjPanel.activeSelf);
+            InputRig.Tap(KeyCode.Y);
+            var objAnswer = rig.Expect<ClientTargetResponseMessage>();
+            Assert.True(objAnswer.Success);
+            Assert.Equal(20ul, objAnswer.ObjectId);
+            Assert.Equal(InputController.TargetRequestType.None, rig.Input.CurTargetRequestType);
+
+            Request(RequestClientTargetMessage.TargetType.TargetLoc);
+            Assert.True(rig.UI.TargetLocPanel.activeSelf);
+            StandInHost.SetMousePosition(new Vector3(960f, 540f, 0f));
+            StandInHost.SetMouseButton(0, true);
+            StandInHost.RunFrame();
+            StandInHost.SetMouseButton(0, false);
+            StandInHost.RunFrames(2);
+            var locAnswer = rig.Expect<ClientTargetResponseMessage>();
+            Assert.True(locAnswer.Success);
+            Assert.Equal(0ul, locAnswer.ObjectId);
+
+            Request(RequestClientTargetMessage.TargetType.TargetServerAnyObj);
+            InputRig.Tap(KeyCode.Escape);
+            Assert.False(rig.Expect<ClientTargetResponseMessage>().Success);
+            Assert.Equal(InputController.TargetRequestType.None, rig.Input.CurTargetRequestType);
+            Assert.Same(near, rig.Input.CurrentTarget);
+        }
+    }
+}
+
+namespace Client.Tests
+{
+    public class ActionTests : EngineTest
+    {
+        private InputRig rig;
+
+        public ActionTests()
+        {
+            HotbarItemAction.CurrentPage = 0;
+            ToggleAutoTargetAction.IsActive = false;
+            rig = new InputRig();
+            rig.AddMobile(1, Vector3.zero, true);
+        }
+
+        public override void Dispose()
+        {
+            rig.Dispose();
+            HotbarItemAction.CurrentPage = 0;
+            base.Dispose();
+        }
+
+        [Fact]
+        public void KeysRunTheirActions()
+        {
+            rig.Script("UpdateUserAction", new ClientMessageData<ClientMessageData[]>(new[] { InputRig.HotbarEntry(1, "cast fireball"), InputRig.HotbarEntry(12, "cast heal") }));
+
+            InputRig.Tap(KeyCode.Alpha1);
+            InputRig.Tap(KeyCode.C);
+            InputRig.Tap(KeyCode.K);
+            InputRig.Tap(KeyCode.Space);
+            Assert.Equal(new[] { ".x cast fireball", ".x ToggleCharacterWindow", ".x toggleskillwindow", ".x toggleCombat" }, rig.Chat());
+
+            bool walking = rig.Player.IsWalking;
+            InputRig.Tap(KeyCode.Period);
+            Assert.NotEqual(walking, rig.Player.IsWalking);
+
+            rig.Input.SwitchHotbarEnabled = true;
+            InputRig.Tap(KeyCode.Alpha2);
+            Assert.Equal(1, HotbarItemAction.CurrentPage);
+            Assert.Empty(rig.Chat());
+            rig.Input.SwitchHotbarEnabled = false;
+            InputRig.Tap(KeyCode.Alpha2);
+            Assert.Equal(new[] { ".x cast heal" }, rig.Chat());
+
+            int names = (int)OverheadPanel.ShowNamesOptions;
+            InputRig.Tap(KeyCode.Insert);
+            Assert.NotEqual(names, PlayerPrefs.GetInt("ShowNamesOptions", names));
+        }
+    }
+}
+
+namespace Client.Tests
+{
+    public class KeyControlTests : EngineTest
+    {
+        private InputRig rig;
+
+        public KeyControlTests()
+        {
+            ToggleAutoTargetAction.IsActive = false;
+        }
+
+        public override void Dispose()
+        {
+            rig?.Dispose();
+            Time.timeScale = 1f;
+            base.Dispose();
+        }
+
+        private void Start(string _accessLevel = "Mortal")
+        {
+            rig = new InputRig(_accessLevel);
+            rig.AddMobile(1, Vector3.zero, true);
+        }
+
+        private static UserActionElement Button(PlayerAction _action)
+        {
+            GameObject go = new GameObject("ActionButton");
+            InputRig.Child(go, "Icon");
+            UserActionElement element = go.AddComponent<UserActionElement>();
+            element.AssignedAction = _action;
+            return element;
+        }
+
+        [Fact]
+        public void AKeyReboundInTheSettingsIsSavedLoadedAndUsed()
+        {
+            Start();
+            GameObject settings = new GameObject("SettingsPanel");
+            settings.SetActive(false);
+            settings.AddComponent<SettingsPanel>().RemapDialog = InputRig.Child(rig.UI.gameObject, "RemapDialog");
+            SettingsPanel.Instance = settings.GetComponent<SettingsPanel>();
+            GameObject row = new GameObject("CustomAction2Row");
+            KeyboardControlEntryWidget widget = row.AddComponent<KeyboardControlEntryWidget>();
+            widget.InputMapping = rig.Input.GetKeyMappingById("CustomAction2");
+            widget.ControlName = InputRig.Child(row, "Name").AddComponent<UILabel>();
+            widget.ControlMapping = InputRig.Child(row, "Key").AddComponent<UILabel>();
+            widget.DefaultSprite = InputRig.Child(row, "Default");
+            widget.HoverSprite = InputRig.Child(row, "Hover");
+            widget.ActiveSprite = InputRig.Child(row, "Active");
+
+            UICamera.Notify(row, "OnMouseClick", row);
+            StandInHost.RunFrame();
+            Assert.True(SettingsPanel.Instance.RemapDialog.activeSelf);
+            InputRig.Tap(KeyCode.F9);
+
+            Assert.Equal("F9", widget.ControlMapping.text);
+            Assert.False(SettingsPanel.Instance.RemapDialog.activeSelf);
+            Assert.Equal("F9", PlayerPrefs.GetString("MappingCustomAction2"));
+            Assert.Equal("F9", Button(new UseCustomAction(2)).KeyMappingStr);
+            Assert.Equal("None", Button(new UseCustomAction(1)).KeyMappingStr);
+            Assert.Equal("M", Button(new ToggleMapWindowAction()).KeyMappingStr);
+
+            InputController restarted = new GameObject("NextSession").AddComponent<InputController>();
+            restarted.LoadCustomKeymappings();
+            Assert.Equal(KeyCode.F9, restarted.GetKeyMappingById("CustomAction2").KeyCode);
+            InputController.Instance = rig.Input;
+            InputRig.Tap(KeyCode.F9);
+            Assert.Contains(".x customAction2", rig.Chat());
+        }
+
+        [Fact]
+        public void ActionButtonsShowTheKeyOfTheirOwnAction()
+        {
+            Start();
+            Assert.Equal("Tab", Button(new CycleTargetAction()).KeyMappingStr);
+            Assert.Equal("", Button(new ClearTargetAction()).KeyMappingStr);
+        }
+
+        [Fact]
+        public void ARemappedGodKeyTogglesFreezeTimeOnceAfterARestart()
+        {
+            PlayerPrefs.SetString("MappingToggleFreezeTime", "F5");
+            Start("God");
+            rig.Input.LoadCustomKeymappings();
+            InputRig.Tap(KeyCode.F5);
+            Assert.Equal(0f, Time.timeScale);
+        }
+
+        [Fact]
+        public void TheAutoTargetButtonShowsAndSendsTheNewState()
+        {
+            Start();
+            GameObject go = new GameObject("AutoTargetToggle");
+            AutoTargetToggle toggle = go.AddComponent<AutoTargetToggle>();
+            toggle.OnElement = InputRig.Child(go, "On");
+            toggle.OffElement = InputRig.Child(go, "Off");
+            StandInHost.RunFrame();
+            Assert.False(toggle.OnElement.activeSelf);
+
+            UICamera.Notify(go, "OnMouseClick", null);
+            Assert.True(toggle.OnElement.activeSelf);
+            Assert.False(toggle.OffElement.activeSelf);
+            Assert.Contains(".x autotarget on", rig.Chat());
+            Assert.Equal(1, PlayerPrefs.GetInt("AutotargetEnabled"));
+        }
+    }
+}
