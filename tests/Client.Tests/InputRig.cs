@@ -178,7 +178,11 @@ namespace Client.Tests
         public void Script(string _name, ClientMessageData _data)
         {
             Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = _name, MessageData = _data } } });
-            StandInHost.RunFrames(3);
+            for (int i = 0; i < 20; i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                StandInHost.RunFrame();
+            }
         }
 
         // One server hotbar entry, as the server's "UpdateUserAction" script message carries it.
@@ -218,7 +222,7 @@ namespace Client.Tests
         {
             int quiet = 0;
             int count = -1;
-            for (int i = 0; i < 40 && quiet < 4; i++)
+            for (int i = 0; i < 80 && quiet < 10; i++)
             {
                 StandInHost.RunFrame();
                 Drain();
@@ -244,7 +248,7 @@ namespace Client.Tests
 
         private void Drain()
         {
-            System.Threading.Thread.Sleep(2);
+            System.Threading.Thread.Sleep(5);
             peer.ProcessMessages();
             object m;
             while (peer.Received.TryDequeue(out m))

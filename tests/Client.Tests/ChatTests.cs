@@ -1,0 +1,134 @@
+using System.Linq;
+using System.Collections.Generic;
+using ShardsMessages.RegionToClient;
+using UnityEngine;
+using Xunit;
+using ToRegion = ShardsMessages.ClientToRegion;
+
+namespace Client.Tests
+{
+    // Job 11: chat typed in the chat window goes out as ChatMessage; chat and system text from the
+    // server reach the chat window and the system panels.
+    public class ChatTests : SessionTest
+    {
+        private readonly ChatWindow chat;
+        private readonly ChatChannelSelector channels;
+
+        public ChatTests()
+        {
+            EnterWorld("Town");
+            chat = MakeChatWindow(App.GameUI.HUDParent);
+            App.GameUI.ChatWindow = chat;
+            channels = Add<ChatChannelSelector>(chat.gameObject, "Channel");
+            channels.gameObject.AddComponent<UIPopupList>();
+            StandInHost.RunFrame();
+        }
+
+        private static ChatWindow MakeChatWindow(GameObject _parent)
+        {
+            GameObject go = new GameObject("ChatWindow");
+            go.transform.parent = _parent.transform;
+            go.SetActive(false);
+            ChatWindow w = go.AddComponent<ChatWindow>();
+            w.MainAlphaComp = go.AddComponent<TweenAlpha>();
+            w.ScrollBar = Add<UIScrollBar>(go, "ScrollBar");
+            w.LockSprite = Add<UISprite>(go, "Lock");
+            w.ChatEntryInput = Add<UIInput>(go, "Input");
+            w.ChatButton = Add<UIButtonColor>(go, "ChatTab");
+            w.SystemButton = Add<UIButtonColor>(go, "SystemTab");
+            Add<UISprite>(Add<Transform>(go, "MainElements").gameObject, "ChatBG");
+            w.ChatLines = Enumerable.Range(0, 4).Select(i =>
+            {
+                GameObject line = Add<TweenAlpha>(go, "Line" + i).gameObject;
+                Add<UILabel>(line, "Label").height = 22;
+                return line;
+            }).ToArray();
+            go.SetActive(true);
+            return w;
+        }
+
+        private string Line(int _index)
+        {
+            GameObject line = chat.ChatLines[_index];
+            return line.activeSelf ? line.transform.Find("Label").GetComponent<UILabel>().text : null;
+        }
+
+        private void Type(string _text)
+        {
+            chat.ChatEntryInput.isSelected = true;
+            chat.ChatEntryInput.value = _text;
+            StandInHost.SetKey(KeyCode.Return, true);
+            StandInHost.RunFrame();
+            StandInHost.SetKey(KeyCode.Return, false);
+            StandInHost.RunFrame();
+        }
+
+        [Fact]
+        public void TypedChatGoesOutWithTheChannelCommandAndSlashCommandsAsScriptCommands()
+        {
+            channels.UpdateChannelList(new[] { new ChatChannelSelector.ChatChannel { Name = "Guild", Command = "g" } });
+            Type("hello all");
+            Type("/w bob hi");
+            channels.UpdateChannelList(new[] { new ChatChannelSelector.ChatChannel { Name = "Say", Command = "" } });
+            Type("plain words");
+            Pump(() => Server.Chats().Count == 3);
+
+            Assert.Equal(new[] { ".x g hello all", ".x w bob hi", "plain words" }, Server.Chats());
+            Assert.Equal("", chat.ChatEntryInput.value);
+            Assert.False(chat.ChatEntryInput.isSelected);
+        }
+
+        [Fact]
+        public void PlayerChatWithoutASpeakerObjectIsShownInTheChatWindow()
+        {
+            Send(IncomingChatMessage.MessageName, new IncomingChatMessage { ChatMessages = new[]
+            {
+                new ChatMessage { SpeakerObjectId = 99, Type = "PlayerChat", CharacterName = "Bob", Message = "hi there" },
+                new ChatMessage { SpeakerObjectId = 98, Type = "say", CharacterName = "Mob", Message = "unseen" },
+            } });
+            Pump(() => Line(0) != null);
+            Assert.Equal("Bob: hi there", Line(0));
+            Assert.Null(Line(1));
+        }
+
+        [Fact]
+        public void SystemMessagesReachTheirPanelsAndTheChatWindow()
+        {
+            Send(SystemMessage.MessageName, new SystemMessage { Type = "info", Message = "You feel rested." });
+            Send(SystemMessage.MessageName, new SystemMessage { Type = "event", Message = "A storm gathers." });
+            Pump(() => Line(0) != null);
+
+            Assert.Equal("[System] A storm gathers.", Line(0));
+            Assert.Null(Line(1));
+            Assert.Contains(App.GameUI.InfoSystemMessagePanel.Labels, l => l.text == "You feel rested.");
+            Assert.Equal("A storm gathers.", App.GameUI.EventSystemMessagePanel.EventLabel.text);
+            Assert.True(App.GameUI.EventSystemMessagePanel.Contents.activeSelf);
+
+            chat.SendMessage("OnSystemClicked", chat.gameObject);
+            Assert.Equal("[System] A storm gathers.", Line(0));
+            Assert.Equal("You feel rested.", Line(1));
+        }
+
+        // Job 12 (chat names): the server sets the channel list, picks a channel and pre-fills the chat input.
+        [Fact]
+        public void ScriptMessagesSetChatChannelsAndEnterChat()
+        {
+            ClientMessageData Pair(string _name, string _command)
+            {
+                return new ClientMessageData<ClientMessageData[]>(new ClientMessageData[] { new ClientMessageData<string>(_name), new ClientMessageData<string>(_command) });
+            }
+            Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[]
+            {
+                new ScriptClientMessage { ClientMessageName = "UpdateChatChannels", MessageData = new ClientMessageData<ClientMessageData[]>(new[] { Pair("Say", ""), Pair("Guild", "g") }) },
+                new ScriptClientMessage { ClientMessageName = "SetChatChannel", MessageData = new ClientMessageData<string>("Guild:") },
+                new ScriptClientMessage { ClientMessageName = "EnterChat", MessageData = new ClientMessageData<string>("/w ") },
+            } });
+            Pump(() => chat.ChatEntryInput.isSelected);
+
+            Assert.Equal(new[] { "Say", "Guild" }, channels.Channels.Select(c => c.Name));
+            Assert.Equal("g", ChatChannelSelector.CurChannel.Command);
+            Assert.Equal("Guild", PlayerPrefs.GetString("ChatChannel"));
+            Assert.Equal("/w ", chat.ChatEntryInput.value);
+        }
+    }
+}

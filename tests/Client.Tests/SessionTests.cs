@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MessageCore;
+using ShardsMessages.RegionToClient;
+using ShardsMessages.SharedClientMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ServerBundle = ShardsMessages.RegionToClient.ModBundleData;
+using ToRegion = ShardsMessages.ClientToRegion;
+
+namespace Client.Tests
+{
+    // The game server's side of the link on loopback, made of the client's own MessageCore: it records
+    // what the client sends and sends messages to the client's latest session.
+    internal sealed class TestGameServer : MessageModule, IDisposable
+    {
+        private readonly List<KeyValuePair<string, byte[]>> received = new List<KeyValuePair<string, byte[]>>();
+        private readonly RemoteMessageProcessor processor;
+
+        public int Connects;
+        public string Session;
+
+        public TestGameServer() : base(new MessageSystem(), "gameplay", null)
+        {
+            messageSystem.RegisterModule(this);
+            foreach (string name in new[] { LoginMessage.MessageName, ToRegion.GameLoadedMessage.MessageName, ToRegion.ChatMessage.MessageName })
+            {
+                RegisterHandler(name, m => received.Add(new KeyValuePair<string, byte[]>(m.Name, m.Message.Data)));
+            }
+            processor = RemoteMessageProcessor.InstantiateServer(messageSystem, "server", 0);
+        }
+
+        public string Address
+        {
+            get { return "127.0.0.1:" + processor.Port; }
+        }
+
+        protected override void OnModuleConnect(string _sessionId, string _moduleName)
+        {
+            Connects++;
+            Session = _sessionId;
+        }
+
+        public void Send(string _name, object _message)
+        {
+            messageSystem.SerializeAndSendMessageTo(Session, _name, _message);
+        }
+
+        public int Count(string _name)
+        {
+            return received.Count(r => r.Key == _name);
+        }
+
+        public List<string> Chats()
+        {
+            return received.Where(r => r.Key == ToRegion.ChatMessage.MessageName)
+                .Select(r => messageSystem.DeserializeData<ToRegion.ChatMessage>(r.Value).ChatString).ToList();
+        }
+
+        public void Dispose()
+        {
+            messageSystem.Shutdown();
+        }
+    }
+
+    // A client joined to a game server on loopback, with the Loading scene's screen built as the scene has it.
+    public abstract class SessionTest : EngineTest
+    {
+        internal TestGameServer Server;
+        protected ApplicationController App;
+
+        protected SessionTest()
+        {
+            StandInHost.FrameTime = 0.05f;
+            StandInHost.SceneNames = new[] { "Login", "Loading", "Town", "Dungeon" };
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
+            WireGameUITemplate();
+            Server = new TestGameServer();
+            StandInHost.RunFrame();
+            App.StartMultiplayer(Server.Address);
+            Pump(() => Server.Count(LoginMessage.MessageName) == 1);
+        }
+
+        public override void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            App.ExitGame(false, false);
+            Server.Dispose();
+            StandInHost.FrameTime = 1f / 60f;
+            base.Dispose();
+        }
+
+        protected bool Pump(Func<bool> _done, int _maxFrames = 400)
+        {
+            for (int i = 0; i < _maxFrames; i++)
+            {
+                Server.ProcessMessages();
+                if (_done())
+                {
+                    return true;
+                }
+                StandInHost.RunFrame();
+                Thread.Sleep(1);
+            }
+            Assert.Fail("not reached; state " + App.CurGameState + ", scene " + ActiveScene);
+            return false;
+        }
+
+        protected void Send(string _name, object _message)
+        {
+            Server.Send(_name, _message);
+        }
+
+        protected void EnterWorld(string _map, params ServerBundle[] _bundles)
+        {
+            int loaded = Server.Count(ToRegion.GameLoadedMessage.MessageName);
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = _map, AccessLevel = "Mortal", LoadingText = "Entering " + _map, ModBundleData = _bundles.Length > 0 ? _bundles : null });
+            Pump(() => Server.Count(ToRegion.GameLoadedMessage.MessageName) > loaded, 2000);
+        }
+
+        protected LocalPlayer MakePlayer()
+        {
+            LocalPlayer player = new GameObject("Player").AddComponent<LocalPlayer>();
+            App.Player = player;
+            return player;
+        }
+
+        protected static T Add<T>(GameObject _parent, string _name) where T : Component
+        {
+            GameObject go = new GameObject(_name);
+            go.transform.parent = _parent.transform;
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        // The GameUI prefab's references between its own objects, as the editor keeps them.
+        private static void WireGameUITemplate()
+        {
+            GameObject template = (GameObject)Resources.Load("Prefabs/UI/GameUI");
+            GameUI ui = template.GetComponent<GameUI>();
+            ui.HUDParent = template.transform.Find("HUD").gameObject;
+            ui.CommonUIParent = template.transform.Find("CommonUI").gameObject;
+            ui.EditModeHUDParent = template.transform.Find("EditModeHUD").gameObject;
+            GameObject frozen = new GameObject("FrozenScreenTexture");
+            frozen.transform.parent = ui.EditModeHUDParent.transform;
+            frozen.AddComponent<UITexture>();
+            ui.FrozenScreenTexturePrefab = frozen;
+            ui.InfoSystemMessagePanel = Add<InfoSystemMessagePanel>(ui.HUDParent, "InfoSystemMessagePanel");
+            ui.InfoSystemMessagePanel.Labels = new[] { Add<UILabel>(ui.InfoSystemMessagePanel.gameObject, "0"), Add<UILabel>(ui.InfoSystemMessagePanel.gameObject, "1") };
+            Array.ForEach(ui.InfoSystemMessagePanel.Labels, l => l.gameObject.AddComponent<TweenAlpha>());
+            ui.EventSystemMessagePanel = Add<EventSystemMessagePanel>(ui.HUDParent, "EventSystemMessagePanel");
+            ui.EventSystemMessagePanel.Contents = Add<Transform>(ui.EventSystemMessagePanel.gameObject, "Contents").gameObject;
+            ui.EventSystemMessagePanel.EventLabel = Add<UILabel>(ui.EventSystemMessagePanel.Contents, "Label");
+        }
+
+        private void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
+        {
+            if (_scene.name != "Loading")
+            {
+                return;
+            }
+            GameObject root = new GameObject("LoadingScreen");
+            GameObject screen = new GameObject("LoadingUI");
+            screen.transform.parent = root.transform;
+            screen.SetActive(false);
+            LoadingUI ui = screen.AddComponent<LoadingUI>();
+            ui.tipLabel = Add<UILabel>(screen, "Tip");
+            ui.bottomLabel = Add<UILabel>(screen, "Bottom");
+            ui.loadingBar = Add<UISlider>(screen, "Bar");
+            ui.loadingTexture = Add<UITexture>(screen, "Image");
+            ui.ErrorDialog = Add<UIPanel>(screen, "ErrorDialog");
+            Add<UILabel>(Add<Transform>(ui.ErrorDialog.gameObject, "Title").gameObject, "TitleLabel");
+            Add<UILabel>(ui.ErrorDialog.gameObject, "BodyLabel");
+            Add<UIButtonMessage>(ui.ErrorDialog.gameObject, "Button").target = screen;
+            ui.ErrorDialog.gameObject.SetActive(false);
+            screen.SetActive(true);
+        }
+
+        protected static string ActiveScene
+        {
+            get { return SceneManager.GetActiveScene().name; }
+        }
+    }
+
+    public class SessionTests : SessionTest
+    {
+        // Job 8: WorldStateMessage for a new map -> loading screen, map scene, MapData, camera,
+        // ClientObjectManager and GameUI, settings applied, GameLoadedMessage, HUD once a player exists.
+        [Fact]
+        public void WorldStateLoadsTheMapAndShowsTheHudOnceThePlayerExists()
+        {
+            PlayerPrefs.SetFloat("uiScale", 1f);
+            PlayerPrefs.SetString("mouseControlScheme", "WASD");
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Town", AccessLevel = "God", LoadingText = "Entering Town" });
+            Pump(() => LoadingUI.Instance != null);
+            Assert.Equal("Loading", ActiveScene);
+            Assert.Equal("Entering Town", LoadingUI.Instance.bottomLabel.text);
+
+            Pump(() => Server.Count(ToRegion.GameLoadedMessage.MessageName) == 1);
+            Assert.Equal("Town", ActiveScene);
+            Assert.Equal("Town", App.MapName);
+            Assert.Equal("God", App.AccessLevel);
+            Assert.Equal(ApplicationController.GameState.Game, App.CurGameState);
+            Assert.NotNull(MapData.Instance);
+            Assert.Same(MapData.Instance.transform, App.GameUI.transform.parent);
+            Assert.Same(MapData.Instance.transform, ClientObjectManager.Instance.transform.parent);
+            Assert.Equal("Main Camera", App.GameCamera.name);
+            Assert.Same(InputController.Instance, App.InputController);
+            Assert.Equal(768, App.GameUI.NGUIRoot.manualHeight);
+            Assert.Equal(InputController.MouseControlScheme.WASD, InputController.Instance.CurControlScheme);
+
+            StandInHost.RunFrames(10);
+            Assert.True(LoadingUI.Instance);
+            MakePlayer();
+            Pump(() => !LoadingUI.Instance);
+            Assert.True(App.GameUI.gameObject.activeSelf);
+            Assert.False(LoadingUI.IsLoading);
+        }
+
+        // Job 8: a mod bundle is fetched (version file, then the bundle) before the map loads.
+        [Fact]
+        public void ModBundleIsLoadedBeforeTheMap()
+        {
+            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "extras.bundle.version"), "3");
+            File.WriteAllText(Path.Combine(dir, "extras.bundle"), "bundle");
+            EnterWorld("Town", Bundle("Extras", dir));
+
+            ModBundleData extras = App.CustomBundleLibrary.Bundles["Extras"];
+            Assert.Null(extras.ModLoadError);
+            Assert.NotNull(extras.LoadedBundle);
+            Assert.Equal("Town", ActiveScene);
+        }
+
+        // Job 8 (error) and the CustomBundleLibrary.AddBundleToLoad mend: a bundle first listed on a
+        // second map is loaded too, and when it cannot be fetched the error is shown instead of a hang.
+        [Fact]
+        public void BundleAddedOnASecondMapThatFailsShowsItsErrorAndConfirmReturnsToLogin()
+        {
+            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "extras.bundle.version"), "1");
+            File.WriteAllText(Path.Combine(dir, "extras.bundle"), "bundle");
+            EnterWorld("Town", Bundle("Extras", dir));
+            StandInHost.RunFrames(20);
+
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Dungeon", ModBundleData = new[] { Bundle("Extras", dir), Bundle("Missing", dir) } });
+            Pump(() => LoadingUI.Instance && LoadingUI.Instance.ErrorDialog.gameObject.activeSelf, 3000);
+            Assert.True(App.CustomBundleLibrary.Bundles.ContainsKey("Missing"));
+            string body = LoadingUI.Instance.ErrorDialog.transform.Find("BodyLabel").GetComponent<UILabel>().text;
+            Assert.Contains("Missing", body);
+            Assert.Equal(1, Server.Count(ToRegion.GameLoadedMessage.MessageName));
+
+            NGUIStandInHost.Click(LoadingUI.Instance.ErrorDialog.transform.Find("Button").gameObject);
+            StandInHost.RunFrames(2);
+            Assert.Equal("Login", ActiveScene);
+            Assert.Equal(ApplicationController.GameState.Login, App.CurGameState);
+            Assert.Null(App.ClientModule);
+        }
+
+        // Job 8 (error): a map served from a mod bundle that holds no scene is reported, not loaded.
+        [Fact]
+        public void BundleMapWithoutAScene_ShowsAnError()
+        {
+            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "arena.bundle.version"), "1");
+            File.WriteAllText(Path.Combine(dir, "arena.bundle"), "bundle");
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Arena", ModBundleData = new[] { Bundle("Arena", dir) } });
+            Pump(() => LoadingUI.Instance && LoadingUI.Instance.ErrorDialog.gameObject.activeSelf);
+            Assert.Contains("does not contain any scenes. (Arena)", LoadingUI.Instance.ErrorDialog.transform.Find("BodyLabel").GetComponent<UILabel>().text);
+            Assert.Equal(0, Server.Count(ToRegion.GameLoadedMessage.MessageName));
+        }
+
+        // Job 9: a transfer to another map goes through the Loading scene and a new game link.
+        [Fact]
+        public void TransferToAnotherMapReloadsAndReconnects()
+        {
+            EnterWorld("Town");
+            Send(TransferRegionMessage.MessageName, new TransferRegionMessage { ServerAddress = Server.Address, RegionAddress = "r2", WorldName = "Dungeon" });
+            Pump(() => ActiveScene == "Loading");
+            Assert.Equal("Dungeon", App.RegionTransferInfo.WorldName);
+            Pump(() => Server.Connects == 2 && Server.Count(LoginMessage.MessageName) == 2);
+
+            EnterWorld("Dungeon");
+            Assert.Equal("Dungeon", ActiveScene);
+            Assert.Equal("Dungeon", App.MapName);
+            Assert.Null(App.RegionTransferInfo);
+            Assert.Equal(ApplicationController.GameState.Game, App.CurGameState);
+        }
+
+        // Job 9: within the same map, remote objects are purged (the player kept), the screen stays
+        // frozen while transferring, and the new link's WorldState ends it.
+        [Fact]
+        public void TransferWithinTheMapPurgesRemoteObjectsAndFreezesTheScreenUntilDone()
+        {
+            EnterWorld("Town");
+            LocalPlayer player = MakePlayer();
+            Send(TransferInitiatedMessage.MessageName, new TransferInitiatedMessage());
+            Pump(() => App.IsScreenFrozen);
+            Assert.NotNull(App.GameUI.transform.Find("Camera/FrozenScreenTexture"));
+
+            Send(TransferRegionMessage.MessageName, new TransferRegionMessage { ServerAddress = Server.Address, RegionAddress = "r2", WorldName = "Town" });
+            Pump(() => Server.Connects == 2 && Server.Count(LoginMessage.MessageName) == 2);
+            Assert.Equal("Town", ActiveScene);
+            Assert.True(App.IsScreenFrozen);
+
+            EnterWorld("Town");
+            Pump(() => !App.IsScreenFrozen);
+            Assert.Null(App.GameUI.transform.Find("Camera/FrozenScreenTexture"));
+            Assert.True(player);
+        }
+
+        // Job 9: a failed transfer unfreezes the screen.
+        [Fact]
+        public void FailedTransferUnfreezesTheScreen()
+        {
+            EnterWorld("Town");
+            Send(TransferInitiatedMessage.MessageName, new TransferInitiatedMessage());
+            Pump(() => App.IsScreenFrozen);
+            Send(TransferFailedMessage.MessageName, new TransferFailedMessage());
+            Pump(() => !App.IsScreenFrozen);
+            Assert.False(App.ClientModule.IsTransferring);
+        }
+
+        private static ServerBundle Bundle(string _name, string _dir)
+        {
+            return new ServerBundle { ModBundleName = _name, ModBundleLocation = new Uri(Path.Combine(_dir, _name.ToLowerInvariant() + ".bundle")).AbsoluteUri, ModBundleType = global::ModBundleData.BundleType.ClientObjects };
+        }
+    }
+}
