@@ -1,0 +1,166 @@
+// The start: plays the engine player's part for the client. Command line: --login host:port, --user NAME,
+// --password PW, --character NAME, --map NAME (a map scene of the build; repeatable), --frames N, --seconds S;
+// --connect host:port and -stream are read by the client itself.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Program
+    {
+        private static string user;
+        private static string password;
+        private static string character;
+        private static bool loginClicked;
+        private static bool serverLaunched;
+        private static bool characterChosen;
+
+        public static int Main(string[] _args)
+        {
+            var scenes = new List<string> { "Intro", "Login", "Loading" };
+            int frames = int.MaxValue;
+            double seconds = double.MaxValue;
+            for (int i = 0; i + 1 < _args.Length; i++)
+            {
+                string value = _args[i + 1];
+                switch (_args[i])
+                {
+                    case "--login":
+                        string[] address = value.Split(':');
+                        ApplicationController.c_loginServer = address[0];
+                        ApplicationController.c_loginPort = int.Parse(address[1]);
+                        break;
+                    case "--user":
+                        user = value;
+                        break;
+                    case "--password":
+                        password = value;
+                        break;
+                    case "--character":
+                        character = value;
+                        break;
+                    case "--map":
+                        scenes.Add(value);
+                        break;
+                    case "--frames":
+                        frames = int.Parse(value);
+                        break;
+                    case "--seconds":
+                        seconds = double.Parse(value, CultureInfo.InvariantCulture);
+                        break;
+                    default:
+                        continue;
+                }
+                i++;
+            }
+
+            StandInHost.SceneNames = scenes.ToArray();
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            SceneManager.LoadScene(scenes[0]);
+
+            Stopwatch clock = Stopwatch.StartNew();
+            int frame = 0;
+            for (; frame < frames && clock.Elapsed.TotalSeconds < seconds && !StandInHost.QuitRequested; frame++)
+            {
+                StandInHost.RunFrame();
+                ActForUser();
+                int wait = (int)(((frame + 1) * StandInHost.FrameTime - clock.Elapsed.TotalSeconds) * 1000);
+                if (wait > 0)
+                {
+                    Thread.Sleep(wait);
+                }
+            }
+            if (!StandInHost.QuitRequested)
+            {
+                Application.Quit();
+                StandInHost.RunFrame();
+            }
+            Say("ended after " + frame + " frames, " + clock.Elapsed.TotalSeconds.ToString("0.0", CultureInfo.InvariantCulture) + " s");
+            return 0;
+        }
+
+        private static void Say(string _text)
+        {
+            Console.WriteLine("[Player] " + _text);
+        }
+
+        // Creates the scene's root objects of the client's own classes, as the scene holds them.
+        private static void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
+        {
+            Say("scene " + _scene.name + " loaded");
+            switch (_scene.name)
+            {
+                case "Intro":
+                    new GameObject("Intro").AddComponent<Intro>();
+                    break;
+                case "Login":
+                    new GameObject("ApplicationController").AddComponent<ApplicationController>();
+                    Show("LoginScreen");
+                    break;
+                case "Loading":
+                    Show("LoadingScreen");
+                    break;
+            }
+        }
+
+        private static void Show(string _view)
+        {
+            UnityEngine.Object.Instantiate(Resources.Load(_view)).name = _view;
+        }
+
+        // Types and clicks on the login screen where the command line says so.
+        private static void ActForUser()
+        {
+            LoginUI login = UnityEngine.Object.FindObjectOfType<LoginUI>();
+            if (login == null || user == null)
+            {
+                return;
+            }
+            if (!loginClicked && login.LoginPanel.activeInHierarchy)
+            {
+                loginClicked = true;
+                login.UsernameInput.value = user;
+                login.PasswordInput.value = password ?? "";
+                Say("types user " + user + " and clicks login");
+                NGUIStandInHost.Click(login.LoginPanel.transform.Find("LoginButton").gameObject);
+            }
+            else if (loginClicked && !serverLaunched && login.ServerList.gameObject.activeInHierarchy)
+            {
+                ServerEntryWidget row = login.ServerList.ServerEntries.FirstOrDefault(e => e.gameObject.activeSelf);
+                if (row != null && !row.Selected)
+                {
+                    Say("clicks server " + row.transform.Find("ServerName").GetComponent<UILabel>().text);
+                    NGUIStandInHost.Click(row.gameObject);
+                }
+                else if (row != null && login.ServerList.LaunchButton.isEnabled)
+                {
+                    serverLaunched = true;
+                    Say("clicks " + login.ServerList.LaunchButton.name);
+                    NGUIStandInHost.Click(login.ServerList.LaunchButton.gameObject);
+                }
+            }
+            else if (loginClicked && !characterChosen && login.CharacterPanel.activeInHierarchy)
+            {
+                characterChosen = true;
+                UILabel row = login.CharacterLabels.FirstOrDefault(l => l.gameObject.activeSelf && (character == null || l.text == character));
+                if (row != null)
+                {
+                    Say("clicks character " + row.text);
+                    NGUIStandInHost.Click(row.gameObject);
+                }
+                else
+                {
+                    login.CharacterNameInput.value = character ?? user;
+                    Say("types character name " + login.CharacterNameInput.value + " and clicks create");
+                    NGUIStandInHost.Click(login.CharacterPanel.transform.Find("CreateButton").gameObject);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,538 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EasyAntiCheat.Client.Hydra;
+using GameServer;
+using MessageCore;
+using ShardsMessages.ClientToLogin;
+using ShardsMessages.LoginToClient;
+using ShardsMessages.SharedClientMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Client.Tests
+{
+    // A login server peer on loopback that answers each message named in its replies and records the addresses selected.
+    internal sealed class FakeLoginServer : MessageModule, IDisposable
+    {
+        public readonly List<string> Selected = new List<string>();
+        public readonly int Port;
+
+        public FakeLoginServer(params (string on, string name, object message)[] _replies)
+            : base(new MessageSystem(), "login", new List<string>())
+        {
+            messageSystem.RegisterModule(this);
+            foreach (var group in _replies.GroupBy(r => r.on))
+            {
+                RegisterHandler(group.Key, m =>
+                {
+                    foreach (var reply in group)
+                    {
+                        messageSystem.SerializeAndSendMessageTo(m.SessionId, reply.name, reply.message);
+                    }
+                });
+            }
+            RegisterHandler(ServerSelected.MessageName, m => Selected.Add(messageSystem.DeserializeData<ServerSelected>(m.Message.Data).AddressStr));
+            Port = RemoteMessageProcessor.InstantiateServer(messageSystem, "fakeLogin", 0).Port;
+        }
+
+        public void Dispose()
+        {
+            messageSystem.Shutdown();
+        }
+    }
+
+    // The Intro and Login scenes as the Player fills them, the server stand-in (or a fake login peer) on loopback,
+    // and the user's typing and clicks on the login screen.
+    public abstract class LoginTest : EngineTest
+    {
+        protected readonly GameServerOptions Options = new GameServerOptions();
+        private readonly List<string> serverLog = new List<string>();
+        protected GameServerStandIn Server;
+        internal FakeLoginServer Peer;
+
+        protected LoginTest()
+        {
+            StandInHost.SceneNames = new[] { "Intro", "Login", "Loading" };
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            Options.Log = line => { lock (serverLog) serverLog.Add(line); };
+        }
+
+        public override void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            if (App != null)
+            {
+                App.ShutdownNetwork();
+            }
+            Server?.Stop();
+            Peer?.Dispose();
+            base.Dispose();
+        }
+
+        private static void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
+        {
+            if (_scene.name == "Intro")
+            {
+                new GameObject("Intro").AddComponent<Intro>();
+            }
+            else if (_scene.name == "Login")
+            {
+                new GameObject("ApplicationController").AddComponent<ApplicationController>();
+                UnityEngine.Object.Instantiate(Resources.Load("LoginScreen"));
+            }
+            else if (_scene.name == "Loading")
+            {
+                UnityEngine.Object.Instantiate(Resources.Load("LoadingScreen"));
+            }
+        }
+
+        protected static ApplicationController App => GameObjectSingleton<ApplicationController>.Instance;
+        protected static LoginUI Login => UnityEngine.Object.FindObjectOfType<LoginUI>();
+
+        protected void StartServer()
+        {
+            Server = new GameServerStandIn();
+            Server.Start(0, 0, Options);
+            ApplicationController.c_loginServer = "127.0.0.1";
+            ApplicationController.c_loginPort = Server.LoginPort;
+        }
+
+        internal void StartPeer(params (string on, string name, object message)[] _replies)
+        {
+            Peer = new FakeLoginServer(_replies);
+            ApplicationController.c_loginServer = "127.0.0.1";
+            ApplicationController.c_loginPort = Peer.Port;
+        }
+
+        protected bool Logged(string _text)
+        {
+            lock (serverLog)
+            {
+                return serverLog.Any(l => l.Contains(_text));
+            }
+        }
+
+        protected void StartClient()
+        {
+            SceneManager.LoadScene("Intro");
+            Assert.True(Until(() => Login != null));
+            StandInHost.RunFrame();
+            if (Shown("ErrorDialog"))
+            {
+                Click("ErrorDialog/Button");
+            }
+        }
+
+        protected bool Until(Func<bool> _condition, double _seconds = 15)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!_condition())
+            {
+                if (clock.Elapsed.TotalSeconds > _seconds)
+                {
+                    return false;
+                }
+                StandInHost.RunFrame();
+                Peer?.ProcessMessages();
+                Thread.Sleep(2);
+            }
+            return true;
+        }
+
+        protected static GameObject Find(string _path) => Login.transform.Find(_path).gameObject;
+        protected static bool Shown(string _path) => Find(_path).activeInHierarchy;
+        protected static string Text(string _path) => Find(_path).GetComponent<UILabel>().text;
+
+        protected static void Click(string _path)
+        {
+            Assert.True(NGUIStandInHost.Click(Find(_path)), _path + " takes no click");
+        }
+
+        protected void LogIn(string _user, string _password)
+        {
+            Login.UsernameInput.value = _user;
+            Login.PasswordInput.value = _password;
+            Click("LoginPanel/LoginButton");
+            Assert.True(Until(() => Shown("ServerList/Entries/0") || Shown("ErrorDialog") || Shown("CreateOrLinkPanel") || Shown("WaitDialog")));
+        }
+
+        protected void Launch(int _row = 0)
+        {
+            Click("ServerList/Entries/" + _row);
+            Assert.True(Until(() => Login.ServerList.LaunchButton.isEnabled), "launch button " + Text("ServerList/LaunchButton/Label"));
+            Click("ServerList/LaunchButton");
+        }
+
+        protected void EnterCharacterList(string _user)
+        {
+            StartServer();
+            StartClient();
+            LogIn(_user, "pw");
+            Launch();
+            Assert.True(Until(() => Shown("CharacterPanel")));
+        }
+    }
+
+    public class StartTests : LoginTest
+    {
+        [Fact]
+        public void StartGoesFromIntroToLoginAndKeepsOneControllerAndItsUserId()
+        {
+            StartClient();
+            ApplicationController first = App;
+            string userId = App.UserId;
+            Assert.Equal(userId, PlayerPrefs.GetString("autoUserId"));
+            Assert.True(Runtime.Initialized);
+            Assert.False(Runtime.IsActive());
+
+            LoginUI oldScreen = Login;
+            SceneManager.LoadScene("Login");
+            Assert.True(Until(() => oldScreen == null && Login != null));
+            StandInHost.RunFrame();
+
+            Assert.Same(first, App);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<ApplicationController>());
+            Assert.Equal(userId, App.UserId);
+        }
+
+        [Fact]
+        public void SavedUserIdIsUsedAgain()
+        {
+            PlayerPrefs.SetString("autoUserId", "kept-id");
+            StartClient();
+            Assert.Equal("kept-id", App.UserId);
+        }
+
+        // The Player's own command line reaches the client: --connect selects the server at once after login.
+        [Fact]
+        public void PlayerWithConnectSelectsTheServerAtOnceAndEntersTheWorld()
+        {
+            StartServer();
+            string player = Path.Combine(AppContext.BaseDirectory, "Player.dll");
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppContext.BaseDirectory };
+            foreach (string arg in new[] { player, "--login", "127.0.0.1:" + Server.LoginPort, "--user", "carol", "--password", "pw",
+                "--connect", Server.GameAddress, "--map", "NewCelador", "--seconds", "12" })
+            {
+                info.ArgumentList.Add(arg);
+            }
+            info.Environment["HOME"] = Path.Combine(StandInHost.PersistentDataPath, "home");
+            using (Process process = Process.Start(info))
+            {
+                process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.DoesNotContain("clicks server", output);
+                Assert.Contains("[Player] scene NewCelador loaded", output);
+            }
+            Assert.True(Logged("ServerSelected AddressStr=" + Server.GameAddress));
+            Assert.True(Logged("CreateCharacterMessage CharacterName=carol"));
+            Assert.True(Logged("WorldStateMessage"));
+            Assert.True(Logged("GameLoadedMessage"));
+        }
+    }
+
+    public class LoginTests : LoginTest
+    {
+        [Fact]
+        public void LoginShowsTheNewsAndTheServerList()
+        {
+            StartServer();
+            StartClient();
+            string autoId = App.UserId;
+            LogIn("alice", "pw");
+
+            Assert.Contains("Welcome to Stand-in Shard", Text("ServerList/News/Label"));
+            Assert.Equal("Stand-in Shard", Text("ServerList/Entries/0/ServerName"));
+            Assert.Equal("OPEN", Text("ServerList/Entries/0/Players"));
+            Assert.False(Shown("LoginPanel"));
+            Assert.NotEqual(autoId, App.UserId);
+            Assert.True(Logged("UserId=" + App.UserId));
+        }
+
+        [Fact]
+        public void WrongPasswordShowsTheFailureTextAndClosesTheLink()
+        {
+            StartServer();
+            StartClient();
+            LogIn("alice", "pw");
+            Click("ServerList/BackButton");
+            Assert.True(Shown("LoginPanel"));
+
+            LogIn("alice", "wrong");
+            Assert.True(Shown("ErrorDialog"));
+            Assert.Equal("Wrong password for alice.", Text("ErrorDialog/BodyLabel"));
+            Assert.True(Shown("LoginPanel"));
+            Assert.Null(App.ClientModule);
+        }
+
+        [Fact]
+        public void DroppedLoginLinkReportsIt()
+        {
+            StartServer();
+            StartClient();
+            LogIn("alice", "pw");
+            Server.Stop();
+            Server = null;
+
+            Assert.True(Until(() => Shown("ErrorDialog")));
+            Assert.Equal("Disconnected from Login Server!", Text("ErrorDialog/BodyLabel"));
+        }
+
+        [Fact]
+        public void SteamSignInWithoutTicketReportsTheFailure()
+        {
+            StartClient();
+            Click("LoginPanel/SteamButton");
+
+            Assert.True(Shown("ErrorDialog"));
+            Assert.StartsWith("Error authenticating with Steam", Text("ErrorDialog/BodyLabel"));
+            Assert.Null(App.ClientModule);
+        }
+
+        [Fact]
+        public void CreateOrLinkRequestAndItsFailuresReachTheLoginScreen()
+        {
+            StartServer();
+            StartClient();
+            App.Username = "";
+            App.AuthCode = "steam-ticket";
+            App.ConnectToLogin();
+            Assert.True(Until(() => Shown("CreateOrLinkPanel")));
+
+            Login.LinkUsernameInput.value = "nobody";
+            Click("CreateOrLinkPanel/LinkButton");
+            Assert.True(Until(() => Text("CreateOrLinkPanel/StatusLabel") == "Wrong user name or password."));
+
+            Login.EmailInput.value = "no-address";
+            Click("CreateOrLinkPanel/CreateButton");
+            Assert.True(Until(() => Text("CreateOrLinkPanel/StatusLabel") == "Please enter a valid email address."));
+
+            Login.EmailInput.value = "dana@example.org";
+            Click("CreateOrLinkPanel/CreateButton");
+            Assert.True(Until(() => Shown("ServerList/Entries/0")));
+        }
+
+        [Fact]
+        public void CreateAccountWithoutLoginLinkReportsIt()
+        {
+            StartClient();
+            App.CreateAccount("dana@example.org");
+
+            Assert.True(Shown("ErrorDialog"));
+            Assert.Equal("Disconnected from Login Server!", Text("ErrorDialog/BodyLabel"));
+        }
+    }
+
+    public class LoginQueueTests : LoginTest
+    {
+        [Fact]
+        public void QueueShowsThePositionAndHidesWhenLetIn()
+        {
+            Options.MaxPlayers = 0;
+            StartServer();
+            StartClient();
+            LogIn("alice", "pw");
+            Launch();
+            Assert.True(Until(() => Shown("QueueDialog")));
+            Assert.Equal("Position: 1 / 1", Text("QueueDialog/PositionLabel"));
+
+            Options.MaxPlayers = 5;
+            Assert.True(Until(() => Logged("gameplay connected")));
+            Assert.False(Shown("QueueDialog"));
+        }
+
+        [Fact]
+        public void LeavingTheQueueGoesBackToLogin()
+        {
+            Options.MaxPlayers = 0;
+            StartServer();
+            StartClient();
+            LogIn("alice", "pw");
+            Launch();
+            Assert.True(Until(() => Shown("QueueDialog")));
+
+            Click("QueueDialog/LeaveButton");
+
+            Assert.True(Shown("LoginPanel"));
+            Assert.False(Shown("QueueDialog"));
+            Assert.Null(App.ClientModule);
+            Assert.True(Until(() => Logged("login disconnected")));
+        }
+
+        [Fact]
+        public void WaitNoticeShowsItsTextAndLeavingGoesBack()
+        {
+            StartPeer((LoginHandshake.MessageName, LoginWaitMessage.MessageName, new LoginWaitMessage { Reason = "alice is still in the world." }));
+            StartClient();
+            LogIn("alice", "pw");
+            Assert.Equal("alice is still in the world.", Text("WaitDialog/WaitLabel"));
+
+            Click("WaitDialog/LeaveButton");
+
+            Assert.True(Shown("LoginPanel"));
+            Assert.False(Shown("WaitDialog"));
+            Assert.Null(App.ClientModule);
+        }
+    }
+
+    public class ServerListTests : LoginTest
+    {
+        private void StartWithThreeServers()
+        {
+            var list = new ServerListMessage
+            {
+                ServerList = new[]
+                {
+                    new ServerListItem { addressStr = "10.0.0.1:3000", serverName = "Alpha", curPlayers = 10, maxPlayers = 50 },
+                    new ServerListItem { addressStr = "10.0.0.2:3000", serverName = "Beta", curPlayers = 30, maxPlayers = 0, whitelistRequired = true },
+                    new ServerListItem { addressStr = "10.0.0.3:3000", serverName = "Gamma", curPlayers = 20, maxPlayers = 50 },
+                }
+            };
+            StartPeer((LoginHandshake.MessageName, LoginSuccessMessage.MessageName, new LoginSuccessMessage { UserId = "u1", NewsMessage = "" }),
+                (LoginHandshake.MessageName, ServerListMessage.MessageName, list));
+            StartClient();
+            LogIn("alice", "pw");
+        }
+
+        private static string[] RowNames()
+        {
+            return Enumerable.Range(0, 4).Where(i => Shown("ServerList/Entries/" + i)).Select(i => Text("ServerList/Entries/" + i + "/ServerName")).ToArray();
+        }
+
+        [Fact]
+        public void RowsSortSelectAndLaunch()
+        {
+            StartWithThreeServers();
+            Assert.Equal(3, RowNames().Length);
+            Assert.False(Shown("ServerList/News"));
+
+            Click("ServerList/PlayersButton");
+            Assert.Equal(new[] { "Beta", "Gamma", "Alpha" }, RowNames());
+            Assert.Equal("FULL", Text("ServerList/Entries/0/Players"));
+            Assert.True(Shown("ServerList/Entries/0/Lock"));
+            Assert.Equal("OPEN", Text("ServerList/Entries/1/Players"));
+            Assert.Equal("-", Text("ServerList/Entries/1/Ping"));
+            Click("ServerList/PlayersButton");
+            Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, RowNames());
+
+            Launch(1);
+            Assert.StartsWith("Server: [BDBDBD]Gamma[-]", Text("ServerList/DetailsLabel"));
+            Assert.True(Until(() => Peer.Selected.Count > 0));
+            Assert.Equal("10.0.0.3:3000", Peer.Selected.Single());
+            Assert.Equal("Gamma", Login.CharacterServerNameLabel.text);
+            Assert.Equal("CONNECTING", Text("ServerList/LaunchButton/Label"));
+        }
+
+        [Fact]
+        public void CustomAddressGetsPort3000AndIsSaved()
+        {
+            StartWithThreeServers();
+            Login.ServerList.CustomServerAddress.value = "10.1.2.3";
+            StandInHost.RunFrame();
+            Click("ServerList/ConnectButton");
+
+            Assert.True(Until(() => Peer.Selected.Count > 0));
+            Assert.Equal("10.1.2.3:3000", Peer.Selected.Single());
+            Assert.Equal("10.1.2.3", PlayerPrefs.GetString("customConnectStr"));
+            Assert.Equal("10.1.2.3", Login.CharacterServerNameLabel.text);
+        }
+    }
+
+    public class ServerSelectTests : LoginTest
+    {
+        [Fact]
+        public void SelectedServerSwapsTheLoginLinkForTheGameLink()
+        {
+            EnterCharacterList("alice");
+
+            Assert.True(Logged("login disconnected"));
+            Assert.True(Logged("gameplay connected"));
+            Assert.True(Logged("LoginMessage UserId=" + App.UserId + " ClientVersion=1.4.1.0"));
+        }
+
+        [Fact]
+        public void RefusedServerSelectShowsItsReason()
+        {
+            StartServer();
+            StartClient();
+            LogIn("alice", "pw");
+            Login.ServerList.CustomServerAddress.value = "127.0.0.1:1";
+            StandInHost.RunFrame();
+            Click("ServerList/ConnectButton");
+
+            Assert.True(Until(() => Shown("ErrorDialog")));
+            Assert.Equal("No server answers at 127.0.0.1:1.", Text("ErrorDialog/BodyLabel"));
+            Assert.Null(App.ClientModule);
+        }
+    }
+
+    public class CharacterAndLogoutTests : LoginTest
+    {
+        private static void MainMenu(string _handler)
+        {
+            new GameObject("MainMenu").AddComponent<MainMenuPanel>().SendMessage(_handler, null);
+        }
+
+        [Fact]
+        public void CreateThenSelectCharacterSendsTheirMessages()
+        {
+            EnterCharacterList("alice");
+            Login.CharacterNameInput.value = "Hero";
+            Click("CharacterPanel/CreateButton");
+            Assert.True(Until(() => Logged("CreateCharacterMessage CharacterName=Hero StartingTemplate=warrior") && Logged("WorldStateMessage")));
+
+            App.ExitGame(false, true);
+            Assert.True(Until(() => Login != null && Login.LoginPanel.activeInHierarchy));
+            LogIn("alice", "pw");
+            Launch();
+            Assert.True(Until(() => Shown("CharacterPanel")));
+            Assert.Equal("Hero", Text("CharacterPanel/Characters/0"));
+            Assert.False(Shown("CharacterPanel/Characters/1"));
+
+            Click("CharacterPanel/Characters/0");
+            Assert.True(Until(() => Logged("SelectCharacterMessage CharacterIndex=0")));
+        }
+
+        [Fact]
+        public void LogoutShutsTheNetworkDownAndReturnsToTheLoginScene()
+        {
+            EnterCharacterList("alice");
+            LoginUI oldScreen = Login;
+            MainMenu("OnLogoutClicked");
+
+            Assert.Null(App.ClientModule);
+            Assert.True(Until(() => oldScreen == null && Login != null && Logged("gameplay disconnected")));
+            Assert.Equal("Login", SceneManager.GetActiveScene().name);
+            Assert.Equal(ApplicationController.GameState.Login, App.CurGameState);
+            Assert.False(StandInHost.QuitRequested);
+        }
+
+        [Fact]
+        public void ExitShutsTheNetworkDownAndQuits()
+        {
+            EnterCharacterList("alice");
+            MainMenu("OnExitClicked");
+
+            Assert.Null(App.ClientModule);
+            Assert.True(StandInHost.QuitRequested);
+            Assert.True(Until(() => Logged("gameplay disconnected")));
+        }
+
+        [Fact]
+        public void LostGameLinkReturnsToTheLoginScene()
+        {
+            EnterCharacterList("alice");
+            LoginUI oldScreen = Login;
+            Server.Stop();
+            Server = null;
+
+            Assert.True(Until(() => oldScreen == null && Login != null));
+            Assert.Null(App.ClientModule);
+        }
+    }
+}
