@@ -20,6 +20,8 @@ namespace Player
         private static bool loginClicked;
         private static bool serverLaunched;
         private static bool characterChosen;
+        private static bool hudShown;
+        private static readonly HashSet<ulong> objectsSeen = new HashSet<ulong>();
 
         public static int Main(string[] _args)
         {
@@ -70,6 +72,7 @@ namespace Player
             {
                 StandInHost.RunFrame();
                 ActForUser();
+                ReportWorld();
                 int wait = (int)(((frame + 1) * StandInHost.FrameTime - clock.Elapsed.TotalSeconds) * 1000);
                 if (wait > 0)
                 {
@@ -112,6 +115,26 @@ namespace Player
         private static void Show(string _view)
         {
             UnityEngine.Object.Instantiate(Resources.Load(_view)).name = _view;
+        }
+
+        // Prints what the user would see of the world: the HUD once it is up, and each object the client makes.
+        private static void ReportWorld()
+        {
+            ClientObjectManager objects = ClientObjectManager.Instance;
+            if (objects == null)
+            {
+                return;
+            }
+            foreach (DynamicObject obj in objects.AllObjects.Where(o => o != null && objectsSeen.Add(o.ObjectId)))
+            {
+                Say("sees " + obj.GetType().Name + " " + obj.ObjectId + " " + obj.DisplayName + (obj.ContainerId != 0 ? " in " + obj.ContainerId : " at " + obj.transform.position));
+            }
+            GameUI ui = GameObjectSingleton<ApplicationController>.Instance.GameUI;
+            if (!hudShown && ui != null && ui.HUDParent.activeInHierarchy && LoadingUI.Instance == null)
+            {
+                hudShown = true;
+                Say("HUD shown");
+            }
         }
 
         // Types and clicks on the login screen where the command line says so.
