@@ -17,34 +17,10 @@ namespace Client.Tests
         public ChatTests()
         {
             EnterWorld("Town");
-            chat = MakeChatWindow(App.GameUI.HUDParent);
-            App.GameUI.ChatWindow = chat;
+            chat = App.GameUI.ChatWindow;
             channels = Add<ChatChannelSelector>(chat.gameObject, "Channel");
             channels.gameObject.AddComponent<UIPopupList>();
             StandInHost.RunFrame();
-        }
-
-        private static ChatWindow MakeChatWindow(GameObject _parent)
-        {
-            GameObject go = new GameObject("ChatWindow");
-            go.transform.parent = _parent.transform;
-            go.SetActive(false);
-            ChatWindow w = go.AddComponent<ChatWindow>();
-            w.MainAlphaComp = go.AddComponent<TweenAlpha>();
-            w.ScrollBar = Add<UIScrollBar>(go, "ScrollBar");
-            w.LockSprite = Add<UISprite>(go, "Lock");
-            w.ChatEntryInput = Add<UIInput>(go, "Input");
-            w.ChatButton = Add<UIButtonColor>(go, "ChatTab");
-            w.SystemButton = Add<UIButtonColor>(go, "SystemTab");
-            Add<UISprite>(Add<Transform>(go, "MainElements").gameObject, "ChatBG");
-            w.ChatLines = Enumerable.Range(0, 4).Select(i =>
-            {
-                GameObject line = Add<TweenAlpha>(go, "Line" + i).gameObject;
-                Add<UILabel>(line, "Label").height = 22;
-                return line;
-            }).ToArray();
-            go.SetActive(true);
-            return w;
         }
 
         private string Line(int _index)
