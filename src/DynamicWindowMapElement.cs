@@ -296,7 +296,7 @@ public class DynamicWindowMapElement : MonoBehaviour {
 
 	public void OnMapClicked(GameObject _gameObject) {
 		var positionInMap = parent.GetRelativePos(Input.mousePosition);
-		var posInMap = positionInMap - transform.localPosition; 
+		var posInMap = positionInMap - new Vector3(transform.localPosition.x, -transform.localPosition.y); 
 		
 		// Update offsets for how to display the new map
 		var finalHoverPos = new Vector2((posInMap.x - MapCenter.x) / relativeScale / MapInfo.MapScale, -(posInMap.y - MapCenter.y) / relativeScale / MapInfo.MapScale);

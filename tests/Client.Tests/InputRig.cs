@@ -166,7 +166,7 @@ namespace Client.Tests
                 ObjectUpdates = new[] { new ObjectUpdateData { ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE, AttachedUser = _isLocal ? new GameUser { IsLocal = true } : null, ComponentEntities = entities } }
             });
             MobileInstance mobile = null;
-            StandInHost.RunUntil(() => (mobile = Objects.AllMobiles.FirstOrDefault(m => m != null && m.ObjectId == _id)) != null, 200);
+            StandInHost.RunUntil(() => { System.Threading.Thread.Sleep(2); return (mobile = Objects.AllMobiles.FirstOrDefault(m => m != null && m.ObjectId == _id)) != null; }, 200);
             Assert(mobile != null, "mobile " + _id + " was not created");
             if (_isLocal)
             {

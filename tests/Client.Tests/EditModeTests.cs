@@ -1,0 +1,357 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CoreUtil;
+using CoreUtil.ShardEngineMath;
+using ShardsMessages.ClientToRegion;
+using ShardsMessages.RegionToClient;
+using UnityEngine;
+using Xunit;
+using ToRegion = ShardsMessages.ClientToRegion;
+
+namespace Client.Tests
+{
+    // Job 26: a world entered in edit mode (WorldStateMessage.EditMode) from the game server.
+    public class EditModeWorldTests : SessionTest
+    {
+        public override void Dispose()
+        {
+            ToggleGodView.IsOn = false;
+            ToggleHidePlayer.IsHidden = false;
+            base.Dispose();
+        }
+
+        [Fact]
+        public void AnEditModeWorldShowsTheEditHudAndGodViewOnceThePlayerExists()
+        {
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Town", AccessLevel = "God", EditMode = true, LoadingText = "Building" });
+            Pump(() => Server.Count(ToRegion.GameLoadedMessage.MessageName) > 0, 2000);
+            StandInHost.RunFrames(3);
+            Assert.False(ToggleGodView.IsOn);
+
+            LocalPlayer player = MakePlayer();
+            player.transform.position = new Vector3(30f, 0f, 40f);
+            GameObject model = Add<Transform>(player.gameObject, "Model").gameObject;
+            Pump(() => App.GameUI.EditModeHUDParent.activeSelf);
+
+            Assert.True(ToggleGodView.IsOn);
+            Assert.True(RtsCamera.Instance.enabled);
+            Assert.Equal(player.transform.position, RtsCamera.Instance.transform.position);
+            Assert.False(model.activeSelf);
+            Assert.True(ClientObjectManager.Instance.ShowNoDraws);
+            StandInHost.RunFrames(3);
+            Assert.False(App.GameUI.HUDParent.activeSelf);
+        }
+    }
+
+    // Job 26: object handles, the transform editor and placement previews in the game scene.
+    public class EditToolTests : EngineTest
+    {
+        private readonly InputRig rig;
+
+        public EditToolTests()
+        {
+            HotbarItemAction.CurrentPage = 0;
+            rig = new InputRig("God");
+            string resources = StandInHost.ResourcesPath;
+            File.WriteAllText(Path.Combine(resources, "Item.prefab"), "{\"name\":\"Item\",\"components\":[{\"type\":\"ClientObject\"}]}");
+            StandInHost.ResourcesPath = resources;
+            rig.Objects.ClientObjectLibrary = new[] { "", "Mobile", "Item" };
+            rig.AddMobile(1, Vector3.zero, true);
+        }
+
+        public override void Dispose()
+        {
+            rig.Dispose();
+            HotbarItemAction.CurrentPage = 0;
+            base.Dispose();
+        }
+
+        private DynamicObject AddItem(ulong _id, string _name, Vector3 _pos, ulong _container = 0)
+        {
+            rig.Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage
+            {
+                ObjectUpdates = new[]
+                {
+                    new ObjectUpdateData
+                    {
+                        ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE,
+                        ComponentEntities = new ComponentEntity[]
+                        {
+                            new BaseEntity { Name = _name, ClientId = 2, Scale = new Vec3(1f, 1f, 1f) },
+                            new WorldPositionEntity { WorldPos = UnityUtil.ConvertToServerPos(_pos), ContainerId = _container },
+                        }
+                    }
+                }
+            });
+            DynamicObject obj = null;
+            Assert.True(StandInHost.RunUntil(() => Wait(() => (obj = rig.Objects.GetDynamicObjectById(_id)) != null), 300), "object " + _id + " was not created");
+            return obj;
+        }
+
+        private void Script(string _name, ClientMessageData _data, System.Func<bool> _done)
+        {
+            rig.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = _name, MessageData = _data } } });
+            Assert.True(StandInHost.RunUntil(() => Wait(_done), 300), _name + " had no effect");
+        }
+
+        private static bool Wait(System.Func<bool> _done)
+        {
+            System.Threading.Thread.Sleep(2);
+            return _done();
+        }
+
+        private static ClientMessageData Args(params ClientMessageData[] _args)
+        {
+            return new ClientMessageData<ClientMessageData[]>(_args);
+        }
+
+        private static GameObject HandleTemplate(GameObject _parent, string _name)
+        {
+            GameObject go = InputRig.Child(_parent, _name);
+            go.AddComponent<ObjectHandlePanel>();
+            GameObject button = InputRig.Child(go, "Button");
+            button.AddComponent<UISprite>().height = 30;
+            InputRig.Child(button, "Label").AddComponent<UILabel>();
+            return go;
+        }
+
+        [Fact]
+        public void HoldingCtrlShowsHandlesForNamedWorldItemsAndHoldingOneRequestsAPickUp()
+        {
+            GameObject templates = new GameObject("Templates");
+            templates.SetActive(false);
+            ObjectHandleManager handles = InputRig.Child(rig.UI.gameObject, "ObjectHandles").AddComponent<ObjectHandleManager>();
+            handles.GameObjectHandlePrefab = HandleTemplate(templates, "ItemHandle");
+            handles.MobileHandlePrefab = HandleTemplate(templates, "MobileHandle");
+            AddItem(10, "Sword", new Vector3(2f, 0f, 0f));
+            AddItem(11, "Shield", new Vector3(2.1f, 0f, 0f));
+            AddItem(12, "Coin", new Vector3(-2f, 0f, 0f), 10);
+            AddItem(13, "", new Vector3(-4f, 0f, 0f));
+            rig.AddMobile(20, new Vector3(0f, 0f, 4f));
+
+            StandInHost.SetKey(KeyCode.LeftControl, true);
+            StandInHost.RunFrames(2);
+            ObjectHandlePanel[] shown = handles.GetComponentsInChildren<ObjectHandlePanel>();
+            Assert.Equal(new[] { "ObjectHandle10", "ObjectHandle11" }, shown.Select(h => h.name).OrderBy(n => n));
+            Assert.Equal("Sword", shown.Single(h => h.ParentObj.ObjectId == 10).GetComponentInChildren<UILabel>().text);
+            Assert.True(Mathf.Abs(shown[0].transform.localPosition.y - shown[1].transform.localPosition.y) >= 30f);
+
+            StandInHost.SetMousePosition(new Vector3(500f, 500f, 0f));
+            StandInHost.SetMouseButton(0, true);
+            UICamera.Notify(shown[0].gameObject, "OnMouseDown", null);
+            StandInHost.RunFrames(20);
+            Assert.Equal(shown[0].ParentObj.ObjectId, rig.Expect<RequestPickUpMessage>().ObjectId);
+            StandInHost.SetMouseButton(0, false);
+
+            StandInHost.SetKey(KeyCode.LeftControl, false);
+            StandInHost.RunFrames(2);
+            Assert.Empty(handles.GetComponentsInChildren<ObjectHandlePanel>());
+        }
+
+        private ClientObjectTransformEditor BuildTransformEditor()
+        {
+            GameObject go = InputRig.Child(rig.UI.gameObject, "TransformEditor");
+            ClientObjectTransformEditor editor = go.AddComponent<ClientObjectTransformEditor>();
+            editor.TransformPanel = InputRig.Child(go, "TransformPanel");
+            foreach (string button in new[] { "TranslateButton", "ScaleButton", "RotateButton" })
+            {
+                InputRig.Child(editor.TransformPanel, button).AddComponent<UIImageButton>();
+            }
+            rig.UI.ClientObjectTransformEditorParent = editor;
+            StandInHost.RunFrame();
+            return editor;
+        }
+
+        private static bool Pressed(ClientObjectTransformEditor _editor, string _button)
+        {
+            return _editor.TransformPanel.transform.Find(_button).GetComponent<UIImageButton>().forcePressed;
+        }
+
+        private void Edit(ClientObjectTransformEditor _editor, DynamicObject _obj, bool _stayOpen)
+        {
+            Script("EditObjectTransform", Args(new ClientMessageData<ulong>(_obj.ObjectId), new ClientMessageData<ulong>(77), InputRig.Data("door"), new ClientMessageData<bool>(_stayOpen)),
+                () => _editor.SelectedObjects.Contains(_obj.gameObject));
+        }
+
+        [Fact]
+        public void AnObjectsTransformIsEditedAndTheConfirmedValuesAreSent()
+        {
+            ClientObjectTransformEditor editor = BuildTransformEditor();
+            DynamicObject door = AddItem(10, "Door", new Vector3(2f, 0f, 3f));
+            Edit(editor, door, true);
+            Assert.True(editor.TransformPanel.activeSelf);
+            Assert.True(Pressed(editor, "TranslateButton"));
+
+            UICamera.Notify(editor.gameObject, "OnRotateButtonClick", null);
+            Assert.Equal(RTEditor.GizmoType.Rotation, RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType);
+            Assert.True(Pressed(editor, "RotateButton"));
+            Assert.False(Pressed(editor, "TranslateButton"));
+
+            door.transform.localPosition = new Vector3(5f, 1f, 7f);
+            door.transform.localEulerAngles = new Vector3(0f, 90f, 0f);
+            door.transform.localScale = new Vector3(2f, 2f, 2f);
+            UICamera.Notify(editor.gameObject, "OnCommitButtonClick", null);
+            string[] sent = rig.Chat().Single().Split(' ');
+            Assert.Equal(new[] { ".xo", "77", "transform", "10", "door", "confirm" }, sent.Take(6));
+            float[] values = sent.Skip(6).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.Equal(new[] { 5f, 1f, 7f, 0f, 90f, 0f, 2f, 2f, 2f }, values.Select(v => Mathf.Round(v * 100f) / 100f));
+            Assert.True(editor.TransformPanel.activeSelf);
+            Assert.Contains(door.gameObject, editor.SelectedObjects);
+        }
+
+        [Fact]
+        public void ANewEditCancelsThePendingOneAndCancelRestoresThePose()
+        {
+            ClientObjectTransformEditor editor = BuildTransformEditor();
+            DynamicObject first = AddItem(10, "Door", new Vector3(2f, 0f, 3f));
+            DynamicObject second = AddItem(11, "Gate", new Vector3(-2f, 0f, 3f));
+
+            Edit(editor, first, true);
+            first.transform.localScale = new Vector3(4f, 4f, 4f);
+            Edit(editor, second, false);
+            Assert.Equal(new[] { ".xo 77 transform 10 door cancel" }, rig.Chat());
+            Assert.Equal(Vector3.one, first.transform.localScale);
+            Assert.DoesNotContain(first.gameObject, editor.SelectedObjects);
+
+            second.transform.localEulerAngles = new Vector3(0f, 30f, 0f);
+            second.transform.localScale = new Vector3(3f, 3f, 3f);
+            UICamera.Notify(editor.gameObject, "OnCancelButtonClick", null);
+            Assert.Equal(new[] { ".xo 77 transform 11 door cancel" }, rig.Chat());
+            Assert.Equal(Quaternion.identity, second.transform.localRotation);
+            Assert.Equal(Vector3.one, second.transform.localScale);
+            Assert.False(editor.TransformPanel.activeSelf);
+            Assert.Empty(editor.SelectedObjects);
+        }
+
+        [Fact]
+        public void ALocationRequestWithAPreviewShowsTheObjectUnderTheMouseUntilItIsAnswered()
+        {
+            GameObject ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            StandInHost.SetMousePosition(new Vector3(960f, 540f, 0f));
+
+            rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = 2, rot = new Vec3(0f, 45f, 0f), scale = new Vec3(2f, 2f, 2f) });
+            PlacementPreview preview = null;
+            Assert.True(StandInHost.RunUntil(() => Wait(() => (preview = Object.FindObjectOfType<PlacementPreview>()) != null && preview.transform.childCount > 0), 300));
+            StandInHost.RunFrame();
+            Transform shown = preview.transform.GetChild(0);
+            Assert.NotNull(shown.GetComponent<DynamicObject>());
+            Assert.Same(shown.GetComponent<DynamicObject>(), shown.GetComponent<ClientObject>().DynamicInst);
+            Assert.Equal(new Vector3(2f, 2f, 2f), shown.localScale);
+            Assert.Equal(45f, shown.localEulerAngles.y, 2);
+            Vector3 centre = shown.localPosition;
+            Assert.Equal(0f, centre.y, 2);
+
+            StandInHost.SetMousePosition(new Vector3(1400f, 540f, 0f));
+            StandInHost.RunFrame();
+            Assert.True(shown.localPosition.x > centre.x + 1f);
+            Assert.Equal(0f, shown.localPosition.y, 2);
+
+            InputRig.Tap(KeyCode.Escape);
+            Assert.False(rig.Expect<ClientTargetResponseMessage>().Success);
+            StandInHost.RunFrame();
+            Assert.Null(Object.FindObjectOfType<PlacementPreview>());
+        }
+
+        [Fact]
+        public void TheCollisionMapIsDrawnAroundThePlayerWithBlockedCellsApart()
+        {
+            rig.Player.transform.position = new Vector3(20.5f, 0f, 30.5f);
+            rig.Objects.CollisionPathMap = new CollisionPathMap(new Vec2(100f, 100f));
+            rig.Objects.CollisionPathMap.AddDynamicCollisionEntry(99, new CollisionEntry
+            {
+                CollisionBounds = new Rect2(new Vec2(22f, 32f), new Vec2(23f, 32f), new Vec2(23f, 31f), new Vec2(22f, 31f)),
+                Height = 2f
+            });
+            GameObject templates = new GameObject("Templates");
+            templates.SetActive(false);
+            CollisionMapVisualizer visualizer = new GameObject("CollisionMapVisualizer").AddComponent<CollisionMapVisualizer>();
+            visualizer.NodePrefab = Cube(templates, "Passable");
+            visualizer.BlockedPrefab = Cube(templates, "Blocked");
+
+            VisualizerCube[] cubes = null;
+            StandInHost.RunUntil(() => (cubes = Object.FindObjectsOfType<VisualizerCube>()).Length == 2, 60);
+            VisualizerCube blocked = cubes.Single(c => c.name.StartsWith("Blocked"));
+            VisualizerCube passable = cubes.Single(c => c.name.StartsWith("Passable"));
+            Assert.Equal(4 * 8, blocked.Points.Length);
+            Assert.All(blocked.Points, p => Assert.InRange(p.x, 22f, 23f));
+            Assert.All(blocked.Points, p => Assert.InRange(p.z, 31f, 32f));
+            Assert.Equal(2f, blocked.Points.Max(p => p.y), 2);
+            Assert.Equal(396 * 8, passable.Points.Length);
+        }
+
+        private static GameObject Cube(GameObject _parent, string _name)
+        {
+            GameObject go = InputRig.Child(_parent, _name);
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<VisualizerCube>();
+            return go;
+        }
+
+        // Job 21, hotbar drag and drop: an action dragged from a hotbar slot on page 3 and let go off
+        // the hotbar is dropped with no slot; let go over another slot it names that slot.
+        [Fact]
+        public void AnActionDraggedOffTheHotbarIsDroppedWithoutASlot()
+        {
+            HotbarItemAction.CurrentPage = 2;
+            GameObject anchor = InputRig.Child(FloatingPanelManager.Instance.gameObject, "TopLeftAnchor");
+            anchor.AddComponent<UIAnchor>().side = UIAnchor.Side.TopLeft;
+            GameObject templates = new GameObject("Templates");
+            templates.SetActive(false);
+            GameObject cursor = InputRig.Child(templates, "CursorAction");
+            cursor.AddComponent<UIPanel>();
+            FloatingPanelManager.Instance.CursorActionPrefab = cursor.AddComponent<CursorActionPanel>();
+            Slot(cursor, 3);
+            var entry = new Dictionary<ClientMessageData, ClientMessageData>
+            {
+                { InputRig.Data("Slot"), new ClientMessageData<double>(24) },
+                { InputRig.Data("ID"), InputRig.Data("fireball") },
+                { InputRig.Data("ActionType"), InputRig.Data("Spell") },
+                { InputRig.Data("Enabled"), new ClientMessageData<bool>(true) },
+            };
+            Script("UpdateUserAction", Args(new ClientMessageData<Dictionary<ClientMessageData, ClientMessageData>>(entry)), () => rig.Player.HotbarActions[23] != null);
+            UserActionElement from = Slot(null, 3);
+            UserActionElement to = Slot(null, 5);
+            StandInHost.RunFrame();
+
+            Drag(from);
+            UICamera.Notify(from.gameObject, "OnMouseExit", null);
+            StandInHost.SetMouseButton(0, false);
+            StandInHost.RunFrames(2);
+            Drag(from);
+            UICamera.Notify(from.gameObject, "OnMouseExit", null);
+            UICamera.Notify(to.gameObject, "OnMouseEnter", null);
+            StandInHost.SetMouseButton(0, false);
+            StandInHost.RunFrames(2);
+            Assert.Equal(new[] { ".xo 1 pickupAction hotbar Spell fireball 24", ".xo 1 dropAction hotbar Spell fireball", ".xo 1 pickupAction hotbar Spell fireball 24", ".xo 1 dropAction hotbar Spell fireball 26" }, rig.Chat());
+        }
+
+        private static UserActionElement Slot(GameObject _parent, int _index)
+        {
+            GameObject go = new GameObject("HotbarSlot");
+            if (_parent != null)
+            {
+                go.transform.parent = _parent.transform;
+            }
+            InputRig.Child(go, "Icon");
+            UserActionElement element = go.AddComponent<UserActionElement>();
+            element.IsDraggable = true;
+            element.AssignedAction = new HotbarItemAction(_index);
+            return element;
+        }
+
+        private static void Drag(UserActionElement _slot)
+        {
+            StandInHost.SetMousePosition(new Vector3(100f, 100f, 0f));
+            UICamera.Notify(_slot.gameObject, "OnMouseEnter", null);
+            StandInHost.SetMouseButton(0, true);
+            UICamera.Notify(_slot.gameObject, "OnMouseDown", null);
+            StandInHost.RunFrame();
+            StandInHost.SetMousePosition(new Vector3(200f, 100f, 0f));
+            StandInHost.RunFrames(2);
+        }
+    }
+}
