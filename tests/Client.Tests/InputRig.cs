@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using CoreUtil.ShardEngineMath;
 using MessageCore;
 using ShardsMessages.ClientToRegion;
@@ -34,6 +37,10 @@ namespace Client.Tests
                 RegisterHandler(_name, m => Received.Enqueue(messageSystem.DeserializeData<T>(m.Message.Data)));
             }
         }
+
+        private const string Marker = "#rig-flush";
+        private const int NetworkTimeoutMs = 10000;
+        private int markers;
 
         private readonly MessageSystem peerSystem = new MessageSystem();
         private readonly Peer peer;
@@ -142,7 +149,7 @@ namespace Client.Tests
         // A serialized private field, as the prefab sets it.
         public static void SetField(object _target, string _name, object _value)
         {
-            _target.GetType().GetField(_name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_target, _value);
+            _target.GetType().GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_target, _value);
         }
 
         public static GameObject Child(GameObject _parent, string _name)
@@ -165,8 +172,9 @@ namespace Client.Tests
             {
                 ObjectUpdates = new[] { new ObjectUpdateData { ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE, AttachedUser = _isLocal ? new GameUser { IsLocal = true } : null, ComponentEntities = entities } }
             });
+            FlushToClient();
             MobileInstance mobile = null;
-            StandInHost.RunUntil(() => { System.Threading.Thread.Sleep(2); return (mobile = Objects.AllMobiles.FirstOrDefault(m => m != null && m.ObjectId == _id)) != null; }, 200);
+            StandInHost.RunUntil(() => (mobile = Objects.AllMobiles.FirstOrDefault(m => m != null && m.ObjectId == _id)) != null, 200);
             Assert(mobile != null, "mobile " + _id + " was not created");
             if (_isLocal)
             {
@@ -178,11 +186,8 @@ namespace Client.Tests
         public void Script(string _name, ClientMessageData _data)
         {
             Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = _name, MessageData = _data } } });
-            for (int i = 0; i < 20; i++)
-            {
-                System.Threading.Thread.Sleep(5);
-                StandInHost.RunFrame();
-            }
+            FlushToClient();
+            StandInHost.RunFrames(20);
         }
 
         // One server hotbar entry, as the server's "UpdateUserAction" script message carries it.
@@ -208,11 +213,55 @@ namespace Client.Tests
             peerSystem.SerializeAndSendMessage(_name, _message);
         }
 
+        // Returns once all the peer sent so far waits in the client's queue, to be handled in the next
+        // frame: a marker sent after it on the same link arrives after it. Runs no frames.
+        public void FlushToClient()
+        {
+            string marker = Marker + (++markers);
+            App.ClientModule.RegisterHandler(marker, m => { });
+            FieldInfo queueField = typeof(MessageModule).GetField("queue", BindingFlags.NonPublic | BindingFlags.Instance);
+            var queue = (System.Collections.IEnumerable)queueField.GetValue(App.ClientModule);
+            peerSystem.SerializeAndSendMessage(marker, null);
+            Stopwatch watch = Stopwatch.StartNew();
+            bool arrived;
+            while (!(arrived = queue.Cast<object>().Any(e => MarkerName(e) == marker)) && watch.ElapsedMilliseconds < NetworkTimeoutMs)
+            {
+                Thread.Sleep(1);
+            }
+            Assert(arrived, "the peer's messages did not reach the client within " + NetworkTimeoutMs + " ms");
+        }
+
+        private static string MarkerName(object _queued)
+        {
+            var message = (IncomingMessage)_queued.GetType().GetField("Message").GetValue(_queued);
+            return message != null ? message.Name : null;
+        }
+
+        // Returns once the peer has received all the client sent so far; runs no frames.
+        private void FlushToPeer()
+        {
+            bool arrived = false;
+            string marker = Marker + (++markers);
+            peer.RegisterHandler(marker, m => arrived = true);
+            var client = (MessageSystem)typeof(ApplicationController).GetField("messageSystem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App);
+            client.SerializeAndSendMessage(marker, null);
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!arrived && watch.ElapsedMilliseconds < NetworkTimeoutMs)
+            {
+                Drain();
+            }
+            Assert(arrived, "the peer did not receive the client's messages within " + NetworkTimeoutMs + " ms");
+        }
+
         // Runs frames until a message of type T arrives at the peer, and returns it.
         public T Expect<T>(Func<T, bool> _match = null) where T : class
         {
             T found = null;
-            StandInHost.RunUntil(() => (found = Take(_match)) != null, 300);
+            if (!StandInHost.RunUntil(() => (found = Take(_match)) != null, 300))
+            {
+                FlushToPeer();
+                found = Take(_match);
+            }
             Assert(found != null, "no " + typeof(T).Name + " reached the server; got: " + string.Join(", ", seen.Select(Describe)));
             return found;
         }
@@ -230,6 +279,7 @@ namespace Client.Tests
                 quiet = now == count ? quiet + 1 : 0;
                 count = now;
             }
+            FlushToPeer();
             List<string> lines = seen.OfType<ChatMessage>().Select(m => m.ChatString).ToList();
             seen.RemoveAll(m => m is ChatMessage);
             return lines;
@@ -248,7 +298,7 @@ namespace Client.Tests
 
         private void Drain()
         {
-            System.Threading.Thread.Sleep(5);
+            Thread.Sleep(5);
             peer.ProcessMessages();
             object m;
             while (peer.Received.TryDequeue(out m))

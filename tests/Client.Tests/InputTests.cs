@@ -26,6 +26,7 @@ namespace Client.Tests
         private void Request(RequestClientTargetMessage.TargetType _type)
         {
             rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = _type });
+            rig.FlushToClient();
             StandInHost.RunUntil(() => rig.Input.CurTargetRequestType != InputController.TargetRequestType.None, 200);
         }
 

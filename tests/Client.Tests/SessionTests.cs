@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -95,9 +96,12 @@ namespace Client.Tests
             base.Dispose();
         }
 
+        // Runs frames until the condition holds; gives up after _maxFrames frames, but not before 10 s,
+        // so a loopback link slowed by a busy machine is still waited for.
         protected bool Pump(Func<bool> _done, int _maxFrames = 400)
         {
-            for (int i = 0; i < _maxFrames; i++)
+            Stopwatch watch = Stopwatch.StartNew();
+            for (int i = 0; i < _maxFrames || watch.ElapsedMilliseconds < 10000; i++)
             {
                 Server.ProcessMessages();
                 if (_done())

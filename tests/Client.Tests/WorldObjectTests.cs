@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using CoreUtil.ShardEngineMath;
@@ -105,9 +106,12 @@ namespace Client.Tests
             }
         }
 
+        // Runs frames until the condition holds; gives up after _maxFrames frames, but not before 10 s,
+        // so a loopback link slowed by a busy machine is still waited for.
         public bool Pump(Func<bool> _condition, int _maxFrames = 2000)
         {
-            for (int i = 0; i < _maxFrames; i++)
+            Stopwatch watch = Stopwatch.StartNew();
+            for (int i = 0; i < _maxFrames || watch.ElapsedMilliseconds < 10000; i++)
             {
                 StandInHost.RunFrame();
                 if (_condition())

@@ -110,6 +110,9 @@ namespace UnityEngine.SceneManagement
             s_Creating = null;
             s_Active = new SceneData { name = "", path = "", isLoaded = true };
             s_Loaded.Add(s_Active);
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
         }
 
         private static string NameOf(string entry) => Path.GetFileNameWithoutExtension(entry);

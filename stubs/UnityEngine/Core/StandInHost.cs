@@ -59,7 +59,12 @@ namespace UnityEngine
             return condition();
         }
 
-        public static void Reset() => EngineLoop.Reset();
+        public static void Reset()
+        {
+            EngineLoop.Reset();
+            FrameTime = 1f / 60f;
+            ResourcesPath = null;
+        }
 
         public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
         public static void SetMouseButton(int button, bool down) => Input.SetKey(KeyCode.Mouse0 + button, down);
