@@ -47,9 +47,9 @@ namespace Client.Tests
             Type("/w bob hi");
             channels.UpdateChannelList(new[] { new ChatChannelSelector.ChatChannel { Name = "Say", Command = "" } });
             Type("plain words");
-            Pump(() => Server.Chats().Count == 3);
+            Pump(() => Server.Chat.Count == 3);
 
-            Assert.Equal(new[] { ".x g hello all", ".x w bob hi", "plain words" }, Server.Chats());
+            Assert.Equal(new[] { ".x g hello all", ".x w bob hi", "plain words" }, Server.Chat);
             Assert.Equal("", chat.ChatEntryInput.value);
             Assert.False(chat.ChatEntryInput.isSelected);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -19,31 +18,12 @@ namespace Client.Tests
     // The game scene as the map and its prefabs give it, built in code, joined to a loopback gameplay peer.
     public sealed class InputRig : IDisposable
     {
-        private sealed class Peer : MessageModule
-        {
-            public readonly ConcurrentQueue<object> Received = new ConcurrentQueue<object>();
-
-            public Peer(MessageSystem _system) : base(_system, "gameplay", new List<string>())
-            {
-                Record<LoginMessage>(LoginMessage.MessageName);
-                Record<ChatMessage>(ChatMessage.MessageName);
-                Record<ClientTargetResponseMessage>(ClientTargetResponseMessage.MessageName);
-                Record<UpdateRangeOverrideMessage>(UpdateRangeOverrideMessage.MessageName);
-                Record<RequestPickUpMessage>(RequestPickUpMessage.MessageName);
-            }
-
-            private void Record<T>(string _name)
-            {
-                RegisterHandler(_name, m => Received.Enqueue(messageSystem.DeserializeData<T>(m.Message.Data)));
-            }
-        }
-
         private const string Marker = "#rig-flush";
         private const int NetworkTimeoutMs = 10000;
         private int markers;
 
-        private readonly MessageSystem peerSystem = new MessageSystem();
-        private readonly Peer peer;
+        private readonly LoopbackPeer peer = new LoopbackPeer("gameplay", LoginMessage.MessageName, ChatMessage.MessageName,
+            ClientTargetResponseMessage.MessageName, UpdateRangeOverrideMessage.MessageName, RequestPickUpMessage.MessageName);
         private readonly List<object> seen = new List<object>();
         private readonly string resources;
 
@@ -62,9 +42,6 @@ namespace Client.Tests
             StandInHost.ResourcesPath = resources;
             StandInHost.SetScreenSize(1920, 1080);
 
-            peer = new Peer(peerSystem);
-            peerSystem.RegisterModule(peer);
-            int port = RemoteMessageProcessor.InstantiateServer(peerSystem, "Gameplay", 0).Port;
 
             App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
             App.AccessLevel = _accessLevel;
@@ -104,7 +81,7 @@ namespace Client.Tests
             App.InputController = Input;
             App.GameCamera = Camera;
             StandInHost.RunFrame();
-            App.StartMultiplayer("127.0.0.1:" + port);
+            App.StartMultiplayer(peer.Address);
             Expect<LoginMessage>();
         }
 
@@ -210,7 +187,7 @@ namespace Client.Tests
 
         public void Send(string _name, object _message)
         {
-            peerSystem.SerializeAndSendMessage(_name, _message);
+            peer.Send(_name, _message);
         }
 
         // Returns once all the peer sent so far waits in the client's queue, to be handled in the next
@@ -221,7 +198,7 @@ namespace Client.Tests
             App.ClientModule.RegisterHandler(marker, m => { });
             FieldInfo queueField = typeof(MessageModule).GetField("queue", BindingFlags.NonPublic | BindingFlags.Instance);
             var queue = (System.Collections.IEnumerable)queueField.GetValue(App.ClientModule);
-            peerSystem.SerializeAndSendMessage(marker, null);
+            peer.Send(marker, null);
             Stopwatch watch = Stopwatch.StartNew();
             bool arrived;
             while (!(arrived = queue.Cast<object>().Any(e => MarkerName(e) == marker)) && watch.ElapsedMilliseconds < NetworkTimeoutMs)
@@ -300,10 +277,17 @@ namespace Client.Tests
         {
             Thread.Sleep(5);
             peer.ProcessMessages();
-            object m;
+            IncomingMessage m;
             while (peer.Received.TryDequeue(out m))
             {
-                seen.Add(m);
+                seen.Add(m.Name switch
+                {
+                    LoginMessage.MessageName => peer.Read<LoginMessage>(m),
+                    ChatMessage.MessageName => peer.Read<ChatMessage>(m),
+                    ClientTargetResponseMessage.MessageName => peer.Read<ClientTargetResponseMessage>(m),
+                    UpdateRangeOverrideMessage.MessageName => peer.Read<UpdateRangeOverrideMessage>(m),
+                    _ => peer.Read<RequestPickUpMessage>(m),
+                });
             }
         }
 
@@ -333,7 +317,7 @@ namespace Client.Tests
         public void Dispose()
         {
             App.ShutdownNetwork();
-            peerSystem.Shutdown();
+            peer.Dispose();
             StandInHost.ResourcesPath = null;
         }
     }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using EasyAntiCheat.Client.Hydra;
 using GameServer;
-using MessageCore;
 using ShardsMessages.ClientToLogin;
 using ShardsMessages.LoginToClient;
 using ShardsMessages.SharedClientMessages;
@@ -16,36 +15,6 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // A login server peer on loopback that answers each message named in its replies and records the addresses selected.
-    internal sealed class FakeLoginServer : MessageModule, IDisposable
-    {
-        public readonly List<string> Selected = new List<string>();
-        public readonly int Port;
-
-        public FakeLoginServer(params (string on, string name, object message)[] _replies)
-            : base(new MessageSystem(), "login", new List<string>())
-        {
-            messageSystem.RegisterModule(this);
-            foreach (var group in _replies.GroupBy(r => r.on))
-            {
-                RegisterHandler(group.Key, m =>
-                {
-                    foreach (var reply in group)
-                    {
-                        messageSystem.SerializeAndSendMessageTo(m.SessionId, reply.name, reply.message);
-                    }
-                });
-            }
-            RegisterHandler(ServerSelected.MessageName, m => Selected.Add(messageSystem.DeserializeData<ServerSelected>(m.Message.Data).AddressStr));
-            Port = RemoteMessageProcessor.InstantiateServer(messageSystem, "fakeLogin", 0).Port;
-        }
-
-        public void Dispose()
-        {
-            messageSystem.Shutdown();
-        }
-    }
-
     // The Intro and Login scenes as the Player fills them, the server stand-in (or a fake login peer) on loopback,
     // and the user's typing and clicks on the login screen.
     public abstract class LoginTest : EngineTest
@@ -53,7 +22,7 @@ namespace Client.Tests
         protected readonly GameServerOptions Options = new GameServerOptions();
         private readonly List<string> serverLog = new List<string>();
         protected GameServerStandIn Server;
-        internal FakeLoginServer Peer;
+        internal LoopbackPeer Peer;
 
         protected LoginTest()
         {
@@ -104,10 +73,23 @@ namespace Client.Tests
 
         internal void StartPeer(params (string on, string name, object message)[] _replies)
         {
-            Peer = new FakeLoginServer(_replies);
+            Peer = new LoopbackPeer("login", ServerSelected.MessageName);
+            foreach (var group in _replies.GroupBy(r => r.on))
+            {
+                Peer.RegisterHandler(group.Key, m =>
+                {
+                    foreach (var reply in group)
+                    {
+                        Peer.SendTo(m.SessionId, reply.name, reply.message);
+                    }
+                });
+            }
             ApplicationController.c_loginServer = "127.0.0.1";
             ApplicationController.c_loginPort = Peer.Port;
         }
+
+        // The addresses the client selected at the login peer.
+        protected List<string> Selected => Peer.All<ServerSelected>(ServerSelected.MessageName).Select(s => s.AddressStr).ToList();
 
         protected bool Logged(string _text)
         {
@@ -422,8 +404,8 @@ namespace Client.Tests
 
             Launch(1);
             Assert.StartsWith("Server: [BDBDBD]Gamma[-]", Text("ServerList/DetailsLabel"));
-            Assert.True(Until(() => Peer.Selected.Count > 0));
-            Assert.Equal("10.0.0.3:3000", Peer.Selected.Single());
+            Assert.True(Until(() => Selected.Count > 0));
+            Assert.Equal("10.0.0.3:3000", Selected.Single());
             Assert.Equal("Gamma", Login.CharacterServerNameLabel.text);
             Assert.Equal("CONNECTING", Text("ServerList/LaunchButton/Label"));
         }
@@ -436,8 +418,8 @@ namespace Client.Tests
             StandInHost.RunFrame();
             Click("ServerList/ConnectButton");
 
-            Assert.True(Until(() => Peer.Selected.Count > 0));
-            Assert.Equal("10.1.2.3:3000", Peer.Selected.Single());
+            Assert.True(Until(() => Selected.Count > 0));
+            Assert.Equal("10.1.2.3:3000", Selected.Single());
             Assert.Equal("10.1.2.3", PlayerPrefs.GetString("customConnectStr"));
             Assert.Equal("10.1.2.3", Login.CharacterServerNameLabel.text);
         }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using MessageCore;
 using ShardsMessages.RegionToClient;
 using ShardsMessages.SharedClientMessages;
 using UnityEngine;
@@ -15,63 +14,10 @@ using ToRegion = ShardsMessages.ClientToRegion;
 
 namespace Client.Tests
 {
-    // The game server's side of the link on loopback, made of the client's own MessageCore: it records
-    // what the client sends and sends messages to the client's latest session.
-    internal sealed class TestGameServer : MessageModule, IDisposable
-    {
-        private readonly List<KeyValuePair<string, byte[]>> received = new List<KeyValuePair<string, byte[]>>();
-        private readonly RemoteMessageProcessor processor;
-
-        public int Connects;
-        public string Session;
-
-        public TestGameServer() : base(new MessageSystem(), "gameplay", null)
-        {
-            messageSystem.RegisterModule(this);
-            foreach (string name in new[] { LoginMessage.MessageName, ToRegion.GameLoadedMessage.MessageName, ToRegion.ChatMessage.MessageName })
-            {
-                RegisterHandler(name, m => received.Add(new KeyValuePair<string, byte[]>(m.Name, m.Message.Data)));
-            }
-            processor = RemoteMessageProcessor.InstantiateServer(messageSystem, "server", 0);
-        }
-
-        public string Address
-        {
-            get { return "127.0.0.1:" + processor.Port; }
-        }
-
-        protected override void OnModuleConnect(string _sessionId, string _moduleName)
-        {
-            Connects++;
-            Session = _sessionId;
-        }
-
-        public void Send(string _name, object _message)
-        {
-            messageSystem.SerializeAndSendMessageTo(Session, _name, _message);
-        }
-
-        public int Count(string _name)
-        {
-            return received.Count(r => r.Key == _name);
-        }
-
-        public List<string> Chats()
-        {
-            return received.Where(r => r.Key == ToRegion.ChatMessage.MessageName)
-                .Select(r => messageSystem.DeserializeData<ToRegion.ChatMessage>(r.Value).ChatString).ToList();
-        }
-
-        public void Dispose()
-        {
-            messageSystem.Shutdown();
-        }
-    }
-
     // A client joined to a game server on loopback, with the Loading scene's screen built as the scene has it.
     public abstract class SessionTest : EngineTest
     {
-        internal TestGameServer Server;
+        internal LoopbackPeer Server;
         protected ApplicationController App;
 
         protected SessionTest()
@@ -81,7 +27,7 @@ namespace Client.Tests
             SceneManager.sceneLoaded += OnSceneLoaded;
             App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
             WireGameUITemplate();
-            Server = new TestGameServer();
+            Server = new LoopbackPeer("gameplay", LoginMessage.MessageName, ToRegion.GameLoadedMessage.MessageName, ToRegion.ChatMessage.MessageName);
             StandInHost.RunFrame();
             App.StartMultiplayer(Server.Address);
             Pump(() => Server.Count(LoginMessage.MessageName) == 1);
@@ -117,7 +63,7 @@ namespace Client.Tests
 
         protected void Send(string _name, object _message)
         {
-            Server.Send(_name, _message);
+            Server.SendTo(Server.Session, _name, _message);
         }
 
         protected void EnterWorld(string _map, params ServerBundle[] _bundles)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using MessageCore;
 using ShardsMessages;
 using ShardsMessages.ClientToRegion;
 using ShardsMessages.RegionToClient;
@@ -13,59 +12,13 @@ using ChatMessage = ShardsMessages.ClientToRegion.ChatMessage;
 
 namespace Client.Tests
 {
-    // The server's side of one loopback link: a "gameplay" module that records what the client sends.
-    public sealed class UiPeer : MessageModule
-    {
-        private readonly List<IncomingMessage> got = new List<IncomingMessage>();
-
-        public int Port { get; private set; }
-
-        private UiPeer(MessageSystem _system) : base(_system, "gameplay", null)
-        {
-            foreach (string name in new[] { ShardsMessages.SharedClientMessages.LoginMessage.MessageName, ChatMessage.MessageName, DynamicWindowResponseMessage.MessageName,
-                CustomContextMenuResponseMessage.MessageName, RequestContextMenuMessage.MessageName })
-            {
-                RegisterHandler(name, m => got.Add(m));
-            }
-        }
-
-        public static UiPeer Start()
-        {
-            MessageSystem system = new MessageSystem();
-            UiPeer peer = new UiPeer(system);
-            system.RegisterModule(peer);
-            peer.Port = RemoteMessageProcessor.InstantiateServer(system, "UiPeer", 0).Port;
-            return peer;
-        }
-
-        public List<T> All<T>(string _name)
-        {
-            return got.Where(m => m.Name == _name).Select(m => messageSystem.DeserializeData<T>(m.Message.Data)).ToList();
-        }
-
-        public List<string> Chat
-        {
-            get { return All<ChatMessage>(ChatMessage.MessageName).Select(c => c.ChatString).ToList(); }
-        }
-
-        public void Send(string _name, object _message)
-        {
-            messageSystem.SerializeAndSendMessage(_name, _message);
-        }
-
-        public void Stop()
-        {
-            messageSystem.Shutdown();
-        }
-    }
-
     // The in-game scene as the client builds it: ApplicationController, GameUI with its panel manager and prefabs, a local player.
     public abstract class UiTest : EngineTest
     {
         protected ApplicationController App;
         protected GameUI Ui;
         protected FloatingPanelManager Panels;
-        protected UiPeer Peer;
+        internal LoopbackPeer Peer;
         protected GameObject Prefabs;
 
         // Builds the scene, then links it to the loopback peer or, given one, signs in to the server stand-in.
@@ -100,8 +53,9 @@ namespace Client.Tests
             App.CurGameState = ApplicationController.GameState.Login;
             if (_server == null)
             {
-                Peer = UiPeer.Start();
-                App.StartMultiplayer("127.0.0.1:" + Peer.Port);
+                Peer = new LoopbackPeer("gameplay", ShardsMessages.SharedClientMessages.LoginMessage.MessageName, ChatMessage.MessageName, DynamicWindowResponseMessage.MessageName,
+                    CustomContextMenuResponseMessage.MessageName, RequestContextMenuMessage.MessageName);
+                App.StartMultiplayer(Peer.Address);
                 Assert.True(Pump(LoggedIn), "the client did not reach the peer");
             }
             else
@@ -144,7 +98,7 @@ namespace Client.Tests
             }
             if (Peer != null)
             {
-                Peer.Stop();
+                Peer.Dispose();
             }
             base.Dispose();
         }

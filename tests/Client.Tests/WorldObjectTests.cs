@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using CoreUtil.ShardEngineMath;
-using MessageCore;
 using ShardsMessages.RegionToClient;
 using UnityEngine;
 using Xunit;
@@ -17,8 +16,8 @@ namespace Client.Tests
     internal sealed class ObjectWorld : IDisposable
     {
         public readonly ApplicationController App;
-        public readonly ObjectServerPeer Server;
-        private readonly MessageSystem serverSystem = new MessageSystem();
+        public readonly LoopbackPeer Server = new LoopbackPeer("gameplay", ClientToRegion.ChatMessage.MessageName, ClientToRegion.RequestPickUpMessage.MessageName,
+            ClientToRegion.RequestDropMessage.MessageName, ClientToRegion.CloseContainerMessage.MessageName);
         public readonly List<string> Errors = new List<string>();
 
         public ObjectWorld()
@@ -26,11 +25,8 @@ namespace Client.Tests
             Application.logMessageReceived += OnLog;
             App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
             App.FMODButtonClickPath = "event:/UI/Click";
-            Server = new ObjectServerPeer(serverSystem);
-            serverSystem.RegisterModule(Server);
-            RemoteMessageProcessor listener = RemoteMessageProcessor.InstantiateServer(serverSystem, "GameServer", 0);
-            App.StartMultiplayer("127.0.0.1:" + listener.Port);
-            Assert.True(Pump(() => listener.SessionIds.Count > 0));
+            App.StartMultiplayer(Server.Address);
+            Assert.True(Pump(() => Server.Listener.SessionIds.Count > 0));
             App.CurGameState = ApplicationController.GameState.Game;
 
             new GameObject("MapData").AddComponent<MapData>();
@@ -114,6 +110,7 @@ namespace Client.Tests
             for (int i = 0; i < _maxFrames || watch.ElapsedMilliseconds < 10000; i++)
             {
                 StandInHost.RunFrame();
+                Server.ProcessMessages();
                 if (_condition())
                 {
                     return true;
@@ -125,7 +122,7 @@ namespace Client.Tests
 
         public void Send(string _name, object _message)
         {
-            serverSystem.SerializeAndSendMessage(_name, _message);
+            Server.Send(_name, _message);
         }
 
         public void Objects(params ObjectUpdateData[] _updates)
@@ -208,29 +205,8 @@ namespace Client.Tests
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
-            serverSystem.Shutdown();
+            Server.Dispose();
             App.ShutdownNetwork();
-        }
-    }
-
-    // The game server's side of the link: keeps what the client sends.
-    internal sealed class ObjectServerPeer : MessageModule
-    {
-        private readonly List<MessageFrame> received = new List<MessageFrame>();
-
-        public ObjectServerPeer(MessageSystem _system) : base(_system, "gameplay", new List<string> { "Gameplay" })
-        {
-            foreach (string name in new[] { ClientToRegion.ChatMessage.MessageName, ClientToRegion.RequestPickUpMessage.MessageName,
-                ClientToRegion.RequestDropMessage.MessageName, ClientToRegion.CloseContainerMessage.MessageName })
-            {
-                RegisterHandler(name, _m => received.Add(_m.Message));
-            }
-        }
-
-        public List<T> All<T>(string _name)
-        {
-            ProcessMessages();
-            return received.Where(f => f.Name == _name).Select(f => messageSystem.DeserializeData<T>(f.Data)).ToList();
         }
     }
 
