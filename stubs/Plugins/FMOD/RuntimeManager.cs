@@ -70,7 +70,6 @@ namespace FMODUnity
 
     public class BusNotFoundException : Exception
     {
-        public BusNotFoundException(string path) : base("FMOD Studio bus not found '" + path + "'") { }
     }
 
     public class VCANotFoundException : Exception

@@ -70,11 +70,6 @@ namespace FMOD.Studio
             path = _path;
         }
 
-        public bool isValid()
-        {
-            return path != null;
-        }
-
         public RESULT getPath(out string _path)
         {
             _path = path;

@@ -12,17 +12,6 @@ public class EventDelegate
     public bool oneShot;
     private Callback mCallback;
 
-    public EventDelegate(Callback call)
-    {
-        mCallback = call;
-    }
-
-    public EventDelegate(MonoBehaviour target, string methodName)
-    {
-        this.target = target;
-        this.methodName = methodName;
-    }
-
     public bool Execute()
     {
         if (mCallback != null)
@@ -63,13 +52,6 @@ public class EventDelegate
                 }
             }
         }
-    }
-
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
-    {
-        EventDelegate del = new EventDelegate(callback) { oneShot = oneShot };
-        list.Add(del);
-        return del;
     }
 }
 

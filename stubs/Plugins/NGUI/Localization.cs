@@ -23,28 +23,6 @@ public static class Localization
         }
     }
 
-    public static string language
-    {
-        get
-        {
-            EnsureLoaded();
-            return mLanguage;
-        }
-        set
-        {
-            EnsureLoaded();
-            if (System.Array.IndexOf(mLanguages, value) >= 0)
-            {
-                mLanguage = value;
-            }
-        }
-    }
-
-    public static bool Exists(string key)
-    {
-        return Lookup(key) != null;
-    }
-
     public static string Get(string key)
     {
         return Lookup(key) ?? key;

@@ -27,12 +27,4 @@ public static class Messenger<T>
             }
         }
     }
-
-    public static void Broadcast(string eventType, T arg1)
-    {
-        if (listeners.TryGetValue(eventType, out Action<T> handlers))
-        {
-            handlers(arg1);
-        }
-    }
 }

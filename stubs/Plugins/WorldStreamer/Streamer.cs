@@ -15,6 +15,5 @@ public class Streamer : MonoBehaviour
 public class SceneCollection : MonoBehaviour
 {
     public int xSize = 10;
-    public int ySize = 10;
     public int zSize = 10;
 }

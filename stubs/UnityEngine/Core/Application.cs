@@ -56,13 +56,8 @@ namespace UnityEngine
         }
 
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused { get; internal set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static string version => "1.0";
         public static string productName => "Client";
         public static string companyName => "DefaultCompany";
@@ -83,44 +78,14 @@ namespace UnityEngine
             }
         }
 
-        public static void Quit(int exitCode) => Quit();
-
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
         [Obsolete("Use SceneManager.LoadScene")]
         public static void LoadLevel(string name) => SceneManager.LoadScene(name);
 
-        [Obsolete("Use SceneManager.LoadScene")]
-        public static void LoadLevel(int index) => SceneManager.LoadScene(index);
-
-        [Obsolete("Use SceneManager.LoadSceneAsync")]
-        public static AsyncOperation LoadLevelAsync(string levelName) => SceneManager.LoadSceneAsync(levelName);
-
-        [Obsolete("Use SceneManager.LoadSceneAsync")]
-        public static AsyncOperation LoadLevelAsync(int index) => SceneManager.LoadSceneAsync(index);
-
-        [Obsolete("Use SceneManager.LoadScene")]
-        public static void LoadLevelAdditive(string levelName) => SceneManager.LoadScene(levelName, LoadSceneMode.Additive);
-
         [Obsolete("Use SceneManager.LoadSceneAsync")]
         public static AsyncOperation LoadLevelAdditiveAsync(string levelName) => SceneManager.LoadSceneAsync(levelName, LoadSceneMode.Additive);
 
-        [Obsolete("Use SceneManager.LoadSceneAsync")]
-        public static AsyncOperation LoadLevelAdditiveAsync(int index) => SceneManager.LoadSceneAsync(index, LoadSceneMode.Additive);
-
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManager.BuildIndexOf(levelName) >= 0;
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManager.sceneCountInBuildSettings;
-
-        [Obsolete("Use SceneManager.GetActiveScene().name")]
-        public static string loadedLevelName => SceneManager.GetActiveScene().name;
-
-        [Obsolete("Use SceneManager.GetActiveScene().buildIndex")]
-        public static int loadedLevel => SceneManager.GetActiveScene().buildIndex;
-
-        [Obsolete("Use SceneManager.sceneCountInBuildSettings")]
-        public static int levelCount => SceneManager.sceneCountInBuildSettings;
-
-        [Obsolete("Use SceneManager.sceneCount")]
-        public static bool isLoadingLevel => false;
     }
 }

@@ -57,61 +57,6 @@ namespace UnityEngine
         }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float m_WaitUntil = -1f;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f)
-                {
-                    m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-                }
-                bool wait = Time.realtimeSinceStartup < m_WaitUntil;
-                if (!wait)
-                {
-                    m_WaitUntil = -1f;
-                }
-                return wait;
-            }
-        }
-
-        public override void Reset() => m_WaitUntil = -1f;
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public partial class AsyncOperation : YieldInstruction
     {
         private static readonly List<AsyncOperation> s_Pending = new List<AsyncOperation>();
@@ -125,23 +70,6 @@ namespace UnityEngine
         public bool isDone => m_IsDone;
         public float progress => m_Progress;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    m_Completed += value;
-                }
-            }
-            remove => m_Completed -= value;
-        }
 
         internal void Begin(Action onComplete)
         {
@@ -379,28 +307,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_Active.ToArray())
-            {
-                if (ReferenceEquals(co.m_Owner, owner) && ReferenceEquals(co.m_Root, routine))
-                {
-                    Finish(co);
-                }
-            }
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine co in s_Active.ToArray())
-            {
-                if (ReferenceEquals(co.m_Owner, owner) && co.m_MethodName == methodName)
-                {
-                    Finish(co);
-                }
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             List<Coroutine> stopped = null;
@@ -483,18 +389,6 @@ namespace UnityEngine
                     e.cancelled = true;
                 }
             }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string name)
-        {
-            foreach (Entry e in s_Entries)
-            {
-                if (!e.cancelled && ReferenceEquals(e.target, target) && (name == null || e.name == name))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         internal static void Clear() => s_Entries.Clear();

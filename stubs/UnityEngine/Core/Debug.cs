@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         private static readonly object s_Lock = new object();
 
-        public static bool isDebugBuild => false;
-
         internal static void Write(LogType type, string message, string stackTrace)
         {
             string prefix = type switch
@@ -45,9 +43,7 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, Text(message), "");
         public static void Log(object message, Object context) => Write(LogType.Log, Text(message), "");
         public static void LogWarning(object message) => Write(LogType.Warning, Text(message), "");
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, Text(message), "");
         public static void LogError(object message) => Write(LogType.Error, Text(message), "");
-        public static void LogError(object message, Object context) => Write(LogType.Error, Text(message), "");
         public static void LogException(Exception exception) => LogException(exception, null);
 
         public static void LogException(Exception exception, Object context)
@@ -57,71 +53,6 @@ namespace UnityEngine
                 return;
             }
             Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.ToString());
-        }
-
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => LogError(string.Format(format, args));
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed", "");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, Text(message), "");
-            }
-        }
-
-        public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest)
-        {
-        }
-
-        public static void Break()
-        {
-        }
-
-        public static void ClearDeveloperConsole()
-        {
         }
     }
 }

@@ -108,17 +108,6 @@ namespace UnityEngine
             }
         }
 
-        internal static Component[] TypedComponents(Type type, List<Component> list)
-        {
-            Type elementType = typeof(Component).IsAssignableFrom(type) ? type : typeof(Component);
-            Component[] result = (Component[])Array.CreateInstance(elementType, list.Count);
-            for (int i = 0; i < list.Count; i++)
-            {
-                result[i] = list[i];
-            }
-            return result;
-        }
-
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
             foreach (GameObject go in LiveObjects())
@@ -446,17 +435,6 @@ namespace UnityEngine
             }
             DestroyAll();
             s_QuitDone = true;
-        }
-
-        internal static void SendToAll(string message, object value)
-        {
-            foreach (MonoBehaviour mb in Behaviours())
-            {
-                if (!mb.m_Destroyed && mb.m_GameObject.m_ActiveInHierarchy)
-                {
-                    Messages.Send(mb, message, value);
-                }
-            }
         }
 
         internal static void DestroyAll()

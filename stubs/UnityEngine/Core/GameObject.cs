@@ -35,14 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
-
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
 
@@ -157,12 +149,6 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return (object)component != null;
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -180,25 +166,6 @@ namespace UnityEngine
                 }
             }
             return default;
-        }
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            foreach (Transform t in EngineLoop.Subtree(m_Transform))
-            {
-                if (!includeInactive && !t.m_GameObject.m_ActiveInHierarchy)
-                {
-                    continue;
-                }
-                Component found = t.m_GameObject.GetComponent(type);
-                if ((object)found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
@@ -220,25 +187,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!includeInactive && !t.m_GameObject.m_ActiveInHierarchy)
-                {
-                    continue;
-                }
-                Component found = t.m_GameObject.GetComponent(type);
-                if ((object)found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
@@ -258,8 +206,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponents(Type type) => EngineLoop.TypedComponents(type, m_Components.FindAll(c => Matches(c, type)));
-
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -268,8 +214,6 @@ namespace UnityEngine
             GetComponentsInChildren(includeInactive, result);
             return result.ToArray();
         }
-
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
@@ -290,66 +234,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> result = new List<Component>();
-            foreach (Transform t in EngineLoop.Subtree(m_Transform))
-            {
-                if (!includeInactive && !t.m_GameObject.m_ActiveInHierarchy)
-                {
-                    continue;
-                }
-                result.AddRange(t.m_GameObject.m_Components.FindAll(c => Matches(c, type)));
-            }
-            return EngineLoop.TypedComponents(type, result);
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> result = new List<T>();
-            GetComponentsInParent(includeInactive, result);
-            return result.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!includeInactive && !t.m_GameObject.m_ActiveInHierarchy)
-                {
-                    continue;
-                }
-                foreach (Component c in t.m_GameObject.m_Components)
-                {
-                    if (c is T tc)
-                    {
-                        results.Add(tc);
-                    }
-                }
-            }
-        }
-
-        public Component[] GetComponentsInParent(Type type) => GetComponentsInParent(type, false);
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive)
-        {
-            List<Component> result = new List<Component>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!includeInactive && !t.m_GameObject.m_ActiveInHierarchy)
-                {
-                    continue;
-                }
-                result.AddRange(t.m_GameObject.m_Components.FindAll(c => Matches(c, type)));
-            }
-            return EngineLoop.TypedComponents(type, result);
-        }
-
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
@@ -357,23 +241,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = Messages.SendToObject(this, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                received |= Messages.SendToObject(t.m_GameObject, methodName, value);
-            }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -429,20 +296,6 @@ namespace UnityEngine
                 if (found != null && found.m_GameObject.m_ActiveInHierarchy)
                 {
                     return found.m_GameObject;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in EngineLoop.LiveObjects())
-            {
-                if (go.m_ActiveInHierarchy && go.m_Tag == tag)
-                {
-                    return go;
                 }
             }
             return null;

@@ -28,12 +28,9 @@ namespace UnityEngine
         private static string s_PendingInputString = "";
         private static string s_InputString = "";
         private static Vector3 s_MousePosition;
-        private static Dictionary<string, KeyCode> s_KeyNames;
 
         public static Vector3 mousePosition => s_MousePosition;
-        public static Vector2 mouseScrollDelta => new Vector2(0f, GetAxisRaw("Mouse ScrollWheel"));
         public static string inputString => s_InputString;
-        public static bool anyKey => s_Held.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
 
         internal static void SetKey(KeyCode key, bool down)
@@ -53,7 +50,6 @@ namespace UnityEngine
 
         internal static void SetMousePosition(Vector3 position) => s_MousePosition = position;
         internal static void SetAxis(string name, float value) => s_Axes[name] = value;
-        internal static void SetInputString(string value) => s_PendingInputString = value ?? "";
 
         internal static void BeginFrame()
         {
@@ -81,9 +77,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetKey(string name) => GetKey(KeyFromName(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(KeyFromName(name));
 
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
@@ -91,60 +84,6 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         public static float GetAxisRaw(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
-
-        private static KeyCode KeyFromName(string name)
-        {
-            if (s_KeyNames == null)
-            {
-                Dictionary<string, KeyCode> map = new Dictionary<string, KeyCode>(StringComparer.OrdinalIgnoreCase);
-                for (KeyCode k = KeyCode.A; k <= KeyCode.Z; k++)
-                {
-                    map[((char)k).ToString()] = k;
-                }
-                for (int i = 0; i <= 9; i++)
-                {
-                    map[i.ToString()] = KeyCode.Alpha0 + i;
-                    map["[" + i + "]"] = KeyCode.Keypad0 + i;
-                }
-                for (int i = 1; i <= 15; i++)
-                {
-                    map["f" + i] = KeyCode.F1 + (i - 1);
-                }
-                for (int i = 0; i <= 6; i++)
-                {
-                    map["mouse " + i] = KeyCode.Mouse0 + i;
-                }
-                string[] names =
-                {
-                    "up", "down", "left", "right", "space", "return", "enter", "escape", "tab", "backspace", "delete",
-                    "insert", "home", "end", "page up", "page down", "left shift", "right shift", "left ctrl", "right ctrl",
-                    "left alt", "right alt", "left cmd", "right cmd", "caps lock", "numlock", "scroll lock", "[+]", "[-]",
-                    "[*]", "[/]", "[.]", "[=]", "-", "=", "[", "]", "\\", ";", "'", ",", ".", "/", "`", "pause", "clear"
-                };
-                KeyCode[] codes =
-                {
-                    KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.Space, KeyCode.Return,
-                    KeyCode.KeypadEnter, KeyCode.Escape, KeyCode.Tab, KeyCode.Backspace, KeyCode.Delete, KeyCode.Insert,
-                    KeyCode.Home, KeyCode.End, KeyCode.PageUp, KeyCode.PageDown, KeyCode.LeftShift, KeyCode.RightShift,
-                    KeyCode.LeftControl, KeyCode.RightControl, KeyCode.LeftAlt, KeyCode.RightAlt, KeyCode.LeftCommand,
-                    KeyCode.RightCommand, KeyCode.CapsLock, KeyCode.Numlock, KeyCode.ScrollLock, KeyCode.KeypadPlus,
-                    KeyCode.KeypadMinus, KeyCode.KeypadMultiply, KeyCode.KeypadDivide, KeyCode.KeypadPeriod,
-                    KeyCode.KeypadEquals, KeyCode.Minus, KeyCode.Equals, KeyCode.LeftBracket, KeyCode.RightBracket,
-                    KeyCode.Backslash, KeyCode.Semicolon, KeyCode.Quote, KeyCode.Comma, KeyCode.Period, KeyCode.Slash,
-                    KeyCode.BackQuote, KeyCode.Pause, KeyCode.Clear
-                };
-                for (int i = 0; i < names.Length; i++)
-                {
-                    map[names[i]] = codes[i];
-                }
-                s_KeyNames = map;
-            }
-            if (name != null && s_KeyNames.TryGetValue(name, out KeyCode code))
-            {
-                return code;
-            }
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
     }
 
     public static partial class Cursor

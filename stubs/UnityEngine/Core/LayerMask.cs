@@ -35,15 +35,6 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32)
-            {
-                return "";
-            }
-            return s_Names[layer] ?? "";
-        }
-
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++)
@@ -54,20 +45,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
         }
     }
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
         internal bool m_Started;
         internal bool m_OnEnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -36,10 +34,7 @@ namespace UnityEngine
 
         [Obsolete("StartCoroutine_Auto has been deprecated. Use StartCoroutine instead")]
         public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
-
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
@@ -52,13 +47,6 @@ namespace UnityEngine
             }
             Invokes.Add(this, methodName, time, repeatRate);
         }
-
-        public void CancelInvoke() => Invokes.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-        public bool IsInvoking() => Invokes.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class UnityException : Exception
@@ -68,21 +56,6 @@ namespace UnityEngine
         }
 
         public UnityException(string message) : base(message)
-        {
-        }
-
-        public UnityException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-    }
-
-    public class MissingReferenceException : Exception
-    {
-        public MissingReferenceException()
-        {
-        }
-
-        public MissingReferenceException(string message) : base(message)
         {
         }
     }

@@ -118,17 +118,9 @@ namespace UnityEngine
             return Cloner.Instantiate(original, null, true, position, rotation);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            CheckOriginal(original);
-            return Cloner.Instantiate(original, parent, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
@@ -174,15 +166,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            foreach (Object o in EngineLoop.FindObjects(typeof(T), includeInactive))
-            {
-                return (T)o;
-            }
-            return null;
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
@@ -194,8 +177,6 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type) => TypedArray(type, EngineLoop.FindObjects(type, false));
 
         public static Object[] FindSceneObjectsOfType(Type type) => TypedArray(type, EngineLoop.FindObjects(type, false));
 

@@ -8,18 +8,6 @@ namespace UnityEngine
         private static int s_Seed = Environment.TickCount;
         private static System.Random s_Rng = new System.Random(s_Seed);
 
-        public static int seed
-        {
-            get => s_Seed;
-            set => InitState(value);
-        }
-
-        public static void InitState(int seed)
-        {
-            s_Seed = seed;
-            s_Rng = new System.Random(seed);
-        }
-
         public static float value => (float)(s_Rng.Next(0, 16777217) / 16777216.0);
 
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
@@ -50,16 +38,6 @@ namespace UnityEngine
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, Mathf.PI * 2f);
-                float r = (float)Math.Sqrt(value);
-                return new Vector2(r * (float)Math.Cos(a), r * (float)Math.Sin(a));
-            }
-        }
-
         public static Quaternion rotation => rotationUniform;
 
         public static Quaternion rotationUniform
@@ -70,15 +48,6 @@ namespace UnityEngine
                 float s1 = (float)Math.Sqrt(1f - u1), s2 = (float)Math.Sqrt(u1);
                 return new Quaternion(s1 * (float)Math.Sin(u2), s1 * (float)Math.Cos(u2), s2 * (float)Math.Sin(u3), s2 * (float)Math.Cos(u3));
             }
-        }
-
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin = 1f, float alphaMax = 1f)
-        {
-            Color c = Color.HSVToRGB(Range(hueMin, hueMax), Range(saturationMin, saturationMax), Range(valueMin, valueMax), true);
-            c.a = Range(alphaMin, alphaMax);
-            return c;
         }
     }
 }

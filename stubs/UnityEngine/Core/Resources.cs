@@ -40,7 +40,6 @@ namespace UnityEngine
         }
 
         public byte[] bytes => (byte[])m_Bytes.Clone();
-        public long dataSize => m_Bytes.LongLength;
 
         public override string ToString() => text;
     }
@@ -229,8 +228,6 @@ namespace UnityEngine
             placeholder.name = baseName;
             return placeholder;
         }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 
         public static ResourceRequest LoadAsync(string path, Type type)
@@ -238,45 +235,6 @@ namespace UnityEngine
             ResourceRequest request = new ResourceRequest();
             request.Begin(() => request.m_Asset = Load(path, type));
             return request;
-        }
-
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            T[] result = new T[all.Length];
-            Array.Copy(all, result, all.Length);
-            return result;
-        }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            path = (path ?? "").Replace('\\', '/').Trim('/');
-            List<Object> found = new List<Object>();
-            foreach (string key in new List<string>(Index.Keys))
-            {
-                if (path.Length == 0 || key.Equals(path, StringComparison.OrdinalIgnoreCase) || key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase))
-                {
-                    Object asset = Load(key, systemTypeInstance);
-                    if (asset != null)
-                    {
-                        found.Add(asset);
-                    }
-                }
-            }
-            Object[] result = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(systemTypeInstance) ? systemTypeInstance : typeof(Object), found.Count);
-            for (int i = 0; i < found.Count; i++)
-            {
-                result[i] = found[i];
-            }
-            return result;
-        }
-
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         private static GameObject LoadPrefab(string file)

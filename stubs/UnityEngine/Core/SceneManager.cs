@@ -32,43 +32,7 @@ namespace UnityEngine.SceneManagement
         }
 
         internal SceneData Data => SceneManager.Find(m_Handle);
-
-        public int handle => m_Handle;
         public string name => Data?.name;
-        public string path => Data?.path;
-        public int buildIndex => Data?.buildIndex ?? -1;
-        public bool isLoaded => Data?.isLoaded ?? false;
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
-
-        public bool IsValid() => Data != null;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            GetRootGameObjects(roots);
-            return roots.ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            SceneData data = Data;
-            if (data == null)
-            {
-                return;
-            }
-            foreach (GameObject go in EngineLoop.LiveObjects())
-            {
-                if (go.m_Transform.m_Parent == null && go.m_Scene == data)
-                {
-                    rootGameObjects.Add(go);
-                }
-            }
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
-        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
         public override bool Equals(object other) => other is Scene s && Equals(s);
         public override int GetHashCode() => m_Handle;
@@ -135,9 +99,6 @@ namespace UnityEngine.SceneManagement
             return -1;
         }
 
-        public static int sceneCount => s_Loaded.Count;
-        public static int sceneCountInBuildSettings => s_BuildScenes.Length;
-
         public static Scene GetActiveScene() => new Scene(s_Active.handle);
 
         public static bool SetActiveScene(Scene scene)
@@ -175,14 +136,6 @@ namespace UnityEngine.SceneManagement
             return data == null ? default : new Scene(data.handle);
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            SceneData data = s_Loaded.Find(s => s.buildIndex == buildIndex && buildIndex >= 0);
-            return data == null ? default : new Scene(data.handle);
-        }
-
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index].handle);
-
         private static string BuildEntry(int index) => index >= 0 && index < s_BuildScenes.Length ? s_BuildScenes[index] : null;
 
         private static bool Queue(string entry, string asked, LoadSceneMode mode, AsyncOperation op)
@@ -210,21 +163,6 @@ namespace UnityEngine.SceneManagement
         {
             AsyncOperation op = new AsyncOperation { m_IsDone = false, m_Progress = 0f };
             return Queue(entry, asked, mode, op) ? op : null;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            SceneData data = scene.Data;
-            if (data == null || data == s_DontDestroyScene || s_Loaded.Count <= 1)
-            {
-                return null;
-            }
-            AsyncOperation op = new AsyncOperation();
-            op.Begin(() => Unload(data));
-            return op;
         }
 
         private static void Unload(SceneData data)

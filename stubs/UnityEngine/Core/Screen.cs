@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
 
         public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
@@ -49,8 +48,6 @@ namespace UnityEngine
             SetSize(width, height);
             fullScreen = fullscreen;
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
 
         internal static void SetSize(int width, int height)
         {
@@ -82,16 +79,7 @@ namespace UnityEngine
             s_Level = Math.Clamp(index, 0, s_Names.Length - 1);
         }
 
-        public static void IncreaseLevel() => SetQualityLevel(s_Level + 1);
-        public static void DecreaseLevel() => SetQualityLevel(s_Level - 1);
-
         public static float shadowDistance { get; set; } = 150f;
-        public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
-        public static float lodBias { get; set; } = 2f;
-        public static int pixelLightCount { get; set; } = 4;
-        public static int masterTextureLimit { get; set; }
         public static ColorSpace activeColorSpace => ColorSpace.Linear;
-        public static ColorSpace desiredColorSpace => ColorSpace.Linear;
     }
 }

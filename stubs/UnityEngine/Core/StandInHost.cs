@@ -70,21 +70,6 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) => Input.SetKey(KeyCode.Mouse0 + button, down);
         public static void SetMousePosition(Vector3 position) => Input.SetMousePosition(position);
         public static void SetAxis(string axisName, float value) => Input.SetAxis(axisName, value);
-        public static void SetInputString(string text) => Input.SetInputString(text);
         public static void SetScreenSize(int width, int height) => Screen.SetSize(width, height);
-
-        public static void SetLayerName(int layer, string name)
-        {
-            if (layer >= 0 && layer < 32)
-            {
-                LayerMask.s_Names[layer] = name;
-            }
-        }
-
-        public static void SetFocus(bool focused)
-        {
-            Application.isFocused = focused;
-            EngineLoop.SendToAll("OnApplicationFocus", focused);
-        }
     }
 }

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public static partial class Time
     {
-        private static readonly Stopwatch s_RealTime = Stopwatch.StartNew();
         private static float s_Time;
         private static float s_UnscaledTime;
         private static float s_DeltaTime;
@@ -18,12 +17,7 @@ namespace UnityEngine
         public static float time => s_Time;
         public static float deltaTime => s_InFixedStep ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-        public static float unscaledTime => s_UnscaledTime;
-        public static float realtimeSinceStartup => (float)s_RealTime.Elapsed.TotalSeconds;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static float fixedTime => s_Time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
         public static int frameCount => s_FrameCount;
 
         public static float timeScale

@@ -115,18 +115,6 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
-
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-        {
-            position = this.position;
-            rotation = this.rotation;
-        }
-
         public Transform parent
         {
             get => m_Parent;
@@ -239,59 +227,6 @@ namespace UnityEngine
         [Obsolete("FindChild has been deprecated. Use Find instead (UnityUpgradable) -> Find([mscorlib] System.String)", false)]
         public Transform FindChild(string n) => Find(n);
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_Children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
-
-        private List<Transform> Siblings()
-        {
-            if (m_Parent != null)
-            {
-                return m_Parent.m_Children;
-            }
-            return null;
-        }
-
-        public int GetSiblingIndex()
-        {
-            List<Transform> siblings = Siblings();
-            if (siblings != null)
-            {
-                return siblings.IndexOf(this);
-            }
-            int index = 0;
-            foreach (GameObject go in EngineLoop.LiveObjects())
-            {
-                if (go.m_Transform.m_Parent == null && go.m_Scene == m_GameObject.m_Scene)
-                {
-                    if (go == m_GameObject)
-                    {
-                        return index;
-                    }
-                    index++;
-                }
-            }
-            return 0;
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            List<Transform> siblings = Siblings();
-            if (siblings == null)
-            {
-                return;
-            }
-            siblings.Remove(this);
-            siblings.Insert(Math.Clamp(index, 0, siblings.Count), this);
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.m_Parent)
@@ -324,17 +259,8 @@ namespace UnityEngine
         }
 
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
-        public Vector3 TransformVector(float x, float y, float z) => TransformVector(new Vector3(x, y, z));
-        public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
-        public Vector3 InverseTransformVector(float x, float y, float z) => InverseTransformVector(new Vector3(x, y, z));
 
         public void LookAt(Transform target) => LookAt(target, Vector3.up);
 
@@ -382,16 +308,6 @@ namespace UnityEngine
             rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        [Obsolete("warning use Transform.Rotate instead.")]
-        public void RotateAround(Vector3 axis, float angle) => Rotate(axis, angle, Space.World);
-
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
 
         public void Translate(Vector3 translation, Space relativeTo)
@@ -400,13 +316,5 @@ namespace UnityEngine
         }
 
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
-        }
-
-        public void Translate(float x, float y, float z, Transform relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
     }
 }

@@ -64,13 +64,8 @@ namespace UnityEngine
         public float GetFloat(string name) => Get<float>(StringToHash(name));
         public float GetFloat(int id) => Get<float>(id);
         public void SetInteger(string name, int value) => Set(StringToHash(name), value);
-        public void SetInteger(int id, int value) => Set(id, value);
         public int GetInteger(string name) => Get<int>(StringToHash(name));
-        public int GetInteger(int id) => Get<int>(id);
         public void SetTrigger(string name) => Set(StringToHash(name), true);
-        public void SetTrigger(int id) => Set(id, true);
-        public void ResetTrigger(string name) => Set(StringToHash(name), false);
-        public void ResetTrigger(int id) => Set(id, false);
 
         public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
@@ -97,7 +92,6 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Enter(stateName, layer, normalizedTime);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Enter(stateNameHash, stateNameHash, layer, normalizedTime);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Enter(stateName, layer, normalizedTimeOffset);
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Enter(stateHashName, stateHashName, layer, normalizedTimeOffset);
     }
 
@@ -140,21 +134,10 @@ namespace UnityEngine
         private List<AnimationState> states;
 
         public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
 
         private List<AnimationState> States => states ??= m_Clips.Zip(m_Names, (c, n) => new AnimationState(c, n)).ToList();
 
         public AnimationState this[string name] => States.FirstOrDefault(s => s.name == name);
-        public bool isPlaying => States.Any(s => s.enabled);
-        public bool IsPlaying(string name) => this[name]?.enabled == true;
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            States.RemoveAll(s => s.name == newName);
-            States.Add(new AnimationState(clip, newName));
-            m_Clips = m_Clips.Where((c, i) => m_Names[i] != newName).Append(clip).ToArray();
-            m_Names = m_Names.Where(n => n != newName).Append(newName).ToArray();
-        }
 
         public bool Play() => clip != null && Play(clip.name);
 
@@ -166,17 +149,6 @@ namespace UnityEngine
             foreach (AnimationState s in States)
                 s.enabled = s == state;
             return true;
-        }
-
-        public void CrossFade(string animation, float fadeLength = 0.3f) => Play(animation);
-
-        public void Stop()
-        {
-            foreach (AnimationState s in States)
-            {
-                s.enabled = false;
-                s.time = 0f;
-            }
         }
     }
 }

@@ -18,11 +18,8 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
         public DepthTextureMode depthTextureMode { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
@@ -37,8 +34,6 @@ namespace UnityEngine
             get => m_Aspect > 0f ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
             set => m_Aspect = value;
         }
-
-        public void ResetAspect() => m_Aspect = -1f;
 
         public Rect pixelRect
         {
@@ -55,19 +50,7 @@ namespace UnityEngine
         public int pixelHeight => (int)pixelRect.height;
 
         public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
         public void Render() { }
-
-        public void CopyFrom(Camera other)
-        {
-            fieldOfView = other.fieldOfView; orthographic = other.orthographic; orthographicSize = other.orthographicSize;
-            nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; depth = other.depth;
-            cullingMask = other.cullingMask; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor;
-            targetTexture = other.targetTexture; depthTextureMode = other.depthTextureMode; renderingPath = other.renderingPath;
-            useOcclusionCulling = other.useOcclusionCulling; rect = other.rect; m_Aspect = other.m_Aspect;
-            transform.position = other.transform.position;
-            transform.rotation = other.transform.rotation;
-        }
 
         private float HalfHeight(float distance) => orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 

@@ -39,7 +39,6 @@ namespace UnityEngine
     {
         public GUIStyle label { get; set; } = new GUIStyle { normal = new GUIStyleState { textColor = new Color(0.9f, 0.9f, 0.9f, 1f) } };
         public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
-        public GUIStyle box { get; set; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
         public GUIStyle window { get; set; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
     }
 
@@ -63,10 +62,8 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Label(Rect position, Texture image) { }
         public static void Label(Rect position, Texture image, GUIStyle style) { }
-        public static void DrawTexture(Rect position, Texture image) { }
         public static bool Button(Rect position, string text) => false;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
-        public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
     }
 
@@ -85,7 +82,6 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, int), object> stateObjects = new Dictionary<(Type, int), object>();
 
         public static int keyboardControl { get; set; }
-        public static int hotControl { get; set; }
 
         public static object GetStateObject(Type t, int controlID)
         {

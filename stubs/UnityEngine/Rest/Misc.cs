@@ -6,14 +6,6 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
-            o.name = "";
-            return o;
-        }
     }
 }
 
@@ -24,10 +16,6 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke()
         {
@@ -48,11 +36,8 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
 
         public event EventHandler loopPointReached;
-
-        public VideoClip clip { get; set; }
         public string url { get; set; }
         public bool isLooping { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public double time { get; set; }
 

@@ -73,15 +73,8 @@ namespace UnityEngine
         private AssetBundle() { }
 
         internal static AssetBundle Named(string name) => new AssetBundle { name = name };
-
-        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? Named(Path.GetFileName(path)) : null;
-
-        public Object LoadAsset(string name) => null;
-        public Object LoadAsset(string name, Type type) => null;
         public T LoadAsset<T>(string name) where T : Object => null;
-        public Object[] LoadAllAssets() => new Object[0];
         public T[] LoadAllAssets<T>() where T : Object => new T[0];
-        public string[] GetAllAssetNames() => new string[0];
         public string[] GetAllScenePaths() => new string[0];
         public bool Contains(string name) => false;
         public void Unload(bool unloadAllLoadedObjects) => DestroyImmediate(this);
@@ -123,7 +116,6 @@ namespace UnityEngine
         public string ip { get; }
         public bool isDone { get; }
         public int time { get; }
-        public void DestroyPing() { }
     }
 }
 
@@ -133,7 +125,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] m_Data = new byte[0];
         public byte[] data => m_Data;
-        public string text => System.Text.Encoding.UTF8.GetString(m_Data);
         public bool isDone { get; internal set; }
         public void Dispose() { }
     }
@@ -169,7 +160,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetRequestHeader(string name) => headers.TryGetValue(name, out string v) ? v : null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

@@ -8,10 +8,6 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
 
-    public class ParticleSystemRenderer : Renderer
-    {
-    }
-
     public class ParticleSystem : Component
     {
         private enum State { Unstarted, Playing, Paused, Stopped }
@@ -30,18 +26,12 @@ namespace UnityEngine
         internal bool m_Loop = true;
         internal bool m_PlayOnAwake = true;
         internal MinMaxCurve m_StartLifetime = 5f;
-        internal MinMaxCurve m_StartSpeed = 5f;
-        internal MinMaxCurve m_StartSize = 1f;
-        internal MinMaxCurve m_StartDelay = 0f;
         internal MinMaxGradient m_StartColor = Color.white;
         internal ParticleSystemSimulationSpace m_SimulationSpace;
-        internal float m_SimulationSpeed = 1f;
         internal int m_MaxParticles = 1000;
         internal bool m_EmissionEnabled = true;
-        internal MinMaxCurve m_RateOverTime = 10f;
         internal bool m_ShapeEnabled = true;
         internal float m_ShapeRadius = 1f;
-        internal float m_ShapeAngle = 25f;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
@@ -52,7 +42,6 @@ namespace UnityEngine
         public float startLifetime { get => m_StartLifetime.constant; set => m_StartLifetime = value; }
         public ParticleSystemSimulationSpace simulationSpace { get => m_SimulationSpace; set => m_SimulationSpace = value; }
         public float time { get => run.time; set => run.time = value; }
-        public int particleCount => run.particles.Length;
 
         public bool isPlaying
         {
@@ -62,10 +51,6 @@ namespace UnityEngine
                 return running && (run.state == State.Playing || (run.state == State.Unstarted && m_PlayOnAwake));
             }
         }
-
-        public bool isPaused => run.state == State.Paused;
-        public bool isStopped => !isPlaying && !isPaused;
-        public bool isEmitting => isPlaying && m_EmissionEnabled;
 
         private ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
@@ -80,12 +65,6 @@ namespace UnityEngine
                 }
                 ps.run.state = State.Playing;
             }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-                ps.run.state = State.Paused;
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
@@ -105,14 +84,6 @@ namespace UnityEngine
         }
 
         public bool IsAlive(bool withChildren = true) => Systems(withChildren).Any(ps => ps.isPlaying);
-
-        public void Emit(int count)
-        {
-            Particle[] particles = run.particles;
-            int n = Mathf.Min(m_MaxParticles, particles.Length + count);
-            Particle p = new Particle { position = transform.position, startLifetime = m_StartLifetime.constant, remainingLifetime = m_StartLifetime.constant, startSize = m_StartSize.constant, startColor = m_StartColor.color };
-            run.particles = particles.Concat(Enumerable.Repeat(p, Mathf.Max(0, n - particles.Length))).ToArray();
-        }
 
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true)
         {
@@ -140,10 +111,6 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public float startLifetime { get; set; }
-            public float remainingLifetime { get; set; }
-            public float startSize { get; set; }
-            public Color32 startColor { get; set; }
         }
 
         public struct MinMaxCurve
@@ -152,13 +119,6 @@ namespace UnityEngine
             {
                 mode = ParticleSystemCurveMode.Constant;
                 constantMin = constantMax = constant;
-            }
-
-            public MinMaxCurve(float min, float max)
-            {
-                mode = ParticleSystemCurveMode.TwoConstants;
-                constantMin = min;
-                constantMax = max;
             }
 
             public ParticleSystemCurveMode mode { get; set; }
@@ -183,13 +143,6 @@ namespace UnityEngine
                 gradient = null;
             }
 
-            public MinMaxGradient(Gradient gradient)
-            {
-                mode = ParticleSystemGradientMode.Gradient;
-                colorMin = colorMax = Color.white;
-                this.gradient = gradient;
-            }
-
             public ParticleSystemGradientMode mode { get; set; }
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
@@ -202,24 +155,14 @@ namespace UnityEngine
             }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         public struct MainModule
         {
             private readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
-
-            public float duration { get => ps.m_Duration; set => ps.m_Duration = value; }
-            public bool loop { get => ps.m_Loop; set => ps.m_Loop = value; }
-            public bool playOnAwake { get => ps.m_PlayOnAwake; set => ps.m_PlayOnAwake = value; }
             public MinMaxCurve startLifetime { get => ps.m_StartLifetime; set => ps.m_StartLifetime = value; }
-            public MinMaxCurve startSpeed { get => ps.m_StartSpeed; set => ps.m_StartSpeed = value; }
-            public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
-            public MinMaxCurve startDelay { get => ps.m_StartDelay; set => ps.m_StartDelay = value; }
             public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => ps.m_SimulationSpace; set => ps.m_SimulationSpace = value; }
-            public float simulationSpeed { get => ps.m_SimulationSpeed; set => ps.m_SimulationSpeed = value; }
             public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = value; }
         }
 
@@ -229,7 +172,6 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
 
             public bool enabled { get => ps.m_EmissionEnabled; set => ps.m_EmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => ps.m_RateOverTime; set => ps.m_RateOverTime = value; }
         }
 
         public struct ShapeModule
@@ -239,7 +181,6 @@ namespace UnityEngine
 
             public bool enabled { get => ps.m_ShapeEnabled; set => ps.m_ShapeEnabled = value; }
             public float radius { get => ps.m_ShapeRadius; set => ps.m_ShapeRadius = value; }
-            public float angle { get => ps.m_ShapeAngle; set => ps.m_ShapeAngle = value; }
         }
     }
 }

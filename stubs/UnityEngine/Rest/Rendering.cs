@@ -18,8 +18,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public bool isVisible => false;
 
         public bool castShadows
         {
@@ -79,9 +77,6 @@ namespace UnityEngine
             m_Materials = m;
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties) => GetPropertyBlock(properties, -1);
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
-
         public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             properties.Clear();
@@ -132,12 +127,6 @@ namespace UnityEngine
     {
         private Vector3[] positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
 
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
-
         public int positionCount
         {
             get => positions.Length;
@@ -146,18 +135,11 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
         public Vector3 GetPosition(int index) => positions[index];
-
-        public void SetPositions(Vector3[] newPositions)
-        {
-            System.Array.Copy(newPositions, positions, Mathf.Min(newPositions.Length, positions.Length));
-        }
     }
 
     public class MaterialPropertyBlock
     {
         internal Dictionary<int, object> values = new Dictionary<int, object>();
-
-        public bool isEmpty => values.Count == 0;
         public void Clear() => values.Clear();
         internal void CopyFrom(MaterialPropertyBlock other) => values = new Dictionary<int, object>(other.values);
 
@@ -167,21 +149,10 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => Set(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Set(nameID, value);
         public void SetInt(string name, int value) => Set(Shader.PropertyToID(name), (float)value);
-        public void SetInt(int nameID, int value) => Set(nameID, (float)value);
         public void SetColor(string name, Color value) => Set(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => Set(nameID, value);
-        public void SetVector(string name, Vector4 value) => Set(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => Set(nameID, value);
         public void SetTexture(string name, Texture value) => Set(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => Set(nameID, value);
         public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get<float>(nameID);
-        public int GetInt(string name) => (int)Get<float>(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => (int)Get<float>(nameID);
-        public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => Get<Color>(nameID);
-        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
     }
@@ -215,12 +186,6 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        public int renderQueue
-        {
-            get => m_RenderQueue >= 0 ? m_RenderQueue : 2000;
-            set => m_RenderQueue = value;
-        }
-
         public Color color
         {
             get => GetColor("_Color");
@@ -233,18 +198,6 @@ namespace UnityEngine
             set => SetTexture("_MainTex", value);
         }
 
-        public string[] shaderKeywords
-        {
-            get => (string[])keywords.Clone();
-            set => keywords = value == null ? new string[0] : value.Distinct().ToArray();
-        }
-
-        public void EnableKeyword(string keyword) => keywords = keywords.Append(keyword).Distinct().ToArray();
-        public void DisableKeyword(string keyword) => keywords = keywords.Where(k => k != keyword).ToArray();
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-        public bool HasProperty(string name) => values.values.ContainsKey(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => values.values.ContainsKey(nameID);
-
         private void Edit(System.Action<MaterialPropertyBlock> change)
         {
             MaterialPropertyBlock b = new MaterialPropertyBlock();
@@ -256,21 +209,11 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => Edit(b => b.SetFloat(name, value));
         public void SetFloat(int nameID, float value) => Edit(b => b.SetFloat(nameID, value));
         public void SetInt(string name, int value) => Edit(b => b.SetInt(name, value));
-        public void SetInt(int nameID, int value) => Edit(b => b.SetInt(nameID, value));
         public void SetColor(string name, Color value) => Edit(b => b.SetColor(name, value));
-        public void SetColor(int nameID, Color value) => Edit(b => b.SetColor(nameID, value));
-        public void SetVector(string name, Vector4 value) => Edit(b => b.SetVector(name, value));
-        public void SetVector(int nameID, Vector4 value) => Edit(b => b.SetVector(nameID, value));
         public void SetTexture(string name, Texture value) => Edit(b => b.SetTexture(name, value));
-        public void SetTexture(int nameID, Texture value) => Edit(b => b.SetTexture(nameID, value));
         public float GetFloat(string name) => values.GetFloat(name);
-        public float GetFloat(int nameID) => values.GetFloat(nameID);
-        public int GetInt(string name) => values.GetInt(name);
-        public int GetInt(int nameID) => values.GetInt(nameID);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => values.values.ContainsKey(nameID) ? values.GetColor(nameID) : Color.white;
-        public Vector4 GetVector(string name) => values.GetVector(name);
-        public Vector4 GetVector(int nameID) => values.GetVector(nameID);
         public Texture GetTexture(string name) => values.GetTexture(name);
         public Texture GetTexture(int nameID) => values.GetTexture(nameID);
     }
@@ -328,17 +271,10 @@ namespace UnityEngine
         }
 
         public Bounds bounds { get; set; }
-        public int vertexCount => m_Vertices.Length;
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = (Vector2[])value.Clone(); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])value.Clone(); }
-
-        public int[] triangles
-        {
-            get => subMeshes.SelectMany(t => t).ToArray();
-            set => subMeshes = new[] { (int[])value.Clone() };
-        }
 
         public int subMeshCount
         {
@@ -352,7 +288,6 @@ namespace UnityEngine
             copy[submesh] = (int[])triangles.Clone();
             subMeshes = copy;
         }
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
 
         public void Clear()
         {
@@ -422,7 +357,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
     }
 
@@ -430,17 +364,9 @@ namespace UnityEngine
     {
     }
 
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-
     public static class RenderSettings
     {
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
-        public static Color ambientLight { get; set; }
         public static Material skybox { get; set; }
     }
 
@@ -448,10 +374,6 @@ namespace UnityEngine
     {
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
-        public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public float characterSize { get; set; } = 1f;
-        public TextAnchor anchor { get; set; }
     }
 
     public class Tree : Component
@@ -502,73 +424,12 @@ namespace UnityEngine
             color = new Color((v >> 24) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
             return true;
         }
-
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
-        }
     }
 
     public enum GradientMode { Blend = 0, Fixed = 1 }
 
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode { get; set; }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
-        public Color Evaluate(float time)
-        {
-            Vector4 c = Sample(colorKeys.Select(k => (k.time, new Vector4(k.color.r, k.color.g, k.color.b, 0f))).ToArray(), time);
-            Vector4 a = Sample(alphaKeys.Select(k => (k.time, new Vector4(k.alpha, 0f, 0f, 0f))).ToArray(), time);
-            return new Color(c.x, c.y, c.z, a.x);
-        }
-
-        private Vector4 Sample((float time, Vector4 value)[] keys, float t)
-        {
-            keys = keys.OrderBy(k => k.time).ToArray();
-            if (keys.Length == 0)
-                return Vector4.one;
-            if (t <= keys[0].time)
-                return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (t <= keys[i].time)
-                {
-                    if (mode == GradientMode.Fixed)
-                        return keys[i].value;
-                    float f = (t - keys[i - 1].time) / Mathf.Max(1e-6f, keys[i].time - keys[i - 1].time);
-                    return Vector4.Lerp(keys[i - 1].value, keys[i].value, f);
-                }
-            }
-            return keys[keys.Length - 1].value;
-        }
     }
 }

@@ -22,12 +22,6 @@ namespace UnityEngine
             set => heights = new float[value, value];
         }
 
-        public int alphamapResolution
-        {
-            get => alphamaps.GetLength(0);
-            set => alphamaps = new float[value, value, alphamapLayers];
-        }
-
         public int alphamapWidth => alphamaps.GetLength(1);
         public int alphamapHeight => alphamaps.GetLength(0);
         public int alphamapLayers => alphamaps.GetLength(2);
@@ -49,22 +43,6 @@ namespace UnityEngine
             return Mathf.Lerp(a, b, ty);
         }
 
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            float[,] result = new float[height, width];
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                    result[y, x] = heights[yBase + y, xBase + x];
-            return result;
-        }
-
-        public void SetHeights(int xBase, int yBase, float[,] values)
-        {
-            for (int y = 0; y < values.GetLength(0); y++)
-                for (int x = 0; x < values.GetLength(1); x++)
-                    heights[yBase + y, xBase + x] = values[y, x];
-        }
-
         public float[,,] GetAlphamaps(int x, int y, int width, int height)
         {
             float[,,] result = new float[height, width, alphamapLayers];
@@ -74,16 +52,6 @@ namespace UnityEngine
                         result[j, i, l] = alphamaps[y + j, x + i, l];
             return result;
         }
-
-        public void SetAlphamaps(int x, int y, float[,,] map)
-        {
-            if (map.GetLength(2) != alphamapLayers)
-                alphamaps = new float[alphamapHeight, alphamapWidth, map.GetLength(2)];
-            for (int j = 0; j < map.GetLength(0); j++)
-                for (int i = 0; i < map.GetLength(1); i++)
-                    for (int l = 0; l < map.GetLength(2); l++)
-                        alphamaps[y + j, x + i, l] = map[j, i, l];
-        }
     }
 
     public class Terrain : Behaviour
@@ -92,7 +60,6 @@ namespace UnityEngine
         public bool drawTreesAndFoliage { get; set; } = true;
 
         public static Terrain[] activeTerrains => FindObjectsOfType<Terrain>().Where(t => t != null && t.isActiveAndEnabled).ToArray();
-        public static Terrain activeTerrain => activeTerrains.FirstOrDefault();
 
         public Vector3 GetPosition() => transform.position;
 

@@ -55,13 +55,6 @@ namespace UnityEngine
                 Pixels()[y * width + x] = color;
         }
 
-        public Color[] GetPixels() => (Color[])Pixels().Clone();
-
-        public void SetPixels(Color[] colors)
-        {
-            System.Array.Copy(colors, Pixels(), Mathf.Min(colors.Length, width * height));
-        }
-
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             int w = (int)source.width, h = (int)source.height;
@@ -83,10 +76,6 @@ namespace UnityEngine
     {
         private bool created;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default) { }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
             base.width = width;
@@ -102,12 +91,5 @@ namespace UnityEngine
         public bool useMipMap { get; set; }
 
         public bool Create() => created = true;
-        public void Release() => created = false;
-        public bool IsCreated() => created;
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
-            => new RenderTexture(width, height, depthBuffer, format, readWrite);
-
-        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
     }
 }
