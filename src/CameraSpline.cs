@@ -25,11 +25,6 @@ public class CameraSpline : MonoBehaviour
         set { assignedCameraTrans = value; }
     }
 
-    public float PathLength
-    {
-        get { return pathLength; }
-    }
-
     public Transform[] PathNodes
     {
         get

@@ -10,22 +10,10 @@ namespace CoreUtil.ShardEngineMath
         public float X;
         public float Y;
 
-        public static readonly Vec2 Zero = new Vec2(0.0, 0.0);
-
         public Vec2(double _x, double _y)
         {
             X = (float)_x;
             Y = (float)_y;
-        }
-
-        public float Length
-        {
-            get { return (float)Math.Sqrt(X * X + Y * Y); }
-        }
-
-        public float Distance(Vec2 _other)
-        {
-            return (this - _other).Length;
         }
 
         public static Vec2 operator +(Vec2 _a, Vec2 _b) { return new Vec2(_a.X + _b.X, _a.Y + _b.Y); }
@@ -55,16 +43,6 @@ namespace CoreUtil.ShardEngineMath
             X = (float)_x;
             Y = (float)_y;
             Z = (float)_z;
-        }
-
-        public float Length
-        {
-            get { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
-        }
-
-        public float Distance(Vec3 _other)
-        {
-            return (this - _other).Length;
         }
 
         // Distance on the ground plane (X/Z), ignoring height.
@@ -122,16 +100,6 @@ namespace CoreUtil.ShardEngineMath
         {
             get { return new[] { new Vec2(X, MaxY), new Vec2(MaxX, MaxY), new Vec2(MaxX, Y), new Vec2(X, Y) }; }
         }
-
-        public bool Contains(Vec2 _point)
-        {
-            return _point.X >= X && _point.X <= MaxX && _point.Y >= Y && _point.Y <= MaxY;
-        }
-
-        public bool Intersects(AARect2 _other)
-        {
-            return X <= _other.MaxX && _other.X <= MaxX && Y <= _other.MaxY && _other.Y <= MaxY;
-        }
     }
 
     // Convex quadrilateral on the ground plane (a possibly rotated rectangle), corners in clockwise order.
@@ -175,28 +143,6 @@ namespace CoreUtil.ShardEngineMath
             float minX = points.Min(p => p.X);
             float minY = points.Min(p => p.Y);
             return new AARect2(minX, minY, points.Max(p => p.X) - minX, points.Max(p => p.Y) - minY);
-        }
-
-        public bool Contains(Vec2 _point)
-        {
-            Vec2[] points = Points;
-            int sign = 0;
-            for (int i = 0; i < points.Length; ++i)
-            {
-                Vec2 a = points[i];
-                Vec2 b = points[(i + 1) % points.Length];
-                float cross = (b.X - a.X) * (_point.Y - a.Y) - (b.Y - a.Y) * (_point.X - a.X);
-                if (cross != 0)
-                {
-                    int s = cross > 0 ? 1 : -1;
-                    if (sign != 0 && s != sign)
-                    {
-                        return false;
-                    }
-                    sign = s;
-                }
-            }
-            return true;
         }
 
         public bool Intersects(AARect2 _rect)
@@ -294,11 +240,6 @@ namespace CoreUtil.ShardEngineMath
         public float GetMaxY()
         {
             return Points.Max(v => v.Y);
-        }
-
-        public float GetMinY()
-        {
-            return Points.Min(v => v.Y);
         }
     }
 }

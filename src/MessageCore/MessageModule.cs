@@ -1,5 +1,4 @@
 // The client's network framework: a named module that handles messages by name on the caller's thread.
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
@@ -17,7 +16,6 @@ namespace MessageCore
     {
         public MessageFrame Message;
         public string SessionId;
-        public string ProcessorName;
 
         public string Name
         {

@@ -1,5 +1,4 @@
 // The client's network framework: modules, remote links and the routing of messages by name between them.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,11 +50,6 @@ namespace MessageCore
             }
         }
 
-        public byte[] SerializeData(object _message)
-        {
-            return MessageSerializer.Serialize(_message);
-        }
-
         public T DeserializeData<T>(byte[] _data)
         {
             return MessageSerializer.Deserialize<T>(_data);
@@ -75,16 +69,6 @@ namespace MessageCore
                 processors.Remove(_processorName);
             }
             processor.Shutdown();
-        }
-
-        // Closes one peer's link from this side; the peer sees its modules disconnect.
-        public void CloseSession(string _sessionId)
-        {
-            Connection link = FindSession(_sessionId);
-            if (link != null)
-            {
-                link.CloseLocally();
-            }
         }
 
         // Closes every processor and forgets the modules; the system can be used again afterwards.
@@ -119,7 +103,7 @@ namespace MessageCore
 
         internal void Route(Connection _link, MessageFrame _frame)
         {
-            var incoming = new IncomingMessage { Message = _frame, SessionId = _link.SessionId, ProcessorName = _link.Processor.ProcessorName };
+            var incoming = new IncomingMessage { Message = _frame, SessionId = _link.SessionId };
             foreach (MessageModule module in Modules())
             {
                 if (module.HandlesMessage(_frame.Name))
