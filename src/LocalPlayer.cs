@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using CoreUtil;
 using CoreUtil.ShardEngineMath;
 using CoreUtil.ShardShared;
 using FMOD.Studio;
@@ -309,9 +310,15 @@ public class LocalPlayer : MobileInstance
             return;
         }
 
+        List<Vector3> waypoints = FindPathTo(_location, 0f);
+        if (waypoints == null)
+        {
+            return;
+        }
+
         ResetMoveState();
         float speedMod = GetSpeedMod(_isWalking);
-        MoveAlong(new List<Vector3> { _location }, speedMod);
+        MoveAlong(waypoints, speedMod);
         SendMove(path, speedMod);
     }
 
@@ -450,8 +457,36 @@ public class LocalPlayer : MobileInstance
         float speedMod = GetSpeedMod(isWalking);
         lastTargetPathPos = GetTopLevelTransform(_target).position;
         nextRepathTime = Time.time + c_TargetRepathSecs;
-        MoveAlong(new List<Vector3> { lastTargetPathPos }, speedMod);
+        List<Vector3> waypoints = FindPathTo(lastTargetPathPos, InteractRange);
+        if (waypoints == null)
+        {
+            StopPathingNow(true);
+            return;
+        }
+        MoveAlong(waypoints, speedMod);
         SendMove(path, speedMod);
+    }
+
+    // Waypoints around what the collision map blocks, ending at the free point nearest the location
+    // on the way back here within _range (an object blocks its own cells); null when none is reached.
+    private List<Vector3> FindPathTo(Vector3 _location, float _range)
+    {
+        CollisionPathMap map = ClientObjectManager.Instance != null ? ClientObjectManager.Instance.CollisionPathMap : null;
+        if (map == null)
+        {
+            return new List<Vector3> { _location };
+        }
+
+        for (float back = 0f; back <= _range; back += 1f)
+        {
+            Vector3 goal = Vector3.MoveTowards(_location, transform.position, back);
+            if (map.IsPassable(UnityUtil.ConvertToServerPos(goal)))
+            {
+                Vec2[] waypoints = map.FindPath(UnityUtil.ConvertToServerPos2(transform.position), UnityUtil.ConvertToServerPos2(goal), new MobileCollisionEntry[0]);
+                return waypoints != null ? waypoints.Select(item => UnityUtil.ConvertToClientPos(item)).ToList() : null;
+            }
+        }
+        return null;
     }
 
     private void UpdatePathTarget()

@@ -41,6 +41,11 @@ namespace CoreUtil
             WorldBounds = _worldBounds;
         }
 
+        public Vec2 Center
+        {
+            get { return new Vec2(WorldBounds.X + WorldBounds.Width / 2, WorldBounds.Y + WorldBounds.Height / 2); }
+        }
+
         public override bool Equals(object _obj)
         {
             AStarNode other = _obj as AStarNode;

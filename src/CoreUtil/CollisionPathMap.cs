@@ -17,6 +17,8 @@ namespace CoreUtil
         private const float NodeSize = 1f;
         // Cells are tested slightly inset, so a footprint that only touches a cell's edge leaves it free.
         private const float CellInset = 0.01f;
+        private const int MaxSearchNodes = 100000;
+        private const float SightStep = 0.25f;
 
         private readonly int cellsX;
         private readonly int cellsY;
@@ -148,6 +150,138 @@ namespace CoreUtil
         public bool IsPassable(Vec3 _location)
         {
             return GetPathNodeAtLoc(new Vec2(_location.X, _location.Z), null) != null;
+        }
+
+        #endregion
+
+        #region Path finding
+
+        // Waypoints from the start to the end (the start itself left out, the end exact), or null when
+        // the end cannot be reached. The start cell counts as free even when it is blocked.
+        public Vec2[] FindPath(Vec2 _start, Vec2 _end, MobileCollisionEntry[] _mobiles)
+        {
+            int startX, startY;
+            AStarNode goal = GetPathNodeAtLoc(_end, _mobiles);
+            if (!TryGetCell(_start, out startX, out startY) || goal == null)
+            {
+                return null;
+            }
+            AStarNode start = new AStarNode(startX, startY, CellBounds(startX, startY));
+
+            Dictionary<AStarNode, AStarNode> cameFrom = new Dictionary<AStarNode, AStarNode>();
+            Dictionary<AStarNode, float> costSoFar = new Dictionary<AStarNode, float>();
+            HashSet<AStarNode> closed = new HashSet<AStarNode>();
+            PriorityQueue<AStarNode, float> open = new PriorityQueue<AStarNode, float>();
+            costSoFar[start] = 0;
+            open.Enqueue(start, Heuristic(start, goal));
+
+            while (open.Count > 0 && closed.Count < MaxSearchNodes)
+            {
+                AStarNode current = open.Dequeue();
+                if (current.Equals(goal))
+                {
+                    return BuildPath(cameFrom, current, _start, _end, _mobiles);
+                }
+                if (!closed.Add(current))
+                {
+                    continue;
+                }
+                foreach (AStarNode next in GetNeighbours(current, _mobiles))
+                {
+                    float cost = costSoFar[current] + ((next.CellX != current.CellX && next.CellY != current.CellY) ? 1.41421356f : 1f);
+                    float known;
+                    if (!closed.Contains(next) && (!costSoFar.TryGetValue(next, out known) || cost < known))
+                    {
+                        costSoFar[next] = cost;
+                        cameFrom[next] = current;
+                        open.Enqueue(next, cost + Heuristic(next, goal));
+                    }
+                }
+            }
+            return null;
+        }
+
+        private IEnumerable<AStarNode> GetNeighbours(AStarNode _node, MobileCollisionEntry[] _mobiles)
+        {
+            for (int dx = -1; dx <= 1; ++dx)
+            {
+                for (int dy = -1; dy <= 1; ++dy)
+                {
+                    if (dx == 0 && dy == 0)
+                    {
+                        continue;
+                    }
+                    AStarNode next = GetPathNode(_node.CellX + dx, _node.CellY + dy, _mobiles);
+                    // A diagonal step may not cut the corner of a blocked cell.
+                    if (next != null && (dx == 0 || dy == 0 ||
+                        (GetPathNode(_node.CellX + dx, _node.CellY, _mobiles) != null && GetPathNode(_node.CellX, _node.CellY + dy, _mobiles) != null)))
+                    {
+                        yield return next;
+                    }
+                }
+            }
+        }
+
+        private static float Heuristic(AStarNode _a, AStarNode _b)
+        {
+            int dx = Math.Abs(_a.CellX - _b.CellX);
+            int dy = Math.Abs(_a.CellY - _b.CellY);
+            return Math.Max(dx, dy) + 0.41421356f * Math.Min(dx, dy);
+        }
+
+        private Vec2[] BuildPath(Dictionary<AStarNode, AStarNode> _cameFrom, AStarNode _last, Vec2 _start, Vec2 _end, MobileCollisionEntry[] _mobiles)
+        {
+            List<Vec2> cells = new List<Vec2>();
+            AStarNode node = _last;
+            while (_cameFrom.ContainsKey(node))
+            {
+                cells.Add(node.Center);
+                node = _cameFrom[node];
+            }
+            cells.Reverse();
+            if (cells.Count > 0)
+            {
+                cells[cells.Count - 1] = _end;
+            }
+            else
+            {
+                cells.Add(_end);
+            }
+
+            // Straighten: from each waypoint go to the farthest later one in plain sight.
+            List<Vec2> path = new List<Vec2>();
+            Vec2 from = _start;
+            int index = 0;
+            while (index < cells.Count)
+            {
+                int farthest = index;
+                for (int i = cells.Count - 1; i > index; --i)
+                {
+                    if (IsClearLine(from, cells[i], _mobiles))
+                    {
+                        farthest = i;
+                        break;
+                    }
+                }
+                path.Add(cells[farthest]);
+                from = cells[farthest];
+                index = farthest + 1;
+            }
+            return path.ToArray();
+        }
+
+        private bool IsClearLine(Vec2 _from, Vec2 _to, MobileCollisionEntry[] _mobiles)
+        {
+            Vec2 delta = _to - _from;
+            int steps = Math.Max(1, (int)Math.Ceiling(delta.Length / SightStep));
+            for (int i = 1; i <= steps; ++i)
+            {
+                if (GetPathNodeAtLoc(_from + delta * ((float)i / steps), _mobiles) == null)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         #endregion

@@ -16,6 +16,11 @@ namespace CoreUtil.ShardEngineMath
             Y = (float)_y;
         }
 
+        public float Length
+        {
+            get { return (float)Math.Sqrt(X * X + Y * Y); }
+        }
+
         public static Vec2 operator +(Vec2 _a, Vec2 _b) { return new Vec2(_a.X + _b.X, _a.Y + _b.Y); }
         public static Vec2 operator -(Vec2 _a, Vec2 _b) { return new Vec2(_a.X - _b.X, _a.Y - _b.Y); }
         public static Vec2 operator -(Vec2 _a) { return new Vec2(-_a.X, -_a.Y); }

@@ -23,7 +23,8 @@ namespace Client.Tests
         private int markers;
 
         private readonly LoopbackPeer peer = new LoopbackPeer("gameplay", LoginMessage.MessageName, ChatMessage.MessageName,
-            ClientTargetResponseMessage.MessageName, UpdateRangeOverrideMessage.MessageName, RequestPickUpMessage.MessageName);
+            ClientTargetResponseMessage.MessageName, UpdateRangeOverrideMessage.MessageName, RequestPickUpMessage.MessageName,
+            PlayerMoveMessage.MessageName);
         private readonly List<object> seen = new List<object>();
         private readonly string resources;
 
@@ -286,6 +287,7 @@ namespace Client.Tests
                     ChatMessage.MessageName => peer.Read<ChatMessage>(m),
                     ClientTargetResponseMessage.MessageName => peer.Read<ClientTargetResponseMessage>(m),
                     UpdateRangeOverrideMessage.MessageName => peer.Read<UpdateRangeOverrideMessage>(m),
+                    PlayerMoveMessage.MessageName => peer.Read<PlayerMoveMessage>(m),
                     _ => peer.Read<RequestPickUpMessage>(m),
                 });
             }

@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using CoreUtil;
+using CoreUtil.ShardEngineMath;
 using ShardsMessages.ClientToRegion;
 using ShardsMessages.RegionToClient;
 using ChatMessage = ShardsMessages.ClientToRegion.ChatMessage;
@@ -116,6 +119,44 @@ namespace Client.Tests
             int names = (int)OverheadPanel.ShowNamesOptions;
             InputRig.Tap(KeyCode.Insert);
             Assert.NotEqual(names, PlayerPrefs.GetInt("ShowNamesOptions", names));
+        }
+
+        [Fact]
+        public void AClickedPointBehindAWallIsReachedAroundIt()
+        {
+            rig.Player.transform.position = new Vector3(20.5f, 0f, 30.5f);
+            rig.Player.MovementSpeed = 10f;
+            rig.Objects.CollisionPathMap = new CollisionPathMap(new Vec2(100f, 100f));
+            rig.Objects.CollisionPathMap.AddDynamicCollisionEntry(99, new CollisionEntry
+            {
+                CollisionBounds = new Rect2(new Vec2(24f, 35f), new Vec2(25f, 35f), new Vec2(25f, 26f), new Vec2(24f, 26f)),
+                Height = 2f
+            });
+            Func<float, float, bool> inWall = (x, z) => x > 24f && x < 25f && z > 26f && z < 35f;
+
+            rig.Player.SetPathLocation(new Vector3(28.5f, 0f, 30.5f), false);
+            PlayerMoveMessage move = rig.Expect<PlayerMoveMessage>(m => m.Path.Length > 0);
+            Assert.True(move.Path.Length > 1);
+            Vec2 from = new Vec2(20.5f, 30.5f);
+            foreach (Vec2 to in move.Path)
+            {
+                for (int i = 0; i <= 20; i++)
+                {
+                    Vec2 p = from + (to - from) * (i / 20f);
+                    Assert.False(inWall(p.X, p.Y));
+                }
+                from = to;
+            }
+            Assert.Equal(new Vec2(28.5f, 30.5f), move.Path.Last());
+
+            bool crossed = false;
+            Assert.True(StandInHost.RunUntil(() =>
+            {
+                Vector3 at = rig.Player.transform.position;
+                crossed |= inWall(at.x, at.z);
+                return Vector2.Distance(new Vector2(at.x, at.z), new Vector2(28.5f, 30.5f)) < 0.01f;
+            }, 2000));
+            Assert.False(crossed);
         }
     }
 }
