@@ -171,14 +171,21 @@ namespace Client.Tests
             Assert.False(LoadingUI.IsLoading);
         }
 
+        // A mods folder holding one bundle file and its version file.
+        private static string ModDir(string _file, string _version)
+        {
+            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, _file + ".bundle.version"), _version);
+            File.WriteAllText(Path.Combine(dir, _file + ".bundle"), "bundle");
+            return dir;
+        }
+
         // Job 8: a mod bundle is fetched (version file, then the bundle) before the map loads.
         [Fact]
         public void ModBundleIsLoadedBeforeTheMap()
         {
-            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "extras.bundle.version"), "3");
-            File.WriteAllText(Path.Combine(dir, "extras.bundle"), "bundle");
+            string dir = ModDir("extras", "3");
             EnterWorld("Town", Bundle("Extras", dir));
 
             ModBundleData extras = App.CustomBundleLibrary.Bundles["Extras"];
@@ -192,10 +199,7 @@ namespace Client.Tests
         [Fact]
         public void BundleAddedOnASecondMapThatFailsShowsItsErrorAndConfirmReturnsToLogin()
         {
-            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "extras.bundle.version"), "1");
-            File.WriteAllText(Path.Combine(dir, "extras.bundle"), "bundle");
+            string dir = ModDir("extras", "1");
             EnterWorld("Town", Bundle("Extras", dir));
             StandInHost.RunFrames(20);
 
@@ -217,10 +221,7 @@ namespace Client.Tests
         [Fact]
         public void BundleMapWithoutAScene_ShowsAnError()
         {
-            string dir = Path.Combine(StandInHost.PersistentDataPath, "mods");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "arena.bundle.version"), "1");
-            File.WriteAllText(Path.Combine(dir, "arena.bundle"), "bundle");
+            string dir = ModDir("arena", "1");
             Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Arena", ModBundleData = new[] { Bundle("Arena", dir) } });
             Pump(() => LoadingUI.Instance && LoadingUI.Instance.ErrorDialog.gameObject.activeSelf);
             Assert.Contains("does not contain any scenes. (Arena)", LoadingUI.Instance.ErrorDialog.transform.Find("BodyLabel").GetComponent<UILabel>().text);
