@@ -53,10 +53,6 @@ namespace Client.Tests
         {
             HotbarItemAction.CurrentPage = 0;
             rig = new InputRig("God");
-            string resources = StandInHost.ResourcesPath;
-            File.WriteAllText(Path.Combine(resources, "Item.prefab"), "{\"name\":\"Item\",\"components\":[{\"type\":\"ClientObject\"}]}");
-            StandInHost.ResourcesPath = resources;
-            rig.Objects.ClientObjectLibrary = new[] { "", "Mobile", "Item" };
             rig.AddMobile(1, Vector3.zero, true);
         }
 
@@ -78,7 +74,7 @@ namespace Client.Tests
                         ObjectId = _id, ObjectUpdateType = ObjectUpdateData.UpdateType.CREATE,
                         ComponentEntities = new ComponentEntity[]
                         {
-                            new BaseEntity { Name = _name, ClientId = 2, Scale = new Vec3(1f, 1f, 1f) },
+                            new BaseEntity { Name = _name, ClientId = 4, Scale = new Vec3(1f, 1f, 1f) },
                             new WorldPositionEntity { WorldPos = UnityUtil.ConvertToServerPos(_pos), ContainerId = _container },
                         }
                     }
@@ -106,24 +102,10 @@ namespace Client.Tests
             return new ClientMessageData<ClientMessageData[]>(_args);
         }
 
-        private static GameObject HandleTemplate(GameObject _parent, string _name)
-        {
-            GameObject go = InputRig.Child(_parent, _name);
-            go.AddComponent<ObjectHandlePanel>();
-            GameObject button = InputRig.Child(go, "Button");
-            button.AddComponent<UISprite>().height = 30;
-            InputRig.Child(button, "Label").AddComponent<UILabel>();
-            return go;
-        }
-
         [Fact]
         public void HoldingCtrlShowsHandlesForNamedWorldItemsAndHoldingOneRequestsAPickUp()
         {
-            GameObject templates = new GameObject("Templates");
-            templates.SetActive(false);
-            ObjectHandleManager handles = InputRig.Child(rig.UI.gameObject, "ObjectHandles").AddComponent<ObjectHandleManager>();
-            handles.GameObjectHandlePrefab = HandleTemplate(templates, "ItemHandle");
-            handles.MobileHandlePrefab = HandleTemplate(templates, "MobileHandle");
+            ObjectHandleManager handles = ObjectHandleManager.Instance;
             AddItem(10, "Sword", new Vector3(2f, 0f, 0f));
             AddItem(11, "Shield", new Vector3(2.1f, 0f, 0f));
             AddItem(12, "Coin", new Vector3(-2f, 0f, 0f), 10);
@@ -151,16 +133,7 @@ namespace Client.Tests
 
         private ClientObjectTransformEditor BuildTransformEditor()
         {
-            GameObject go = InputRig.Child(rig.UI.gameObject, "TransformEditor");
-            ClientObjectTransformEditor editor = go.AddComponent<ClientObjectTransformEditor>();
-            editor.TransformPanel = InputRig.Child(go, "TransformPanel");
-            foreach (string button in new[] { "TranslateButton", "ScaleButton", "RotateButton" })
-            {
-                InputRig.Child(editor.TransformPanel, button).AddComponent<UIImageButton>();
-            }
-            rig.UI.ClientObjectTransformEditorParent = editor;
-            StandInHost.RunFrame();
-            return editor;
+            return rig.UI.ClientObjectTransformEditorParent;
         }
 
         private static bool Pressed(ClientObjectTransformEditor _editor, string _button)
@@ -183,7 +156,7 @@ namespace Client.Tests
             Assert.True(editor.TransformPanel.activeSelf);
             Assert.True(Pressed(editor, "TranslateButton"));
 
-            UICamera.Notify(editor.gameObject, "OnRotateButtonClick", null);
+            NGUIStandInHost.Click(editor.TransformPanel.transform.Find("RotateButton").gameObject);
             Assert.Equal(RTEditor.GizmoType.Rotation, RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType);
             Assert.True(Pressed(editor, "RotateButton"));
             Assert.False(Pressed(editor, "TranslateButton"));
@@ -191,7 +164,7 @@ namespace Client.Tests
             door.transform.localPosition = new Vector3(5f, 1f, 7f);
             door.transform.localEulerAngles = new Vector3(0f, 90f, 0f);
             door.transform.localScale = new Vector3(2f, 2f, 2f);
-            UICamera.Notify(editor.gameObject, "OnCommitButtonClick", null);
+            NGUIStandInHost.Click(editor.TransformPanel.transform.Find("CommitButton").gameObject);
             string[] sent = rig.Chat().Single().Split(' ');
             Assert.Equal(new[] { ".xo", "77", "transform", "10", "door", "confirm" }, sent.Take(6));
             float[] values = sent.Skip(6).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
@@ -216,7 +189,7 @@ namespace Client.Tests
 
             second.transform.localEulerAngles = new Vector3(0f, 30f, 0f);
             second.transform.localScale = new Vector3(3f, 3f, 3f);
-            UICamera.Notify(editor.gameObject, "OnCancelButtonClick", null);
+            NGUIStandInHost.Click(editor.TransformPanel.transform.Find("CancelButton").gameObject);
             Assert.Equal(new[] { ".xo 77 transform 11 door cancel" }, rig.Chat());
             Assert.Equal(Quaternion.identity, second.transform.localRotation);
             Assert.Equal(Vector3.one, second.transform.localScale);
@@ -265,30 +238,19 @@ namespace Client.Tests
                 CollisionBounds = new Rect2(new Vec2(22f, 32f), new Vec2(23f, 32f), new Vec2(23f, 31f), new Vec2(22f, 31f)),
                 Height = 2f
             });
-            GameObject templates = new GameObject("Templates");
-            templates.SetActive(false);
             CollisionMapVisualizer visualizer = new GameObject("CollisionMapVisualizer").AddComponent<CollisionMapVisualizer>();
-            visualizer.NodePrefab = Cube(templates, "Passable");
-            visualizer.BlockedPrefab = Cube(templates, "Blocked");
+            visualizer.NodePrefab = rig.UI.VisualizerCubePrefab;
+            visualizer.BlockedPrefab = rig.UI.VisualizerCubePrefab;
 
             VisualizerCube[] cubes = null;
             StandInHost.RunUntil(() => (cubes = Object.FindObjectsOfType<VisualizerCube>()).Length == 2, 60);
-            VisualizerCube blocked = cubes.Single(c => c.name.StartsWith("Blocked"));
-            VisualizerCube passable = cubes.Single(c => c.name.StartsWith("Passable"));
+            VisualizerCube blocked = cubes.OrderBy(c => c.Points.Length).First();
+            VisualizerCube passable = cubes.OrderBy(c => c.Points.Length).Last();
             Assert.Equal(4 * 8, blocked.Points.Length);
             Assert.All(blocked.Points, p => Assert.InRange(p.x, 22f, 23f));
             Assert.All(blocked.Points, p => Assert.InRange(p.z, 31f, 32f));
             Assert.Equal(2f, blocked.Points.Max(p => p.y), 2);
             Assert.Equal(396 * 8, passable.Points.Length);
-        }
-
-        private static GameObject Cube(GameObject _parent, string _name)
-        {
-            GameObject go = InputRig.Child(_parent, _name);
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            go.AddComponent<VisualizerCube>();
-            return go;
         }
 
         // Job 21, hotbar drag and drop: an action dragged from a hotbar slot on page 3 and let go off
@@ -297,14 +259,7 @@ namespace Client.Tests
         public void AnActionDraggedOffTheHotbarIsDroppedWithoutASlot()
         {
             HotbarItemAction.CurrentPage = 2;
-            GameObject anchor = InputRig.Child(FloatingPanelManager.Instance.gameObject, "TopLeftAnchor");
-            anchor.AddComponent<UIAnchor>().side = UIAnchor.Side.TopLeft;
-            GameObject templates = new GameObject("Templates");
-            templates.SetActive(false);
-            GameObject cursor = InputRig.Child(templates, "CursorAction");
-            cursor.AddComponent<UIPanel>();
-            FloatingPanelManager.Instance.CursorActionPrefab = cursor.AddComponent<CursorActionPanel>();
-            Slot(cursor, 3);
+            FloatingPanelManager.Instance.CursorActionPrefab = Resources.Load<CursorActionPanel>("Prefabs/UI/CursorAction");
             var entry = new Dictionary<ClientMessageData, ClientMessageData>
             {
                 { InputRig.Data("Slot"), new ClientMessageData<double>(24) },
@@ -313,9 +268,8 @@ namespace Client.Tests
                 { InputRig.Data("Enabled"), new ClientMessageData<bool>(true) },
             };
             Script("UpdateUserAction", Args(new ClientMessageData<Dictionary<ClientMessageData, ClientMessageData>>(entry)), () => rig.Player.HotbarActions[23] != null);
-            UserActionElement from = Slot(null, 3);
-            UserActionElement to = Slot(null, 5);
-            StandInHost.RunFrame();
+            UserActionElement from = rig.UI.ActionPanel.HotbarSlots[3];
+            UserActionElement to = rig.UI.ActionPanel.HotbarSlots[5];
 
             Drag(from);
             UICamera.Notify(from.gameObject, "OnMouseExit", null);
@@ -327,20 +281,6 @@ namespace Client.Tests
             StandInHost.SetMouseButton(0, false);
             StandInHost.RunFrames(2);
             Assert.Equal(new[] { ".xo 1 pickupAction hotbar Spell fireball 24", ".xo 1 dropAction hotbar Spell fireball", ".xo 1 pickupAction hotbar Spell fireball 24", ".xo 1 dropAction hotbar Spell fireball 26" }, rig.Chat());
-        }
-
-        private static UserActionElement Slot(GameObject _parent, int _index)
-        {
-            GameObject go = new GameObject("HotbarSlot");
-            if (_parent != null)
-            {
-                go.transform.parent = _parent.transform;
-            }
-            InputRig.Child(go, "Icon");
-            UserActionElement element = go.AddComponent<UserActionElement>();
-            element.IsDraggable = true;
-            element.AssignedAction = new HotbarItemAction(_index);
-            return element;
         }
 
         private static void Drag(UserActionElement _slot)

@@ -15,7 +15,7 @@ using UnityEngine;
 
 namespace Client.Tests
 {
-    // The game scene as the map and its prefabs give it, built in code, joined to a loopback gameplay peer.
+    // The game scene from the program's own prefabs, as LoadMap makes it, joined to a loopback gameplay peer.
     public sealed class InputRig : IDisposable
     {
         private const string Marker = "#rig-flush";
@@ -26,7 +26,6 @@ namespace Client.Tests
             ClientTargetResponseMessage.MessageName, UpdateRangeOverrideMessage.MessageName, RequestPickUpMessage.MessageName,
             PlayerMoveMessage.MessageName);
         private readonly List<object> seen = new List<object>();
-        private readonly string resources;
 
         public ApplicationController App;
         public InputController Input;
@@ -37,10 +36,6 @@ namespace Client.Tests
 
         public InputRig(string _accessLevel = "Mortal")
         {
-            resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
-            Directory.CreateDirectory(resources);
-            File.WriteAllText(Path.Combine(resources, "Mobile.prefab"), "{\"name\":\"Mobile\",\"components\":[{\"type\":\"Mobile\"}]}");
-            StandInHost.ResourcesPath = resources;
             StandInHost.SetScreenSize(1920, 1080);
 
 
@@ -49,36 +44,14 @@ namespace Client.Tests
             App.FMODButtonClickPath = "event:/UI/Click";
             App.FMODButtonHoverPath = "event:/UI/Hover";
             App.FMODButtonClosePath = "event:/UI/Close";
-            new GameObject("FloatingPanelManager").AddComponent<FloatingPanelManager>();
-            UI = BuildGameUI();
-
-            GameObject rig = new GameObject("CameraPrefab");
-            Input = rig.AddComponent<InputController>();
-            GameObject rotation = new GameObject("CameraRotationPoint");
-            rotation.transform.parent = rig.transform;
-            rotation.AddComponent<CameraRotation>();
-            GameObject path = Child(rotation, "CameraPath");
-            Child(path, "Node0").transform.localPosition = new Vector3(0f, 5f, -5f);
-            Child(path, "Node1").transform.localPosition = new Vector3(0f, 25f, -25f);
-            Input.ReleaseCameraPath = path.AddComponent<ZoomCameraSpline>();
-            Input.ReleaseCameraPath.LookAtTarget = rig.transform;
-            GameObject cam = Child(Child(rotation, "CameraPosition"), "Main Camera");
-            cam.tag = "MainCamera";
-            cam.transform.localPosition = new Vector3(0f, 20f, -20f);
-            cam.transform.LookAt(rig.transform);
-            Camera = cam.AddComponent<Camera>();
-            rig.AddComponent<FMODUnity.StudioListener>();
-            GameObject rts = Child(rotation, "RtsCamera");
-            rts.AddComponent<RtsCamera>();
-            rts.tag = "MainCamera";
-            rts.AddComponent<Camera>().enabled = false;
-            rts.AddComponent<RtsCameraMouse>();
-
-            Objects = new GameObject("ClientObjectManager").AddComponent<ClientObjectManager>();
-            Objects.ClientObjectLibrary = new[] { "", "Mobile" };
-            Objects.ClientObjectLibraryCache = new GameObject[0];
 
             App.CurGameState = ApplicationController.GameState.Game;
+            new GameObject("MapData").AddComponent<MapData>();
+            Input = Load("Prefabs/CameraPrefab").GetComponent<InputController>();
+            Camera = Input.transform.Find("CameraPosition/Main Camera").GetComponent<Camera>();
+            Objects = Load("Prefabs/ClientObjectManager").GetComponent<ClientObjectManager>();
+            UI = Load("Prefabs/UI/GameUI").GetComponent<GameUI>();
+            App.GameUI = UI;
             App.InputController = Input;
             App.GameCamera = Camera;
             StandInHost.RunFrame();
@@ -86,42 +59,12 @@ namespace Client.Tests
             Expect<LoginMessage>();
         }
 
-        private GameUI BuildGameUI()
+        // The program's own prefab, as ApplicationController.LoadMap instantiates it.
+        private static GameObject Load(string _path)
         {
-            GameObject root = new GameObject("GameUI");
-            root.AddComponent<UIRoot>();
-            GameUI ui = root.AddComponent<GameUI>();
-            ui.ChatWindow = Child(root, "ChatWindow").AddComponent<ChatWindow>();
-            ui.ChatWindow.ChatEntryInput = Child(ui.ChatWindow.gameObject, "ChatEntry").AddComponent<UIInput>();
-            GameObject store = Child(root, "InGameStore");
-            ui.InGameStorePanel = store.AddComponent<InGameStore>();
-            var pointer = store.AddComponent<ZenFulcrum.EmbeddedBrowser.PointerUIGUI>();
-            pointer.enableInput = false;
-            SetField(ui.InGameStorePanel, "uiGui", pointer);
-            ui.TargetObjPanel = Child(root, "TargetObjPanel");
-            ui.TargetLocPanel = Child(root, "TargetLocPanel");
-            ui.HUDParent = Child(root, "HUD");
-            ui.CommonUIParent = Child(root, "CommonUI");
-            ui.OverheadPanelParent = Child(root, "OverheadPanels");
-            GameObject overhead = new GameObject("ObjectOverheadPanel");
-            OverheadPanel panel = overhead.AddComponent<OverheadPanel>();
-            Child(overhead, "StatusBars").AddComponent<MobileStatusBars>();
-            foreach (string label in new[] { "DisplayName", "Title" })
-            {
-                GameObject go = Child(overhead, label);
-                go.AddComponent<UILabel>();
-                go.AddComponent<TweenAlpha>();
-            }
-            panel.FactionIconSprite = Child(overhead, "FactionIcon").AddComponent<UISprite>();
-            panel.StatusIconSprite = Child(overhead, "StatusIcon").AddComponent<UISprite>();
-            panel.FactionIconSprite.gameObject.AddComponent<TweenAlpha>();
-            panel.StatusIconSprite.gameObject.AddComponent<TweenAlpha>();
-            panel.QuickKeyUI = Child(overhead, "QuickKey");
-            panel.IconParent = Child(overhead, "Icons").transform;
-            overhead.SetActive(false);
-            ui.ObjectOverheadPanelPrefab = overhead;
-            App.GameUI = ui;
-            return ui;
+            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(_path));
+            go.name = Path.GetFileName(_path);
+            return go;
         }
 
         // A serialized private field, as the prefab sets it.
@@ -320,7 +263,6 @@ namespace Client.Tests
         {
             App.ShutdownNetwork();
             peer.Dispose();
-            StandInHost.ResourcesPath = null;
         }
     }
 }

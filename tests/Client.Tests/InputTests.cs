@@ -185,11 +185,9 @@ namespace Client.Tests
             rig.AddMobile(1, Vector3.zero, true);
         }
 
-        private static UserActionElement Button(PlayerAction _action)
+        private UserActionElement Button(PlayerAction _action)
         {
-            GameObject go = new GameObject("ActionButton");
-            InputRig.Child(go, "Icon");
-            UserActionElement element = go.AddComponent<UserActionElement>();
+            UserActionElement element = rig.UI.ActionPanel.HotbarSlots[9];
             element.AssignedAction = _action;
             return element;
         }
@@ -198,20 +196,27 @@ namespace Client.Tests
         public void AKeyReboundInTheSettingsIsSavedLoadedAndUsed()
         {
             Start();
-            GameObject settings = new GameObject("SettingsPanel");
-            settings.SetActive(false);
-            settings.AddComponent<SettingsPanel>().RemapDialog = InputRig.Child(rig.UI.gameObject, "RemapDialog");
-            SettingsPanel.Instance = settings.GetComponent<SettingsPanel>();
-            GameObject row = new GameObject("CustomAction2Row");
-            KeyboardControlEntryWidget widget = row.AddComponent<KeyboardControlEntryWidget>();
-            widget.InputMapping = rig.Input.GetKeyMappingById("CustomAction2");
-            widget.ControlName = InputRig.Child(row, "Name").AddComponent<UILabel>();
-            widget.ControlMapping = InputRig.Child(row, "Key").AddComponent<UILabel>();
-            widget.DefaultSprite = InputRig.Child(row, "Default");
-            widget.HoverSprite = InputRig.Child(row, "Hover");
-            widget.ActiveSprite = InputRig.Child(row, "Active");
+            GameObject settingsButton = UnityEngine.Object.FindObjectOfType<SettingsButton>().gameObject;
+            NGUIStandInHost.Click(settingsButton);
+            NGUIStandInHost.Click(settingsButton.transform.Find("ContextMenu/Settings").gameObject);
+            StandInHost.RunFrame();
+            SettingsPanel settings = rig.UI.SettingsPanel;
+            Assert.True(settings.gameObject.activeInHierarchy);
 
-            UICamera.Notify(row, "OnMouseClick", row);
+            NGUIStandInHost.Click(settings.MouseControlButton.gameObject);
+            StandInHost.RunFrame();
+            NGUIStandInHost.Click(settings.WASDButton.gameObject);
+            Assert.Equal(InputController.MouseControlScheme.WASD, rig.Input.CurControlScheme);
+            Assert.Equal("WASD", PlayerPrefs.GetString("mouseControlScheme"));
+            Assert.True(settings.WASDControlsRoot.activeSelf);
+
+            NGUIStandInHost.Click(settings.KeyboardControlButton.gameObject);
+            KeyboardControlEntryWidget[] rows = settings.KeyboardControlListRoot.GetComponentsInChildren<KeyboardControlEntryWidget>(true);
+            int index = System.Array.FindIndex(rows, r => r.InputMapping.id == "CustomAction2");
+            settings.KeyboardControlScrollBar.value = (index + 0.5f) / (rows.Length - 12);
+            StandInHost.RunFrame();
+            KeyboardControlEntryWidget widget = rows[index];
+            Assert.True(NGUIStandInHost.Click(widget.gameObject));
             StandInHost.RunFrame();
             Assert.True(SettingsPanel.Instance.RemapDialog.activeSelf);
             InputRig.Tap(KeyCode.F9);
@@ -253,14 +258,10 @@ namespace Client.Tests
         public void TheAutoTargetButtonShowsAndSendsTheNewState()
         {
             Start();
-            GameObject go = new GameObject("AutoTargetToggle");
-            AutoTargetToggle toggle = go.AddComponent<AutoTargetToggle>();
-            toggle.OnElement = InputRig.Child(go, "On");
-            toggle.OffElement = InputRig.Child(go, "Off");
-            StandInHost.RunFrame();
+            AutoTargetToggle toggle = UnityEngine.Object.FindObjectOfType<AutoTargetToggle>();
             Assert.False(toggle.OnElement.activeSelf);
 
-            UICamera.Notify(go, "OnMouseClick", null);
+            NGUIStandInHost.Click(toggle.gameObject);
             Assert.True(toggle.OnElement.activeSelf);
             Assert.False(toggle.OffElement.activeSelf);
             Assert.Contains(".x autotarget on", rig.Chat());

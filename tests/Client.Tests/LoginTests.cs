@@ -455,9 +455,11 @@ namespace Client.Tests
 
     public class CharacterAndLogoutTests : LoginTest
     {
-        private static void MainMenu(string _handler)
+        private static void MainMenu(string _button)
         {
-            new GameObject("MainMenu").AddComponent<MainMenuPanel>().SendMessage(_handler, null);
+            GameObject panel = UnityEngine.Object.Instantiate(((GameObject)Resources.Load("Prefabs/UI/GameUI")).transform.Find("HUD/MainMenuPanel").gameObject);
+            panel.SetActive(true);
+            NGUIStandInHost.Click(panel.transform.Find(_button).gameObject);
         }
 
         [Fact]
@@ -485,7 +487,7 @@ namespace Client.Tests
         {
             EnterCharacterList("alice");
             LoginUI oldScreen = Login;
-            MainMenu("OnLogoutClicked");
+            MainMenu("Logout");
 
             Assert.Null(App.ClientModule);
             Assert.True(Until(() => oldScreen == null && Login != null && Logged("gameplay disconnected")));
@@ -498,7 +500,7 @@ namespace Client.Tests
         public void ExitShutsTheNetworkDownAndQuits()
         {
             EnterCharacterList("alice");
-            MainMenu("OnExitClicked");
+            MainMenu("Exit");
 
             Assert.Null(App.ClientModule);
             Assert.True(StandInHost.QuitRequested);

@@ -19,18 +19,13 @@ namespace Client.Tests
 
         public MinimapTests()
         {
-            new GameObject("MapData").AddComponent<MapData>();
             rig = new InputRig();
             rig.AddMobile(1, Home, true);
             UIAtlas atlas = new GameObject("MapIcons").AddComponent<UIAtlas>();
             atlas.spriteList.Add(new UISpriteData { name = "town" });
             rig.UI.AtlasLibrary = new[] { atlas };
-            GameObject cam = InputRig.Child(rig.Input.gameObject, "MinimapCamera");
-            minimapCamera = cam.AddComponent<Camera>();
-            minimapCamera.orthographic = true;
-            minimapCamera.orthographicSize = 50f;
-            cam.AddComponent<MinimapCamera>();
-            minimap = BuildMinimap();
+            minimapCamera = rig.Input.transform.Find("MinimapCamera").GetComponent<Camera>();
+            minimap = Minimap.Instance;
             StandInHost.RunFrame();
         }
 
@@ -38,23 +33,6 @@ namespace Client.Tests
         {
             rig.Dispose();
             base.Dispose();
-        }
-
-        // The HUD's minimap as its prefab has it.
-        private static Minimap BuildMinimap()
-        {
-            GameObject go = new GameObject("Minimap");
-            Minimap map = go.AddComponent<Minimap>();
-            map.PlayerIndicator = InputRig.Child(go, "PlayerIndicator");
-            map.PlayerIndicator.SetActive(false);
-            map.CompassFrame = InputRig.Child(go, "Compass").transform;
-            map.MapButton = InputRig.Child(go, "MapButton").AddComponent<UIImageButton>();
-            map.MarkerParent = InputRig.Child(go, "Markers");
-            GameObject templates = InputRig.Child(go, "Templates");
-            templates.SetActive(false);
-            map.TrackingIconPrefab = InputRig.Child(templates, "TrackingArrow");
-            InputRig.Child(map.TrackingIconPrefab, "Sprite").AddComponent<UISprite>();
-            return map;
         }
 
         private static ClientMessageData Marker(string _icon, Vector3 _offset, bool _onMinimap = true)
@@ -117,7 +95,7 @@ namespace Client.Tests
 
             for (int i = 0; i < 4; i++)
             {
-                minimap.OnZoomInButtonClicked(null);
+                NGUIStandInHost.Click(minimap.transform.Find("ZoomIn").gameObject);
             }
             Assert.Equal(20f, minimapCamera.orthographicSize);
             StandInHost.RunUntil(() => (near.localPosition - Turned(-45f, 50f, 25f)).magnitude < 0.01f, 60);
@@ -125,7 +103,7 @@ namespace Client.Tests
 
             for (int i = 0; i < 5; i++)
             {
-                minimap.OnZoomOutButtonClicked(null);
+                NGUIStandInHost.Click(minimap.transform.Find("ZoomOut").gameObject);
             }
             Assert.Equal(50f, minimapCamera.orthographicSize);
         }
@@ -133,13 +111,10 @@ namespace Client.Tests
         [Fact]
         public void AnUnlockedMinimapTurnsWithTheCameraAndTheChoiceIsKept()
         {
-            GameObject button = new GameObject("LockButton");
-            MinimapLockButton lockButton = button.AddComponent<MinimapLockButton>();
-            lockButton.ButtonObj = button.AddComponent<UIImageButton>();
-            StandInHost.RunFrame();
+            MinimapLockButton lockButton = minimap.GetComponentInChildren<MinimapLockButton>();
             Assert.True(lockButton.ButtonObj.forcePressed);
 
-            UICamera.Notify(button, "OnMouseClick", null);
+            NGUIStandInHost.Click(lockButton.gameObject);
             Assert.False(minimap.RotationLocked);
             Assert.False(lockButton.ButtonObj.forcePressed);
             Assert.Equal(0, PlayerPrefs.GetInt("MinimapLock", 1));
@@ -155,7 +130,7 @@ namespace Client.Tests
 
             Object.Destroy(minimap.gameObject);
             StandInHost.RunFrame();
-            minimap = BuildMinimap();
+            Object.Instantiate(((GameObject)Resources.Load("Prefabs/UI/GameUI")).transform.Find("HUD/Minimap").gameObject);
             StandInHost.RunFrame();
             Assert.False(Minimap.Instance.RotationLocked);
         }
@@ -168,6 +143,7 @@ namespace Client.Tests
 
         public MapWindowTests()
         {
+            GameObject mapPrefab = (GameObject)Resources.Load("Prefabs/UI/DynamicWindowMapElement");
             string resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
             Directory.CreateDirectory(Path.Combine(resources, "UI", "Maps"));
             File.WriteAllBytes(Path.Combine(resources, "UI", "Maps", "Town.png"), new byte[0]);
@@ -177,7 +153,7 @@ namespace Client.Tests
             atlas.spriteList.Add(new UISpriteData { name = "town" });
             Ui.AtlasLibrary = new[] { atlas };
             Ui.MapLibrary = new[] { new MapInfo { MapName = "Town", MapTextureSize = new Vector2(512f, 512f), MapScale = 0.5f } };
-            Panels.DynamicWindowPrefab.GetComponent<DynamicWindow>().MapPrefab = MapPrefab();
+            Panels.DynamicWindowPrefab.GetComponent<DynamicWindow>().MapPrefab = mapPrefab;
             App.Player.transform.position = new Vector3(40f, 0f, 80f);
         }
 
@@ -185,17 +161,6 @@ namespace Client.Tests
         {
             base.Dispose();
             StandInHost.ResourcesPath = null;
-        }
-
-        private GameObject MapPrefab()
-        {
-            GameObject go = Prefab("Map");
-            DynamicWindowMapElement map = go.AddComponent<DynamicWindowMapElement>();
-            map.MapSprite = Add<UITexture>(go, "MapTexture");
-            map.MapSprite.gameObject.AddComponent<TweenColor>();
-            Clickable(map.MapSprite.gameObject, "OnMapClicked").GetComponent<UIButtonMessage>().target = go;
-            map.PlayerIndicator = Add<UISprite>(go, "PlayerIndicator").gameObject;
-            return go;
         }
 
         private static Vector3 Local(float _x, float _z)

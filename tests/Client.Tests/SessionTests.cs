@@ -26,7 +26,6 @@ namespace Client.Tests
             StandInHost.SceneNames = new[] { "Login", "Loading", "Town", "Dungeon" };
             SceneManager.sceneLoaded += OnSceneLoaded;
             App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
-            WireGameUITemplate();
             Server = new LoopbackPeer("gameplay", LoginMessage.MessageName, ToRegion.GameLoadedMessage.MessageName, ToRegion.ChatMessage.MessageName);
             StandInHost.RunFrame();
             App.StartMultiplayer(Server.Address);
@@ -85,26 +84,6 @@ namespace Client.Tests
             GameObject go = new GameObject(_name);
             go.transform.parent = _parent.transform;
             return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
-        // The GameUI prefab's references between its own objects, as the editor keeps them.
-        private static void WireGameUITemplate()
-        {
-            GameObject template = (GameObject)Resources.Load("Prefabs/UI/GameUI");
-            GameUI ui = template.GetComponent<GameUI>();
-            ui.HUDParent = template.transform.Find("HUD").gameObject;
-            ui.CommonUIParent = template.transform.Find("CommonUI").gameObject;
-            ui.EditModeHUDParent = template.transform.Find("EditModeHUD").gameObject;
-            GameObject frozen = new GameObject("FrozenScreenTexture");
-            frozen.transform.parent = ui.EditModeHUDParent.transform;
-            frozen.AddComponent<UITexture>();
-            ui.FrozenScreenTexturePrefab = frozen;
-            ui.InfoSystemMessagePanel = Add<InfoSystemMessagePanel>(ui.HUDParent, "InfoSystemMessagePanel");
-            ui.InfoSystemMessagePanel.Labels = new[] { Add<UILabel>(ui.InfoSystemMessagePanel.gameObject, "0"), Add<UILabel>(ui.InfoSystemMessagePanel.gameObject, "1") };
-            Array.ForEach(ui.InfoSystemMessagePanel.Labels, l => l.gameObject.AddComponent<TweenAlpha>());
-            ui.EventSystemMessagePanel = Add<EventSystemMessagePanel>(ui.HUDParent, "EventSystemMessagePanel");
-            ui.EventSystemMessagePanel.Contents = Add<Transform>(ui.EventSystemMessagePanel.gameObject, "Contents").gameObject;
-            ui.EventSystemMessagePanel.EventLabel = Add<UILabel>(ui.EventSystemMessagePanel.Contents, "Label");
         }
 
         private void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
