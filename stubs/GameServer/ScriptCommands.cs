@@ -25,7 +25,7 @@ namespace GameServer
             { "allegiance", new[] { "Allegiance", "Allegiance", "You have sworn no allegiance." } },
             { "challenge", new[] { "ChallengeWindow", "Challenges", "There are no open challenges." } },
             { "profession", new[] { "ProfessionGuideWindow", "Professions", "You have no profession yet." } },
-            { "help", new[] { "HelpWindow", "Help", "Commands: use, target loc|obj|any, edit, transfer [world], dialog, menu, anim/effect/sound/music NAME, script NAME [ARG], time SECS, state ID N, stuck, lootall ID." } },
+            { "help", new[] { "HelpWindow", "Help", "Commands: use, target loc|obj|any, edit, transfer [world], dialog, menu, anim/effect/sound/music NAME, script NAME [ARG|json], time SECS, state ID N, stuck, lootall ID, send|sendall MESSAGE {json}." } },
         };
 
         private void HandleChat(string _id, ChatIn _message)
@@ -184,7 +184,15 @@ namespace GameServer
                     Send(_session.Id, ObjectEventMessage.MessageName, new ObjectEventMessage { ObjectEvents = new ObjectEventData[] { new ObjectEventMusicData { MusicName = arg ?? "" } } });
                     break;
                 case "script":
-                    SendScript(_session, words.Length > 1 ? words[1] : "", words.Length > 2 ? Value(string.Join(" ", words.Skip(2))) : null);
+                    string data = words.Length > 2 ? string.Join(" ", words.Skip(2)) : null;
+                    try
+                    {
+                        SendScript(_session, words.Length > 1 ? words[1] : "", data == null ? null : "[{\"".Contains(data[0]) ? MessageJson.Data(data) : Value(data));
+                    }
+                    catch (System.Exception e)
+                    {
+                        Info(_session, "script: " + e.Message);
+                    }
                     break;
                 case "time":
                     SendScript(_session, "TimeUpdate", Values(new ClientMessageData<double>(double.Parse(arg ?? "0", CultureInfo.InvariantCulture))));
@@ -195,6 +203,10 @@ namespace GameServer
                     {
                         SetPermanentState((uint)argId, state);
                     }
+                    break;
+                case "send":
+                case "sendall":
+                    SendCommand(_session, command, _line);
                     break;
                 case "transfer":
                     _session.Account.TransferCharacter = _session.Character;
