@@ -15,6 +15,10 @@ namespace GameServer
         public string WorldName = "NewCelador";
         public string ServerName = "Stand-in Shard";
         public string ClientVersion = ApplicationController.c_clientVersion;
+        // The access level of the immortals this server offers; when set, every new character is one.
+        public string ImmortalType;
+        public bool EditMode;
+        public List<ShardsMessages.RegionToClient.ModBundleData> ModBundles = new List<ShardsMessages.RegionToClient.ModBundleData>();
         // Without its own thread the server only runs in Pump().
         public bool OwnThread = true;
         public Action<string> Log = Console.WriteLine;
@@ -35,7 +39,7 @@ namespace GameServer
     {
         public string Name;
         public string Template;
-        public bool Immortal;
+        public string ImmortalType;
         public WorldObject Mobile;
         public GameSession Session;
     }

@@ -149,14 +149,14 @@ namespace GameServer
                     Characters = account.Characters.Select(c => new CharacterListEntry
                     {
                         CharacterName = c.Name,
-                        ImmortalType = c.Immortal ? "Immortal" : null,
+                        ImmortalType = c.ImmortalType,
                         HeaderData = new CharListHeaderData
                         {
                             HeaderObjects = new[] { new CharListObjectData { ClientId = SmallWorld.PlayerClientId, Color = 0xFFFFFFFF, Scale = new Vec3(1, 1, 1), Variation = c.Template } }
                         }
                     }).ToArray(),
                     StartingTemplates = templates,
-                    AvailableImmortalType = "Immortal",
+                    AvailableImmortalType = host.Options.ImmortalType ?? "Immortal",
                     AllowedCharacterSlots = CharacterSlots,
                 });
             }
@@ -193,7 +193,7 @@ namespace GameServer
                 LoginFailed(s, reason, "CreateCharacter");
                 return;
             }
-            var character = new Character { Name = name, Template = _message.StartingTemplate ?? templates[0].TemplateId, Immortal = _message.IsImmortal };
+            var character = new Character { Name = name, Template = _message.StartingTemplate ?? templates[0].TemplateId, ImmortalType = _message.IsImmortal || host.Options.ImmortalType != null ? host.Options.ImmortalType ?? "Immortal" : null };
             s.Account.Characters.Add(character);
             EnterWorld(s, character, host.Options.WorldName);
         }
@@ -221,8 +221,10 @@ namespace GameServer
             _character.Session = _session;
             Send(_session.Id, WorldStateMessage.MessageName, new WorldStateMessage
             {
-                AccessLevel = _character.Immortal ? "Immortal" : "Mortal",
+                AccessLevel = _character.ImmortalType ?? "Mortal",
+                EditMode = host.Options.EditMode,
                 WorldName = _world,
+                ModBundleData = host.Options.ModBundles.Count > 0 ? host.Options.ModBundles.ToArray() : null,
                 LoadingText = "Entering " + _world + "...",
             });
         }

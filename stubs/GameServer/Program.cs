@@ -1,4 +1,5 @@
-// Stand-in for the game's servers, command line: --login-port N (4004) --game-port N (3000) --max-players N --world NAME.
+// Stand-in for the game's servers, command line: --login-port N (4004) --game-port N (3000) --max-players N --world NAME
+// --immortal LEVEL (new characters are immortals of that access level) --edit-mode --mod-bundle NAME:TYPE:LOCATION (repeatable).
 using System;
 using System.Threading;
 
@@ -28,8 +29,24 @@ namespace GameServer
                     case "--world":
                         options.WorldName = value;
                         break;
+                    case "--immortal":
+                        options.ImmortalType = value;
+                        break;
+                    case "--edit-mode":
+                        options.EditMode = true;
+                        --i;
+                        break;
+                    case "--mod-bundle":
+                        string[] bundle = value.Split(new[] { ':' }, 3);
+                        options.ModBundles.Add(new ShardsMessages.RegionToClient.ModBundleData
+                        {
+                            ModBundleName = bundle[0],
+                            ModBundleType = (ModBundleData.BundleType)Enum.Parse(typeof(ModBundleData.BundleType), bundle[1]),
+                            ModBundleLocation = bundle[2],
+                        });
+                        break;
                     default:
-                        Console.Error.WriteLine("usage: GameServer [--login-port N] [--game-port N] [--max-players N] [--world NAME]");
+                        Console.Error.WriteLine("usage: GameServer [--login-port N] [--game-port N] [--max-players N] [--world NAME] [--immortal LEVEL] [--edit-mode] [--mod-bundle NAME:TYPE:LOCATION]...");
                         return 2;
                 }
                 ++i;

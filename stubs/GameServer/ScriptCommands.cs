@@ -13,6 +13,7 @@ namespace GameServer
     internal partial class GameplayServer
     {
         private static readonly string[] EmoteMenu = { "Wave", "Bow", "Dance" };
+        private const float ProjectileSpeed = 20;
 
         // Window toggles: command -> window id, title, text.
         private static readonly Dictionary<string, string[]> Windows = new Dictionary<string, string[]>
@@ -25,7 +26,7 @@ namespace GameServer
             { "allegiance", new[] { "Allegiance", "Allegiance", "You have sworn no allegiance." } },
             { "challenge", new[] { "ChallengeWindow", "Challenges", "There are no open challenges." } },
             { "profession", new[] { "ProfessionGuideWindow", "Professions", "You have no profession yet." } },
-            { "help", new[] { "HelpWindow", "Help", "Commands: use, target loc|obj|any, edit, transfer [world], dialog, menu, anim/effect/sound/music NAME, script NAME [ARG|json], time SECS, state ID N, stuck, lootall ID, send|sendall MESSAGE {json}." } },
+            { "help", new[] { "HelpWindow", "Help", "Commands: use, target loc|obj|any, edit, transfer [world], dialog, menu, anim/sound/music NAME, effect NAME [Key=Value...], script NAME [ARG|json], time SECS, state ID N, stuck, lootall ID, send|sendall MESSAGE {json}." } },
         };
 
         private void HandleChat(string _id, ChatIn _message)
@@ -136,7 +137,7 @@ namespace GameServer
                     ToggleWindow(_session, "MapWindow", "Map", "You are in " + _session.World + " at " + player.Pos + ".");
                     break;
                 case "togglegodwindow":
-                    if (_session.Character.Immortal)
+                    if (_session.Character.ImmortalType != null)
                     {
                         ToggleWindow(_session, "GodCommandWindow", "God Commands", "Nothing to command here.");
                     }
@@ -175,7 +176,11 @@ namespace GameServer
                     Event(new ObjectEventAnimationData { ObjectId = subject, AnimationName = arg });
                     break;
                 case "effect":
-                    Event(new ObjectEventEffectData { SourceObjectId = player.Id, TargetObjectId = _targetId, EffectName = arg, DurationSecs = 1 });
+                    Event(new ObjectEventEffectData
+                    {
+                        SourceObjectId = player.Id, TargetObjectId = _targetId, EffectName = words.Length > 1 ? words[1] : null, DurationSecs = 1,
+                        VelocityUnitsPerSecond = ProjectileSpeed, EffectArgs = words.Length > 2 ? string.Join(" ", words.Skip(2)) : null,
+                    });
                     break;
                 case "sound":
                     Event(new ObjectEventSoundData { ObjectId = subject, SoundName = arg });
