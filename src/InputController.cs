@@ -1147,6 +1147,14 @@ public class InputController : MonoBehaviour
             }
 
             currentTarget = _newTarget;
+            if (_newTarget is MobileInstance)
+            {
+                GameObjectSingleton<ApplicationController>.Instance.GameUI.TargetPanel.Initialize((MobileInstance)_newTarget);
+            }
+            else
+            {
+                GameObjectSingleton<ApplicationController>.Instance.GameUI.TargetPanel.Hide();
+            }
             UpdateTargetQuickKeys();
         }
     }

@@ -162,6 +162,11 @@ public class LocalPlayer : MobileInstance
         {
             transparency.Initialize(this);
         }
+
+        if (FloatingPanelManager.Instance != null)
+        {
+            FloatingPanelManager.Instance.LoadFloatingPanelLayout();
+        }
     }
 
     protected override void Update()
@@ -192,6 +197,10 @@ public class LocalPlayer : MobileInstance
 
     public void OnLogout()
     {
+        if (FloatingPanelManager.Instance != null)
+        {
+            FloatingPanelManager.Instance.SaveFloatingPanelLayout();
+        }
         StopMusic();
         StopPathingNow(false);
         GroupMembers.Clear();

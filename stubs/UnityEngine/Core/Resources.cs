@@ -298,6 +298,7 @@ namespace UnityEngine
             }
             if (node.TryGetProperty("components", out JsonElement components))
             {
+                List<Component> listed = new List<Component>();
                 foreach (JsonElement entry in components.EnumerateArray())
                 {
                     string typeName = entry.GetProperty("type").GetString();
@@ -307,7 +308,12 @@ namespace UnityEngine
                         Debug.LogWarning("Prefab " + name + ": no component class named " + typeName);
                         continue;
                     }
-                    Component c = type == typeof(Transform) ? go.m_Transform : go.GetComponent(type) ?? go.AddComponent(type);
+                    Component c = type == typeof(Transform) ? go.m_Transform : go.GetComponent(type);
+                    if (c == null || (listed.Contains(c) && c != go.m_Transform))
+                    {
+                        c = go.AddComponent(type);
+                    }
+                    listed.Add(c);
                     if (c != null && entry.TryGetProperty("fields", out JsonElement fields))
                     {
                         SetMembers(c, fields);
