@@ -259,7 +259,6 @@ namespace Client.Tests
         public void AnActionDraggedOffTheHotbarIsDroppedWithoutASlot()
         {
             HotbarItemAction.CurrentPage = 2;
-            FloatingPanelManager.Instance.CursorActionPrefab = Resources.Load<CursorActionPanel>("Prefabs/UI/CursorAction");
             var entry = new Dictionary<ClientMessageData, ClientMessageData>
             {
                 { InputRig.Data("Slot"), new ClientMessageData<double>(24) },

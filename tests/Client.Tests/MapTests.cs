@@ -143,7 +143,7 @@ namespace Client.Tests
 
         public MapWindowTests()
         {
-            GameObject mapPrefab = (GameObject)Resources.Load("Prefabs/UI/DynamicWindowMapElement");
+            GameObject mapPrefab = (GameObject)Resources.Load("Prefabs/UI/Window/Map");
             string resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
             Directory.CreateDirectory(Path.Combine(resources, "UI", "Maps"));
             File.WriteAllBytes(Path.Combine(resources, "UI", "Maps", "Town.png"), new byte[0]);

@@ -37,6 +37,13 @@ public class UIRoot : MonoBehaviour
             return h > maximumHeight ? (float)maximumHeight / h : 1f;
         }
     }
+
+    // As NGUI's root, scales the UI so that its height in pixels is two world units.
+    private void Update()
+    {
+        float size = 2f / Mathf.Max(1f, Screen.height * pixelSizeAdjustment);
+        transform.localScale = new Vector3(size, size, size);
+    }
 }
 
 public class UIAnchor : MonoBehaviour
