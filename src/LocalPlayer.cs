@@ -286,6 +286,21 @@ public class LocalPlayer : MobileInstance
         return !string.IsNullOrEmpty(guild) && guild == _mobile.GetObjectProperty<string>("Guild");
     }
 
+    // The HUD's combat toggle and stance elements show the local player's own combat state.
+    public override void OnObjectPropertyChanged(string _name, object _value)
+    {
+        base.OnObjectPropertyChanged(_name, _value);
+        GameUI ui = GameObjectSingleton<ApplicationController>.Instance.GameUI;
+        if (ui != null && _name == "CombatMode")
+        {
+            ui.SetCombatIndicator((bool)_value);
+        }
+        else if (ui != null && _name == "CombatStance")
+        {
+            ui.SetCombatStance((string)_value);
+        }
+    }
+
     public override void UpdateMobileState(MobileMovementType _movementType, MobileFrozenState _frozenState)
     {
         base.UpdateMobileState(_movementType, _frozenState);

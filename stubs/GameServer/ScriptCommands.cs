@@ -108,7 +108,7 @@ namespace GameServer
                     SetProperty(player, "IsSneaking", arg == "on");
                     break;
                 case "stance":
-                    SetProperty(player, "CombatStance", arg ?? "Passive");
+                    SetProperty(player, "CombatStance", arg == null ? "Passive" : char.ToUpperInvariant(arg[0]) + arg.Substring(1).ToLowerInvariant());
                     break;
                 case "autotarget":
                     _session.AutoTarget = arg == "on";

@@ -104,6 +104,11 @@ namespace Client.Tests
             InputRig.Tap(KeyCode.Space);
             Assert.Equal(new[] { ".x cast fireball", ".x ToggleCharacterWindow", ".x toggleskillwindow", ".x toggleCombat" }, rig.Chat());
 
+            UserActionElement slot = rig.UI.ActionPanel.HotbarSlots[0];
+            slot.SendMessage("OnMouseDown");
+            slot.SendMessage("OnMouseUp");
+            Assert.Equal(new[] { ".x cast fireball" }, rig.Chat());
+
             bool walking = rig.Player.IsWalking;
             InputRig.Tap(KeyCode.Period);
             Assert.NotEqual(walking, rig.Player.IsWalking);
@@ -119,6 +124,25 @@ namespace Client.Tests
             int names = (int)OverheadPanel.ShowNamesOptions;
             InputRig.Tap(KeyCode.Insert);
             Assert.NotEqual(names, PlayerPrefs.GetInt("ShowNamesOptions", names));
+        }
+
+        [Fact]
+        public void TheHudShowsThePlayersCombatStateAndAStanceClickAsksTheServer()
+        {
+            rig.Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage
+            {
+                ObjectUpdates = new[] { ObjectWorld.Update(1, ObjectWorld.Props(ObjectWorld.Bool("CombatMode", true), ObjectWorld.Str("CombatStance", "Aggressive"))) }
+            });
+            rig.FlushToClient();
+            StandInHost.RunFrames(2);
+            Assert.True(rig.UI.ActionCombatToggle.CombatElement.activeSelf);
+            Assert.False(rig.UI.ActionCombatToggle.PeaceElement.activeSelf);
+            Assert.True(rig.UI.AggressiveStanceElement.IsActive);
+            Assert.False(rig.UI.PassiveStanceElement.IsActive);
+
+            NGUIStandInHost.Click(rig.UI.AggressiveStanceElement.gameObject);
+            NGUIStandInHost.Click(rig.UI.DefensiveStanceElement.gameObject);
+            Assert.Equal(new[] { ".x stance defensive" }, rig.Chat());
         }
 
         [Fact]

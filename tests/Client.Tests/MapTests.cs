@@ -21,9 +21,6 @@ namespace Client.Tests
         {
             rig = new InputRig();
             rig.AddMobile(1, Home, true);
-            UIAtlas atlas = new GameObject("MapIcons").AddComponent<UIAtlas>();
-            atlas.spriteList.Add(new UISpriteData { name = "town" });
-            rig.UI.AtlasLibrary = new[] { atlas };
             minimapCamera = rig.Input.transform.Find("MinimapCamera").GetComponent<Camera>();
             minimap = Minimap.Instance;
             StandInHost.RunFrame();
@@ -144,14 +141,13 @@ namespace Client.Tests
         public MapWindowTests()
         {
             GameObject mapPrefab = (GameObject)Resources.Load("Prefabs/UI/Window/Map");
+            UIAtlas mapIcons = Resources.Load<UIAtlas>("UIAtlas/MapIcons");
             string resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
             Directory.CreateDirectory(Path.Combine(resources, "UI", "Maps"));
             File.WriteAllBytes(Path.Combine(resources, "UI", "Maps", "Town.png"), new byte[0]);
             StandInHost.ResourcesPath = resources;
             StartGame();
-            UIAtlas atlas = Prefabs.AddComponent<UIAtlas>();
-            atlas.spriteList.Add(new UISpriteData { name = "town" });
-            Ui.AtlasLibrary = new[] { atlas };
+            Ui.AtlasLibrary = new[] { mapIcons };
             Ui.MapLibrary = new[] { new MapInfo { MapName = "Town", MapTextureSize = new Vector2(512f, 512f), MapScale = 0.5f } };
             Panels.DynamicWindowPrefab.GetComponent<DynamicWindow>().MapPrefab = mapPrefab;
             App.Player.transform.position = new Vector3(40f, 0f, 80f);
