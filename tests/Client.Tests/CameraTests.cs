@@ -21,6 +21,7 @@ namespace Client.Tests
         {
             rig.Dispose();
             ToggleGodView.IsOn = false;
+            ToggleFlyCamera.IsOn = false;
             base.Dispose();
         }
 
@@ -84,6 +85,24 @@ namespace Client.Tests
             Assert.False(ToggleGodView.IsOn);
             Assert.Same(rig.Camera, Camera.main);
             Assert.False(rig.Expect<UpdateRangeOverrideMessage>().ShouldOverride);
+        }
+
+        [Fact]
+        public void TheFlyCameraTakesOverFromTheGameCameraAndHandsBack()
+        {
+            rig.Player.transform.position = new Vector3(2f, 0f, 2f);
+            InputRig.Tap(KeyCode.RightBracket);
+            Assert.True(ToggleFlyCamera.IsOn);
+            Assert.True(FlyCamera.Instance.gameObject.activeSelf);
+            Assert.False(rig.Camera.gameObject.activeSelf);
+            Assert.Equal(rig.Camera.transform.position, FlyCamera.Instance.transform.position);
+            Assert.True(rig.Expect<UpdateRangeOverrideMessage>().ShouldOverride);
+
+            InputRig.Tap(KeyCode.RightBracket);
+            Assert.False(ToggleFlyCamera.IsOn);
+            Assert.False(FlyCamera.Instance.gameObject.activeSelf);
+            Assert.True(rig.Camera.gameObject.activeSelf);
+            Assert.False(rig.Expect<UpdateRangeOverrideMessage>(m => !m.ShouldOverride).ShouldOverride);
         }
 
         [Fact]
