@@ -253,6 +253,17 @@ namespace Client.Tests
             Assert.Equal(396 * 8, passable.Points.Length);
         }
 
+        [Fact]
+        public void TheServersLandPreviewIsDrawnAsATranslucentBox()
+        {
+            Script("UpdateLocalLandPreview", Args(InputRig.Data("plot"), InputRig.Data("FF0000"), new ClientMessageData<double>(10), new ClientMessageData<double>(12),
+                new ClientMessageData<double>(20), new ClientMessageData<double>(22), new ClientMessageData<double>(3)), () => Object.FindObjectOfType<VisualizerCube>() != null);
+            VisualizerCube plot = Object.FindObjectOfType<VisualizerCube>();
+            Assert.Equal(new Vector3(12f, 3f, 10f), plot.Points[0]);
+            Assert.Equal(new Vector3(22f, -3f, 20f), plot.Points[6]);
+            Assert.Equal(new Color(1f, 0f, 0f, 0.2f), plot.CubeColor);
+        }
+
         // Job 21, hotbar drag and drop: an action dragged from a hotbar slot on page 3 and let go off
         // the hotbar is dropped with no slot; let go over another slot it names that slot.
         [Fact]
