@@ -1202,7 +1202,7 @@ public class ApplicationController : GameObjectSingleton<ApplicationController>
             return;
         }
 
-        SteamAuthToken = token;
+        AuthCode = token;
 
         ConnectToLogin();
     }

@@ -26,7 +26,11 @@ public class LoginUI : CommonUI
 
     public GameObject CharacterPanel;
     public UILabel[] CharacterLabels;
+    public UILabel SlotsLabel;
     public UIInput CharacterNameInput;
+    public UIPopupList TemplateList;
+    public UIToggle ImmortalToggle;
+    public ObjectPreviewer Previewer;
 
     private List<ApplicationController.CharListEntry> characters = new List<ApplicationController.CharListEntry>();
     private List<ApplicationController.PlayerTemplateEntry> startingTemplates;
@@ -75,6 +79,7 @@ public class LoginUI : CommonUI
 
     private void OnConnectFailed(string _reason, string _errorCode)
     {
+        GameObjectSingleton<ApplicationController>.Instance.ExitGame(false, false);
         ShowPanel(LoginPanel);
         ShowDialog("Login Failed", _reason, _errorCode, "OnCloseDialog");
     }
@@ -93,13 +98,36 @@ public class LoginUI : CommonUI
     private void OnCharList(List<ApplicationController.CharListEntry> _charList, List<ApplicationController.PlayerTemplateEntry> _startingTemplates, string _availableImmortalType, int _charSlotsAllowed, int _charSlotsLocked)
     {
         characters = _charList;
-        startingTemplates = _startingTemplates;
+        startingTemplates = _startingTemplates ?? new List<ApplicationController.PlayerTemplateEntry>();
         ShowPanel(CharacterPanel);
         for (int i = 0; i < CharacterLabels.Length; i++)
         {
             bool used = i < characters.Count;
             CharacterLabels[i].gameObject.SetActive(used);
             CharacterLabels[i].text = used ? characters[i].CharacterName : "";
+            if (used && characters[i].Appearance != null)
+            {
+                Previewer.Create(characters[i].CharacterName, characters[i].Appearance);
+            }
+        }
+        SlotsLabel.text = characters.Count + " / " + _charSlotsAllowed + (_charSlotsLocked > 0 ? " (" + _charSlotsLocked + " locked)" : "");
+
+        TemplateList.Clear();
+        startingTemplates.ForEach(t => TemplateList.AddItem(t.DisplayName));
+        TemplateList.value = startingTemplates.Count > 0 ? startingTemplates[0].DisplayName : null;
+        ImmortalToggle.gameObject.SetActive(!string.IsNullOrEmpty(_availableImmortalType));
+        ImmortalToggle.GetComponentInChildren<UILabel>().text = _availableImmortalType;
+        ImmortalToggle.value = false;
+
+        ShowCharacter(0);
+    }
+
+    private void ShowCharacter(int _index)
+    {
+        Previewer.HideAll();
+        if (_index < characters.Count)
+        {
+            Previewer.Show(characters[_index].CharacterName);
         }
     }
     #endregion
@@ -138,6 +166,7 @@ public class LoginUI : CommonUI
         {
             if (CharacterLabels[i].gameObject == _go)
             {
+                ShowCharacter(i);
                 GameObjectSingleton<ApplicationController>.Instance.ClientModule.SendCharacterSelected(i);
                 return;
             }
@@ -146,8 +175,8 @@ public class LoginUI : CommonUI
 
     private void OnCreateCharacterClicked(GameObject _go)
     {
-        string template = startingTemplates != null && startingTemplates.Count > 0 ? startingTemplates[0].TemplateId : null;
-        GameObjectSingleton<ApplicationController>.Instance.ClientModule.SendCreateCharacter(CharacterNameInput.value, false, template);
+        ApplicationController.PlayerTemplateEntry template = startingTemplates.Find(t => t.DisplayName == TemplateList.value);
+        GameObjectSingleton<ApplicationController>.Instance.ClientModule.SendCreateCharacter(CharacterNameInput.value, ImmortalToggle.gameObject.activeSelf && ImmortalToggle.value, template != null ? template.TemplateId : null);
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // The start: plays the engine player's part for the client. Command line: --login host:port, --user NAME,
 // --password PW, --character NAME, --map NAME (a map scene of the build; repeatable), --frames N, --seconds S;
 // --connect host:port and -stream are read by the client itself.
+// --steam TICKET clicks Steam sign-in instead of login, the Steam stand-in issuing TICKET.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,6 +18,7 @@ namespace Player
         private static string user;
         private static string password;
         private static string character;
+        private static bool steam;
         private static bool loginClicked;
         private static bool serverLaunched;
         private static bool characterChosen;
@@ -43,6 +45,10 @@ namespace Player
                         break;
                     case "--password":
                         password = value;
+                        break;
+                    case "--steam":
+                        SteamModule.Instance.Ticket = value;
+                        steam = true;
                         break;
                     case "--character":
                         character = value;
@@ -141,11 +147,17 @@ namespace Player
         private static void ActForUser()
         {
             LoginUI login = UnityEngine.Object.FindObjectOfType<LoginUI>();
-            if (login == null || user == null)
+            if (login == null || (user == null && !steam))
             {
                 return;
             }
-            if (!loginClicked && login.LoginPanel.activeInHierarchy)
+            if (!loginClicked && login.LoginPanel.activeInHierarchy && steam)
+            {
+                loginClicked = true;
+                Say("clicks Steam sign-in");
+                NGUIStandInHost.Click(login.LoginPanel.transform.Find("SteamButton").gameObject);
+            }
+            else if (!loginClicked && login.LoginPanel.activeInHierarchy)
             {
                 loginClicked = true;
                 login.UsernameInput.value = user;

@@ -34,6 +34,7 @@ namespace Client.Tests
         public override void Dispose()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
+            SteamModule.Instance.Ticket = null;
             if (App != null)
             {
                 App.ShutdownNetwork();
@@ -276,15 +277,16 @@ namespace Client.Tests
             Assert.Null(App.ClientModule);
         }
 
+        // The stand-in's ticket reaches the login server as the handshake's AuthCode.
         [Fact]
-        public void CreateOrLinkRequestAndItsFailuresReachTheLoginScreen()
+        public void SteamTicketReachesTheCreateOrLinkPanelAndItsFailures()
         {
             StartServer();
             StartClient();
-            App.Username = "";
-            App.AuthCode = "steam-ticket";
-            App.ConnectToLogin();
+            SteamModule.Instance.Ticket = "steam-ticket";
+            Click("LoginPanel/SteamButton");
             Assert.True(Until(() => Shown("CreateOrLinkPanel")));
+            Assert.True(Logged("AuthCode=steam-ticket"));
 
             Login.LinkUsernameInput.value = "nobody";
             Click("CreateOrLinkPanel/LinkButton");
@@ -450,6 +452,10 @@ namespace Client.Tests
             Assert.True(Until(() => Shown("ErrorDialog")));
             Assert.Equal("No server answers at 127.0.0.1:1.", Text("ErrorDialog/BodyLabel"));
             Assert.Null(App.ClientModule);
+
+            Click("ErrorDialog/Button");
+            LogIn("alice", "pw");
+            Assert.True(Shown("ServerList/Entries/0"));
         }
     }
 
@@ -461,12 +467,17 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CreateThenSelectCharacterSendsTheirMessages()
+        public void CreateWithTemplateAndImmortalThenSelectShowingItsAppearance()
         {
             EnterCharacterList("alice");
+            Assert.Equal("0 / 4", Text("CharacterPanel/SlotsLabel"));
+            Assert.Equal(new[] { "Warrior", "Mage" }, Login.TemplateList.items);
+            Assert.Equal("Immortal", Text("CharacterPanel/ImmortalToggle/Label"));
             Login.CharacterNameInput.value = "Hero";
+            Login.TemplateList.value = "Mage";
+            Click("CharacterPanel/ImmortalToggle");
             Click("CharacterPanel/CreateButton");
-            Assert.True(Until(() => Logged("CreateCharacterMessage CharacterName=Hero StartingTemplate=warrior") && Logged("WorldStateMessage")));
+            Assert.True(Until(() => Logged("CreateCharacterMessage CharacterName=Hero StartingTemplate=mage IsImmortal=True") && Logged("WorldStateMessage")));
 
             App.ExitGame(false, true);
             Assert.True(Until(() => Login != null && Login.LoginPanel.activeInHierarchy));
@@ -475,6 +486,10 @@ namespace Client.Tests
             Assert.True(Until(() => Shown("CharacterPanel")));
             Assert.Equal("Hero", Text("CharacterPanel/Characters/0"));
             Assert.False(Shown("CharacterPanel/Characters/1"));
+            Assert.Equal("1 / 4", Text("CharacterPanel/SlotsLabel"));
+            MobileInstance shown = Find("CharacterPanel/Preview").GetComponentsInChildren<MobileInstance>().Single();
+            Assert.Equal("Human(Clone)", shown.name);
+            Assert.Equal("mage", shown.GetObjectProperty<string>("Variation"));
 
             Click("CharacterPanel/Characters/0");
             Assert.True(Until(() => Logged("SelectCharacterMessage CharacterIndex=0")));

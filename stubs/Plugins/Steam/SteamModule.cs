@@ -1,4 +1,5 @@
-// Stand-in for the client's Steam sign-in and in-app purchase service: no Steam client runs here, so no ticket is issued and no purchase is authorised.
+// Stand-in for the client's Steam sign-in and in-app purchase service: no Steam client runs here, so no purchase is
+// authorised, and a ticket is issued only when the host (the Player's --steam option, or a test) has set Ticket.
 using System;
 
 public class SteamModule
@@ -13,14 +14,22 @@ public class SteamModule
 
     public SteamIAP SteamIAP { get; } = new SteamIAP();
 
+    public string Ticket { get; set; }
+
     public void GetAuthenticatedSteamAuthTicket(Action<bool, string, string> callback)
     {
-        callback?.Invoke(false, "", NotRunningReason);
+        if (string.IsNullOrEmpty(Ticket))
+        {
+            callback?.Invoke(false, "", NotRunningReason);
+            return;
+        }
+        LastAuthTokenReceived = Ticket;
+        callback?.Invoke(true, Ticket, "");
     }
 
     public string GetSteamAuthTicket()
     {
-        return "";
+        return Ticket ?? "";
     }
 }
 
