@@ -189,7 +189,8 @@ namespace GameServer
                     Send(_session.Id, ObjectEventMessage.MessageName, new ObjectEventMessage { ObjectEvents = new ObjectEventData[] { new ObjectEventMusicData { MusicName = arg ?? "" } } });
                     break;
                 case "script":
-                    string data = words.Length > 2 ? string.Join(" ", words.Skip(2)) : null;
+                    string[] parts = _line.Trim().Split(new[] { ' ' }, 3, System.StringSplitOptions.RemoveEmptyEntries);
+                    string data = parts.Length > 2 ? parts[2] : null;
                     try
                     {
                         SendScript(_session, words.Length > 1 ? words[1] : "", data == null ? null : "[{\"".Contains(data[0]) ? MessageJson.Data(data) : Value(data));
