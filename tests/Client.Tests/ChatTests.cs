@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
+using CoreUtil.ShardEngineMath;
 using ShardsMessages.RegionToClient;
 using UnityEngine;
 using Xunit;
@@ -18,15 +19,15 @@ namespace Client.Tests
         {
             EnterWorld("Town");
             chat = App.GameUI.ChatWindow;
-            channels = Add<ChatChannelSelector>(chat.gameObject, "Channel");
-            channels.gameObject.AddComponent<UIPopupList>();
+            channels = chat.GetComponentInChildren<ChatChannelSelector>();
             StandInHost.RunFrame();
         }
 
         private string Line(int _index)
         {
             GameObject line = chat.ChatLines[_index];
-            return line.activeSelf ? line.transform.Find("Label").GetComponent<UILabel>().text : null;
+            string text = line.transform.Find("Label").GetComponent<UILabel>().text;
+            return line.activeSelf && text != "" ? text : null;
         }
 
         private void Type(string _text)
@@ -80,9 +81,34 @@ namespace Client.Tests
             Assert.Equal("A storm gathers.", App.GameUI.EventSystemMessagePanel.EventLabel.text);
             Assert.True(App.GameUI.EventSystemMessagePanel.Contents.activeSelf);
 
-            chat.SendMessage("OnSystemClicked", chat.gameObject);
+            Assert.True(NGUIStandInHost.Click(chat.SystemButton.gameObject));
             Assert.Equal("[System] A storm gathers.", Line(0));
             Assert.Equal("You feel rested.", Line(1));
+            Assert.True(NGUIStandInHost.Click(chat.ChatButton.gameObject));
+            Assert.Null(Line(1));
+            Assert.True(NGUIStandInHost.Click(chat.LockSprite.gameObject));
+            Assert.Equal("lock", chat.LockSprite.spriteName);
+        }
+
+        // A speaker in the world: its chat shows over it and in the chat window, its combat text over it until the text fades.
+        [Fact]
+        public void SpeakerChatAndCombatTextShowOverTheSpeaker()
+        {
+            ObjectUpdateData bob = ObjectWorld.Mobile(7, 1, "Bob", new Vec3(10, 0, 10));
+            bob.AttachedUser = new GameUser();
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = new[] { bob } });
+            Pump(() => ClientObjectManager.Instance.GetMobileObjectById(7) != null);
+            OverheadPanel overhead = Object.FindObjectsOfType<OverheadPanel>().Single(p => p.Owner == ClientObjectManager.Instance.GetMobileObjectById(7));
+            Send(IncomingChatMessage.MessageName, new IncomingChatMessage { ChatMessages = new[]
+            {
+                new ChatMessage { SpeakerObjectId = 7, Type = "say", CharacterName = "Bob", Message = "well met" },
+                new ChatMessage { SpeakerObjectId = 7, Type = "combat", Message = "-12" },
+            } });
+            Pump(() => Line(0) != null);
+
+            Assert.Equal("Bob: well met", Line(0));
+            Assert.Equal(new[] { "well met", "-12" }, overhead.GetComponentsInChildren<UILabel>().Select(l => l.text).Where(t => t == "well met" || t == "-12"));
+            Pump(() => !overhead.GetComponentsInChildren<CombatMessageElement>().Any());
         }
 
         // Job 12 (chat names): the server sets the channel list, picks a channel and pre-fills the chat input.

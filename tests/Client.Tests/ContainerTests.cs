@@ -22,51 +22,6 @@ namespace Client.Tests
             base.Dispose();
         }
 
-        // The container window as the GameUI scene has it: texture, list view, button banks.
-        internal static FloatingPanel ContainerWindowTemplate(GameObject _parent)
-        {
-            GameObject go = ObjectWorld.Child(_parent, "ContainerWindow");
-            go.AddComponent<UIPanel>();
-            ContainerPanel panel = go.AddComponent<ContainerPanel>();
-            ObjectWorld.Child(go, "Texture").AddComponent<UITexture>();
-            panel.NameLabel = ObjectWorld.Child(go, "Name").AddComponent<UILabel>();
-            panel.ListViewParent = ObjectWorld.Child(go, "ListView");
-            panel.ListViewFrameTrans = ObjectWorld.Child(panel.ListViewParent, "Frame").transform;
-            panel.ListViewWeightLabel = ObjectWorld.Child(panel.ListViewParent, "Weight").AddComponent<UILabel>();
-            panel.ListViewScrollBar = ObjectWorld.Child(panel.ListViewParent, "ScrollBar").AddComponent<UIScrollBar>();
-            panel.ListViewItemsParent = ObjectWorld.Child(panel.ListViewParent, "Items");
-            panel.ButtonBarHandle = ObjectWorld.Child(go, "Handle").AddComponent<UIWidget>();
-            panel.CloseButton = ObjectWorld.Child(go, "CloseButton");
-            Wire(panel.CloseButton, panel.gameObject, "OnCloseButtonClicked");
-            panel.MyContainerButtonBankParent = ButtonBank(go, "MyButtons");
-            panel.OtherContainerButtonBankParent = ButtonBank(go, "OtherButtons");
-            Wire(ObjectWorld.Child(panel.OtherContainerButtonBankParent, "LootAllButton"), panel.gameObject, "OnLootAllButtonClicked");
-
-            GameObject element = ObjectWorld.Child(_parent, "ListViewItem");
-            ContainerListViewElement view = element.AddComponent<ContainerListViewElement>();
-            view.ItemParent = ObjectWorld.Child(element, "Item");
-            view.ItemName = ObjectWorld.Child(view.ItemParent, "ItemName").AddComponent<UILabel>();
-            view.ItemIcon = ObjectWorld.Child(view.ItemParent, "Icon").AddComponent<UITexture>();
-            Wire(ObjectWorld.Child(element, "ItemButton"), element, "HandleClick");
-            panel.ListViewItemElementPrefab = element;
-            return panel;
-        }
-
-        private static GameObject ButtonBank(GameObject _parent, string _name)
-        {
-            GameObject bank = ObjectWorld.Child(_parent, _name);
-            bank.AddComponent<TweenAlpha>();
-            ObjectWorld.Child(bank, "ExpandButton");
-            return bank;
-        }
-
-        private static void Wire(GameObject _button, GameObject _target, string _function)
-        {
-            UIButtonMessage message = _button.AddComponent<UIButtonMessage>();
-            message.target = _target;
-            message.functionName = _function;
-        }
-
         private ContainerPanel OpenChest(params ObjectUpdateData[] _items)
         {
             world.Spawn(1, 1, "Hero", new Vec3(10, 0, 13), true);
@@ -139,6 +94,28 @@ namespace Client.Tests
             ContainerListViewElement bag = Rows(panel).Single(r => r.ObjectId == 12);
             Assert.True(NGUIStandInHost.Click(bag.transform.Find("ItemButton").gameObject));
             Assert.True(world.Pump(() => world.Server.All<ClientToRegion.RequestDropMessage>(ClientToRegion.RequestDropMessage.MessageName).Any(m => m.ObjectId == 11 && m.DropObject == 12)));
+        }
+
+        // The window's handle drags it, its expand button toggles the list view, a hovered row hovers its item.
+        [Fact]
+        public void HandleDragsExpandTogglesTheListAndARowHoversItsItem()
+        {
+            ContainerPanel panel = OpenChest(ObjectWorld.Item(11, 4, "Apple", new Vec3(0, 0, 0), 10));
+            bool listShown = panel.ListViewParent.activeSelf;
+            Assert.True(NGUIStandInHost.Click(panel.OtherContainerButtonBankParent.transform.Find("ExpandButton").gameObject));
+            Assert.NotEqual(listShown, panel.ListViewParent.activeSelf);
+            if (!panel.ListViewParent.activeSelf)
+            {
+                NGUIStandInHost.Click(panel.OtherContainerButtonBankParent.transform.Find("ExpandButton").gameObject);
+            }
+
+            NGUIStandInHost.Hover(Rows(panel)[0].transform.Find("ItemButton").gameObject);
+            Assert.True(world.Com.GetObjectById(11).GetComponent<DynamicObject>().IsMouseOver);
+            NGUIStandInHost.Hover(null);
+            Assert.False(world.Com.GetObjectById(11).GetComponent<DynamicObject>().IsMouseOver);
+
+            Assert.True(NGUIStandInHost.Press(panel.ButtonBarHandle.gameObject, true));
+            Assert.True(panel.IsDraggingPanel);
         }
 
         [Fact]

@@ -171,8 +171,8 @@ namespace Client.Tests
             string resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
             Directory.CreateDirectory(Path.Combine(resources, "UI", "Maps"));
             File.WriteAllBytes(Path.Combine(resources, "UI", "Maps", "Town.png"), new byte[0]);
-            StandInHost.ResourcesPath = resources;
             StartGame();
+            StandInHost.ResourcesPath = resources;
             UIAtlas atlas = Prefabs.AddComponent<UIAtlas>();
             atlas.spriteList.Add(new UISpriteData { name = "town" });
             Ui.AtlasLibrary = new[] { atlas };

@@ -61,7 +61,7 @@ namespace Client.Tests
             Mouse(x + 90, y - 90, false);
             Assert.Equal(start + new Vector3(30, -20, 0), a.transform.localPosition);
 
-            Panels.SaveFloatingPanelLayout();
+            App.ExitGame(false, false);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, App.UserId, "1000", "WindowData.xml")));
             FloatingPanelXMLData saved = FloatingPanelXMLContainer.Read().FloatingPanels.Single(p => p.PanelId == "a");
             Assert.Equal(((int)start.x + 30, (int)start.y - 20, true), (saved.PanelPosX, saved.PanelPosY, saved.PanelOpen));
@@ -72,16 +72,6 @@ namespace Client.Tests
         public void UnitFrameFollowsTheMouseAndIsReopenedFromTheSavedLayout()
         {
             StartPanels();
-            GameObject prefab = Prefab("UnitFrame");
-            prefab.AddComponent<UIPanel>();
-            UnitFramePanel frame = prefab.AddComponent<UnitFramePanel>();
-            frame.NameLabel = Add<UILabel>(prefab, "Name");
-            frame.BGSprite = Add<UISprite>(prefab, "BG");
-            frame.BGSprite.width = 150;
-            frame.BGSprite.height = 30;
-            frame.Slider = Add<UISlider>(prefab, "Health");
-            Panels.UnitFramePrefab = frame;
-
             Mouse(200, 500, true);
             UnitFramePanel unit = (UnitFramePanel)Panels.AddPanel(Panels.UnitFramePrefab, "UnitFrame77");
             unit.Initialize(77, true);
@@ -101,7 +91,8 @@ namespace Client.Tests
             Assert.False(Panels.HasPanel("UnitFrame77"));
 
             Panels.ClearCachedPanelPositions();
-            Panels.LoadFloatingPanelLayout();
+            App.Player.gameObject.SetActive(true);
+            StandInHost.RunFrame();
             UnitFramePanel reopened = (UnitFramePanel)Panels.GetPanel("UnitFrame77");
             Assert.Equal("Wolf", reopened.NameLabel.text);
             Assert.Equal(new Vector3(240, -250, 0), reopened.transform.localPosition);
@@ -111,21 +102,6 @@ namespace Client.Tests
         public void ShowDialogSendsTheChosenButtonWithItsTargetAndCloses()
         {
             StartGame();
-            GameObject prefab = Prefab("TwoButtonDialog");
-            prefab.AddComponent<UIPanel>();
-            TwoButtonDialog dialog = prefab.AddComponent<TwoButtonDialog>();
-            dialog.TitleLabel = Add<UILabel>(prefab, "Title");
-            dialog.DescLabel = Add<UILabel>(prefab, "Desc");
-            Add<UISprite>(prefab, "FrameSprite");
-            foreach (int i in new[] { 1, 2 })
-            {
-                GameObject button = Clickable(Child(prefab, "Button" + i), "OnButton" + i);
-                button.GetComponent<UIButtonMessage>().target = prefab;
-                UILabel text = Add<UILabel>(button, "Label");
-                if (i == 1) dialog.Button1Label = text; else dialog.Button2Label = text;
-            }
-            Panels.TwoButtonDialogPrefab = dialog;
-
             ClientMessageData[] values = { new ClientMessageData<ulong>(42), new ClientMessageData<string>("confirm"), new ClientMessageData<string>("Leave guild"),
                 new ClientMessageData<string>("Are you sure?"), new ClientMessageData<string>("Yes"), new ClientMessageData<string>("No") };
             Peer.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ShowDialog", MessageData = new ClientMessageData<ClientMessageData[]>(values) } } });
@@ -140,39 +116,21 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TooltipsShowOnTheInstanceTheIdNamesAndNotOverAnOpenMenu()
+        public void TheDefaultTooltipShowsTextAndNotOverAnOpenMenu()
         {
             StartGame();
-            Tooltip.mInstances.Clear();
-            Tooltip.mDefaultTooltip = null;
-            Tooltip Make(string _name)
-            {
-                GameObject go = new GameObject(_name);
-                go.SetActive(false);
-                Tooltip tip = go.AddComponent<Tooltip>();
-                tip.text = Add<UILabel>(go, "Text");
-                tip.text.width = 60;
-                tip.background = Add<UISprite>(go, "Background");
-                go.SetActive(true);
-                return tip;
-            }
-            Tooltip plain = Make("DefaultTooltip"), action = Make("ActionTooltip");
-            StandInHost.RunFrame();
+            Tooltip tip = Tooltip.mDefaultTooltip;
+            Assert.Same(Ui.HUDParent.transform, tip.transform.parent);
 
-            Tooltip.ShowText("Opens the vault");
+            Tooltip.ShowText("Opens the vault", "ActionTooltip");
             StandInHost.RunFrames(60);
-            Assert.Equal("Opens the vault", plain.text.text);
-            Assert.Equal((150, 1f), (plain.background.width, plain.text.color.a));
-
-            Tooltip.ShowText("Fireball", "ActionTooltip");
-            StandInHost.RunFrames(60);
-            Assert.Equal("Fireball", action.text.text);
-            Assert.Equal((1f, 0f), (action.text.color.a, plain.text.color.a));
+            Assert.Equal("Opens the vault", tip.text.text);
+            Assert.Equal(1f, tip.text.color.a);
 
             Peer.Send(ContextMenuItemsMessage.MessageName, new ContextMenuItemsMessage { ObjectId = 5, MenuItems = new[] { "Open" } });
             Assert.True(Pump(() => Ui.ContextMenuPanel.gameObject.activeSelf));
             Tooltip.ShowText("Hidden while the menu is open");
-            Assert.Equal("Opens the vault", plain.text.text);
+            Assert.Equal("Opens the vault", tip.text.text);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using GameServer;
 using ShardsMessages;
 using ShardsMessages.RegionToClient;
@@ -16,11 +15,6 @@ namespace Client.Tests
         public void HtmlWindowRegistersItsFunctionsRunsServerScriptAndCloses()
         {
             StartGame();
-            GameObject prefab = Prefab("HtmlWindow");
-            prefab.AddComponent<UIPanel>();
-            prefab.AddComponent<Browser>();
-            Panels.HtmlWindowPrefab = prefab.AddComponent<HtmlWindow>();
-
             Peer.Send(OpenHtmlWindowMessage.MessageName, new OpenHtmlWindowMessage { WindowId = "news", StartUrl = "http://127.0.0.1/news", ObjectId = 12, Width = 400, Height = 300, StartX = 30, StartY = 40 });
             Assert.True(Pump(() => Panels.HasPanel("html_news")));
             Browser browser = Panels.GetPanel("html_news").GetComponent<Browser>();
@@ -49,24 +43,14 @@ namespace Client.Tests
         {
             server.Start(0, 0, new GameServerOptions { Log = line => { lock (serverLog) serverLog.Add(line); } });
             StartGame(true, server);
-            GameObject go = new GameObject("InGameStore");
-            go.transform.parent = Ui.transform;
-            go.SetActive(false);
-            browser = go.AddComponent<Browser>();
-            PointerUIGUI gui = go.AddComponent<PointerUIGUI>();
-            gui.enableInput = false;
-            CommerceProxy proxy = go.AddComponent<CommerceProxy>();
-            InGameStore store = go.AddComponent<InGameStore>();
-            foreach (object value in new object[] { browser, gui, proxy })
-            {
-                typeof(InGameStore).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == value.GetType()).SetValue(store, value);
-            }
-            Ui.InGameStorePanel = store;
-
+            InGameStore store = Ui.InGameStorePanel;
+            browser = store.GetComponent<Browser>();
+            Assert.False(store.gameObject.activeSelf);
             ScriptMessageHandler.HandleMessage("OpenStore", new ClientMessageData<string>("http://127.0.0.1/store"));
             Assert.True(Pump(() => browser.IsRegistered("unityRequest")));
             Assert.Equal("http://127.0.0.1/store", browser.Url);
             Assert.True(store.GetEnableInput());
+            Assert.True(store.gameObject.activeSelf);
         }
 
         private List<JSONNode> Calls(string _function)
@@ -104,6 +88,11 @@ namespace Client.Tests
             Assert.Equal("success", (string)sections["status"]);
             Assert.Equal("error", (string)purchase["status"]);
             Assert.True(ServerGot("ItemId=hat CurrencyType=1"));
+
+            Assert.True(NGUIStandInHost.Click(Ui.InGameStorePanel.transform.Find("CloseButton").gameObject));
+            Assert.False(Ui.InGameStorePanel.GetEnableInput());
+            StandInHost.RunFrames(2);
+            Assert.False(Ui.InGameStorePanel.gameObject.activeSelf);
         }
 
         // Mend (Part B): ClientModule.cs:1369,1404 Convert.ToUInt64 - the page's order id arrives boxed as an int.

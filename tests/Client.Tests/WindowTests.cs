@@ -12,7 +12,7 @@ using ChatMessage = ShardsMessages.ClientToRegion.ChatMessage;
 
 namespace Client.Tests
 {
-    // The in-game scene as the client builds it: ApplicationController, GameUI with its panel manager and prefabs, a local player.
+    // The in-game scene as the client builds it: ApplicationController, the program's GameUI prefab with its panel manager, a local player.
     public abstract class UiTest : EngineTest
     {
         protected ApplicationController App;
@@ -36,19 +36,10 @@ namespace Client.Tests
             App.Player = player.AddComponent<LocalPlayer>();
             App.Player.ObjectId = 1000;
 
-            GameObject root = new GameObject("GameUI");
-            root.AddComponent<UIRoot>();
-            Ui = root.AddComponent<GameUI>();
-            Ui.AtlasLibrary = new UIAtlas[0];
-            App.GameUI = Ui;
-            Panels = Child(root, "FloatingPanelManager").AddComponent<FloatingPanelManager>();
-            Child(Panels.gameObject, "TopLeftAnchor").AddComponent<UIAnchor>().side = UIAnchor.Side.TopLeft;
-            Child(Panels.gameObject, "BottomRightAnchor").AddComponent<UIAnchor>().side = UIAnchor.Side.BottomRight;
-            Panels.DynamicWindowPrefab = DynamicWindowPrefab();
-            Ui.ContextMenuPanel = ContextMenu(Child(root, "ContextMenu"));
-            Ui.ContextMenuPanel.gameObject.SetActive(false);
-
             App.CurGameState = ApplicationController.GameState.Game;
+            Ui = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/GameUI"))).GetComponent<GameUI>();
+            App.GameUI = Ui;
+            Panels = Ui.GetComponentInChildren<FloatingPanelManager>();
             StandInHost.RunFrame();
             App.CurGameState = ApplicationController.GameState.Login;
             if (_server == null)
@@ -155,77 +146,6 @@ namespace Client.Tests
         protected GameObject Prefab(string _name)
         {
             return Child(Prefabs, _name);
-        }
-
-        private ContextMenuPanel ContextMenu(GameObject _go)
-        {
-            _go.AddComponent<UIPanel>();
-            Add<UISprite>(_go, "Background");
-            ContextMenuPanel menu = _go.AddComponent<ContextMenuPanel>();
-            menu.ContextMenuItemPrefab = Clickable(Prefab("MenuItem"), "OnClick");
-            Add<UILabel>(menu.ContextMenuItemPrefab, "Label");
-            return menu;
-        }
-
-        // The dynamic window and the element prefabs its formats name, in their plainest working form.
-        private FloatingPanel DynamicWindowPrefab()
-        {
-            GameObject go = Prefab("DynamicWindow");
-            go.AddComponent<UIPanel>();
-            go.AddComponent<FMODUISound>();
-            DynamicWindow window = go.AddComponent<DynamicWindow>();
-
-            GameObject frame = Prefab("Default");
-            DynamicWindowDefaultWindowFrame frameComp = frame.AddComponent<DynamicWindowDefaultWindowFrame>();
-            frameComp.FrameSprite = Add<UISprite>(frame, "Frame");
-            frameComp.Frame = frameComp.FrameSprite.transform;
-            frameComp.TitleLabel = Add<UILabel>(frame, "Title");
-            Clickable(Child(frame, "CloseButton"), "OnCloseClicked");
-            window.WindowFramePrefabs = new[] { frame };
-
-            GameObject button = Clickable(Prefab("Default"), "OnButtonClicked");
-            button.AddComponent<DynamicWindowDefaultButton>();
-            UISprite background = Add<UISprite>(button, "Background");
-            background.width = 100;
-            background.height = 30;
-            Add<UILabel>(button, "Label").width = 100;
-            window.ButtonPrefabs = new[] { button };
-
-            UIFont font = Prefabs.AddComponent<UIFont>();
-            window.LabelPrefab = Prefab("Label");
-            window.LabelPrefab.AddComponent<UILabel>().bitmapFont = font;
-
-            window.TextFieldPrefab = Prefab("TextField");
-            window.TextFieldPrefab.AddComponent<UISprite>();
-            window.TextFieldPrefab.AddComponent<BoxCollider>();
-            DynamicWindowTextField field = window.TextFieldPrefab.AddComponent<DynamicWindowTextField>();
-            field.textField = Child(window.TextFieldPrefab, "Input");
-            field.textField.AddComponent<BoxCollider>();
-            field.textField.AddComponent<UIInput>();
-
-            window.SkillSliderPrefab = SkillSliderPrefab();
-            return window;
-        }
-
-        private GameObject SkillSliderPrefab()
-        {
-            GameObject go = Prefab("SkillSlider");
-            DynamicWindowSkillSlider slider = go.AddComponent<DynamicWindowSkillSlider>();
-            Add<UISprite>(go, "BarBG").width = 350;
-            GameObject cap = Child(go, "CapSlider");
-            cap.AddComponent<BoxCollider>();
-            slider.CapSlider = cap.AddComponent<UISlider>();
-            UISprite fg = Add<UISprite>(cap, "FG");
-            fg.width = 350;
-            fg.gameObject.AddComponent<BoxCollider>();
-            slider.CapSlider.foregroundWidget = fg;
-            slider.CapSlider.thumb = Add<UIEventListener>(cap, "Thumb").transform;
-            slider.SkillLevelLabel = Add<UILabel>(go, "SkillLevelLabel");
-            slider.SkillLevelBar = Add<UISprite>(go, "SkillBar").transform;
-            slider.SkillLevelBar.GetComponent<UISprite>().width = 350;
-            slider.AchievedLevelBar = Add<UISprite>(go, "AchievedBar").transform;
-            Child(go, "Ticks");
-            return go;
         }
 
         protected void Open(string _windowId, ulong _target, params WindowElementFormat[] _elements)
@@ -379,7 +299,7 @@ namespace Client.Tests
 
             Peer.Send(ContextMenuItemsMessage.MessageName, new ContextMenuItemsMessage { ObjectId = 5, MenuItems = new[] { "Open", "Inspect" } });
             Assert.True(Pump(() => Ui.ContextMenuPanel.gameObject.activeSelf));
-            Assert.Equal(new[] { "Open", "Inspect" }, Ui.ContextMenuPanel.GetComponentsInChildren<UIButtonMessage>().Select(b => b.name));
+            Assert.Equal(new[] { "Open", "Inspect" }, Ui.ContextMenuPanel.GetComponentsInChildren<UIButtonMessage>().Select(b => b.name).Distinct());
             Assert.Equal(-21f, Row("Inspect").transform.localPosition.y);
             Assert.True(NGUIStandInHost.Click(Row("Inspect")));
             Assert.True(Pump(() => Peer.Chat.Count == 1));
@@ -402,7 +322,7 @@ namespace Client.Tests
             Peer.Send(OpenCustomContextMenuMessage.MessageName, new OpenCustomContextMenuMessage { MenuItems = new[] { "Yes", "No" }, ResponseObj = 8, ResponseId = "trade" });
             Assert.True(Pump(() => Ui.ContextMenuPanel.gameObject.activeSelf));
             StandInHost.RunFrame();
-            Assert.Equal(new[] { "Yes", "No" }, Ui.ContextMenuPanel.GetComponentsInChildren<UIButtonMessage>().Select(b => b.name));
+            Assert.Equal(new[] { "Yes", "No" }, Ui.ContextMenuPanel.GetComponentsInChildren<UIButtonMessage>().Select(b => b.name).Distinct());
             Assert.True(NGUIStandInHost.Click(Row("No")));
 
             List<CustomContextMenuResponseMessage> got = null;

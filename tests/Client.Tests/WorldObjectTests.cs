@@ -59,7 +59,7 @@ namespace Client.Tests
             {
                 Child(panels.gameObject, side + "Anchor").AddComponent<UIAnchor>().side = side;
             }
-            panels.ContainerWindowPrefab = ContainerTests.ContainerWindowTemplate(templates);
+            panels.ContainerWindowPrefab = Resources.Load<ContainerPanel>("Prefabs/UI/ContainerWindow");
         }
 
         private static GameObject OverheadPanelTemplate(GameObject _parent)
