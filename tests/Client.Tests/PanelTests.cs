@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using CoreUtil.ShardEngineMath;
 using ShardsMessages;
 using ShardsMessages.RegionToClient;
 using UnityEngine;
@@ -131,6 +132,27 @@ namespace Client.Tests
             Assert.True(Pump(() => Ui.ContextMenuPanel.gameObject.activeSelf));
             Tooltip.ShowText("Hidden while the menu is open");
             Assert.Equal("Opens the vault", tip.text.text);
+        }
+    }
+
+    // Job 20: the game UI's target panel shows the target the server sets and hides when it is cleared.
+    public class TargetPanelTests : SessionTest
+    {
+        [Fact]
+        public void TheTargetPanelShowsTheCurrentTarget()
+        {
+            EnterWorld("Town");
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = new[] { ObjectWorld.Mobile(5, 1, "Hero", new Vec3(12, 0, 10), true), ObjectWorld.Mobile(7, 1, "[FF0000]Wolf[-]", new Vec3(10, 0, 10)) } });
+            Pump(() => ClientObjectManager.Instance.GetMobileObjectById(7) != null && App.Player != null);
+            TargetPanel panel = App.GameUI.TargetPanel;
+            Assert.False(panel.gameObject.activeSelf);
+
+            Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget", MessageData = new ClientMessageData<ulong>(7) } } });
+            Pump(() => panel.gameObject.activeSelf);
+            Assert.Equal("Wolf", panel.nameLabel.text);
+
+            Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget" } } });
+            Pump(() => !panel.gameObject.activeSelf);
         }
     }
 }
