@@ -96,8 +96,8 @@ namespace Client.Tests
         {
             ObjectUpdateData bob = ObjectWorld.Mobile(7, 1, "Bob", new Vec3(10, 0, 10));
             bob.AttachedUser = new GameUser();
-            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = new[] { bob } });
-            Pump(() => ClientObjectManager.Instance.GetMobileObjectById(7) != null);
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = new[] { ObjectWorld.Mobile(5, 1, "Hero", new Vec3(12, 0, 10), true), bob } });
+            Pump(() => ClientObjectManager.Instance.GetMobileObjectById(7) != null && App.Player != null);
             OverheadPanel overhead = Object.FindObjectsOfType<OverheadPanel>().Single(p => p.Owner == ClientObjectManager.Instance.GetMobileObjectById(7));
             Send(IncomingChatMessage.MessageName, new IncomingChatMessage { ChatMessages = new[]
             {
