@@ -140,16 +140,12 @@ namespace Client.Tests
 
         public MapWindowTests()
         {
-            GameObject mapPrefab = (GameObject)Resources.Load("Prefabs/UI/Window/Map");
-            UIAtlas mapIcons = Resources.Load<UIAtlas>("UIAtlas/MapIcons");
             string resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
             Directory.CreateDirectory(Path.Combine(resources, "UI", "Maps"));
             File.WriteAllBytes(Path.Combine(resources, "UI", "Maps", "Town.png"), new byte[0]);
-            StandInHost.ResourcesPath = resources;
             StartGame();
-            Ui.AtlasLibrary = new[] { mapIcons };
+            StandInHost.ResourcesPath = resources;
             Ui.MapLibrary = new[] { new MapInfo { MapName = "Town", MapTextureSize = new Vector2(512f, 512f), MapScale = 0.5f } };
-            Panels.DynamicWindowPrefab.GetComponent<DynamicWindow>().MapPrefab = mapPrefab;
             App.Player.transform.position = new Vector3(40f, 0f, 80f);
         }
 

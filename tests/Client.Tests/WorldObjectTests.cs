@@ -59,7 +59,7 @@ namespace Client.Tests
             {
                 Child(panels.gameObject, side + "Anchor").AddComponent<UIAnchor>().side = side;
             }
-            panels.ContainerWindowPrefab = ContainerTests.ContainerWindowTemplate(templates);
+            panels.ContainerWindowPrefab = Resources.Load<ContainerPanel>("Prefabs/UI/ContainerWindow");
         }
 
         private static GameObject OverheadPanelTemplate(GameObject _parent)
@@ -293,6 +293,23 @@ namespace Client.Tests
             Assert.Null(hero.gameObject.GetComponent<LocalPlayer>());
             Assert.Equal(1ul, hero.gameObject.GetComponent<MobileInstance>().ObjectId);
             Assert.Equal("Guard", guard.GetComponent<LocalPlayer>().DisplayName);
+        }
+
+        // Job 20 from the server: ChangeTarget carries an object id (ulong); no data clears the target.
+        [Fact]
+        public void ServerChangesTheTargetByObjectIdAndClearsIt()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage
+            {
+                ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget", MessageData = new ClientMessageData<ulong>(2) } },
+            });
+            Assert.True(world.Pump(() => world.App.InputController.CurrentTarget == guard));
+            world.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget" } } });
+            Assert.True(world.Pump(() => world.App.InputController.CurrentTarget == null));
+            Assert.True(world.Pump(() => world.Server.Chat.Count == 2));
+            Assert.Equal(new[] { ".x targetObject 2", ".x targetObject" }, world.Server.Chat);
         }
 
         [Fact]
