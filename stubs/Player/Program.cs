@@ -103,13 +103,26 @@ namespace Player
                     new GameObject("Intro").AddComponent<Intro>();
                     break;
                 case "Login":
-                    new GameObject("ApplicationController").AddComponent<ApplicationController>();
+                    Show("ApplicationController");
                     Show("LoginScreen");
                     break;
                 case "Loading":
                     Show("LoadingScreen");
                     break;
+                default:
+                    CreateMapRoots();
+                    break;
             }
+        }
+
+        // A map scene's MapData spans the server stand-in's small world, with the ground under it.
+        private static void CreateMapRoots()
+        {
+            Vector2 extents = new Vector2(64f, 64f);
+            new GameObject("MapData").AddComponent<MapData>().MapExtents = extents;
+            GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Terrain") };
+            ground.transform.position = new Vector3(extents.x / 2f, -0.5f, extents.y / 2f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(extents.x, 1f, extents.y);
         }
 
         private static void Show(string _view)
