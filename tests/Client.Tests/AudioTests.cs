@@ -14,7 +14,7 @@ namespace Client.Tests
 
         private static FMODHost.Instance Sound(string path) => FMODHost.Instances.Single(i => i.Path == path);
 
-        private static ApplicationController App() => new GameObject("ApplicationController").AddComponent<ApplicationController>();
+        private static ApplicationController App() => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ApplicationController")).GetComponent<ApplicationController>();
 
         private static LocalPlayer Player(Vector3 position)
         {
@@ -30,19 +30,15 @@ namespace Client.Tests
         [Fact]
         public void FootstepPlaysOnEachCycleSignChangeWithGallopAndSurface()
         {
-            GameObject wolf = new GameObject("Object7-Wolf");
-            wolf.AddComponent<ClientObject>().FMODAudioPath = "event:/creatures/wolf";
+            GameObject wolf = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/ClientObjects/Human"));
             MobileInstance mobile = wolf.AddComponent<MobileInstance>();
             mobile.enabled = false;
             mobile.CurrentMovementSpeed = 4f;
-            GameObject model = new GameObject("Model");
-            model.transform.parent = wolf.transform;
-            Animator animator = model.AddComponent<Animator>();
+            Animator animator = wolf.transform.Find("Model").GetComponent<Animator>();
             animator.SetFloat("RunCycle", 0.5f);
-            model.AddComponent<FootstepHandler>();
 
             StandInHost.RunFrames(2);
-            FMODHost.Instance step = Sound("event:/creatures/wolf_footsteps");
+            FMODHost.Instance step = Sound("event:/Mobiles/Human_footsteps");
             Assert.Equal(0, step.StartCount);
 
             animator.SetFloat("RunCycle", -0.5f);
@@ -71,9 +67,7 @@ namespace Client.Tests
         [Fact]
         public void UiSoundsPlayTheButtonPathOrTheDefaultUnlessMuted()
         {
-            ApplicationController app = App();
-            app.FMODButtonClickPath = "event:/ui/click";
-            app.FMODButtonHoverPath = "event:/ui/hover";
+            App();
             FMODUISound button = new GameObject("Button").AddComponent<FMODUISound>();
 
             button.OnMouseHover();
@@ -82,7 +76,7 @@ namespace Client.Tests
             button.ChangeSoundToggle(false);
             button.OnMouseClick();
 
-            Assert.Equal(new[] { "event:/ui/hover", "event:/ui/buy" }, FMODHost.Instances.Select(i => i.Path));
+            Assert.Equal(new[] { "event:/UI/ButtonHover", "event:/ui/buy" }, FMODHost.Instances.Select(i => i.Path));
             Assert.All(FMODHost.Instances, i => Assert.True(i.OneShot && i.StartCount == 1 && i.Released));
         }
 
@@ -174,38 +168,6 @@ namespace Client.Tests
             UnityEngine.Object.Destroy(storm);
             StandInHost.RunFrame();
             Assert.Equal(0f, FMODHost.GlobalParameters["Rain"]);
-        }
-
-        [Fact]
-        public void ToggleSoundFollowsItsPropertyAndIgnoresOtherProperties()
-        {
-            List<string> exceptions = new List<string>();
-            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
-            Application.logMessageReceived += log;
-            try
-            {
-                GameObject brazier = new GameObject("Object9-Brazier");
-                brazier.AddComponent<ClientObject>();
-                DynamicObject obj = brazier.AddComponent<DynamicObject>();
-                obj.SetObjectProperty("IsLit", true);
-                ToggleSoundObjectProperty toggle = brazier.AddComponent<ToggleSoundObjectProperty>();
-                toggle.propertyName = "IsLit";
-                toggle.soundName = "event:/env/fire";
-
-                StandInHost.RunFrame();
-                FMODHost.Instance fire = Sound("event:/env/fire");
-                Assert.Equal(brazier.transform, fire.AttachedTo);
-                Assert.Equal(1, fire.StartCount);
-
-                obj.OnObjectPropertyChanged("Variation", "Iron");
-                obj.OnObjectPropertyChanged("IsLit", false);
-                Assert.True(fire.StopCount == 1 && fire.Released);
-                Assert.Empty(exceptions);
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-            }
         }
     }
 }

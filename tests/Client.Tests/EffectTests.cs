@@ -12,9 +12,6 @@ namespace Client.Tests
     {
         private static void RunSeconds(float seconds) => StandInHost.RunFrames((int)Math.Ceiling(seconds / StandInHost.FrameTime));
 
-        private static void SetField(object target, string name, object value) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-
         // A prefab stand-in: kept under an inactive holder so its own components never run.
         private static GameObject Template(string name, params Type[] components)
         {
@@ -29,10 +26,11 @@ namespace Client.Tests
             return go;
         }
 
-        // A world object and the object manager whose effect library holds the given prefabs.
+        // A world object and the program's object manager, its effect library with the given test-only prefabs added.
         private static DynamicObject WorldObject(params GameObject[] effects)
         {
-            new GameObject("ClientObjectManager").AddComponent<ClientObjectManager>().EffectsLibrary = effects;
+            ClientObjectManager manager = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/ClientObjectManager")).GetComponent<ClientObjectManager>();
+            manager.EffectsLibrary = manager.EffectsLibrary.Concat(effects).ToArray();
             GameObject obj = new GameObject("Object1-Chest");
             obj.AddComponent<ClientObject>();
             return obj.AddComponent<DynamicObject>();
@@ -101,31 +99,20 @@ namespace Client.Tests
         [Fact]
         public void BeamEffectTakesItsLengthFromTheEffectArgsOrIsDestroyed()
         {
-            GameObject beam = Template("WispBeam", typeof(WispBeamEffect));
-            LineRenderer line = beam.AddComponent<LineRenderer>();
-            line.positionCount = 5;
-            Transform end = new GameObject("BeamEnd").transform;
-            end.parent = beam.transform;
-            GameObject lightning = new GameObject("Lightning");
-            lightning.transform.parent = beam.transform;
-            WispBeamEffect effect = beam.GetComponent<WispBeamEffect>();
-            SetField(effect, "beamRenderer", line);
-            SetField(effect, "beamEnd", end);
-            SetField(effect, "lightningEffect", lightning.AddComponent<ParticleSystem>());
-            DynamicObject obj = WorldObject(beam);
+            DynamicObject obj = WorldObject();
 
-            obj.PlayEffect("WispBeam", 0f, "BeamLength=10");
-            Transform played = obj.transform.Find("EffectHitPoint/WispBeam");
+            obj.PlayEffect("WispBeamEffect", 0f, "BeamLength=10");
+            Transform played = obj.transform.Find("EffectHitPoint/WispBeamEffect");
             LineRenderer playedLine = played.GetComponent<LineRenderer>();
             Assert.Equal(new[] { 0f, 2.5f, 5f, 7.5f, 10f }, Enumerable.Range(0, 5).Select(i => playedLine.GetPosition(i).z));
             Assert.Equal(10f, played.Find("BeamEnd").localPosition.z);
             Assert.Equal(5f, played.Find("Lightning").localPosition.z);
             Assert.Equal(5f, played.Find("Lightning").GetComponent<ParticleSystem>().shape.radius);
 
-            obj.StopEffect("WispBeam", 0f);
+            obj.StopEffect("WispBeamEffect", 0f);
             StandInHost.RunFrame();
-            obj.PlayEffect("WispBeam", 0f, "BeamLength=long");
-            played = obj.transform.Find("EffectHitPoint/WispBeam");
+            obj.PlayEffect("WispBeamEffect", 0f, "BeamLength=long");
+            played = obj.transform.Find("EffectHitPoint/WispBeamEffect");
             StandInHost.RunFrame();
             Assert.True(played == null);
         }
@@ -196,9 +183,9 @@ namespace Client.Tests
             Player(Vector3.zero);
             Camera camera = new GameObject("GameCamera").AddComponent<Camera>();
             GameObjectSingleton<ApplicationController>.Instance.GameCamera = camera;
-            DynamicObject obj = WorldObject(Template("Blind", typeof(ScreenOverlayEffect)));
+            DynamicObject obj = WorldObject();
 
-            obj.PlayEffect("Blind", 2f);
+            obj.PlayEffect("ScreenOverlayEffect", 2f);
             StandInHost.RunFrame();
             ScreenOverlay overlay = camera.GetComponent<ScreenOverlay>();
             Assert.Equal(ScreenOverlay.OverlayBlendMode.AlphaBlend, overlay.blendMode);

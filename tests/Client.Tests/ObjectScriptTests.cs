@@ -30,20 +30,6 @@ namespace Client.Tests
             return manager;
         }
 
-        // A server object as the object manager makes it: the component, then Initialize with its entities.
-        private static T Spawn<T>(GameObject go, params SharedObjectProperty[] props) where T : DynamicObject
-        {
-            T obj = go.AddComponent<T>();
-            obj.ObjectId = 1;
-            obj.Initialize(1, new ComponentEntity[]
-            {
-                new BaseEntity { Name = go.name, Scale = new Vec3(1, 1, 1) },
-                new SharedPropertyEntity { ObjectProperties = props },
-                new WorldPositionEntity { WorldPos = new Vec3(0, 0, 0), Rotation = new Vec3(0, 0, 0) }
-            });
-            return obj;
-        }
-
         [Fact]
         public void PermanentObjectStateDrivesItsStateHandlers()
         {
@@ -76,114 +62,122 @@ namespace Client.Tests
             Assert.Equal(0, fillAnimator.GetInteger("FillPercent"));
         }
 
+        // Server objects made from the client-object table, their properties then changed by the server.
+        private static GameObject Create(ObjectWorld _world, ulong _id, uint _clientId, params SharedObjectProperty[] _props)
+        {
+            _world.Objects(ObjectWorld.Item(_id, _clientId, "Object", new Vec3(_id, 0, 1), 0, false, _props));
+            GameObject go = _world.WaitFor(_id);
+            StandInHost.RunFrame();
+            return go;
+        }
+
+        private static void Change(ObjectWorld _world, ulong _id, params SharedObjectProperty[] _props)
+        {
+            _world.Objects(ObjectWorld.Update(_id, ObjectWorld.Props(_props)));
+        }
+
         [Fact]
         public void DoorOpensClosesAndLocksWithItsProperties()
         {
-            Manager();
-            GameObject go = new GameObject("Object3-Door");
-            DoorObject door = go.AddComponent<DoorObject>();
-            door.FMODAudioPath = "event:/doors/wood";
-            GameObject closed = Child(go, "door_closed");
-            GameObject open = Child(go, "door_open", false);
-            door.LockMesh = Child(go, "Lock", false);
-            DoorInstance instance = Spawn<DoorInstance>(go, new SharedObjectPropertyBool { Name = "IsLocked", Value = true });
-            StandInHost.RunFrame();
-            Assert.True(door.LockMesh.activeSelf);
+            using (ObjectWorld world = new ObjectWorld())
+            {
+                Transform door = Create(world, 3, 6, ObjectWorld.Bool("IsOpen", false), ObjectWorld.Bool("IsLocked", true)).transform;
+                Assert.IsType<DoorInstance>(door.GetComponent<DynamicObject>());
+                Assert.True(door.Find("Lock").gameObject.activeSelf);
 
-            instance.OnObjectPropertyChanged("IsOpen", true);
-            Assert.True(open.activeSelf && !closed.activeSelf);
-            Assert.Equal(1, FMODHost.Instances.Single(i => i.Path == "event:/doors/wood_open").StartCount);
+                Change(world, 3, ObjectWorld.Bool("IsOpen", true));
+                Assert.True(world.Pump(() => door.Find("door_open").gameObject.activeSelf && !door.Find("door_closed").gameObject.activeSelf));
+                Assert.Equal(1, FMODHost.Instances.Single(i => i.Path == "event:/Objects/Door_open").StartCount);
 
-            instance.OnObjectPropertyChanged("IsLocked", false);
-            instance.OnObjectPropertyChanged("IsOpen", false);
-            Assert.True(closed.activeSelf && !open.activeSelf && !door.LockMesh.activeSelf);
-            Assert.Equal(1, FMODHost.Instances.Single(i => i.Path == "event:/doors/wood_close").StartCount);
+                Change(world, 3, ObjectWorld.Bool("IsLocked", false), ObjectWorld.Bool("IsOpen", false));
+                Assert.True(world.Pump(() => door.Find("door_closed").gameObject.activeSelf && !door.Find("door_open").gameObject.activeSelf));
+                Assert.False(door.Find("Lock").gameObject.activeSelf);
+                Assert.Equal(1, FMODHost.Instances.Single(i => i.Path == "event:/Objects/Door_close").StartCount);
+                Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+            }
         }
 
         [Fact]
         public void PropertyScriptsShowTheirPropertyAtStartAndOnChange()
         {
-            Manager();
-            GameObject sign = new GameObject("Object4-Sign");
-            sign.AddComponent<ClientObject>();
-            TextMesh label = Child(sign, "Label").AddComponent<TextMesh>();
-            SetField(sign.AddComponent<TextMeshObjectProperty>(), "textMeshes", new[] { label });
-            GameObject sapling = Child(sign, "Sapling", false);
-            GameObject tree = Child(sign, "Tree", false);
-            AlternateMeshObjectProperty stage = sign.AddComponent<AlternateMeshObjectProperty>();
-            stage.propertyName = "Stage";
-            stage.meshStates = new[]
+            using (ObjectWorld world = new ObjectWorld())
             {
-                new AlternateMeshObjectProperty.MeshState { Name = "Sapling", Meshes = new[] { sapling } },
-                new AlternateMeshObjectProperty.MeshState { Name = "Tree", Meshes = new[] { tree } }
-            };
-            DynamicObject obj = Spawn<DynamicObject>(sign,
-                new SharedObjectPropertyString { Name = "Text", Value = "Inn" },
-                new SharedObjectPropertyString { Name = "Stage", Value = "Sapling" });
-            StandInHost.RunFrame();
-            Assert.Equal("Inn", label.text);
-            Assert.True(sapling.activeSelf && !tree.activeSelf);
+                TextMesh label = Create(world, 4, 17, ObjectWorld.Str("Text", "Inn")).transform.Find("Label").GetComponent<TextMesh>();
+                Transform stage = Create(world, 5, 9, ObjectWorld.Str("Variation", "A")).transform;
+                Transform lamp = Create(world, 6, 18, ObjectWorld.Bool("IsLit", false)).transform;
+                Transform pile = Create(world, 7, 12, ObjectWorld.Str("VisualState", "Stage2")).transform;
+                Assert.Equal("Inn", label.text);
+                Assert.True(stage.Find("A").gameObject.activeSelf && !stage.Find("B").gameObject.activeSelf);
+                Assert.False(lamp.Find("Flame").gameObject.activeSelf);
+                Assert.Equal(new[] { true, true, false }, new[] { "Stage1", "Stage2", "Stage3" }.Select(n => pile.Find(n).gameObject.activeSelf));
 
-            obj.OnObjectPropertyChanged("Stage", "Tree");
-            obj.OnObjectPropertyChanged("Text", "Closed");
-            Assert.True(tree.activeSelf && !sapling.activeSelf);
-            Assert.Equal("Closed", label.text);
+                Change(world, 4, ObjectWorld.Str("Text", "Closed"));
+                Change(world, 5, ObjectWorld.Str("Variation", "B"));
+                Change(world, 6, ObjectWorld.Bool("IsLit", true));
+                Change(world, 7, ObjectWorld.Str("VisualState", "Stage3"));
+                Assert.True(world.Pump(() => pile.Find("Stage3").gameObject.activeSelf));
+                Assert.Equal("Closed", label.text);
+                Assert.True(stage.Find("B").gameObject.activeSelf && !stage.Find("A").gameObject.activeSelf);
+                Assert.True(lamp.Find("Flame").gameObject.activeSelf);
+                Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+            }
+        }
 
-            GameObject lamp = new GameObject("Object5-Lamp");
-            lamp.AddComponent<ClientObject>();
-            GameObject flame = Child(lamp, "Flame");
-            ToggleMeshObjectProperty toggle = lamp.AddComponent<ToggleMeshObjectProperty>();
-            toggle.propertyName = "IsLit";
-            toggle.Meshes = new[] { flame };
-            DynamicObject lampObj = Spawn<DynamicObject>(lamp, new SharedObjectPropertyBool { Name = "IsLit", Value = false });
-            StandInHost.RunFrame();
-            Assert.False(flame.activeSelf);
-            lampObj.OnObjectPropertyChanged("IsLit", true);
-            Assert.True(flame.activeSelf);
+        [Fact]
+        public void ToggleSoundFollowsItsPropertyAndIgnoresOtherProperties()
+        {
+            using (ObjectWorld world = new ObjectWorld())
+            {
+                Transform brazier = Create(world, 9, 19, ObjectWorld.Bool("IsLit", true)).transform;
+                FMODHost.Instance fire = FMODHost.Instances.Single(i => i.Path == "event:/Objects/Fire");
+                Assert.Equal(brazier, fire.AttachedTo);
+                Assert.Equal(1, fire.StartCount);
+
+                Change(world, 9, ObjectWorld.Str("Variation", "Iron"), ObjectWorld.Bool("IsLit", false));
+                Assert.True(world.Pump(() => fire.StopCount == 1));
+                Assert.True(fire.Released);
+                Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+            }
         }
 
         [Fact]
         public void VisualStateHandlerShowsTheNamedStateOrTheDefault()
         {
-            Manager();
-            GameObject pile = new GameObject("Object6-Pile");
-            pile.AddComponent<ClientObject>();
-            GameObject empty = Child(pile, "Empty"), half = Child(pile, "Half"), full = Child(pile, "Full");
-            pile.AddComponent<DynamicObjectVisualStateHandler>().VisualStates = new[]
+            using (ObjectWorld world = new ObjectWorld())
             {
-                new DynamicObjectVisualStateHandler.VisualState { Key = "Empty", GameObject = empty },
-                new DynamicObjectVisualStateHandler.VisualState { Key = "Half", GameObject = half },
-                new DynamicObjectVisualStateHandler.VisualState { Key = "Full", GameObject = full }
-            };
-            DynamicObject obj = Spawn<DynamicObject>(pile, new SharedObjectPropertyString { Name = "VisualState", Value = "Half" });
-            StandInHost.RunFrame();
-            Assert.Equal(new[] { false, true, false }, new[] { empty, half, full }.Select(g => g.activeSelf));
+                Transform pile = Create(world, 6, 21, ObjectWorld.Str("VisualState", "Half")).transform;
+                GameObject[] states = new[] { "Empty", "Half", "Full" }.Select(n => pile.Find(n).gameObject).ToArray();
+                Assert.Equal(new[] { false, true, false }, states.Select(g => g.activeSelf));
 
-            obj.OnObjectPropertyChanged("VisualState", "Rotten");
-            Assert.Equal(new[] { true, false, false }, new[] { empty, half, full }.Select(g => g.activeSelf));
+                Change(world, 6, ObjectWorld.Str("VisualState", "Rotten"));
+                Assert.True(world.Pump(() => states[0].activeSelf));
+                Assert.Equal(new[] { true, false, false }, states.Select(g => g.activeSelf));
+            }
         }
 
         [Fact]
         public void GolemSwapsToItsPiecesToDieAndBackAfterSpawning()
         {
-            GameObject golem = new GameObject("Object8-Golem");
-            GameObject living = Child(golem, "Living");
-            GameObject pieces = Child(golem, "Pieces", false);
-            Animator piecesAnimator = pieces.AddComponent<Animator>();
-            GolemCustomAnimations anims = golem.AddComponent<GolemCustomAnimations>();
-            anims.LivingTrans = living.transform;
-            anims.DeadTrans = pieces.transform;
+            using (ObjectWorld world = new ObjectWorld())
+            {
+                MobileInstance golem = world.Spawn(8, 25, "Golem", new Vec3(3, 0, 3));
+                GameObject living = golem.transform.Find("Model").gameObject;
+                GameObject pieces = golem.transform.Find("Pieces").gameObject;
+                Animator piecesAnimator = pieces.GetComponent<Animator>();
+                GolemCustomAnimations anims = golem.GetComponent<GolemCustomAnimations>();
 
-            golem.SendMessage("PlayCustomAnimation", "die");
-            Assert.True(pieces.activeSelf && !living.activeSelf);
-            Assert.Equal(Animator.StringToHash("fallIntoPieces"), piecesAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash);
-            anims.AnimComplete();
-            Assert.True(pieces.activeSelf);
+                world.Events(new ObjectEventAnimationData { ObjectId = 8, AnimationName = "die" });
+                Assert.True(world.Pump(() => pieces.activeSelf));
+                Assert.False(living.activeSelf);
+                Assert.Equal(Animator.StringToHash("fallIntoPieces"), piecesAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash);
+                anims.AnimComplete();
+                Assert.True(pieces.activeSelf);
 
-            golem.SendMessage("PlayCustomAnimation", "Spawn");
-            Assert.Equal(Animator.StringToHash("gatherIntoGolem"), piecesAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash);
-            anims.AnimComplete();
-            Assert.True(living.activeSelf && !pieces.activeSelf);
+                world.Events(new ObjectEventAnimationData { ObjectId = 8, AnimationName = "Spawn" });
+                Assert.True(world.Pump(() => piecesAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("gatherIntoGolem")));
+                anims.AnimComplete();
+                Assert.True(living.activeSelf && !pieces.activeSelf);
+            }
         }
     }
 }

@@ -296,6 +296,30 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ThePickerFindsObjectsByTheirPickerBoundsAndAGroundClickShowsTheMouseRing()
+        {
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 10));
+            world.Objects(ObjectWorld.Item(3, 3, "Chest", new Vec3(10, 0, 14)));
+            GameObject chest = world.WaitFor(3);
+            StandInHost.RunFrame();
+            Camera cam = Camera.main;
+            cam.transform.position = new Vector3(10, 12, -4);
+            cam.transform.LookAt(new Vector3(10, 0, 12));
+            WorldObjectPicker picker = new WorldObjectPicker { SceneCamera = cam };
+
+            picker.UpdateMouseOverObject(cam.WorldToScreenPoint(new Vector3(10, 1, 10)));
+            Assert.Same(guard.ClientObjComp, picker.MouseOverObject);
+            picker.UpdateMouseOverObject(cam.WorldToScreenPoint(new Vector3(10, 0.5f, 14)));
+            Assert.Same(chest.GetComponent<ClientObject>(), picker.MouseOverObject);
+            picker.UpdateMouseOverObject(cam.WorldToScreenPoint(new Vector3(4, 0, 4)));
+            Assert.Null(picker.MouseOverObject);
+
+            world.App.InputController.PlaySurfaceClickEffect(new Vector3(4, 0, 4));
+            AutoDestroyParticle ring = UnityEngine.Object.FindObjectsOfType<AutoDestroyParticle>().Single(p => p.name.StartsWith("MouseRing"));
+            Assert.Equal(new Vector3(4, 0, 4), ring.transform.position);
+        }
+
+        [Fact]
         public void PermanentObjectStatesReachTheirStateHandlers()
         {
             GameObject lever = new GameObject("Lever");
