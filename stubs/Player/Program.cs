@@ -115,7 +115,8 @@ namespace Player
             }
         }
 
-        // A map scene's MapData spans the server stand-in's small world, with the ground under it.
+        // A map scene's MapData spans the server stand-in's small world, with the ground under it and the
+        // transparency controller LocalPlayer looks up.
         private static void CreateMapRoots()
         {
             Vector2 extents = new Vector2(64f, 64f);
@@ -123,6 +124,7 @@ namespace Player
             GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Terrain") };
             ground.transform.position = new Vector3(extents.x / 2f, -0.5f, extents.y / 2f);
             ground.AddComponent<BoxCollider>().size = new Vector3(extents.x, 1f, extents.y);
+            new GameObject("ObjectTransparencyController").AddComponent<ObjectTransparencyController>();
         }
 
         private static void Show(string _view)

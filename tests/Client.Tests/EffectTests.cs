@@ -38,7 +38,7 @@ namespace Client.Tests
 
         private static LocalPlayer Player(Vector3 position)
         {
-            ApplicationController app = new GameObject("ApplicationController").AddComponent<ApplicationController>();
+            ApplicationController app = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ApplicationController")).GetComponent<ApplicationController>();
             GameObject go = new GameObject("Player");
             go.transform.position = position;
             go.AddComponent<ClientObject>();

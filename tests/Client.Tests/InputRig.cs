@@ -37,6 +37,7 @@ namespace Client.Tests
 
         public InputRig(string _accessLevel = "Mortal")
         {
+            App = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ApplicationController")).GetComponent<ApplicationController>();
             resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
             Directory.CreateDirectory(resources);
             File.WriteAllText(Path.Combine(resources, "Mobile.prefab"), "{\"name\":\"Mobile\",\"components\":[{\"type\":\"Mobile\"}]}");
@@ -44,11 +45,7 @@ namespace Client.Tests
             StandInHost.SetScreenSize(1920, 1080);
 
 
-            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
             App.AccessLevel = _accessLevel;
-            App.FMODButtonClickPath = "event:/UI/Click";
-            App.FMODButtonHoverPath = "event:/UI/Hover";
-            App.FMODButtonClosePath = "event:/UI/Close";
             new GameObject("FloatingPanelManager").AddComponent<FloatingPanelManager>();
             UI = BuildGameUI();
 

@@ -23,8 +23,7 @@ namespace Client.Tests
         public ObjectWorld()
         {
             Application.logMessageReceived += OnLog;
-            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
-            App.FMODButtonClickPath = "event:/UI/Click";
+            App = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ApplicationController")).GetComponent<ApplicationController>();
             App.StartMultiplayer(Server.Address);
             Assert.True(Pump(() => Server.Listener.SessionIds.Count > 0));
             App.CurGameState = ApplicationController.GameState.Game;
