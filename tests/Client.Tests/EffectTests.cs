@@ -118,6 +118,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AWispIndexPlaysTheEffectOnThatWispOfTheObjectsOneWispEffect()
+        {
+            DynamicObject obj = WorldObject();
+
+            obj.PlayEffect("Sparkle", 0f, "WispIndex=2");
+            obj.PlayEffect("Sparkle", 0f, "WispIndex=1");
+            WispEffect wisps = obj.GetComponentInChildren<WispEffect>();
+            Assert.Single(obj.GetComponentsInChildren<WispEffect>());
+            Assert.NotNull(wisps.transform.Find("Wisp2/WispEffect2"));
+            Assert.NotNull(wisps.transform.Find("Wisp1/WispEffect1"));
+        }
+
+        [Fact]
         public void FogZonesBlendIntoTheMainCameraFogByWeightAndPriority()
         {
             FogZone.FogZones.Clear();

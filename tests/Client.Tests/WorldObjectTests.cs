@@ -336,6 +336,14 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AStructuresPlacementPreviewIsOutlinedByThePlotBoundWalls()
+        {
+            world.App.InputController.CreatePlacementPreview(27, null, Vector3.zero, Vector3.one);
+            Assert.True(world.Pump(() => UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("PlotBoundPreview")) == 4, 200));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        [Fact]
         public void PermanentObjectStatesReachTheirStateHandlers()
         {
             GameObject lever = new GameObject("Lever");
