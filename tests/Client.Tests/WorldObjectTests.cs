@@ -443,6 +443,23 @@ namespace Client.Tests
             Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
 
+        [Fact]
+        public void ChargedWeaponEffectOutlinesTheEquippedWeaponUntilItEnds()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Objects(ObjectWorld.Item(3, 5, "Short Sword", new Vec3(0, 0, 0), 2, true));
+            world.WaitFor(3);
+            Renderer blade = guard.transform.Find("Model/Equipment3").GetComponentInChildren<Renderer>();
+            Material before = blade.sharedMaterial;
+
+            world.Events(new ObjectEventEffectData { SourceObjectId = 3, EffectName = "ChargedWeaponEffect", DurationSecs = 0.5f });
+            Assert.True(world.Pump(() => blade.sharedMaterial.shader.name == "Custom/weapon_outline"));
+            Assert.True(world.Pump(() => UnityEngine.Object.FindObjectOfType<ChargedWeaponEffect>() == null));
+            Assert.Equal("Standard", blade.sharedMaterial.shader.name);
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
         // Mend ThrownClientObjectEffect.cs:75: a thrown object's flight sound stops with it.
         [Fact]
         public void ThrownObjectStopsItsFlightSoundWhenDestroyed()
