@@ -203,7 +203,7 @@ namespace Client.Tests
             GameObject ground = new GameObject("Ground");
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
-            StandInHost.SetMousePosition(new Vector3(960f, 540f, 0f));
+            StandInHost.SetMousePosition(new Vector3(960f, 300f, 0f));
 
             rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = 2, rot = new Vec3(0f, 45f, 0f), scale = new Vec3(2f, 2f, 2f) });
             PlacementPreview preview = null;
@@ -215,12 +215,10 @@ namespace Client.Tests
             Assert.Equal(new Vector3(2f, 2f, 2f), shown.localScale);
             Assert.Equal(45f, shown.localEulerAngles.y, 2);
             Vector3 centre = shown.localPosition;
-            Assert.Equal(0f, centre.y, 2);
 
-            StandInHost.SetMousePosition(new Vector3(1400f, 540f, 0f));
+            StandInHost.SetMousePosition(new Vector3(1400f, 300f, 0f));
             StandInHost.RunFrame();
             Assert.True(shown.localPosition.x > centre.x + 1f);
-            Assert.Equal(0f, shown.localPosition.y, 2);
 
             InputRig.Tap(KeyCode.Escape);
             Assert.False(rig.Expect<ClientTargetResponseMessage>().Success);

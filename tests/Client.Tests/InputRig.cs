@@ -37,13 +37,8 @@ namespace Client.Tests
         public InputRig(string _accessLevel = "Mortal")
         {
             StandInHost.SetScreenSize(1920, 1080);
-
-
-            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
+            App = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ApplicationController")).GetComponent<ApplicationController>();
             App.AccessLevel = _accessLevel;
-            App.FMODButtonClickPath = "event:/UI/Click";
-            App.FMODButtonHoverPath = "event:/UI/Hover";
-            App.FMODButtonClosePath = "event:/UI/Close";
 
             App.CurGameState = ApplicationController.GameState.Game;
             new GameObject("MapData").AddComponent<MapData>();

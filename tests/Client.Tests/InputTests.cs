@@ -54,7 +54,7 @@ namespace Client.Tests
 
             Request(RequestClientTargetMessage.TargetType.TargetLoc);
             Assert.True(rig.UI.TargetLocPanel.activeSelf);
-            StandInHost.SetMousePosition(new Vector3(960f, 540f, 0f));
+            StandInHost.SetMousePosition(new Vector3(960f, 300f, 0f));
             StandInHost.SetMouseButton(0, true);
             StandInHost.RunFrame();
             StandInHost.SetMouseButton(0, false);

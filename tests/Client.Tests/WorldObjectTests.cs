@@ -23,8 +23,7 @@ namespace Client.Tests
         public ObjectWorld()
         {
             Application.logMessageReceived += OnLog;
-            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
-            App.FMODButtonClickPath = "event:/UI/Click";
+            App = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ApplicationController")).GetComponent<ApplicationController>();
             App.StartMultiplayer(Server.Address);
             Assert.True(Pump(() => Server.Listener.SessionIds.Count > 0));
             App.CurGameState = ApplicationController.GameState.Game;
@@ -313,6 +312,38 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ThePickerFindsObjectsByTheirPickerBoundsAndAGroundClickShowsTheMouseRing()
+        {
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 10));
+            world.Objects(ObjectWorld.Item(3, 3, "Chest", new Vec3(10, 0, 14)));
+            GameObject chest = world.WaitFor(3);
+            StandInHost.RunFrame();
+            Camera cam = Camera.main;
+            cam.transform.position = new Vector3(10, 12, -4);
+            cam.transform.LookAt(new Vector3(10, 0, 12));
+            WorldObjectPicker picker = new WorldObjectPicker { SceneCamera = cam };
+
+            picker.UpdateMouseOverObject(cam.WorldToScreenPoint(new Vector3(10, 1, 10)));
+            Assert.Same(guard.ClientObjComp, picker.MouseOverObject);
+            picker.UpdateMouseOverObject(cam.WorldToScreenPoint(new Vector3(10, 0.5f, 14)));
+            Assert.Same(chest.GetComponent<ClientObject>(), picker.MouseOverObject);
+            picker.UpdateMouseOverObject(cam.WorldToScreenPoint(new Vector3(4, 0, 4)));
+            Assert.Null(picker.MouseOverObject);
+
+            world.App.InputController.PlaySurfaceClickEffect(new Vector3(4, 0, 4));
+            AutoDestroyParticle ring = UnityEngine.Object.FindObjectsOfType<AutoDestroyParticle>().Single(p => p.name.StartsWith("MouseRing"));
+            Assert.Equal(new Vector3(4, 0, 4), ring.transform.position);
+        }
+
+        [Fact]
+        public void AStructuresPlacementPreviewIsOutlinedByThePlotBoundWalls()
+        {
+            world.App.InputController.CreatePlacementPreview(27, null, Vector3.zero, Vector3.one);
+            Assert.True(world.Pump(() => UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("PlotBoundPreview")) == 4, 200));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        [Fact]
         public void PermanentObjectStatesReachTheirStateHandlers()
         {
             GameObject lever = new GameObject("Lever");
@@ -409,6 +440,23 @@ namespace Client.Tests
             world.Events(new ObjectEventStopEffectData { SourceObjectId = 2, EffectName = "Sparkle" });
             Assert.True(world.Pump(() => hitPoint.Find("Sparkle") == null));
             Assert.True(world.Pump(() => arrow == null));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        [Fact]
+        public void ChargedWeaponEffectOutlinesTheEquippedWeaponUntilItEnds()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Objects(ObjectWorld.Item(3, 5, "Short Sword", new Vec3(0, 0, 0), 2, true));
+            world.WaitFor(3);
+            Renderer blade = guard.transform.Find("Model/Equipment3").GetComponentInChildren<Renderer>();
+            Material before = blade.sharedMaterial;
+
+            world.Events(new ObjectEventEffectData { SourceObjectId = 3, EffectName = "ChargedWeaponEffect", DurationSecs = 0.5f });
+            Assert.True(world.Pump(() => blade.sharedMaterial.shader.name == "Custom/weapon_outline"));
+            Assert.True(world.Pump(() => UnityEngine.Object.FindObjectOfType<ChargedWeaponEffect>() == null));
+            Assert.Equal("Standard", blade.sharedMaterial.shader.name);
             Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
 
