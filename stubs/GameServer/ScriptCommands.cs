@@ -134,7 +134,8 @@ namespace GameServer
                     ToggleWindow(_session, "Character" + player.Id, _session.Character.Name, _session.Character.Template + ", Health 100 / 100");
                     break;
                 case "map":
-                    ToggleWindow(_session, "MapWindow", "Map", "You are in " + _session.World + " at " + player.Pos + ".");
+                    ToggleWindow(_session, "MapWindow", "Map", "You are in " + _session.World + " at " + player.Pos + ".", false,
+                        new ShardsMessages.MapElementFormat { X = 10, Y = 40, Width = 280, Height = 110, MapName = _session.World, ShowPlayer = true, ShowDynamicMarkers = true });
                     break;
                 case "togglegodwindow":
                     if (_session.Character.ImmortalType != null)

@@ -96,7 +96,13 @@ namespace Client.Tests
             Assert.True(FlyCamera.Instance.gameObject.activeSelf);
             Assert.False(rig.Camera.gameObject.activeSelf);
             Assert.Equal(rig.Camera.transform.position, FlyCamera.Instance.transform.position);
+            Assert.Same(FlyCamera.Instance.GetComponent<Camera>(), Camera.main);
             Assert.True(rig.Expect<UpdateRangeOverrideMessage>().ShouldOverride);
+            Vector3 start = FlyCamera.Instance.transform.position;
+            StandInHost.SetKey(KeyCode.W, true);
+            StandInHost.RunFrames(5);
+            StandInHost.SetKey(KeyCode.W, false);
+            Assert.True(Vector3.Distance(start, FlyCamera.Instance.transform.position) > 1f);
 
             InputRig.Tap(KeyCode.RightBracket);
             Assert.False(ToggleFlyCamera.IsOn);

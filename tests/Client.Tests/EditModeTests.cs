@@ -41,6 +41,7 @@ namespace Client.Tests
             Assert.True(ClientObjectManager.Instance.ShowNoDraws);
             StandInHost.RunFrames(3);
             Assert.False(App.GameUI.HUDParent.activeSelf);
+            Assert.True(ObjectHandleManager.Instance.gameObject.activeInHierarchy);
         }
     }
 

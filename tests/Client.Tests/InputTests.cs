@@ -226,6 +226,10 @@ namespace Client.Tests
             StandInHost.RunFrame();
             SettingsPanel settings = rig.UI.SettingsPanel;
             Assert.True(settings.gameObject.activeInHierarchy);
+            NGUIStandInHost.Click(settings.AudioButton.gameObject);
+            NGUIStandInHost.Drag(settings.MasterWidget.gameObject, new Vector2(-100f, 0f));
+            Assert.Equal(0.5f, FMODUnity.FMODHost.VcaVolumes["vca:/MASTER"]);
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("masterVolume"));
 
             NGUIStandInHost.Click(settings.MouseControlButton.gameObject);
             StandInHost.RunFrame();

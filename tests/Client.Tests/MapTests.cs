@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using CoreUtil.ShardEngineMath;
 using ShardsMessages;
@@ -136,23 +135,12 @@ namespace Client.Tests
     // Job 24: the map element of a server window (DynamicWindowMapElement) with static and dynamic markers.
     public class MapWindowTests : UiTest
     {
-        private const float Scale = 400f / 512f * 0.5f;
+        private const float Scale = 400f / 1024f;
 
         public MapWindowTests()
         {
-            string resources = Path.Combine(StandInHost.PersistentDataPath, "Resources");
-            Directory.CreateDirectory(Path.Combine(resources, "UI", "Maps"));
-            File.WriteAllBytes(Path.Combine(resources, "UI", "Maps", "Town.png"), new byte[0]);
             StartGame();
-            StandInHost.ResourcesPath = resources;
-            Ui.MapLibrary = new[] { new MapInfo { MapName = "Town", MapTextureSize = new Vector2(512f, 512f), MapScale = 0.5f } };
             App.Player.transform.position = new Vector3(40f, 0f, 80f);
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            StandInHost.ResourcesPath = null;
         }
 
         private static Vector3 Local(float _x, float _z)
@@ -186,13 +174,13 @@ namespace Client.Tests
                 {
                     new MapElementFormat
                     {
-                        X = 0, Y = 20, Width = 400, Height = 400, MapName = "Town", ShowPlayer = true, ShowDynamicMarkers = true,
+                        X = 0, Y = 20, Width = 400, Height = 400, MapName = "NewCelador", ShowPlayer = true, ShowDynamicMarkers = true,
                         MapIcons = new[] { new MapIconFormat { Id = "gate", SpriteName = "town", Tooltip = "Gate", IconLocation = new Vec3(100f, 0f, -50f) } }
                     }
                 }
             });
             DynamicWindow window = Panels.GetPanel("WorldMap").GetComponent<DynamicWindow>();
-            GameObject map = Find(window.gameObject, "MapTown");
+            GameObject map = Find(window.gameObject, "MapNewCelador");
             GameObject gate = map.transform.Find("Icon0").gameObject;
             Near(Local(100f, -50f), gate.transform.localPosition);
             Near(Local(-60f, 20f), map.transform.Find("DynamicIcon0").localPosition);

@@ -83,7 +83,28 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
-        public static float GetAxisRaw(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
+        // A set value wins; else the default Input Manager's keyboard axes: Horizontal (a/d, arrows), Vertical (s/w, arrows).
+        public static float GetAxisRaw(string axisName)
+        {
+            if (s_Axes.TryGetValue(axisName, out float v))
+            {
+                return v;
+            }
+            switch (axisName)
+            {
+                case "Horizontal":
+                    return KeyAxis(KeyCode.A, KeyCode.LeftArrow, KeyCode.D, KeyCode.RightArrow);
+                case "Vertical":
+                    return KeyAxis(KeyCode.S, KeyCode.DownArrow, KeyCode.W, KeyCode.UpArrow);
+                default:
+                    return 0f;
+            }
+        }
+
+        private static float KeyAxis(KeyCode negative, KeyCode altNegative, KeyCode positive, KeyCode altPositive)
+        {
+            return (GetKey(positive) || GetKey(altPositive) ? 1f : 0f) - (GetKey(negative) || GetKey(altNegative) ? 1f : 0f);
+        }
     }
 
     public static partial class Cursor
