@@ -124,6 +124,11 @@ namespace Client.Tests
             int names = (int)OverheadPanel.ShowNamesOptions;
             InputRig.Tap(KeyCode.Insert);
             Assert.NotEqual(names, PlayerPrefs.GetInt("ShowNamesOptions", names));
+
+            DebugUI fps = rig.UI.GetComponent<DebugUI>();
+            Assert.False(fps.enabled);
+            InputRig.Tap(KeyCode.F12);
+            Assert.True(fps.enabled);
         }
 
         [Fact]
@@ -142,7 +147,9 @@ namespace Client.Tests
 
             NGUIStandInHost.Click(rig.UI.AggressiveStanceElement.gameObject);
             NGUIStandInHost.Click(rig.UI.DefensiveStanceElement.gameObject);
-            Assert.Equal(new[] { ".x stance defensive" }, rig.Chat());
+            NGUIStandInHost.Click(rig.UI.ActionCombatToggle.gameObject);
+            NGUIStandInHost.Click(UnityEngine.Object.FindObjectOfType<PetsWindowToggle>().gameObject);
+            Assert.Equal(new[] { ".x stance defensive", ".x toggleCombat", ".x pets" }, rig.Chat());
         }
 
         [Fact]
