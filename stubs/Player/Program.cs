@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
 
 namespace Player
@@ -121,8 +122,9 @@ namespace Player
             }
         }
 
-        // A map scene's MapData spans the server stand-in's small world, with the ground under it and the
-        // transparency controller LocalPlayer looks up.
+        // A map scene's MapData spans the server stand-in's small world, with the ground under it, the
+        // transparency controller LocalPlayer looks up, the time of day the server's TimeUpdate sets and the
+        // map's camera with its post-processing profile, which LoadMap moves onto the camera rig.
         private static void CreateMapRoots()
         {
             Vector2 extents = new Vector2(64f, 64f);
@@ -131,6 +133,10 @@ namespace Player
             ground.transform.position = new Vector3(extents.x / 2f, -0.5f, extents.y / 2f);
             ground.AddComponent<BoxCollider>().size = new Vector3(extents.x, 1f, extents.y);
             new GameObject("ObjectTransparencyController").AddComponent<ObjectTransparencyController>();
+            new GameObject("DayNightCycle").AddComponent<DayNightCycle>();
+            GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
         }
 
         private static void Show(string _view)

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 using UnityStandardAssets.ImageEffects;
 using Xunit;
 
@@ -206,6 +207,28 @@ namespace Client.Tests
             Assert.InRange(overlay.intensity, 0.45f, 0.55f);
             RunSeconds(1.1f);
             Assert.Null(camera.GetComponent<ScreenOverlay>());
+        }
+
+        // The map's camera holds the post-processing profile (the Player's map scene root), which LoadMap keeps as the game camera.
+        [Fact]
+        public void GrayScreenFadesTheGameCameraToGrayAndRestoresItsSaturation()
+        {
+            Player(Vector3.zero);
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            PostProcessingProfile profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
+            camera.gameObject.AddComponent<PostProcessingBehaviour>().profile = profile;
+            GameObjectSingleton<ApplicationController>.Instance.GameCamera = camera;
+            DynamicObject obj = WorldObject();
+
+            obj.PlayEffect("GrayScreenEffect", 3f);
+            RunSeconds(1f);
+            Assert.True(profile.colorGrading.enabled);
+            Assert.InRange(profile.colorGrading.settings.basic.saturation, 0.45f, 0.55f);
+            RunSeconds(1.5f);
+            Assert.Equal(0f, profile.colorGrading.settings.basic.saturation);
+            RunSeconds(1f);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<GrayScreenEffect>());
+            Assert.Equal(1f, profile.colorGrading.settings.basic.saturation);
         }
 
         [Fact]

@@ -476,4 +476,30 @@ namespace Client.Tests
             Assert.Equal(1, FMODUnity.FMODHost.Instances.Single(i => i.Path == "event:/Projectiles/Whoosh").StopCount);
         }
     }
+
+    // Picking in the program's game scene: the hovered mobile chooses the cursor (the Cursors textures
+    // InputController.Start loads) and a left click, past the double-click time after the start, targets it.
+    public class PickingTests : EngineTest
+    {
+        [Fact]
+        public void HoveringAMobileShowsItsCursorAndALeftClickTargetsIt()
+        {
+            using (InputRig rig = new InputRig())
+            {
+                rig.AddMobile(1, Vector3.zero, true);
+                MobileInstance guard = rig.AddMobile(2, new Vector3(4f, 0f, 0f));
+                StandInHost.RunFrames(2);
+                Assert.Equal("Cursor_Pointer_Default", StandInHost.CursorTexture.name);
+
+                StandInHost.SetMousePosition(rig.Camera.WorldToScreenPoint(guard.transform.position + Vector3.up));
+                StandInHost.RunFrames(2);
+                Assert.Equal("Cursor_MobileInteract", StandInHost.CursorTexture.name);
+                StandInHost.RunFrames(60);
+                StandInHost.SetMouseButton(0, true);
+                StandInHost.RunFrame();
+                StandInHost.SetMouseButton(0, false);
+                Assert.True(StandInHost.RunUntil(() => rig.Input.CurrentTarget == guard, 60));
+            }
+        }
+    }
 }

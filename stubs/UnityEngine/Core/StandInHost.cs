@@ -71,5 +71,6 @@ namespace UnityEngine
         public static void SetMousePosition(Vector3 position) => Input.SetMousePosition(position);
         public static void SetAxis(string axisName, float value) => Input.SetAxis(axisName, value);
         public static void SetScreenSize(int width, int height) => Screen.SetSize(width, height);
+        public static Texture2D CursorTexture => Cursor.currentTexture;
     }
 }

@@ -6,6 +6,10 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
+        public static T CreateInstance<T>() where T : ScriptableObject, new()
+        {
+            return new T();
+        }
     }
 }
 
