@@ -123,8 +123,9 @@ namespace Player
         }
 
         // A map scene's MapData spans the server stand-in's small world, with the ground under it, the
-        // transparency controller LocalPlayer looks up, the time of day the server's TimeUpdate sets and the
-        // map's camera with its post-processing profile, which LoadMap moves onto the camera rig.
+        // transparency controller LocalPlayer looks up, the time of day the server's TimeUpdate sets, the
+        // map's camera with its post-processing profile, which LoadMap moves onto the camera rig, and a
+        // permanent object (listed in MapData/NewCeladorPermanentObjects) whose bars its server state hides.
         private static void CreateMapRoots()
         {
             Vector2 extents = new Vector2(64f, 64f);
@@ -134,6 +135,12 @@ namespace Player
             ground.AddComponent<BoxCollider>().size = new Vector3(extents.x, 1f, extents.y);
             new GameObject("ObjectTransparencyController").AddComponent<ObjectTransparencyController>();
             new GameObject("DayNightCycle").AddComponent<DayNightCycle>();
+            GameObject gate = new GameObject("Gate");
+            gate.transform.position = new Vector3(16f, 0f, 16f);
+            gate.AddComponent<ClientObject>().PermanentId = 1;
+            GameObject bars = new GameObject("Bars");
+            bars.transform.SetParent(gate.transform, false);
+            gate.AddComponent<HideMeshStateHandler>().HideMesh = bars;
             GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
             camera.AddComponent<Camera>();
             camera.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
