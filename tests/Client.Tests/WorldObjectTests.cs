@@ -11,8 +11,8 @@ using ClientToRegion = ShardsMessages.ClientToRegion;
 
 namespace Client.Tests
 {
-    // The game scene as LoadMap leaves it (ApplicationController in the Game state, MapData, camera,
-    // GameUI, input, panels, ClientObjectManager from its prefab) and a game server peer on loopback.
+    // The game scene as LoadMap leaves it (ApplicationController in the Game state, MapData, camera, input,
+    // ClientObjectManager and GameUI from their prefabs) and a game server peer on loopback.
     internal sealed class ObjectWorld : IDisposable
     {
         public readonly ApplicationController App;
@@ -35,8 +35,8 @@ namespace Client.Tests
             input.enabled = false;
             Child(input.gameObject, "CameraRotation").AddComponent<CameraRotation>().enabled = false;
             App.InputController = input;
-            BuildGameUI();
             UnityEngine.Object.Instantiate(Resources.Load("Prefabs/ClientObjectManager")).name = "ClientObjectManager";
+            BuildGameUI();
             StandInHost.RunFrames(2);
         }
 
@@ -44,46 +44,9 @@ namespace Client.Tests
 
         private void BuildGameUI()
         {
-            GameObject ui = new GameObject("GameUI");
-            ui.AddComponent<UIRoot>();
-            GameUI gameUI = ui.AddComponent<GameUI>();
-            App.GameUI = gameUI;
-            gameUI.OverheadPanelParent = NGUITools.AddChild(ui);
-            GameObject templates = NGUITools.AddChild(ui);
-            templates.name = "Templates";
-            templates.SetActive(false);
-            gameUI.ObjectOverheadPanelPrefab = OverheadPanelTemplate(templates);
-            FloatingPanelManager panels = NGUITools.AddChild(ui).AddComponent<FloatingPanelManager>();
-            foreach (UIAnchor.Side side in Enum.GetValues(typeof(UIAnchor.Side)))
-            {
-                Child(panels.gameObject, side + "Anchor").AddComponent<UIAnchor>().side = side;
-            }
-            panels.ContainerWindowPrefab = Resources.Load<ContainerPanel>("Prefabs/UI/ContainerWindow");
-        }
-
-        private static GameObject OverheadPanelTemplate(GameObject _parent)
-        {
-            GameObject go = NGUITools.AddChild(_parent);
-            go.name = "ObjectOverheadPanel";
-            OverheadPanel panel = go.AddComponent<OverheadPanel>();
-            panel.FactionIcons = new OverheadPanel.IconEntry[0];
-            panel.StatusIcons = new OverheadPanel.IconEntry[0];
-            Child(go, "DisplayName").AddComponent<UILabel>().gameObject.AddComponent<TweenAlpha>();
-            Child(go, "Title").AddComponent<UILabel>().gameObject.AddComponent<TweenAlpha>();
-            panel.IconParent = Child(go, "Icons").transform;
-            panel.FactionIconSprite = Child(panel.IconParent.gameObject, "Faction").AddComponent<UISprite>();
-            panel.FactionIconSprite.gameObject.AddComponent<TweenAlpha>();
-            panel.StatusIconSprite = Child(panel.IconParent.gameObject, "Status").AddComponent<UISprite>();
-            panel.StatusIconSprite.gameObject.AddComponent<TweenAlpha>();
-            panel.QuickKeyUI = Child(go, "QuickKey");
-            GameObject bars = Child(go, "StatusBars");
-            bars.AddComponent<TweenAlpha>();
-            foreach (string bar in new[] { "HealthBar", "BossHealthBar", "PartyHealthBar", "GuildHealthBar" })
-            {
-                Child(bars, bar).AddComponent<UISlider>();
-            }
-            bars.AddComponent<MobileStatusBars>();
-            return go;
+            GameObject ui = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/GameUI"));
+            ui.name = "GameUI";
+            App.GameUI = ui.GetComponent<GameUI>();
         }
 
         public static GameObject Child(GameObject _parent, string _name)
