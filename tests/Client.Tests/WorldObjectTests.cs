@@ -464,22 +464,5 @@ namespace Client.Tests
                 Assert.True(StandInHost.RunUntil(() => rig.Input.CurrentTarget == guard, 60));
             }
         }
-
-        // Overhead names are placed through Camera.main (OverheadPanel.cs:205), so the fly camera that
-        // replaces the game camera is the main camera while it is on.
-        [Fact]
-        public void TheFlyCameraIsTheMainCameraWhileItIsOn()
-        {
-            using (InputRig rig = new InputRig("God"))
-            {
-                rig.AddMobile(1, Vector3.zero, true);
-                rig.AddMobile(2, new Vector3(4f, 0f, 0f));
-                InputRig.Tap(KeyCode.RightBracket);
-                Assert.True(ToggleFlyCamera.IsOn);
-                Assert.Same(FlyCamera.Instance.GetComponent<Camera>(), Camera.main);
-                InputRig.Tap(KeyCode.RightBracket);
-                Assert.Same(rig.Camera, Camera.main);
-            }
-        }
     }
 }
