@@ -506,7 +506,7 @@ namespace GameServer
             });
         }
 
-        private void ToggleWindow(GameSession _session, string _windowId, string _title, string _text, bool _withReportField = false)
+        private void ToggleWindow(GameSession _session, string _windowId, string _title, string _text, bool _withReportField = false, WindowElementFormat _extra = null)
         {
             if (_session.OpenWindows.Remove(_windowId))
             {
@@ -519,6 +519,10 @@ namespace GameServer
             {
                 elements.Add(new TextFieldFormat { X = 10, Y = 120, Width = 280, Height = 26, FieldId = "Text", InitialText = "" });
                 elements.Add(new ButtonFormat { X = 10, Y = 160, Width = 100, Height = 26, ButtonType = "Default", Text = "Send", ReturnId = "send" });
+            }
+            if (_extra != null)
+            {
+                elements.Add(_extra);
             }
             elements.Add(new ButtonFormat { X = 190, Y = 160, Width = 100, Height = 26, ButtonType = "Default", Text = "Close", ReturnId = "close", CloseOnClick = true });
             Send(_session.Id, OpenDynamicWindowMessage.MessageName, new OpenDynamicWindowMessage

@@ -131,7 +131,8 @@ namespace GameServer
                     SendScript(_session, "OpenStore", new ClientMessageData<string>("http://127.0.0.1:" + host.GamePort + "/store"));
                     break;
                 case "togglecharacterwindow":
-                    ToggleWindow(_session, "Character" + player.Id, _session.Character.Name, _session.Character.Template + ", Health 100 / 100");
+                    ToggleWindow(_session, "Character" + player.Id, _session.Character.Name, _session.Character.Template + ", Health 100 / 100", false,
+                        new ShardsMessages.PortraitFormat { X = 10, Y = 40, Width = 100, Height = 110, TargetObject = player.Id });
                     break;
                 case "map":
                     ToggleWindow(_session, "MapWindow", "Map", "You are in " + _session.World + " at " + player.Pos + ".");

@@ -96,6 +96,16 @@ namespace Client.Tests
             Assert.True(world.Pump(() => world.Server.All<ClientToRegion.RequestDropMessage>(ClientToRegion.RequestDropMessage.MessageName).Any(m => m.ObjectId == 11 && m.DropObject == 12)));
         }
 
+        [Fact]
+        public void ClickingTheListWithACarriedItemDropsItIntoTheContainer()
+        {
+            ContainerPanel panel = OpenChest(ObjectWorld.Item(11, 4, "Apple", new Vec3(0, 0, 0), 10));
+            world.Objects(ObjectWorld.Item(12, 4, "Pear", new Vec3(0, 0, 0), 1));
+            Assert.True(world.Pump(() => world.Com.GetCarriedObject() != null));
+            Assert.True(NGUIStandInHost.Click(panel.ListViewFrameTrans.gameObject));
+            Assert.True(world.Pump(() => world.Server.All<ClientToRegion.RequestDropMessage>(ClientToRegion.RequestDropMessage.MessageName).Any(m => m.ObjectId == 12 && m.DropObject == 10)));
+        }
+
         // The window's handle drags it, its expand button toggles the list view, a hovered row hovers its item.
         [Fact]
         public void HandleDragsExpandTogglesTheListAndARowHoversItsItem()

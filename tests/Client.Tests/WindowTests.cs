@@ -19,18 +19,12 @@ namespace Client.Tests
         protected GameUI Ui;
         protected FloatingPanelManager Panels;
         internal LoopbackPeer Peer;
-        protected GameObject Prefabs;
 
         // Builds the scene, then links it to the loopback peer or, given one, signs in to the server stand-in.
         protected void StartGame(bool _inGame = true, GameServer.GameServerStandIn _server = null)
         {
-            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
-            App.FMODButtonHoverPath = "event:/UI/Hover";
-            App.FMODButtonClickPath = "event:/UI/Click";
-            App.FMODButtonClosePath = "event:/UI/Close";
+            App = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("ApplicationController"))).GetComponent<ApplicationController>();
             StandInHost.RunFrame();
-            Prefabs = new GameObject("Prefabs");
-            Prefabs.SetActive(false);
             GameObject player = new GameObject("Player");
             player.SetActive(false);
             App.Player = player.AddComponent<LocalPlayer>();
@@ -134,18 +128,6 @@ namespace Client.Tests
         protected static GameObject Find(GameObject _root, string _name)
         {
             return _root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == _name);
-        }
-
-        protected static GameObject Clickable(GameObject _go, string _function)
-        {
-            _go.AddComponent<BoxCollider>();
-            _go.AddComponent<UIButtonMessage>().functionName = _function;
-            return _go;
-        }
-
-        protected GameObject Prefab(string _name)
-        {
-            return Child(Prefabs, _name);
         }
 
         protected void Open(string _windowId, ulong _target, params WindowElementFormat[] _elements)
@@ -255,6 +237,21 @@ namespace Client.Tests
             DynamicWindow second = (DynamicWindow)Panels.GetPanel("w");
             Assert.Equal("Two", second.GetComponentInChildren<DynamicWindowDefaultWindowFrame>().TitleLabel.text);
             Assert.Equal(new Vector3(200, -120, 0), second.transform.localPosition);
+        }
+
+        // The user-action, hotbar-action and container-scene elements come from the window's own prefabs.
+        [Fact]
+        public void ActionAndContainerElementsAreBuiltBeforeTheButtonsAfterThem()
+        {
+            StartGame();
+            Open("pack", 1000, new UserActionFormat { ActionType = "Command", Id = "a1", DisplayName = "Wave", Command = "wave" }, new HotbarActionFormat { X = 50, HotbarSlot = 1 },
+                new ContainerSceneFormat { Y = 60, Width = 200, Height = 200, TargetObject = 77 }, new ButtonFormat { Y = 270, Text = "OK", ReturnId = "ok" });
+
+            DynamicWindow window = (DynamicWindow)Panels.GetPanel("pack");
+            Assert.Equal(new[] { "Wave", "Use Hotbar Slot 1" }, window.GetComponentsInChildren<UserActionElement>().Select(e => e.AssignedAction.DisplayName));
+            Assert.NotNull(window.GetComponentInChildren<DynamicWindowContainerElement>());
+            Assert.True(NGUIStandInHost.Click(Button("OK")));
+            Assert.True(Pump(() => Responses.Count == 1 && Responses[0].ResultString == "ok"));
         }
 
         // Mend (Part A): DynamicWindowSkillSlider.cs passes its field as an array, as SendWindowResponse takes.
