@@ -133,6 +133,21 @@ namespace Client.Tests
             Tooltip.ShowText("Hidden while the menu is open");
             Assert.Equal("Opens the vault", tip.text.text);
         }
+
+        [Fact]
+        public void HoveringAWindowButtonShowsItsTooltip()
+        {
+            StartGame();
+            Open("tip", 1, new ButtonFormat { Text = "OK", ReturnId = "ok", Tooltip = "Press it" });
+            NGUIStandInHost.Hover(Panels.GetPanel("tip").transform.Find("0").gameObject);
+            StandInHost.RunFrames(60);
+            Assert.Equal("Press it", Tooltip.mDefaultTooltip.text.text);
+            Assert.Contains(FMODUnity.FMODHost.Instances, i => i.Path == App.FMODButtonHoverPath);
+            Assert.Equal(1f, Tooltip.mDefaultTooltip.text.color.a);
+            NGUIStandInHost.Hover(null);
+            StandInHost.RunFrames(60);
+            Assert.Equal(0f, Tooltip.mDefaultTooltip.text.color.a);
+        }
     }
 
     // Job 20: the game UI's target panel shows the target the server sets and hides when it is cleared.
@@ -153,6 +168,22 @@ namespace Client.Tests
 
             Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget" } } });
             Pump(() => !panel.gameObject.activeSelf);
+        }
+
+        // Job 25: another player off the screen gets an arrow on the screen's edge; it goes when the player does.
+        [Fact]
+        public void AnOffScreenPlayerGetsAnEdgeArrow()
+        {
+            EnterWorld("Town");
+            ObjectUpdateData other = ObjectWorld.Mobile(8, 1, "Dave", new Vec3(60, 0, 60));
+            other.AttachedUser = new GameUser();
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = new[] { ObjectWorld.Mobile(5, 1, "Hero", new Vec3(12, 0, 10), true), other } });
+            Transform arrows = App.GameUI.HUDParent.transform.Find("TrackingPanel");
+            Assert.True(Pump(() => arrows.Find("Arrow8") != null));
+            Assert.Equal(8ul, arrows.Find("Arrow8").GetComponent<TrackingArrow>().OwnerId);
+
+            Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage { ObjectUpdates = new[] { new ObjectUpdateData { ObjectId = 8, ObjectUpdateType = ObjectUpdateData.UpdateType.DESTROY } } });
+            Assert.True(Pump(() => arrows.Find("Arrow8") == null));
         }
     }
 }
