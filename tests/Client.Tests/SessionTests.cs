@@ -25,7 +25,7 @@ namespace Client.Tests
             StandInHost.FrameTime = 0.05f;
             StandInHost.SceneNames = new[] { "Login", "Loading", "Town", "Dungeon" };
             SceneManager.sceneLoaded += OnSceneLoaded;
-            App = new GameObject("ApplicationController").AddComponent<ApplicationController>();
+            App = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("ApplicationController"))).GetComponent<ApplicationController>();
             Server = new LoopbackPeer("gameplay", LoginMessage.MessageName, ToRegion.GameLoadedMessage.MessageName, ToRegion.ChatMessage.MessageName);
             StandInHost.RunFrame();
             App.StartMultiplayer(Server.Address);
