@@ -106,6 +106,28 @@ namespace Client.Tests
             Assert.True(world.Pump(() => world.Server.All<ClientToRegion.RequestDropMessage>(ClientToRegion.RequestDropMessage.MessageName).Any(m => m.ObjectId == 12 && m.DropObject == 10)));
         }
 
+        // The chest scene's camera looks down on its floor, so a release over the window's picture drops into the container.
+        [Fact]
+        public void ReleasingACarriedItemOverThePictureDropsItIntoTheContainer()
+        {
+            ContainerPanel panel = OpenChest(ObjectWorld.Item(11, 4, "Apple", new Vec3(0, 0, 0), 10));
+            world.Objects(ObjectWorld.Item(12, 4, "Pear", new Vec3(0, 0, 0), 1));
+            Assert.True(world.Pump(() => world.Com.GetCarriedObject() != null));
+            Vector3 picture = Enumerable.Range(0, 240 * 135).Select(i => new Vector3(i % 240 * 8, i / 240 * 8, 0)).First(q =>
+            {
+                Vector3 c = panel.GetPosInContainerTexture(panel.GetPosInWindow(q));
+                return c.x > 40 && c.x < 90 && c.y > 40 && c.y < 90;
+            });
+            StandInHost.SetMousePosition(picture);
+            foreach (bool down in new[] { true, true, false })
+            {
+                StandInHost.SetMouseButton(0, down);
+                StandInHost.RunFrame();
+                FloatingPanelManager.Instance.SendPanelUpdates(FloatingPanelManager.Instance.GetMouseOverPanel(picture));
+            }
+            Assert.True(world.Pump(() => world.Server.All<ClientToRegion.RequestDropMessage>(ClientToRegion.RequestDropMessage.MessageName).Any(m => m.ObjectId == 12 && m.DropObject == 10 && m.WasDroppedInto)));
+        }
+
         // The window's handle drags it, its expand button toggles the list view, a hovered row hovers its item.
         [Fact]
         public void HandleDragsExpandTogglesTheListAndARowHoversItsItem()

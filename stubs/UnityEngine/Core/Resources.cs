@@ -543,6 +543,12 @@ namespace UnityEngine
                 SetMembers(instance, value);
                 return instance;
             }
+            if (value.ValueKind == JsonValueKind.Object && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && !type.IsAbstract)
+            {
+                Object art = (Object)Activator.CreateInstance(type, true);
+                SetMembers(art, value);
+                return art;
+            }
             throw new NotSupportedException("value " + value.GetRawText() + " for type " + type.Name);
         }
     }
