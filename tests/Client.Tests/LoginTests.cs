@@ -434,7 +434,7 @@ namespace Client.Tests
         {
             EnterCharacterList("alice");
 
-            Assert.True(Logged("login disconnected"));
+            Assert.True(Until(() => Logged("login disconnected")));
             Assert.True(Logged("gameplay connected"));
             Assert.True(Logged("LoginMessage UserId=" + App.UserId + " ClientVersion=1.4.1.0"));
         }

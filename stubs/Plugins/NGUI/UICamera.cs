@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UICamera: the event state (touch id, hovered and selected object) and Notify, which delivers an event by name through SendMessage; it raycasts nothing.
+// Stand-in for NGUI's UICamera: the event state (touch id, hovered and selected object) and Notify, which delivers an event by name through SendMessage; it raycasts nothing,
+// so the pointer leaves the hovered object when the mouse moves.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,6 +12,7 @@ public class UICamera : MonoBehaviour
 
     private static GameObject mHover;
     private static GameObject mSelected;
+    private static Vector3 mHoverMouse;
 
     public static GameObject hoveredObject
     {
@@ -23,6 +25,7 @@ public class UICamera : MonoBehaviour
             }
             GameObject old = mHover;
             mHover = value;
+            mHoverMouse = Input.mousePosition;
             Notify(old, "OnHover", false);
             Notify(mHover, "OnHover", true);
         }
@@ -66,6 +69,14 @@ public class UICamera : MonoBehaviour
     private void OnEnable()
     {
         list.Add(this);
+    }
+
+    private void Update()
+    {
+        if (mHover != null && Input.mousePosition != mHoverMouse)
+        {
+            hoveredObject = null;
+        }
     }
 
     private void OnDisable()
