@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UICamera: the event state (touch id, hovered and selected object) and Notify, which delivers an event by name through SendMessage; it raycasts nothing,
-// so the pointer leaves the hovered object when the mouse moves.
+// so the pointer leaves the hovered object when the mouse moves, and a press off the UI selects nothing.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -76,6 +76,10 @@ public class UICamera : MonoBehaviour
         if (mHover != null && Input.mousePosition != mHoverMouse)
         {
             hoveredObject = null;
+        }
+        if (mHover == null && (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2)))
+        {
+            selectedObject = null;
         }
     }
 
