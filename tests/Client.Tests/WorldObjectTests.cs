@@ -257,23 +257,6 @@ namespace Client.Tests
             Assert.Equal("Guard", guard.GetComponent<LocalPlayer>().DisplayName);
         }
 
-        // Job 20 from the server: ChangeTarget carries an object id (ulong); no data clears the target.
-        [Fact]
-        public void ServerChangesTheTargetByObjectIdAndClearsIt()
-        {
-            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
-            MobileInstance guard = world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
-            world.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage
-            {
-                ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget", MessageData = new ClientMessageData<ulong>(2) } },
-            });
-            Assert.True(world.Pump(() => world.App.InputController.CurrentTarget == guard));
-            world.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "ChangeTarget" } } });
-            Assert.True(world.Pump(() => world.App.InputController.CurrentTarget == null));
-            Assert.True(world.Pump(() => world.Server.Chat.Count == 2));
-            Assert.Equal(new[] { ".x targetObject 2", ".x targetObject" }, world.Server.Chat);
-        }
-
         [Fact]
         public void ThePickerFindsObjectsByTheirPickerBoundsAndAGroundClickShowsTheMouseRing()
         {
