@@ -68,7 +68,7 @@ namespace Client.Tests
         public void UiSoundsPlayTheButtonPathOrTheDefaultUnlessMuted()
         {
             App();
-            FMODUISound button = new GameObject("Button").AddComponent<FMODUISound>();
+            FMODUISound button = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/GameUI")).transform.Find("HUD/ButtonBar").GetComponent<FMODUISound>();
 
             button.OnMouseHover();
             button.OptionalMouseClickPath = "event:/ui/buy";

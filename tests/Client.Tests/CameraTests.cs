@@ -116,10 +116,7 @@ namespace Client.Tests
         {
             rig.Input.ReleaseCameraPath.enabled = false;
             Vector3 home = rig.Camera.transform.localPosition;
-            GameObject effect = new GameObject("CameraShake");
-            effect.transform.position = new Vector3(50f, 0f, 50f);
-            effect.AddComponent<AutoDestroyParticle>().Lifetime = 0.5f;
-            effect.AddComponent<CameraShakeEffect>();
+            GameObject effect = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Effects/CameraShakeEffect"), new Vector3(50f, 0f, 50f), Quaternion.identity);
             effect.SendMessage("InitEffect", "Magnitude=3");
 
             StandInHost.RunFrames(10);

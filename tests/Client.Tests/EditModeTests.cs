@@ -29,9 +29,11 @@ namespace Client.Tests
             StandInHost.RunFrames(3);
             Assert.False(ToggleGodView.IsOn);
 
-            LocalPlayer player = MakePlayer();
-            player.transform.position = new Vector3(30f, 0f, 40f);
-            GameObject model = Add<Transform>(player.gameObject, "Model").gameObject;
+            GameObject human = (GameObject)Object.Instantiate(Resources.Load("Prefabs/ClientObjects/Human"));
+            human.transform.position = new Vector3(30f, 0f, 40f);
+            LocalPlayer player = human.AddComponent<LocalPlayer>();
+            App.Player = player;
+            GameObject model = human.transform.Find("Model").gameObject;
             Pump(() => App.GameUI.EditModeHUDParent.activeSelf);
 
             Assert.True(ToggleGodView.IsOn);

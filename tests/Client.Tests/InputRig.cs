@@ -62,19 +62,6 @@ namespace Client.Tests
             return go;
         }
 
-        // A serialized private field, as the prefab sets it.
-        public static void SetField(object _target, string _name, object _value)
-        {
-            _target.GetType().GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_target, _value);
-        }
-
-        public static GameObject Child(GameObject _parent, string _name)
-        {
-            GameObject go = new GameObject(_name);
-            go.transform.parent = _parent.transform;
-            return go;
-        }
-
         // Sends one object-create update as the gameplay server does, and waits for the mobile to exist.
         public MobileInstance AddMobile(ulong _id, Vector3 _pos, bool _isLocal = false)
         {

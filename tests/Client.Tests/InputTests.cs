@@ -263,7 +263,7 @@ namespace Client.Tests
             Assert.Equal("None", Button(new UseCustomAction(1)).KeyMappingStr);
             Assert.Equal("M", Button(new ToggleMapWindowAction()).KeyMappingStr);
 
-            InputController restarted = new GameObject("NextSession").AddComponent<InputController>();
+            InputController restarted = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/CameraPrefab")).GetComponent<InputController>();
             restarted.LoadCustomKeymappings();
             Assert.Equal(KeyCode.F9, restarted.GetKeyMappingById("CustomAction2").KeyCode);
             InputController.Instance = rig.Input;

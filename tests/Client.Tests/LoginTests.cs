@@ -52,7 +52,7 @@ namespace Client.Tests
             }
             else if (_scene.name == "Login")
             {
-                new GameObject("ApplicationController").AddComponent<ApplicationController>();
+                UnityEngine.Object.Instantiate(Resources.Load("ApplicationController"));
                 UnityEngine.Object.Instantiate(Resources.Load("LoginScreen"));
             }
             else if (_scene.name == "Loading")

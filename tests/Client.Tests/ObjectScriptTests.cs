@@ -25,7 +25,7 @@ namespace Client.Tests
         private static ClientObjectManager Manager()
         {
             new GameObject("MapData").AddComponent<MapData>().MapExtents = new Vector2(512f, 512f);
-            ClientObjectManager manager = new GameObject("ClientObjectManager").AddComponent<ClientObjectManager>();
+            ClientObjectManager manager = Object.Instantiate(Resources.Load<GameObject>("Prefabs/ClientObjectManager")).GetComponent<ClientObjectManager>();
             StandInHost.RunFrame();
             return manager;
         }

@@ -8,23 +8,14 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // What InputController.Update does for the floating panels each frame (InputController.cs:704-706).
-    public class PanelPointer : MonoBehaviour
-    {
-        private void Update()
-        {
-            FloatingPanelManager.Instance.SendPanelUpdates(FloatingPanelManager.Instance.GetMouseOverPanel(Input.mousePosition));
-        }
-    }
-
     public class PanelTests : UiTest
     {
         private void StartPanels()
         {
             StandInHost.SetScreenSize(1280, 720);
             StartGame();
-            new GameObject("ClientObjectManager").AddComponent<ClientObjectManager>();
-            new GameObject("InputController").AddComponent<PanelPointer>();
+            Object.Instantiate(Resources.Load("Prefabs/ClientObjectManager"));
+            App.InputController = Object.Instantiate(Resources.Load<GameObject>("Prefabs/CameraPrefab")).GetComponent<InputController>();
         }
 
         private static void Mouse(float _x, float _y, bool _down)

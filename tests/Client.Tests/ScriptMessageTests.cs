@@ -57,13 +57,9 @@ namespace Client.Tests
         public void HotbarActionCooldownAndActivationReachTheSlotOnTheCurrentPage()
         {
             HotbarItemAction.CurrentPage = 1;
-            GameObject slot = new GameObject("HotbarSlot3");
-            GameObject icon = Add<Transform>(slot, "Icon").gameObject;
-            UILabel iconText = Add<UILabel>(icon, "IconText");
-            GameObject activated = Add<Transform>(icon, "Activated").gameObject;
-            UserActionElement element = slot.AddComponent<UserActionElement>();
-            StandInHost.RunFrame();
-            element.AssignedAction = new HotbarItemAction(3);
+            Transform icon = App.GameUI.transform.Find("HUD/ActionPanel/Ability4/Icon");
+            UILabel iconText = icon.Find("IconText").GetComponent<UILabel>();
+            GameObject activated = icon.Find("Activated").gameObject;
 
             Script(() => player.HotbarActions[13] != null,
                 ("UpdateUserAction", Arr(Dict(("Slot", V(14.0)), ("ID", V("fireball")), ("ActionType", V("Spell")), ("IconText", V("Fb"))))));

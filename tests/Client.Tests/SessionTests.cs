@@ -14,7 +14,7 @@ using ToRegion = ShardsMessages.ClientToRegion;
 
 namespace Client.Tests
 {
-    // A client joined to a game server on loopback, with the Loading scene's screen built as the scene has it.
+    // A client joined to a game server on loopback, with the program's Loading screen.
     public abstract class SessionTest : EngineTest
     {
         internal LoopbackPeer Server;
@@ -79,34 +79,13 @@ namespace Client.Tests
             return player;
         }
 
-        protected static T Add<T>(GameObject _parent, string _name) where T : Component
-        {
-            GameObject go = new GameObject(_name);
-            go.transform.parent = _parent.transform;
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
+        // The Loading scene's screen, as the Player shows it when the scene loads.
         private void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
         {
-            if (_scene.name != "Loading")
+            if (_scene.name == "Loading")
             {
-                return;
+                UnityEngine.Object.Instantiate(Resources.Load("LoadingScreen")).name = "LoadingScreen";
             }
-            GameObject root = new GameObject("LoadingScreen");
-            GameObject screen = new GameObject("LoadingUI");
-            screen.transform.parent = root.transform;
-            screen.SetActive(false);
-            LoadingUI ui = screen.AddComponent<LoadingUI>();
-            ui.tipLabel = Add<UILabel>(screen, "Tip");
-            ui.bottomLabel = Add<UILabel>(screen, "Bottom");
-            ui.loadingBar = Add<UISlider>(screen, "Bar");
-            ui.loadingTexture = Add<UITexture>(screen, "Image");
-            ui.ErrorDialog = Add<UIPanel>(screen, "ErrorDialog");
-            Add<UILabel>(Add<Transform>(ui.ErrorDialog.gameObject, "Title").gameObject, "TitleLabel");
-            Add<UILabel>(ui.ErrorDialog.gameObject, "BodyLabel");
-            Add<UIButtonMessage>(ui.ErrorDialog.gameObject, "Button").target = screen;
-            ui.ErrorDialog.gameObject.SetActive(false);
-            screen.SetActive(true);
         }
 
         protected static string ActiveScene

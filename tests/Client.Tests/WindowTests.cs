@@ -113,18 +113,6 @@ namespace Client.Tests
             Pump(() => false, _ms);
         }
 
-        protected static GameObject Child(GameObject _parent, string _name)
-        {
-            GameObject go = new GameObject(_name);
-            go.transform.parent = _parent.transform;
-            return go;
-        }
-
-        protected static T Add<T>(GameObject _parent, string _name) where T : Component
-        {
-            return Child(_parent, _name).AddComponent<T>();
-        }
-
         protected static GameObject Find(GameObject _root, string _name)
         {
             return _root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == _name);

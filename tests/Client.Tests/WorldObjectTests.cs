@@ -29,11 +29,9 @@ namespace Client.Tests
             App.CurGameState = ApplicationController.GameState.Game;
 
             new GameObject("MapData").AddComponent<MapData>();
-            GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
-            cam.AddComponent<Camera>();
-            InputController input = new GameObject("InputController").AddComponent<InputController>();
+            InputController input = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/CameraPrefab")).GetComponent<InputController>();
             input.enabled = false;
-            Child(input.gameObject, "CameraRotation").AddComponent<CameraRotation>().enabled = false;
+            input.GetComponentInChildren<CameraRotation>().enabled = false;
             App.InputController = input;
             UnityEngine.Object.Instantiate(Resources.Load("Prefabs/ClientObjectManager")).name = "ClientObjectManager";
             BuildGameUI();
