@@ -482,7 +482,7 @@ namespace Client.Tests
             Assert.True(Until(() => Logged("CreateCharacterMessage CharacterName=Hero StartingTemplate=mage IsImmortal=True") && Logged("WorldStateMessage")));
 
             App.ExitGame(false, true);
-            Assert.True(Until(() => Login != null && Login.LoginPanel.activeInHierarchy));
+            Assert.True(Until(() => Login != null && Login.LoginPanel.activeInHierarchy && Logged("gameplay disconnected")));
             LogIn("alice", "pw");
             Launch();
             Assert.True(Until(() => Shown("CharacterPanel")));
