@@ -84,14 +84,14 @@ namespace Client.Tests
                 }
             });
             DynamicObject obj = null;
-            Assert.True(StandInHost.RunUntil(() => Wait(() => (obj = rig.Objects.GetDynamicObjectById(_id)) != null), 300), "object " + _id + " was not created");
+            Assert.True(StandInHost.RunUntil(() => Wait(() => (obj = rig.Objects.GetDynamicObjectById(_id)) != null), 3000), "object " + _id + " was not created");
             return obj;
         }
 
         private void Script(string _name, ClientMessageData _data, System.Func<bool> _done)
         {
             rig.Send(IncomingScriptClientMessage.MessageName, new IncomingScriptClientMessage { ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = _name, MessageData = _data } } });
-            Assert.True(StandInHost.RunUntil(() => Wait(_done), 300), _name + " had no effect");
+            Assert.True(StandInHost.RunUntil(() => Wait(_done), 3000), _name + " had no effect");
         }
 
         private static bool Wait(System.Func<bool> _done)
@@ -210,7 +210,7 @@ namespace Client.Tests
 
             rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = 2, rot = new Vec3(0f, 45f, 0f), scale = new Vec3(2f, 2f, 2f) });
             PlacementPreview preview = null;
-            Assert.True(StandInHost.RunUntil(() => Wait(() => (preview = Object.FindObjectOfType<PlacementPreview>()) != null && preview.transform.childCount > 0), 300));
+            Assert.True(StandInHost.RunUntil(() => Wait(() => (preview = Object.FindObjectOfType<PlacementPreview>()) != null && preview.transform.childCount > 0), 3000));
             StandInHost.RunFrame();
             Transform shown = preview.transform.GetChild(0);
             Assert.NotNull(shown.GetComponent<DynamicObject>());

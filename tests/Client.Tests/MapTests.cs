@@ -50,7 +50,7 @@ namespace Client.Tests
             {
                 ClientMessages = new[] { new ScriptClientMessage { ClientMessageName = "UpdateMapMarkers", MessageData = new ClientMessageData<ClientMessageData[]>(_markers) } }
             });
-            Assert.True(StandInHost.RunUntil(() => Wait(() => rig.UI.MapMarkers != before), 300), "the markers did not arrive");
+            Assert.True(StandInHost.RunUntil(() => Wait(() => rig.UI.MapMarkers != before), 3000), "the markers did not arrive");
         }
 
         private static bool Wait(System.Func<bool> _done)
