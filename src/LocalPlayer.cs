@@ -26,7 +26,7 @@ public class LocalPlayer : MobileInstance
         public string Type;
     }
 
-    // Five hotbar pages of ten, where the last page's slot keys reach slot 39.
+    // Room for the server's hotbar slots; the five pages of ten (HotbarItemAction.NumPages) use the first 50.
     public const int c_NumHotbarSlots = 80;
 
     private const float c_DefaultInteractRange = 5f;
