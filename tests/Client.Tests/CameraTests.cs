@@ -72,7 +72,7 @@ namespace Client.Tests
             Assert.True(RtsCamera.Instance.enabled);
             Assert.Same(RtsCamera.Instance.GetComponent<Camera>(), Camera.main);
             Assert.False(rig.Input.GetComponent<FMODUnity.StudioListener>().enabled);
-            Assert.Equal(player.transform.position, RtsCamera.Instance.LookAt);
+            Assert.Equal(player.transform.position, RtsCamera.Instance.transform.position);
 
             Vector3 spot = new Vector3(40f, 0f, 30f);
             rig.Script("SetRTSCameraPosition", new ClientMessageData<CoreUtil.ShardEngineMath.Vec3>(UnityUtil.ConvertToServerPos(spot)));

@@ -1,6 +1,4 @@
-// Stand-in for the RTS camera package's RtsCamera and RtsCameraMouse: keeps the look-at point and target and, while enabled, views the
-// look-at point from a fixed distance and tilt (a camera its owner moves looks at where it was put); the mouse part reports the screen edge
-// the cursor is at.
+// Stand-in for the RTS camera package's RtsCamera and RtsCameraMouse: keeps the look-at point and target; the mouse part reports the screen edge the cursor is at.
 using System;
 using UnityEngine;
 
@@ -11,10 +9,6 @@ public class RtsCamera : MonoBehaviour
     public Vector3 LookAt;
     public Transform CameraTarget;
     public Func<float, float, float> GetTerrainHeight;
-
-    private const float c_Distance = 30f;
-    private const float c_Tilt = 50f;
-    private Vector3 placed;
 
     private void Awake()
     {
@@ -27,17 +21,10 @@ public class RtsCamera : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (Vector3.Distance(transform.position, placed) > 0.01f)
-        {
-            LookAt = transform.position;
-        }
         if (CameraTarget != null)
         {
             CameraTarget.position = LookAt;
         }
-        Quaternion view = Quaternion.Euler(c_Tilt, transform.eulerAngles.y, 0f);
-        transform.rotation = view;
-        transform.position = placed = LookAt - view * Vector3.forward * c_Distance;
     }
 
     private void OnDestroy()
