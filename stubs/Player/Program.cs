@@ -179,6 +179,13 @@ namespace Player
             {
                 return;
             }
+            EULAPanel terms = UnityEngine.Object.FindObjectOfType<EULAPanel>();
+            if (terms != null)
+            {
+                Say("clicks Accept on the terms");
+                NGUIStandInHost.Click(terms.transform.Find("AcceptButton").gameObject);
+                return;
+            }
             if (!loginClicked && login.LoginPanel.activeInHierarchy && steam)
             {
                 loginClicked = true;

@@ -191,6 +191,27 @@ namespace Client.Tests
             Assert.Equal("kept-id", App.UserId);
         }
 
+        [Fact]
+        public void FirstStartShowsTheTermsUntilAcceptedAndTheirLinksOpenThePages()
+        {
+            string opened = null;
+            Application.LogCallback onLog = (text, trace, type) => opened = text;
+            StartClient();
+            Assert.True(Shown("EULAPanel"));
+            Application.logMessageReceived += onLog;
+            Click("EULAPanel/PrivacyButton");
+            Application.logMessageReceived -= onLog;
+            Assert.Equal("Application.OpenURL: https://www.game.example/privacy-policy/", opened);
+            Click("EULAPanel/AcceptButton");
+            Assert.False(Shown("EULAPanel"));
+
+            LoginUI oldScreen = Login;
+            SceneManager.LoadScene("Login");
+            Assert.True(Until(() => oldScreen == null && Login != null));
+            StandInHost.RunFrame();
+            Assert.False(Shown("EULAPanel"));
+        }
+
         // The Player's own command line reaches the client: --connect selects the server at once after login.
         [Fact]
         public void PlayerWithConnectSelectsTheServerAtOnceAndEntersTheWorld()
