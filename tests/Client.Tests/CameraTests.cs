@@ -112,6 +112,20 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheGamepadFliesTheFlyCameraAndButton1PutsItBack()
+        {
+            InputRig.Tap(KeyCode.RightBracket);
+            Vector3 start = FlyCamera.Instance.transform.position;
+            StandInHost.SetAxis("JoystickVertical", 1f);
+            StandInHost.RunFrames(5);
+            StandInHost.SetAxis("JoystickVertical", 0f);
+            Assert.True(Vector3.Distance(start, FlyCamera.Instance.transform.position) > 1f);
+
+            InputRig.Tap(KeyCode.JoystickButton1);
+            Assert.Equal(rig.Camera.transform.position, FlyCamera.Instance.transform.position);
+        }
+
+        [Fact]
         public void AShakeMovesTheCameraAndPutsItBackWhenItEnds()
         {
             rig.Input.ReleaseCameraPath.enabled = false;
