@@ -45,6 +45,48 @@ namespace Client.Tests
             Assert.False(App.GameUI.HUDParent.activeSelf);
             Assert.True(ObjectHandleManager.Instance.gameObject.activeInHierarchy);
         }
+
+        private void EnterEditMode()
+        {
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Town", AccessLevel = "God", EditMode = true, LoadingText = "Building" });
+            Pump(() => Server.Count(ToRegion.GameLoadedMessage.MessageName) > 0, 2000);
+            GameObject human = (GameObject)Object.Instantiate(Resources.Load("Prefabs/ClientObjects/Human"));
+            App.Player = human.AddComponent<LocalPlayer>();
+            Pump(() => App.GameUI.EditModeHUDParent.activeSelf);
+            StandInHost.RunFrames(3);
+        }
+
+        private static void Press(KeyCode _key)
+        {
+            StandInHost.SetKey(_key, true);
+            StandInHost.RunFrame();
+            StandInHost.SetKey(_key, false);
+            StandInHost.RunFrame();
+        }
+
+        // With the HUD hidden, Enter still opens the chat input and a typed command goes out.
+        [Fact]
+        public void InEditModeTheUserTypesACommand()
+        {
+            EnterEditMode();
+            Press(KeyCode.Return);
+            Assert.True(App.GameUI.ChatWindow.EnterChatHasFocus);
+            App.GameUI.ChatWindow.ChatEntryInput.value = "/help";
+            Press(KeyCode.Return);
+            Pump(() => Server.Chat.Count == 1);
+            Assert.Equal(".x help", Server.Chat[0]);
+        }
+
+        // The god view's map fills the screen's top-right 256 pixels and spans 1024 world units each way
+        // from the map's origin: 2 pixels right of and above its centre is 16 units east and north.
+        [Fact]
+        public void AClickOnTheGodViewMapMovesTheRtsCameraThere()
+        {
+            EnterEditMode();
+            StandInHost.SetMousePosition(new Vector3(Screen.width - 126f, Screen.height - 126f, 0f));
+            Assert.True(NGUIStandInHost.Click(App.GameUI.EditModeHUDParent.transform.Find("GodViewMinimap/Map").gameObject));
+            Assert.Equal(new Vector3(16f, 0f, 16f), RtsCamera.Instance.LookAt);
+        }
     }
 
     // Job 26: object handles, the transform editor and placement previews in the game scene.
