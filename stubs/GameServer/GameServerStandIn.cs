@@ -19,6 +19,9 @@ namespace GameServer
         public string ImmortalType;
         public bool EditMode;
         public List<ShardsMessages.RegionToClient.ModBundleData> ModBundles = new List<ShardsMessages.RegionToClient.ModBundleData>();
+        // Further servers the list shows after its own; nothing serves them.
+        public List<ServerListItem> ListedServers = new List<ServerListItem>();
+        public int LockedCharacterSlots;
         // Without its own thread the server only runs in Pump().
         public bool OwnThread = true;
         public Action<string> Log = Console.WriteLine;
@@ -178,7 +181,7 @@ namespace GameServer
                         maxPlayers = Options.MaxPlayers,
                         isOffical = true,
                     }
-                }
+                }.Concat(Options.ListedServers).ToArray()
             };
         }
     }

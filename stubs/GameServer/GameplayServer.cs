@@ -158,6 +158,7 @@ namespace GameServer
                     StartingTemplates = templates,
                     AvailableImmortalType = host.Options.ImmortalType ?? "Immortal",
                     AllowedCharacterSlots = CharacterSlots,
+                    LockedCharacterSlots = host.Options.LockedCharacterSlots,
                 });
             }
             host.Login.SendServerListToAll();

@@ -1,6 +1,9 @@
 // Stand-in for the game's servers, command line: --login-port N (4004) --game-port N (3000) --max-players N --world NAME
-// --immortal LEVEL (new characters are immortals of that access level) --edit-mode --mod-bundle NAME:TYPE:LOCATION (repeatable).
+// --immortal LEVEL (new characters are immortals of that access level) --edit-mode --mod-bundle NAME:TYPE:LOCATION (repeatable)
+// --list-server NAME,ADDRESS,STATE,PLAYERS (repeatable; STATE open, full or whitelist; listed after its own, nothing serves it)
+// --locked-slots N (locked character slots).
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace GameServer
@@ -12,6 +15,8 @@ namespace GameServer
             int loginPort = 4004;
             int gamePort = 3000;
             var options = new GameServerOptions();
+            var listed = new List<string[]>();
+            const string usage = "usage: GameServer [--login-port N] [--game-port N] [--max-players N] [--world NAME] [--immortal LEVEL] [--edit-mode] [--mod-bundle NAME:TYPE:LOCATION]... [--list-server NAME,ADDRESS,open|full|whitelist,PLAYERS]... [--locked-slots N]";
             for (int i = 0; i < _args.Length; ++i)
             {
                 string value = i + 1 < _args.Length ? _args[i + 1] : null;
@@ -45,11 +50,36 @@ namespace GameServer
                             ModBundleLocation = bundle[2],
                         });
                         break;
+                    case "--list-server":
+                        listed.Add(value.Split(','));
+                        break;
+                    case "--locked-slots":
+                        options.LockedCharacterSlots = int.Parse(value);
+                        break;
                     default:
-                        Console.Error.WriteLine("usage: GameServer [--login-port N] [--game-port N] [--max-players N] [--world NAME] [--immortal LEVEL] [--edit-mode] [--mod-bundle NAME:TYPE:LOCATION]...");
+                        Console.Error.WriteLine(usage);
                         return 2;
                 }
                 ++i;
+            }
+            foreach (string[] spec in listed)
+            {
+                if (spec.Length != 4 || Array.IndexOf(new[] { "open", "full", "whitelist" }, spec[2]) < 0)
+                {
+                    Console.Error.WriteLine(usage);
+                    return 2;
+                }
+                options.ListedServers.Add(new ShardsMessages.LoginToClient.ServerListItem
+                {
+                    serverName = spec[0],
+                    addressStr = spec[1],
+                    serverDescription = "Listed only; nothing serves it",
+                    curMaps = options.WorldName,
+                    modName = "",
+                    whitelistRequired = spec[2] == "whitelist",
+                    maxPlayers = spec[2] == "full" ? 0 : options.MaxPlayers,
+                    curPlayers = int.Parse(spec[3]),
+                });
             }
 
             var server = new GameServerStandIn();
