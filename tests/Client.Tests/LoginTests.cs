@@ -366,7 +366,7 @@ namespace Client.Tests
 
     public class ServerListTests : LoginTest
     {
-        private void StartWithThreeServers()
+        private void StartWithThreeServers(string _gammaAddress = "10.0.0.3:3000")
         {
             var list = new ServerListMessage
             {
@@ -374,7 +374,7 @@ namespace Client.Tests
                 {
                     new ServerListItem { addressStr = "10.0.0.1:3000", serverName = "Alpha", curPlayers = 10, maxPlayers = 50 },
                     new ServerListItem { addressStr = "10.0.0.2:3000", serverName = "Beta", curPlayers = 30, maxPlayers = 0, whitelistRequired = true },
-                    new ServerListItem { addressStr = "10.0.0.3:3000", serverName = "Gamma", curPlayers = 20, maxPlayers = 50 },
+                    new ServerListItem { addressStr = _gammaAddress, serverName = "Gamma", curPlayers = 20, maxPlayers = 50 },
                 }
             };
             StartPeer((LoginHandshake.MessageName, LoginSuccessMessage.MessageName, new LoginSuccessMessage { UserId = "u1", NewsMessage = "" }),
@@ -410,6 +410,22 @@ namespace Client.Tests
             Assert.Equal("10.0.0.3:3000", Selected.Single());
             Assert.Equal("Gamma", Login.CharacterServerNameLabel.text);
             Assert.Equal("CONNECTING", Text("ServerList/LaunchButton/Label"));
+        }
+
+        [Fact]
+        public void PingAndNameSortsReverseOnASecondClick()
+        {
+            StartWithThreeServers("127.0.0.1:3000");
+            Assert.True(Until(() => Text("ServerList/Entries/2/Ping") == "0"));
+
+            Click("ServerList/PingButton");
+            Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, RowNames());
+            Click("ServerList/PingButton");
+            Assert.Equal(new[] { "Beta", "Alpha", "Gamma" }, RowNames());
+            Click("ServerList/ServerNameButton");
+            Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, RowNames());
+            Click("ServerList/ServerNameButton");
+            Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, RowNames());
         }
 
         [Fact]
@@ -495,6 +511,14 @@ namespace Client.Tests
 
             Click("CharacterPanel/Characters/0");
             Assert.True(Until(() => Logged("SelectCharacterMessage CharacterIndex=0")));
+        }
+
+        [Fact]
+        public void LockedSlotsShowBesideTheSlotCount()
+        {
+            Options.LockedCharacterSlots = 1;
+            EnterCharacterList("alice");
+            Assert.Equal("0 / 4 (1 locked)", Text("CharacterPanel/SlotsLabel"));
         }
 
         [Fact]
