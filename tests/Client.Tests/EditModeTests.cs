@@ -124,7 +124,7 @@ namespace Client.Tests
 
             StandInHost.SetMousePosition(new Vector3(500f, 500f, 0f));
             StandInHost.SetMouseButton(0, true);
-            UICamera.Notify(shown[0].gameObject, "OnMouseDown", null);
+            Assert.True(NGUIStandInHost.Press(shown[0].gameObject, true));
             StandInHost.RunFrames(20);
             Assert.Equal(shown[0].ParentObj.ObjectId, rig.Expect<RequestPickUpMessage>().ObjectId);
             StandInHost.SetMouseButton(0, false);

@@ -69,6 +69,18 @@ namespace Client.Tests
             Assert.Equal(InputController.TargetRequestType.None, rig.Input.CurTargetRequestType);
             Assert.Same(near, rig.Input.CurrentTarget);
         }
+
+        [Fact]
+        public void ALeftClickOnAUnitFrameTargetsItsMobile()
+        {
+            MobileInstance wolf = rig.AddMobile(20, new Vector3(3f, 0f, 0f));
+            UnitFramePanel frame = (UnitFramePanel)FloatingPanelManager.Instance.AddPanel(FloatingPanelManager.Instance.UnitFramePrefab, "UnitFrame20");
+            frame.Initialize(20, true);
+            StandInHost.RunFrames(60);
+            Assert.True(NGUIStandInHost.Click(frame.gameObject));
+            Assert.Same(wolf, rig.Input.CurrentTarget);
+            Assert.Contains(".x targetObject 20", rig.Chat());
+        }
     }
 }
 
@@ -105,9 +117,11 @@ namespace Client.Tests
             Assert.Equal(new[] { ".x cast fireball", ".x ToggleCharacterWindow", ".x toggleskillwindow", ".x toggleCombat" }, rig.Chat());
 
             UserActionElement slot = rig.UI.ActionPanel.HotbarSlots[0];
-            slot.SendMessage("OnMouseDown");
-            slot.SendMessage("OnMouseUp");
+            Assert.True(NGUIStandInHost.Click(slot.gameObject));
             Assert.Equal(new[] { ".x cast fireball" }, rig.Chat());
+            Assert.Contains(FMODUnity.FMODHost.Instances, i => i.Path == rig.App.FMODButtonHoverPath);
+            StandInHost.RunFrames(60);
+            Assert.Contains("Hotkey: 1", Tooltip.mDefaultTooltip.text.text);
 
             bool walking = rig.Player.IsWalking;
             InputRig.Tap(KeyCode.Period);
