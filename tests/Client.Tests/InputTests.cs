@@ -260,10 +260,13 @@ namespace Client.Tests
             Assert.True(settings.WASDControlsRoot.activeSelf);
 
             NGUIStandInHost.Click(settings.KeyboardControlButton.gameObject);
+            StandInHost.RunFrame();
             KeyboardControlEntryWidget[] rows = settings.KeyboardControlListRoot.GetComponentsInChildren<KeyboardControlEntryWidget>(true);
             int index = System.Array.FindIndex(rows, r => r.InputMapping.id == "CustomAction2");
-            settings.KeyboardControlScrollBar.value = (index + 0.5f) / (rows.Length - 12);
+            Assert.False(rows[index].gameObject.activeSelf);
+            NGUIStandInHost.Drag(settings.KeyboardControlScrollBar.foregroundWidget.gameObject, new Vector2(0f, -300f));
             StandInHost.RunFrame();
+            Assert.True(rows[rows.Length - 1].gameObject.activeSelf);
             KeyboardControlEntryWidget widget = rows[index];
             Assert.True(NGUIStandInHost.Click(widget.gameObject));
             StandInHost.RunFrame();

@@ -64,12 +64,18 @@ public class UISlider : MonoBehaviour
     {
         UIWidget w = backgroundWidget != null ? backgroundWidget : foregroundWidget;
         bool horizontal = fillDirection == FillDirection.LeftToRight || fillDirection == FillDirection.RightToLeft;
-        float size = w == null ? 0f : horizontal ? w.width : w.height;
+        float size = w == null ? 0f : DragLength(horizontal ? w.width : w.height);
         if (size > 0f)
         {
             float step = (horizontal ? delta.x : delta.y) / size;
             value += fillDirection == FillDirection.RightToLeft || fillDirection == FillDirection.TopToBottom ? -step : step;
         }
+    }
+
+    // The pointer travel that moves the value from 0 to 1.
+    protected virtual float DragLength(float _barLength)
+    {
+        return _barLength;
     }
 }
 
@@ -81,6 +87,12 @@ public class UIScrollBar : UISlider
 
     // NGUI 2 name of value.
     public float scrollValue { get { return value; } set { this.value = value; } }
+
+    // The thumb is barSize of the bar long, so its centre travels the rest.
+    protected override float DragLength(float _barLength)
+    {
+        return _barLength * (1f - mSize);
+    }
 }
 
 public class UIInput : MonoBehaviour
