@@ -69,6 +69,18 @@ namespace Client.Tests
             Assert.Equal(InputController.TargetRequestType.None, rig.Input.CurTargetRequestType);
             Assert.Same(near, rig.Input.CurrentTarget);
         }
+
+        [Fact]
+        public void ALeftClickOnAUnitFrameTargetsItsMobile()
+        {
+            MobileInstance wolf = rig.AddMobile(20, new Vector3(3f, 0f, 0f));
+            UnitFramePanel frame = (UnitFramePanel)FloatingPanelManager.Instance.AddPanel(FloatingPanelManager.Instance.UnitFramePrefab, "UnitFrame20");
+            frame.Initialize(20, true);
+            StandInHost.RunFrames(60);
+            Assert.True(NGUIStandInHost.Click(frame.gameObject));
+            Assert.Same(wolf, rig.Input.CurrentTarget);
+            Assert.Contains(".x targetObject 20", rig.Chat());
+        }
     }
 }
 
@@ -105,9 +117,11 @@ namespace Client.Tests
             Assert.Equal(new[] { ".x cast fireball", ".x ToggleCharacterWindow", ".x toggleskillwindow", ".x toggleCombat" }, rig.Chat());
 
             UserActionElement slot = rig.UI.ActionPanel.HotbarSlots[0];
-            slot.SendMessage("OnMouseDown");
-            slot.SendMessage("OnMouseUp");
+            Assert.True(NGUIStandInHost.Click(slot.gameObject));
             Assert.Equal(new[] { ".x cast fireball" }, rig.Chat());
+            Assert.Contains(FMODUnity.FMODHost.Instances, i => i.Path == rig.App.FMODButtonHoverPath);
+            StandInHost.RunFrames(60);
+            Assert.Contains("Hotkey: 1", Tooltip.mDefaultTooltip.text.text);
 
             bool walking = rig.Player.IsWalking;
             InputRig.Tap(KeyCode.Period);
@@ -246,10 +260,13 @@ namespace Client.Tests
             Assert.True(settings.WASDControlsRoot.activeSelf);
 
             NGUIStandInHost.Click(settings.KeyboardControlButton.gameObject);
+            StandInHost.RunFrame();
             KeyboardControlEntryWidget[] rows = settings.KeyboardControlListRoot.GetComponentsInChildren<KeyboardControlEntryWidget>(true);
             int index = System.Array.FindIndex(rows, r => r.InputMapping.id == "CustomAction2");
-            settings.KeyboardControlScrollBar.value = (index + 0.5f) / (rows.Length - 12);
+            Assert.False(rows[index].gameObject.activeSelf);
+            NGUIStandInHost.Drag(settings.KeyboardControlScrollBar.foregroundWidget.gameObject, new Vector2(0f, -300f));
             StandInHost.RunFrame();
+            Assert.True(rows[rows.Length - 1].gameObject.activeSelf);
             KeyboardControlEntryWidget widget = rows[index];
             Assert.True(NGUIStandInHost.Click(widget.gameObject));
             StandInHost.RunFrame();
