@@ -50,7 +50,9 @@ public class ThrownClientObjectEffect : ProjectileEffect
 		// The spin is applied to the local Y angle even though the field is named Z.
 		gameObject.transform.localEulerAngles = new Vector3(gameObject.transform.localEulerAngles.x, gameObject.transform.localEulerAngles.y + this.initialRotationZ, gameObject.transform.localEulerAngles.z);
 		this.projectile = gameObject;
-		// Hue is parsed as plain hex digits; a "0x" prefix is not accepted.
+		// The template's DynamicObject has had no Initialize to link its ClientObject, which the hue's
+		// shader refresh reads. Hue is parsed as plain hex digits; a "0x" prefix is not accepted.
+		gameObject.GetComponent<DynamicObject>().ClientObjComp = gameObject.GetComponent<ClientObject>();
 		gameObject.GetComponent<DynamicObject>().Color = UnityUtil.ConvertToColor(uint.Parse(value3, NumberStyles.AllowHexSpecifier));
 	}
 

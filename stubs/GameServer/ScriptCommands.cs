@@ -14,6 +14,8 @@ namespace GameServer
     {
         private static readonly string[] EmoteMenu = { "Wave", "Bow", "Dance" };
         private const float ProjectileSpeed = 20;
+        // A thrown object's template and its hue (ARGB hex) when ".x effect ThrownObject" names none.
+        private static readonly string ThrownObjectArgs = "ClientId=" + SmallWorld.ThrownItemClientId + " Hue=FFC08040";
 
         // Window toggles: command -> window id, title, text.
         private static readonly Dictionary<string, string[]> Windows = new Dictionary<string, string[]>
@@ -181,7 +183,7 @@ namespace GameServer
                     Event(new ObjectEventEffectData
                     {
                         SourceObjectId = player.Id, TargetObjectId = _targetId, EffectName = words.Length > 1 ? words[1] : null, DurationSecs = 1,
-                        VelocityUnitsPerSecond = ProjectileSpeed, EffectArgs = words.Length > 2 ? string.Join(" ", words.Skip(2)) : null,
+                        VelocityUnitsPerSecond = ProjectileSpeed, EffectArgs = words.Length > 2 ? string.Join(" ", words.Skip(2)) : arg == "ThrownObject" ? ThrownObjectArgs : null,
                     });
                     break;
                 case "sound":

@@ -51,6 +51,7 @@ namespace GameServer
         public const uint WeaponClientId = 5;
         public const uint DoorClientId = 6;
         public const uint BackpackClientId = 7;
+        public const uint ThrownItemClientId = 28;
 
         public static readonly Vec3 Spawn = new Vec3(10, 0, 10);
 

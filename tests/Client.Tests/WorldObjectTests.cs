@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using CoreUtil.ShardEngineMath;
+using ShardsMessages;
 using ShardsMessages.RegionToClient;
 using UnityEngine;
 using Xunit;
@@ -17,7 +18,7 @@ namespace Client.Tests
     {
         public readonly ApplicationController App;
         public readonly LoopbackPeer Server = new LoopbackPeer("gameplay", ClientToRegion.ChatMessage.MessageName, ClientToRegion.RequestPickUpMessage.MessageName,
-            ClientToRegion.RequestDropMessage.MessageName, ClientToRegion.CloseContainerMessage.MessageName);
+            ClientToRegion.RequestDropMessage.MessageName, ClientToRegion.CloseContainerMessage.MessageName, ClientToRegion.DynamicWindowResponseMessage.MessageName);
         public readonly List<string> Errors = new List<string>();
 
         public ObjectWorld()
@@ -404,7 +405,7 @@ namespace Client.Tests
             Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
 
-        // Mend ThrownClientObjectEffect.cs:75: a thrown object's flight sound stops with it.
+        // Mend ThrownClientObjectEffect.cs:77: a thrown object's flight sound stops with it.
         [Fact]
         public void ThrownObjectStopsItsFlightSoundWhenDestroyed()
         {
@@ -418,6 +419,67 @@ namespace Client.Tests
             Assert.True(world.Pump(() => FMODUnity.FMODHost.Instances.Any(i => i.Path == "event:/Projectiles/Whoosh")));
             Assert.True(world.Pump(() => UnityEngine.Object.FindObjectOfType<ThrownClientObjectEffect>() == null));
             Assert.Equal(1, FMODUnity.FMODHost.Instances.Single(i => i.Path == "event:/Projectiles/Whoosh").StopCount);
+        }
+
+        [Fact]
+        public void AThrownObjectFliesWithItsHue()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            world.Spawn(2, 2, "Guard", new Vec3(10, 0, 0));
+            world.Events(new ObjectEventEffectData
+            {
+                SourceObjectId = 1, TargetObjectId = 2, EffectName = "ThrownObject", VelocityUnitsPerSecond = 20, DurationSecs = 0.5f, EffectArgs = "ClientId=28 Hue=FFC08040",
+            });
+            DynamicObject thrown = null;
+            Assert.True(world.Pump(() => (thrown = UnityEngine.Object.FindObjectOfType<ThrownClientObjectEffect>()?.GetComponentInChildren<DynamicObject>()) != null));
+            MaterialPropertyBlock block = new MaterialPropertyBlock();
+            thrown.GetComponentInChildren<Renderer>().GetPropertyBlock(block, 0);
+            Assert.Equal(new Color(0xC0 / 255f, 0x80 / 255f, 0x40 / 255f, 1f), block.GetColor(Shader.PropertyToID("_Color")));
+            Assert.True(world.Pump(() => thrown == null));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        [Fact]
+        public void AMonolithFadesToItsNewRatio()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            MobileInstance monolith = world.Spawn(2, 26, "Monolith", new Vec3(10, 0, 0), false, new ObjectStatsEntity { StatEntries = new[] { new StatEntry { Name = "Ratio", CurValue = 0 } } });
+            Renderer model = monolith.transform.Find("Model").GetComponent<Renderer>();
+            world.Objects(ObjectWorld.Update(2, new ObjectStatsEntity { StatEntries = new[] { new StatEntry { Name = "Ratio", CurValue = 1 } } }));
+            Assert.True(world.Pump(() => model.sharedMaterial.GetFloat("_IncorporealRatio") > 0.2f));
+            Assert.InRange(model.sharedMaterial.GetFloat("_IncorporealRatio"), 0.2f, 0.9f);
+            Assert.True(world.Pump(() => model.sharedMaterial.GetFloat("_IncorporealRatio") == 1f));
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        // A character window's side panels hold its first two subwindows; labels sum stats and count down.
+        [Fact]
+        public void ServerWindowShowsStatsAndATimerInTheCharacterFrameAndSendsACheckedBox()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true, new ObjectStatsEntity { StatEntries = new[] { new StatEntry { Name = "Str", CurValue = 10.456 } } });
+            world.Send(OpenDynamicWindowMessage.MessageName, new OpenDynamicWindowMessage
+            {
+                WindowId = "Character1", TargetId = 1, WindowFormat = new DynamicWindowFormat
+                {
+                    WindowType = "Character", Title = "Hero", Width = 300, Height = 300, WindowElements = new WindowElementFormat[]
+                    {
+                        new SubwindowFormat { Elements = new WindowElementFormat[] { new LabelFormat { Text = "Strength [STAT:Str+5]" } } },
+                        new SubwindowFormat { Elements = new WindowElementFormat[] { new LabelFormat { Text = "Ends in [SHORTTIMER:90]" } } },
+                        new ButtonFormat { Y = 50, ButtonType = "Check", Text = "Show helmet", ReturnId = "helmet" },
+                    },
+                },
+            });
+            Assert.True(world.Pump(() => FloatingPanelManager.Instance.HasPanel("Character1")));
+            DynamicWindowCharacterWindowFrame frame = FloatingPanelManager.Instance.GetPanel("Character1").GetComponentInChildren<DynamicWindowCharacterWindowFrame>();
+            UILabel stat = frame.LeftFrame.GetComponentInChildren<UILabel>();
+            UILabel timer = frame.RightFrame.GetComponentInChildren<UILabel>();
+            Assert.True(world.Pump(() => stat.text == "Strength 15.46" && timer.text == "Ends in 1m 29s"));
+            Assert.True(world.Pump(() => timer.text == "Ends in 1m 28s"));
+
+            Assert.True(NGUIStandInHost.Click(frame.transform.parent.GetComponentInChildren<DynamicWindowCheckButton>().gameObject));
+            Assert.True(world.Pump(() => world.Server.Count(ClientToRegion.DynamicWindowResponseMessage.MessageName) == 1));
+            Assert.Equal("helmet", world.Server.All<ClientToRegion.DynamicWindowResponseMessage>(ClientToRegion.DynamicWindowResponseMessage.MessageName)[0].ResultString);
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
     }
 
