@@ -72,19 +72,22 @@ namespace Client.Tests
             Assert.True(RtsCamera.Instance.enabled);
             Assert.Same(RtsCamera.Instance.GetComponent<Camera>(), Camera.main);
             Assert.False(rig.Input.GetComponent<FMODUnity.StudioListener>().enabled);
-            Assert.Equal(player.transform.position, RtsCamera.Instance.transform.position);
+            Assert.Equal(player.transform.position, RtsCamera.Instance.LookAt);
+            Assert.True(Vector2.Distance(Camera.main.WorldToScreenPoint(player.transform.position), new Vector2(960f, 540f)) < 1f);
 
             Vector3 spot = new Vector3(40f, 0f, 30f);
             rig.Script("SetRTSCameraPosition", new ClientMessageData<CoreUtil.ShardEngineMath.Vec3>(UnityUtil.ConvertToServerPos(spot)));
+            rig.AddMobile(20, new Vector3(10f, 0f, 4f));
+            InputRig.Tap(KeyCode.Semicolon);
+            Assert.Equal(new Vector3(10f, 0f, 4f), rig.Input.transform.position);
             Assert.Equal(spot, RtsCamera.Instance.LookAt);
-            var range = rig.Expect<UpdateRangeOverrideMessage>();
-            Assert.True(range.ShouldOverride);
-            Assert.Equal(spot, UnityUtil.ConvertToClientPos(range.OverridePosition));
+            Assert.True(Vector2.Distance(Camera.main.WorldToScreenPoint(spot), new Vector2(960f, 540f)) < 1f);
+            rig.Expect<UpdateRangeOverrideMessage>(m => m.ShouldOverride && UnityUtil.ConvertToClientPos(m.OverridePosition) == spot);
 
             InputRig.Tap(KeyCode.Backslash);
             Assert.False(ToggleGodView.IsOn);
             Assert.Same(rig.Camera, Camera.main);
-            Assert.False(rig.Expect<UpdateRangeOverrideMessage>().ShouldOverride);
+            rig.Expect<UpdateRangeOverrideMessage>(m => !m.ShouldOverride);
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace Client.Tests
 
             Assert.True(ToggleGodView.IsOn);
             Assert.True(RtsCamera.Instance.enabled);
-            Assert.Equal(player.transform.position, RtsCamera.Instance.transform.position);
+            Assert.Equal(player.transform.position, RtsCamera.Instance.LookAt);
             Assert.False(model.activeSelf);
             Assert.True(ClientObjectManager.Instance.ShowNoDraws);
             StandInHost.RunFrames(3);

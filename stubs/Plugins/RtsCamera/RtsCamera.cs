@@ -1,4 +1,6 @@
-// Stand-in for the RTS camera package's RtsCamera and RtsCameraMouse: keeps the look-at point and target; the mouse part reports the screen edge the cursor is at.
+// Stand-in for the RTS camera package's RtsCamera and RtsCameraMouse: while enabled the camera views its look-at point from a fixed
+// distance and tilt; a place its owner puts it at (not the motion of its parent) becomes the look-at point. The mouse part reports the
+// screen edge the cursor is at.
 using System;
 using UnityEngine;
 
@@ -6,9 +8,31 @@ public class RtsCamera : MonoBehaviour
 {
     public static RtsCamera Instance { get; private set; }
 
-    public Vector3 LookAt;
     public Transform CameraTarget;
     public Func<float, float, float> GetTerrainHeight;
+
+    private const float c_Distance = 30f;
+    private const float c_Tilt = 50f;
+    private Vector3 lookAt;
+    private Vector3 placedLocal;
+
+    public Vector3 LookAt
+    {
+        get
+        {
+            if (transform.localPosition != placedLocal)
+            {
+                lookAt = transform.position;
+                placedLocal = transform.localPosition;
+            }
+            return lookAt;
+        }
+        set
+        {
+            lookAt = value;
+            placedLocal = transform.localPosition;
+        }
+    }
 
     private void Awake()
     {
@@ -19,12 +43,21 @@ public class RtsCamera : MonoBehaviour
         }
     }
 
+    private void OnEnable()
+    {
+        placedLocal = new Vector3(float.NaN, float.NaN, float.NaN);
+    }
+
     private void LateUpdate()
     {
         if (CameraTarget != null)
         {
             CameraTarget.position = LookAt;
         }
+        Quaternion view = Quaternion.Euler(c_Tilt, transform.eulerAngles.y, 0f);
+        transform.rotation = view;
+        transform.position = LookAt - view * Vector3.forward * c_Distance;
+        placedLocal = transform.localPosition;
     }
 
     private void OnDestroy()
