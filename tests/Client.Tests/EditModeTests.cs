@@ -159,21 +159,36 @@ namespace Client.Tests
             Assert.True(editor.TransformPanel.activeSelf);
             Assert.True(Pressed(editor, "TranslateButton"));
 
+            DragGizmo(Camera.main.WorldToScreenPoint(door.transform.position), Camera.main.WorldToScreenPoint(new Vector3(5f, 0f, 7f)));
             NGUIStandInHost.Click(editor.TransformPanel.transform.Find("RotateButton").gameObject);
             Assert.Equal(RTEditor.GizmoType.Rotation, RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType);
             Assert.True(Pressed(editor, "RotateButton"));
             Assert.False(Pressed(editor, "TranslateButton"));
+            Vector3 handle = Camera.main.WorldToScreenPoint(door.transform.position);
+            DragGizmo(handle, handle + new Vector3(180f, 0f, 0f));
+            NGUIStandInHost.Click(editor.TransformPanel.transform.Find("ScaleButton").gameObject);
+            DragGizmo(handle, handle + new Vector3(100f, 0f, 0f));
 
-            door.transform.localPosition = new Vector3(5f, 1f, 7f);
-            door.transform.localEulerAngles = new Vector3(0f, 90f, 0f);
-            door.transform.localScale = new Vector3(2f, 2f, 2f);
             NGUIStandInHost.Click(editor.TransformPanel.transform.Find("CommitButton").gameObject);
             string[] sent = rig.Chat().Single().Split(' ');
             Assert.Equal(new[] { ".xo", "77", "transform", "10", "door", "confirm" }, sent.Take(6));
             float[] values = sent.Skip(6).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            Assert.Equal(new[] { 5f, 1f, 7f, 0f, 90f, 0f, 2f, 2f, 2f }, values.Select(v => Mathf.Round(v * 100f) / 100f));
+            Assert.Equal(new[] { 5f, 0f, 7f, 0f, 90f, 0f, 2f, 2f, 2f }, values.Select(v => Mathf.Round(v * 100f) / 100f));
             Assert.True(editor.TransformPanel.activeSelf);
             Assert.Contains(door.gameObject, editor.SelectedObjects);
+        }
+
+        // A left-button drag from the selection's handle, as the user makes it.
+        private static void DragGizmo(Vector3 _from, Vector3 _to)
+        {
+            StandInHost.SetMousePosition(_from);
+            StandInHost.RunFrame();
+            StandInHost.SetMouseButton(0, true);
+            StandInHost.RunFrame();
+            StandInHost.SetMousePosition(_to);
+            StandInHost.RunFrames(2);
+            StandInHost.SetMouseButton(0, false);
+            StandInHost.RunFrame();
         }
 
         [Fact]
