@@ -56,23 +56,15 @@ namespace Client.Tests
             StandInHost.RunFrames(3);
         }
 
-        private static void Press(KeyCode _key)
-        {
-            StandInHost.SetKey(_key, true);
-            StandInHost.RunFrame();
-            StandInHost.SetKey(_key, false);
-            StandInHost.RunFrame();
-        }
-
         // With the HUD hidden, Enter still opens the chat input and a typed command goes out.
         [Fact]
         public void InEditModeTheUserTypesACommand()
         {
             EnterEditMode();
-            Press(KeyCode.Return);
+            InputRig.Tap(KeyCode.Return);
             Assert.True(App.GameUI.ChatWindow.EnterChatHasFocus);
             App.GameUI.ChatWindow.ChatEntryInput.value = "/help";
-            Press(KeyCode.Return);
+            InputRig.Tap(KeyCode.Return);
             Pump(() => Server.Chat.Count == 1);
             Assert.Equal(".x help", Server.Chat[0]);
         }
