@@ -190,11 +190,13 @@ public static class UnityUtil
         get { return TerrainLayerMask | (1 << SurfaceLayer); }
     }
 
+    // Picker bounds and the bounds kept only as data (no-pick layer) are not surfaces.
     private static int GetSurfaceMask(SurfaceType _type)
     {
         if (_type == SurfaceType.All)
         {
-            return Physics.DefaultRaycastLayers & ~(1 << NoPickLayer) & ~(1 << CarriedObjectLayer) & ~(1 << WorldParticlesLayer);
+            return Physics.DefaultRaycastLayers & ~(1 << NoPickLayer) & ~(1 << CarriedObjectLayer) & ~(1 << WorldParticlesLayer)
+                & ~(1 << PickerColliderLayer) & ~(1 << PickerCollider2Layer);
         }
         return StaticAndDynamicMask;
     }

@@ -249,15 +249,30 @@ namespace Client.Tests
             Assert.Empty(editor.SelectedObjects);
         }
 
-        [Fact]
-        public void ALocationRequestWithAPreviewShowsTheObjectUnderTheMouseUntilItIsAnswered()
+        private static void AddGround()
         {
             GameObject ground = new GameObject("Ground");
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
-            StandInHost.SetMousePosition(new Vector3(960f, 300f, 0f));
+        }
 
-            rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = 2, rot = new Vec3(0f, 45f, 0f), scale = new Vec3(2f, 2f, 2f) });
+        private void Click(Vector3 _ground)
+        {
+            StandInHost.SetMousePosition(rig.Camera.WorldToScreenPoint(_ground));
+            StandInHost.RunFrame();
+            StandInHost.SetMouseButton(0, true);
+            StandInHost.RunFrame();
+            StandInHost.SetMouseButton(0, false);
+            StandInHost.RunFrames(2);
+        }
+
+        [Fact]
+        public void ALocationRequestWithAPreviewShowsTheObjectOnTheGroundUnderTheMouseUntilItIsAnswered()
+        {
+            AddGround();
+            StandInHost.SetMousePosition(rig.Camera.WorldToScreenPoint(new Vector3(1f, 0f, 3f)));
+
+            rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = 3, rot = new Vec3(0f, 45f, 0f), scale = new Vec3(2f, 2f, 2f) });
             PlacementPreview preview = null;
             Assert.True(StandInHost.RunUntil(() => Wait(() => (preview = Object.FindObjectOfType<PlacementPreview>()) != null && preview.transform.childCount > 0), 3000));
             StandInHost.RunFrame();
@@ -266,16 +281,30 @@ namespace Client.Tests
             Assert.Same(shown.GetComponent<DynamicObject>(), shown.GetComponent<ClientObject>().DynamicInst);
             Assert.Equal(new Vector3(2f, 2f, 2f), shown.localScale);
             Assert.Equal(45f, shown.localEulerAngles.y, 2);
-            Vector3 centre = shown.localPosition;
+            Assert.True(Vector3.Distance(new Vector3(1f, 0f, 3f), shown.position) < 0.01f, shown.position.ToString());
 
-            StandInHost.SetMousePosition(new Vector3(1400f, 300f, 0f));
-            StandInHost.RunFrame();
-            Assert.True(shown.localPosition.x > centre.x + 1f);
-
-            InputRig.Tap(KeyCode.Escape);
-            Assert.False(rig.Expect<ClientTargetResponseMessage>().Success);
+            Click(new Vector3(4f, 0f, 3f));
+            Assert.True(Vector3.Distance(new Vector3(4f, 0f, 3f), shown.position) < 0.01f, shown.position.ToString());
+            ClientTargetResponseMessage answer = rig.Expect<ClientTargetResponseMessage>();
+            Assert.True(answer.Success);
+            Assert.True(Vector3.Distance(new Vector3(4f, 0f, 3f), UnityUtil.CreateFromVec3(answer.Loc)) < 0.01f, answer.Loc.ToString());
             StandInHost.RunFrame();
             Assert.Null(Object.FindObjectOfType<PlacementPreview>());
+        }
+
+        // Job 16 in the same scene: a carried potion clicked onto open ground goes to the ground point under the mouse.
+        [Fact]
+        public void ACarriedItemClickedOntoTheGroundIsDroppedAtTheGroundPointUnderTheMouse()
+        {
+            AddGround();
+            AddItem(10, "Healing Potion", Vector3.zero, 1);
+            Assert.NotNull(rig.Objects.GetCarriedObject());
+
+            Click(new Vector3(4f, 0f, 3f));
+            RequestDropMessage drop = rig.Expect<RequestDropMessage>();
+            Assert.Equal(10ul, drop.ObjectId);
+            Assert.Equal(0ul, drop.DropObject);
+            Assert.True(Vector3.Distance(new Vector3(4f, 0f, 3f), UnityUtil.CreateFromVec3(drop.DropLocation)) < 0.01f, drop.DropLocation.ToString());
         }
 
         [Fact]

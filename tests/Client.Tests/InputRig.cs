@@ -24,7 +24,7 @@ namespace Client.Tests
 
         private readonly LoopbackPeer peer = new LoopbackPeer("gameplay", LoginMessage.MessageName, ChatMessage.MessageName,
             ClientTargetResponseMessage.MessageName, UpdateRangeOverrideMessage.MessageName, RequestPickUpMessage.MessageName,
-            PlayerMoveMessage.MessageName);
+            PlayerMoveMessage.MessageName, RequestDropMessage.MessageName);
         private readonly List<object> seen = new List<object>();
 
         public ApplicationController App;
@@ -213,6 +213,7 @@ namespace Client.Tests
                     ClientTargetResponseMessage.MessageName => peer.Read<ClientTargetResponseMessage>(m),
                     UpdateRangeOverrideMessage.MessageName => peer.Read<UpdateRangeOverrideMessage>(m),
                     PlayerMoveMessage.MessageName => peer.Read<PlayerMoveMessage>(m),
+                    RequestDropMessage.MessageName => peer.Read<RequestDropMessage>(m),
                     _ => peer.Read<RequestPickUpMessage>(m),
                 });
             }
