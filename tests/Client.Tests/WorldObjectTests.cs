@@ -481,6 +481,44 @@ namespace Client.Tests
             Assert.Equal("helmet", world.Server.All<ClientToRegion.DynamicWindowResponseMessage>(ClientToRegion.DynamicWindowResponseMessage.MessageName)[0].ResultString);
             Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
+
+        // A Simple button's click reaches its window as a default button's does; hovering a Backpack button shows the backpack's tooltip.
+        [Fact]
+        public void ASimpleButtonSendsItsResponseOrCommandAndAHoveredBackpackButtonShowsItsTooltip()
+        {
+            world.Spawn(1, 1, "Hero", new Vec3(0, 0, 0), true);
+            world.Objects(ObjectWorld.Item(20, 7, "Backpack", new Vec3(0, 0, 0), 1, true, ObjectWorld.Dbl("Capacity", 20), ObjectWorld.Dbl("NumItems", 1)));
+            world.WaitFor(20);
+            world.Send(OpenDynamicWindowMessage.MessageName, new OpenDynamicWindowMessage
+            {
+                WindowId = "pack", TargetId = 1, WindowFormat = new DynamicWindowFormat
+                {
+                    Title = "Pack", Width = 300, Height = 100, WindowElements = new WindowElementFormat[]
+                    {
+                        new ButtonFormat { ButtonType = "Simple", Text = "Sell", ReturnId = "sell" },
+                        new ButtonFormat { X = 100, ButtonType = "Backpack", ButtonState = "" },
+                        new ButtonFormat { X = 200, ButtonType = "Simple", Text = "Bow", ServerCommand = "bow" },
+                    },
+                },
+            });
+            Assert.True(world.Pump(() => FloatingPanelManager.Instance.HasPanel("pack")));
+            Transform window = FloatingPanelManager.Instance.GetPanel("pack").transform;
+            Assert.True(NGUIStandInHost.Click(window.Find("0").gameObject));
+            Assert.True(NGUIStandInHost.Click(window.Find("2").gameObject));
+            Assert.True(world.Pump(() => world.Server.Count(ClientToRegion.DynamicWindowResponseMessage.MessageName) == 1
+                && world.Server.All<ClientToRegion.ChatMessage>(ClientToRegion.ChatMessage.MessageName).Any(m => m.ChatString == ".x bow")));
+            Assert.Equal("sell", world.Server.All<ClientToRegion.DynamicWindowResponseMessage>(ClientToRegion.DynamicWindowResponseMessage.MessageName)[0].ResultString);
+
+            NGUIStandInHost.Hover(window.Find("1").gameObject);
+            Assert.True(world.Pump(() => Tooltip.mDefaultTooltip.text.text == "Contains: 1 / 20 Items"), Tooltip.mDefaultTooltip.text.text);
+            Assert.Equal("Backpack", Tooltip.mDefaultTooltip.titleText.text);
+            StandInHost.RunFrames(60);
+            Assert.Equal(1f, Tooltip.mDefaultTooltip.text.color.a);
+            NGUIStandInHost.Hover(null);
+            StandInHost.RunFrames(60);
+            Assert.Equal(0f, Tooltip.mDefaultTooltip.text.color.a);
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
     }
 
     // Picking in the program's game scene: the hovered mobile chooses the cursor (the Cursors textures
