@@ -211,10 +211,7 @@ public class DynamicWindowDefaultButton : MonoBehaviour {
         imageButton.isEnabled = false; 
       }
     }
-    // All button messages go to the owner window.
-    foreach (UIButtonMessage ms in transform.GetComponentsInChildren<UIButtonMessage>()) {
-      ms.target = _parent.gameObject;
-    }
+    TargetMessagesAt(_parent);
     if (_buttonState == "faded") {
       foreach (UIButtonColor colors in GetComponents<UIButtonColor>()) {
         colors.defaultColor = new Color(colors.defaultColor.r, colors.defaultColor.g, colors.defaultColor.b, 0.85f);
@@ -223,6 +220,13 @@ public class DynamicWindowDefaultButton : MonoBehaviour {
         UISprite sprite = bg.GetComponent<UISprite>();
         sprite.color = new Color(sprite.color.r, sprite.color.g, sprite.color.b, 0.75f);
       }
+    }
+  }
+
+  // All button messages go to the owner window.
+  protected void TargetMessagesAt(DynamicWindow _parent) {
+    foreach (UIButtonMessage ms in transform.GetComponentsInChildren<UIButtonMessage>()) {
+      ms.target = _parent.gameObject;
     }
   }
 }

@@ -75,10 +75,6 @@ public class DynamicWindowSimpleButton : DynamicWindowDefaultButton
 				imageButtonComponent.isEnabled = false;
 			}
 		}
-		// All button messages go to the owner window.
-		foreach (UIButtonMessage ms in transform.GetComponentsInChildren<UIButtonMessage>())
-		{
-			ms.target = _parent.gameObject;
-		}
+		TargetMessagesAt(_parent);
 	}
 }
