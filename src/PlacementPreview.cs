@@ -126,6 +126,8 @@ public class PlacementPreview : MonoBehaviour
 
         //Create a Game Object for the total bounds
         GameObject boundsHolder = new GameObject("TotalBounds");
+        // The box is kept only as data, so the surface ray passes it.
+        boundsHolder.layer = UnityUtil.NoPickLayer;
         //Parent it to this gameobject
         boundsHolder.transform.SetParent(parent);
         // Keeps the holder's local x and z and places it 0.95 below its parent.

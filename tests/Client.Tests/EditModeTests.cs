@@ -266,17 +266,22 @@ namespace Client.Tests
             StandInHost.RunFrames(2);
         }
 
+        // On the ground with the mouse over _mouse, the server asks for a location with this preview; returns the object shown.
+        private Transform ShowPreview(uint _previewId, Vector3 _mouse, Vec3 _rot, Vec3 _scale)
+        {
+            AddGround();
+            StandInHost.SetMousePosition(rig.Camera.WorldToScreenPoint(_mouse));
+            rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = _previewId, rot = _rot, scale = _scale });
+            PlacementPreview preview = null;
+            Assert.True(StandInHost.RunUntil(() => Wait(() => (preview = Object.FindObjectOfType<PlacementPreview>()) != null && preview.transform.childCount > 0), 3000));
+            return preview.transform.GetChild(0);
+        }
+
         [Fact]
         public void ALocationRequestWithAPreviewShowsTheObjectOnTheGroundUnderTheMouseUntilItIsAnswered()
         {
-            AddGround();
-            StandInHost.SetMousePosition(rig.Camera.WorldToScreenPoint(new Vector3(1f, 0f, 3f)));
-
-            rig.Send(RequestClientTargetMessage.MessageName, new RequestClientTargetMessage { RequestType = RequestClientTargetMessage.TargetType.TargetLoc, PreviewId = 3, rot = new Vec3(0f, 45f, 0f), scale = new Vec3(2f, 2f, 2f) });
-            PlacementPreview preview = null;
-            Assert.True(StandInHost.RunUntil(() => Wait(() => (preview = Object.FindObjectOfType<PlacementPreview>()) != null && preview.transform.childCount > 0), 3000));
+            Transform shown = ShowPreview(3, new Vector3(1f, 0f, 3f), new Vec3(0f, 45f, 0f), new Vec3(2f, 2f, 2f));
             StandInHost.RunFrame();
-            Transform shown = preview.transform.GetChild(0);
             Assert.NotNull(shown.GetComponent<DynamicObject>());
             Assert.Same(shown.GetComponent<DynamicObject>(), shown.GetComponent<ClientObject>().DynamicInst);
             Assert.Equal(new Vector3(2f, 2f, 2f), shown.localScale);
@@ -290,6 +295,22 @@ namespace Client.Tests
             Assert.True(Vector3.Distance(new Vector3(4f, 0f, 3f), UnityUtil.CreateFromVec3(answer.Loc)) < 0.01f, answer.Loc.ToString());
             StandInHost.RunFrame();
             Assert.Null(Object.FindObjectOfType<PlacementPreview>());
+        }
+
+        // A structure's preview keeps to the ground under the mouse, not to its own plot bounds.
+        [Fact]
+        public void AStructuresPreviewStaysOnTheGroundUnderTheMouseAndAClickAnswersThatPoint()
+        {
+            Transform shown = ShowPreview(27, new Vector3(2f, 0f, 4f), new Vec3(0f, 0f, 0f), new Vec3(1f, 1f, 1f));
+            for (int i = 0; i < 10; i++)
+            {
+                StandInHost.RunFrame();
+                Assert.True(Vector3.Distance(new Vector3(2f, 0f, 4f), shown.position) < 0.01f, i + ": " + shown.position);
+            }
+
+            Click(new Vector3(5f, 0f, 2f));
+            ClientTargetResponseMessage answer = rig.Expect<ClientTargetResponseMessage>();
+            Assert.True(Vector3.Distance(new Vector3(5f, 0f, 2f), UnityUtil.CreateFromVec3(answer.Loc)) < 0.01f, answer.Loc.ToString());
         }
 
         // Job 16 in the same scene: a carried potion clicked onto open ground goes to the ground point under the mouse.
