@@ -16,7 +16,7 @@ public class AutoDestroyParticle : MonoBehaviour
 	{
 		// The first OnEnable comes before Start and only marks init. Disabling the object stops
 		// its coroutines, so a later enable after the lifetime has passed kills the effect at
-		// once.
+		// once, and an earlier one starts the destroy and emitter timers again for the time left.
 		if (!this.init)
 		{
 			this.init = true;
@@ -26,6 +26,18 @@ public class AutoDestroyParticle : MonoBehaviour
 		{
 			base.StopAllCoroutines();
 			this.KillEffect(0f);
+		}
+		else if (this.Lifetime > 0f && this.ps != null)
+		{
+			base.StartCoroutine(this._WaitForSecondsThenDestroy(this.endTime - Time.time));
+			if (this.EmitterLifetimePct < 1f)
+			{
+				foreach (ParticleSystem ps in base.transform.GetComponentsInChildren<ParticleSystem>())
+				{
+					float duration = Mathf.Min(this.Lifetime - ps.startLifetime, this.Lifetime * this.EmitterLifetimePct);
+					base.StartCoroutine(this._WaitForSecondsThenStopEmitter(this.startTime + duration - Time.time, ps));
+				}
+			}
 		}
 	}
 
