@@ -51,7 +51,7 @@ public class CameraFade : MonoBehaviour {
     void OnGUI()	
     {		
         //see if it is time to lerp to target alpha - no input
-        if (m_CurrentScreenOverlayColor != m_TargetScreenOverlayColor)
+        if (Event.current.type == EventType.Repaint && m_CurrentScreenOverlayColor != m_TargetScreenOverlayColor)
         {
             // Snaps to the target once the remaining alpha gap is smaller than one step, so the
             // fade ends exactly on the target.
@@ -90,6 +90,7 @@ public class CameraFade : MonoBehaviour {
         //unity doesnt provide a good ratio function for color timing, so generate a delta
         if (fadeDuration <= 0)
         {
+            m_TargetScreenOverlayColor = newScreenOverlayColor;
             SetScreenOverlayColor( newScreenOverlayColor );
         }
         else

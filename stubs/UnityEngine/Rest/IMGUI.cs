@@ -67,6 +67,15 @@ namespace UnityEngine
         public static void DragWindow(Rect position) { }
     }
 
+    public enum EventType { Repaint = 7 }
+
+    // The stand-in loop runs OnGUI once a frame, as that frame's repaint.
+    public class Event
+    {
+        public static Event current { get; } = new Event();
+        public EventType type => EventType.Repaint;
+    }
+
     public class TextEditor
     {
         public string text { get; set; } = "";
