@@ -25,8 +25,6 @@ public class CameraRotation : MonoBehaviour
             float maxAcceleration = RotMaxAcceleration;
             rotTarget += Mathf.Clamp(_input, -1f * maxAcceleration, maxAcceleration);
 
-            rotTarget += _input;
-
             // C# % keeps the sign of the dividend, so a negative result is wrapped. -30 becomes
             // 330.
             rotTarget %= 360f;
