@@ -10,7 +10,7 @@ public class ChargedWeaponEffect : MonoBehaviour
 		// only this weapon. The old material is kept so it can be restored on destroy.
 		this.oldMat = this.equipRenderer.material;
 		Material material = new Material(Shader.Find("Custom/weapon_outline"));
-		material.SetTexture("_Diffuse", this.oldMat.GetTexture(0));
+		material.SetTexture("_Diffuse", this.oldMat.mainTexture);
 		material.SetColor("_OutlineColor", this.weaponColor);
 		material.SetFloat("_MinOutline", 0.01f);
 		material.SetFloat("_MaxOutline", 0.05f);
