@@ -335,13 +335,13 @@ public class ChatWindow : MonoBehaviour
 		if (this.allSystem.Count > ChatWindow.c_maxEntries)
 		{
 			ChatWindow.ChatEntry chatEntry = this.allSystem.Last<ChatWindow.ChatEntry>();
-			this.numSystem -= chatEntry.NumLines;
+			this.numSystem -= Math.Max(0, chatEntry.NumLines);
 			this.allSystem.RemoveAt(this.allSystem.Count - 1);
 		}
 		if (this.allChat.Count > ChatWindow.c_maxEntries)
 		{
 			ChatWindow.ChatEntry chatEntry2 = this.allChat.Last<ChatWindow.ChatEntry>();
-			this.numChat -= chatEntry2.NumLines;
+			this.numChat -= Math.Max(0, chatEntry2.NumLines);
 			this.allChat.RemoveAt(this.allChat.Count - 1);
 		}
 		// Trimming runs before this check, so lists stay capped even without a game UI.
