@@ -47,6 +47,7 @@ public class ClientObjectManager : MonoBehaviour
     Queue<ObjectUpdateData> pendingCreates = new Queue<ObjectUpdateData>();
     Queue<GameObject> pendingDestroys = new Queue<GameObject>();
     HashSet<ulong> pendingCreateIds = new HashSet<ulong>();
+    HashSet<ulong> loadingCreateIds = new HashSet<ulong>();
 
     Dictionary<string, ClientObjectLibrary> customObjectLibraries = new Dictionary<string, ClientObjectLibrary>();
 
@@ -157,7 +158,8 @@ public class ClientObjectManager : MonoBehaviour
             }
 
             // It is filled after the dequeue loop, so objects started this frame are not in it.
-            // Their updates run now, while updates for objects still queued are held back.
+            // Updates for objects still queued are held back, and loadingCreateIds holds back
+            // those whose prefab still loads.
             foreach(ObjectUpdateData updateData in pendingCreates)
             {
                 pendingCreateIds.Add(updateData.ObjectId);
@@ -210,7 +212,7 @@ public class ClientObjectManager : MonoBehaviour
                 {
                     // Both branches defer the same way. An update is never applied before its
                     // object's create has been taken off the queue.
-                    if (pendingCreateIds.Contains(updateData.ObjectId))
+                    if (pendingCreateIds.Contains(updateData.ObjectId) || loadingCreateIds.Contains(updateData.ObjectId))
                     {
                         pendingUpdates.Add(updateData);
                     }
@@ -219,7 +221,7 @@ public class ClientObjectManager : MonoBehaviour
                         ProcessComponentUpdates(updateData.ObjectId, updateData.ComponentEntities);
                     }
                 }
-                else if (pendingCreateIds.Contains(updateData.ObjectId))
+                else if (pendingCreateIds.Contains(updateData.ObjectId) || loadingCreateIds.Contains(updateData.ObjectId))
                 {
                     pendingUpdates.Add(updateData);
                 }
@@ -412,6 +414,8 @@ public class ClientObjectManager : MonoBehaviour
                 case ObjectUpdateData.UpdateType.DESTROY:
                     bool isLocalPlayer = update.AttachedUser != null && update.AttachedUser.IsLocal;
                     DestroyObject(update.ObjectId, isLocalPlayer);
+                    pendingCreates = new Queue<ObjectUpdateData>(pendingCreates.Where(item => item.ObjectId != update.ObjectId));
+                    loadingCreateIds.Remove(update.ObjectId);
                     break;
                 case ObjectUpdateData.UpdateType.UPDATE:
                     // The local player's updates are applied at once. Updates for everything else
@@ -443,6 +447,9 @@ public class ClientObjectManager : MonoBehaviour
             replacedMobileInst.Initialize(oldPlayer);
             newPlayer.Initialize(otherPlayer);
 
+            ReplaceTrackedMobile(oldPlayer, replacedMobileInst);
+            ReplaceTrackedMobile(otherPlayer, newPlayer);
+
             Destroy(otherPlayer);
             Destroy(oldPlayer);
 
@@ -452,6 +459,25 @@ public class ClientObjectManager : MonoBehaviour
             {
                 DayNightCycle.Instance.GameCenter = newPlayer.transform;
             }
+        }
+    }
+
+    private void ReplaceTrackedMobile(MobileInstance _old, MobileInstance _new)
+    {
+        int index = allMobiles.IndexOf(_old);
+        if (index >= 0)
+        {
+            allMobiles[index] = _new;
+        }
+        index = allObjects.IndexOf(_old);
+        if (index >= 0)
+        {
+            allObjects[index] = _new;
+        }
+        index = allWorldObjects.IndexOf(_old);
+        if (index >= 0)
+        {
+            allWorldObjects[index] = _new;
         }
     }
 
@@ -1497,7 +1523,13 @@ public class ClientObjectManager : MonoBehaviour
             }
             else
             {
+                loadingCreateIds.Add(_objectId);
                 yield return LoadClientObjectAsync((int)baseEntity.ClientId, baseEntity.CustomAssetBundle, prefabReturned => clientObjPrefab = prefabReturned);
+                // A DESTROY that came while the prefab loaded took the id out; the create is dropped.
+                if (!loadingCreateIds.Remove(_objectId))
+                {
+                    yield break;
+                }
             }
 
             if (clientObjPrefab == null)
@@ -1579,7 +1611,7 @@ public class ClientObjectManager : MonoBehaviour
                     {
                         dynObjComp = newObj.AddComponent<DestructibleInstance>();
                     }
-                    else if (!isWorldContainer)
+                    else
                     {
                         dynObjComp = newObj.AddComponent<DynamicObject>();
                     }
