@@ -79,7 +79,7 @@ public class ClientObjectTransformEditor : MonoBehaviour
 	{
 		if ( targetObj != null )
 		{
-			BeginTransform(targetObj, callbackId, identifier, stayOpen);
+			StartCoroutine(WaitStartTransform());
 		}
 	}
 
