@@ -358,7 +358,7 @@ public class ContainerPanel : FloatingPanel
         {
             // The scroll bar value from 0 to 1 maps onto start rows 0 to maxStartIndex, e.g. 10
             // items with 6 rows shown gives starts 0 to 4, and value 0.5 gives start 2.
-            int maxStartIndex = Math.Max(0, listViewItems.Count - c_listViewElementCount);
+            int maxStartIndex = Math.Max(0, listViewItemCount - c_listViewElementCount);
 
             // Update values based on scroll bar
             int newListViewStart = (int)Math.Floor(ListViewScrollBar.value * maxStartIndex);
