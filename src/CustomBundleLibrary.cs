@@ -6,7 +6,7 @@ using UnityEngine;
 public class CustomBundleLibrary
 {
 	public string CurLoadingBundle = "";
-	public float CurBundleProgress;
+	public float CurBundleProgress = 1f;
 	private bool curVersionLoaded;
 	private Queue<ModBundleData> bundlesToLoad;
 	private Dictionary<string, ModBundleData> customBundles;
