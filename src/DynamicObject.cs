@@ -328,8 +328,8 @@ public class DynamicObject : MonoBehaviour
         BaseEntity baseEntity =
             ClientObjectManager.FindEntity<BaseEntity>(_componentEntities);
         
-        // The backing field is set directly so the Hue and Color setters below run the only shader
-        // refresh. The setters refresh only when their value actually changes.
+        // The backing field is set directly; InitializePosition below ends in
+        // ClientObjectManager.UpdateObjectPosition, whose RefreshShaderProperties applies it.
         isCloaked = baseEntity.IsCloaked;
         Hue = (int)baseEntity.Hue;
         Color = UnityUtil.ConvertToColor(baseEntity.Color);
@@ -646,8 +646,9 @@ public class DynamicObject : MonoBehaviour
                     Destroy(child.gameObject);
                 }
 
-                // The renderer cache is not rebuilt here. New renderers are only reached if the
-                // cache is null; the destroyed old ones are dropped by RemoveDestroyedRenderers.
+                // The renderer cache is rebuilt so the new renderers are included; the destroyed
+                // old ones are dropped by RemoveDestroyedRenderers.
+                RefreshRendererCache();
                 RefreshShaderProperties();
                 // Only the now-empty prefab instance is destroyed; its children have already moved
                 // here.
