@@ -89,8 +89,12 @@ public class DynamicObjectVisualStateHandler : MonoBehaviour
             }
         }
 
-        // For a null or empty state the other entries keep their current activity; only the
+        // For a null or empty state the other entries are switched off as well; only the
         // default is switched on.
+        foreach (VisualState visualState in VisualStates)
+        {
+            visualState.GameObject.SetActive(false);
+        }
         DefaultVisualState.GameObject.SetActive(true);
     }
 }
