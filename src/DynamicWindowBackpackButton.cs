@@ -90,7 +90,7 @@ public class DynamicWindowBackpackButton : DynamicWindowDefaultButton
         {
             backpack.GetComponent<DynamicObject>().HandleMouseEnter();
         }
-        else
+        else if (targetMob != null)
         {
             // With no equipped backpack the tooltip falls back to the name; this reads DisplayName
             // and so needs the mobile to be found.
