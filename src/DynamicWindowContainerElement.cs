@@ -133,6 +133,8 @@ public class DynamicWindowContainerElement : MonoBehaviour
 			Vector3 posInWindow = myWindow.GetPosInWindow(Input.mousePosition);
 			Vector3 posInContainer = GetPosInContainerTexture(posInWindow);
 			
+			canDrop = false;
+			mouseOverObject = null;
 			if (IsPosOverElement(posInContainer))
 			{
 				mouseOverObject = containerSceneRef.GetMouseOverObject(posInContainer);
