@@ -150,7 +150,7 @@ public class DynamicWindowDefaultButton : MonoBehaviour {
         _height = bg.GetComponent<UISprite>().height;
       }
     }
-    else if (_width == 0 && !forceAutoWidth) {
+    if (_width == 0 && !forceAutoWidth) {
       _width = DefaultWidth;
     }
     if (_height == 0 && !forceAutoWidth) {
