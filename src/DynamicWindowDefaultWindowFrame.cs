@@ -76,7 +76,7 @@ public class DynamicWindowDefaultWindowFrame : MonoBehaviour {
         int resizedHandleWidth = (int)(LargeFrame ? _width - 15 : Mathf.Max(_width - 240, 156));
         float minHandleWidth = 30;
         // Handle is never narrower than the title text plus 30.
-        float titleHandleWidth = TitleLabel.localSize.x + minHandleWidth;
+        float titleHandleWidth = (TitleLabel != null ? TitleLabel.localSize.x : 0) + minHandleWidth;
         if(resizedHandleWidth < titleHandleWidth) {
           resizedHandleWidth = (int)titleHandleWidth;
         }
