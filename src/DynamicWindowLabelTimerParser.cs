@@ -42,7 +42,7 @@ class DynamicWindowLabelTimerParser : MonoBehaviour {
       return;
     }
 
-    timer -= Time.deltaTime;
+    timer = Math.Max(0.0, timer - Time.deltaTime);
 
     TimeSpan ts = TimeSpan.FromSeconds(timer);
 
