@@ -58,7 +58,7 @@ public class DynamicWindowMapElement : MonoBehaviour {
 		MapInfo = GameObjectSingleton<ApplicationController>.Instance.GameUI.MapLibrary.FirstOrDefault(item => item.MapName == mapInfoName);
 
 		if (MapInfo == null) {
-			MapInfo = new MapInfo {MapName = mapInfoName, MapTextureSize = new Vector2(mapTexture.width, mapTexture.height)};
+			MapInfo = new MapInfo {MapName = mapInfoName, MapTextureSize = mapTexture != null ? new Vector2(mapTexture.width, mapTexture.height) : Vector2.zero};
 		}
 
 		// Set the map texture
