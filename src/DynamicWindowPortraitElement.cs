@@ -56,6 +56,7 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 	private float rotateTime;
 
 	private MobileInstance mobileRef;
+	private Material characterMaterial;
 
 	private bool switchedOn = true;
 
@@ -115,7 +116,7 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 				characterTexture = base.transform.Find("CharacterTexture").GetComponent<UITexture>();
 				// Each portrait gets its own material instance, so setting mainTexture does not
 				// affect other portraits.
-				characterTexture.material = Instantiate(Resources.Load("UITextureMat")) as Material;
+				characterTexture.material = characterMaterial = Instantiate(Resources.Load("UITextureMat")) as Material;
 				characterTexture.transform.localPosition =  new Vector3(characterTexture.transform.localPosition.x, characterTexture.transform.localPosition.y, myDepth * -0.01f);
 				
 				characterTexture.width = (int) width;
@@ -176,6 +177,8 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 			// This tears down the equipment scene without destroying the component, so it can be
 			// rebuilt on resurrection.
 			OnDestroy();
+			loadedMobile = false;
+			isRotating = false;
 			Debug.Log("Switched off portrait scene.");
 			return;
 		}
@@ -183,11 +186,12 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 		{
 			Silhouette.gameObject.SetActive(false);
 			panel.enabled = true;
-			CreateEquipmentScene(mobileRef);
+			if (equipmentScene == null && renderTexture != null)
+				CreateEquipmentScene(mobileRef);
 			Debug.Log("Switched on portrait scene.");
 			switchedOn = true;
 		}
-		if (loadedMobile && parentRef != null && parentRef.IsActive)
+		if (loadedMobile && equipmentScene != null && parentRef != null && parentRef.IsActive)
 		{
 			var posInWindow = parentRef.GetPosInWindow(Input.mousePosition);
 			var mouseOverOldEquipmentObject = mouseOverEquipmentObject;
@@ -316,6 +320,16 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 			if(mobileRef != null)
 				mobileRef.portraitScenes.Remove(equipmentScene);
 			Destroy(equipmentScene.gameObject);
+		}
+		if (renderTexture != null)
+		{
+			Destroy(renderTexture);
+			renderTexture = null;
+		}
+		if (characterMaterial != null)
+		{
+			Destroy(characterMaterial);
+			characterMaterial = null;
 		}
 	}
 
