@@ -38,7 +38,6 @@ public class DynamicWindowSkillSlider : MonoBehaviour
 			Transform barBGTrans = transform.Find("BarBG");
 			Transform sliderTrans = transform.Find("CapSlider");
 			Transform sliderFGTrans = sliderTrans.Find("FG");
-			Transform capTrans = sliderTrans.Find("Thumb");
 			
 			float oldBarSize = SkillLevelBar.GetComponent<UISprite>().width;
 			
@@ -55,8 +54,6 @@ public class DynamicWindowSkillSlider : MonoBehaviour
 			collider = sliderFGTrans.GetComponent<BoxCollider>();
 			collider.size = new Vector3(collider.size.x + diff, collider.size.y, collider.size.z);
 
-			//Report the new cap when the thumb is released.
-			capTrans.GetComponent<UIEventListener>().onPress += OnThumb;
 			
 			//Change width and position of the text at the end.
 			Transform textTrans = transform.Find("SkillLevelLabel");
@@ -77,6 +74,8 @@ public class DynamicWindowSkillSlider : MonoBehaviour
 			curBarSize += diff;
 		}
 		
+		//Report the new cap when the thumb is released.
+		transform.Find("CapSlider").Find("Thumb").GetComponent<UIEventListener>().onPress += OnThumb;
 		skillName = _skillName;
 
 		gameObject.SetActive(true);
