@@ -93,8 +93,8 @@ public class DynamicWindowTargetWidget : MonoBehaviour
 		if (healthBar != null && mobileRef != null)
 		{
 			float current = 0f;
-			// current and max carry over between stats, so a missing "Mana" or "Stamina" entry
-			// reuses the previous stat's values.
+			// current and max are reset before each stat, so a missing "Mana" or "Stamina" entry
+			// gives an empty bar.
 			float max = 0f;
 			if (mobileRef.StatValues.ContainsKey("Health"))
 			{
@@ -108,6 +108,8 @@ public class DynamicWindowTargetWidget : MonoBehaviour
 				ratio = current / max;
 			}
 			healthBar.sliderValue = ratio;
+			current = 0f;
+			max = 0f;
 			if (mobileRef.StatValues.ContainsKey("Mana"))
 			{
 				current = (float)mobileRef.StatValues["Mana"].CurValue;
@@ -119,6 +121,8 @@ public class DynamicWindowTargetWidget : MonoBehaviour
 				ratio = current / max;
 			}
 			manaBar.sliderValue = ratio;
+			current = 0f;
+			max = 0f;
 			if (mobileRef.StatValues.ContainsKey("Stamina"))
 			{
 				current = (float)mobileRef.StatValues["Stamina"].CurValue;
