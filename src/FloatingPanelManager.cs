@@ -142,7 +142,7 @@ public class FloatingPanelManager : MonoBehaviour
 	{
 		// The equipped backpack's container id maps to "PlayerBackpack" so its position persists
 		// across backpack object ids.
-		if (_panelId == GetPlayerBackpackPanelId())
+		if (_panelId != "" && _panelId == GetPlayerBackpackPanelId())
 		{
 			_panelId = "PlayerBackpack";
 		}
