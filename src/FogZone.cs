@@ -251,6 +251,11 @@ public class FogZone : EffectZone
 		    FogZones.Add(this);
 	}
 
+	protected void OnDisable()
+	{
+		FogZones.Remove(this);
+	}
+
     //==============================================================================================================================
 
     private static void UpdateRenderPath(FogSettings fogSettings)
