@@ -335,9 +335,7 @@ public class GameUI : MonoBehaviour
                     continue;
                 }
 
-                // This bundle path starts with "/UI/Items/", unlike the "Assets/UI/..." paths the
-                // other loaders use.
-                Texture2D spriteTexture = kvp.Value.LoadedBundle.LoadAsset<Texture2D>("/UI/Items/" + textureName + ".png");
+                Texture2D spriteTexture = kvp.Value.LoadedBundle.LoadAsset<Texture2D>("Assets/UI/Items/" + textureName + ".png");
 
                 if (spriteTexture != null)
                 {
