@@ -1513,9 +1513,8 @@ public class InputController : MonoBehaviour
         if(Input.GetMouseButton(2))
         {
             float xDiff = Input.mousePosition.x - lastMousePos.x;
-            // This uses the field directly rather than CameraRotator, so it is null unless
-            // something has read the property first.
-            this.cameraRotator.AddInput(xDiff);
+            // This uses the CameraRotator property, which finds the component on first use.
+            CameraRotator.AddInput(xDiff);
         }
 
         if (Input.GetMouseButton(3))
