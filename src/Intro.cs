@@ -39,6 +39,8 @@ public class Intro : MonoBehaviour
 	        VideoPlayer.loopPointReached -= EndVideoReached;
 	    }
 
+	    CancelInvoke("Advance");
+
 	    if (TweenAlpha)
 	    {
 	        TweenAlpha.enabled = false;
@@ -79,8 +81,8 @@ public class Intro : MonoBehaviour
 	private void PlayAnimationStage()
 	{
 	    TweenAlpha.enabled = true;
-	    // Advance is invoked by name after the tween's duration. A skip does not cancel this
-	    // pending call, so it can later advance an extra stage.
+	    // Advance is invoked by name after the tween's duration. A skip cancels this
+	    // pending call, so it cannot later advance an extra stage.
 	    Invoke("Advance", TweenAlpha.duration);
 	}
 

@@ -38,6 +38,7 @@ namespace UnityEngine
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
