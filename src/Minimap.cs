@@ -161,6 +161,10 @@ public class Minimap : MonoBehaviour {
 			{
 				MinimapMarkerInfo info = new MinimapMarkerInfo();
 				info.Marker = CreateMarkerSprite(e, markerIndex);
+				if (info.Marker == null)
+				{
+					continue;
+				}
 				info.TrackingArrow = CreateTrackingArrow(e, markerIndex);
 				info.IconEntry = e;
 
@@ -324,8 +328,7 @@ public class Minimap : MonoBehaviour {
 			}
 		}
 
-		// When no atlas has the sprite, this returns null. Later code sets the marker active
-		// without a null check.
+		// When no atlas has the sprite, this returns null and the caller skips the entry.
 		if (spriteData != null)
 		{
 			// Create object and add components
@@ -429,9 +432,12 @@ public class Minimap : MonoBehaviour {
 	}
 
 	private void OnMapTileDestroyed(string levelName){
-		// Indexes the dictionary directly, so a tile that never finished loading throws
-		// KeyNotFoundException.
-		_mapTileDictionary[levelName].SetActive(false);
+		// A tile that never finished loading is not in the dictionary and is skipped.
+		GameObject tile;
+		if (_mapTileDictionary.TryGetValue(levelName, out tile))
+		{
+			tile.SetActive(false);
+		}
 	}
 
 	private void OnDestroy()
