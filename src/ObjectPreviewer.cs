@@ -24,9 +24,12 @@ public class ObjectPreviewer : MonoBehaviour
     {
         Destroy(_identifier);
 
-        // If CreateInternal fails, a null entry is stored under the key, and Hide, Show or HideAll
-        // would then dereference it.
-        PreviewObjects.Add(_identifier, CreateInternal(_appearance, this.transform));
+        // If CreateInternal fails, nothing is stored under the key.
+        ClientObject previewObj = CreateInternal(_appearance, this.transform);
+        if (previewObj != null)
+        {
+            PreviewObjects.Add(_identifier, previewObj);
+        }
     }
 
     public ClientObject CreateInternal(ObjectAppearance _appearance, Transform _parent)
