@@ -379,15 +379,16 @@ public class ObjectTransparencyController : MonoBehaviour
 			playerToCamera.direction = CameraTransform.position - PlayerTransform.position;
 
 			// Rays run both ways because a raycast does not report a collider it starts inside.
-			// The range is fixed at 100 units rather than the player-to-camera distance.
-			Hits1 = Physics.RaycastAll(playerToCamera.origin, playerToCamera.direction, 100, TransparencyMask);
+			// The range is the player-to-camera distance.
+			float rayDistance = Vector3.Distance(PlayerTransform.position, CameraTransform.position);
+			Hits1 = Physics.RaycastAll(playerToCamera.origin, playerToCamera.direction, rayDistance, TransparencyMask);
 
 			RaycastHit[] Hits2 = new RaycastHit[0];
 			Ray cameraToPlayer = new Ray();
 			cameraToPlayer.origin = CameraTransform.position;
 			cameraToPlayer.direction = PlayerTransform.position - CameraTransform.position;
 
-			Hits2 = Physics.RaycastAll(cameraToPlayer.origin, cameraToPlayer.direction, 100, TransparencyMask);
+			Hits2 = Physics.RaycastAll(cameraToPlayer.origin, cameraToPlayer.direction, rayDistance, TransparencyMask);
 
 			// A hit reported by both rays reaches GetFadeObjects at most twice, and GetFadeData
 			// finds the existing entry, so no duplicate is added.
