@@ -55,6 +55,11 @@ public class ParticleZone : EffectZone
 			effectInstanceParticles = GetParticleSystems();
 		}
 
+		if (effectInstanceParticles == null)
+		{
+			return;
+		}
+
 		foreach (ParticleSystem effectPart in effectInstanceParticles)
 		{
 			// Play restarts stopped systems. Emission is switched back on because DeactivateEffect
