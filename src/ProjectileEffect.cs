@@ -81,10 +81,10 @@ public class ProjectileEffect : MonoBehaviour
         if (targetDynObj)
         {
             // The target's default hit point is replaced by the named "Target" one when present.
-            // SourceObject must be set here.
+            // The named lookup is skipped when SourceObject is not set.
             targetTrans = targetDynObj.GetEffectHitPoint(transform, null);
 
-			Transform overrideTarget = targetDynObj.GetEffectHitPoint(SourceObject.transform, UnityUtil.ExtractEffectArg(EffectArgs, "Target"));
+			Transform overrideTarget = SourceObject != null ? targetDynObj.GetEffectHitPoint(SourceObject.transform, UnityUtil.ExtractEffectArg(EffectArgs, "Target")) : null;
 			if (overrideTarget)
 			{
 				targetTrans = overrideTarget;
