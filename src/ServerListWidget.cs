@@ -140,7 +140,8 @@ public class ServerListWidget : MonoBehaviour
                     // and shown as 9999.
                     if (item.PingObj != null && !item.PingObj.isDone) {
                         item.Ping = 9999;
-                        item.EntryWidget.transform.Find("Ping").GetComponent<UILabel>().text = "9999";
+                        if (item.EntryWidget != null)
+                            item.EntryWidget.transform.Find("Ping").GetComponent<UILabel>().text = "9999";
                     }
                     
                     IPAddress[] ipAddrs = null;
@@ -150,7 +151,8 @@ public class ServerListWidget : MonoBehaviour
                         ipAddrs = Dns.GetHostAddresses(item.AddressStr.Split(':')[0]);
                     } catch (Exception) {
                         item.Ping = 9999;
-                        item.EntryWidget.transform.Find("Ping").GetComponent<UILabel>().text = "9999";
+                        if (item.EntryWidget != null)
+                            item.EntryWidget.transform.Find("Ping").GetComponent<UILabel>().text = "9999";
                         // A host that fails to resolve is never pinged again, because its next
                         // ping is set to DateTime.MaxValue.
                         item.NextPing = DateTime.MaxValue;
@@ -273,7 +275,7 @@ public class ServerListWidget : MonoBehaviour
                         // A new object is created so that the cached entry is not renamed.
                         // Otherwise the entry that is already selected gets its fields
                         // overwritten.
-                        if (selEntry == null) selEntry = new ApplicationController.ServerListEntry();
+                        selEntry = new ApplicationController.ServerListEntry();
 
                         selEntry.AddressStr = item.AddressStr;
                         selEntry.ServerName = item.ServerName;
@@ -382,7 +384,10 @@ public class ServerListWidget : MonoBehaviour
                     // The bar size is the visible fraction, clamped to 0 to 1. For example, 10
                     // rows of 40 servers gives a size of 0.25.
                     ScrollBar.barSize = Mathf.Min(1f, Mathf.Max(0.0f, (float)ServerEntries.Length / cachedFilteredList.Count));
-                    ScrollBar.value = startEntryIndex / (float)cachedFilteredList.Count;
+                    int maxStart = Math.Max(0, cachedFilteredList.Count - ServerEntries.Length);
+                    // A hundredth of a row above the start keeps Update's Floor on this row
+                    // despite float rounding, e.g. row 13 of 22.
+                    ScrollBar.value = maxStart > 0 ? (startEntryIndex + 0.01f) / maxStart : 0.0f;
                 }
             }
             
