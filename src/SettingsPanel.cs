@@ -229,9 +229,11 @@ public class SettingsPanel : MonoBehaviour
         {
             ResolutionWidget.value = ResolutionWidget.items.First();
         }
+        curResolution = newResolution = ResolutionWidget.value;
 
         // FULLSCREEN
         bool currentFullscreen = Screen.fullScreen;
+        curFullscreen = currentFullscreen;
         FullscreenWidget.value = currentFullscreen;
 
         // When starting fullscreen there is no window size to remember, so 1024x768 is kept for a
