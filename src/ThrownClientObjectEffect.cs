@@ -8,19 +8,19 @@ public class ThrownClientObjectEffect : ProjectileEffect
 	// Token: 0x0600076C RID: 1900 RVA: 0x00032480 File Offset: 0x00030680
 	private void Start()
 	{
-		// Any arg read below is null when absent; float.Parse uses the current culture and throws
+		// Any arg read below is null when absent; float.Parse uses the invariant culture and throws
 		// on bad text.
 		base.DoStart();
 		string value = UnityUtil.ExtractEffectArg(this.EffectArgs, "ThrowOnGround");
 		string text = UnityUtil.ExtractEffectArg(this.EffectArgs, "DestroyDelay");
 		if (text != null)
 		{
-			this.DestroyDelay = float.Parse(text);
+			this.DestroyDelay = float.Parse(text, CultureInfo.InvariantCulture);
 		}
 		string text2 = UnityUtil.ExtractEffectArg(this.EffectArgs, "InitialRotation");
 		if (text2 != null)
 		{
-			this.initialRotationZ = float.Parse(text2);
+			this.initialRotationZ = float.Parse(text2, CultureInfo.InvariantCulture);
 		}
 		// ThrowOnGround only has to be present, its value is ignored, and it swaps the flight
 		// curve for throwGround.
@@ -40,7 +40,7 @@ public class ThrownClientObjectEffect : ProjectileEffect
 		}
 		if (text3 != null)
 		{
-			this.rotationSpeed = float.Parse(text3);
+			this.rotationSpeed = float.Parse(text3, CultureInfo.InvariantCulture);
 		}
 		string assetBundle = UnityUtil.ExtractEffectArg(this.EffectArgs, "CustomAssetBundle");
 		// ClientId and Hue have no fallback, so a missing one makes int.Parse or uint.Parse throw.
