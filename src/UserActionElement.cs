@@ -839,6 +839,9 @@ public class UserActionElement : MonoBehaviour
             if (assignedAction is HotbarItemAction) {
                 HotbarItemAction hAction = (HotbarItemAction)assignedAction;
                 sAction = hAction.ServerAction;
+                if (sAction == null) {
+                    return;
+                }
                 targetId = GameObjectSingleton<ApplicationController>.Instance.Player.ObjectId;
                 windowId = "hotbar";
                 // Same one-based page*10+index slot numbering as ActiveHotbarSlot: index 4 on page
