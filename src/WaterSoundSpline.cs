@@ -81,7 +81,7 @@ public class WaterSoundSpline : MonoBehaviour
     {
       if (this.UseLocalSpace && objectTrans.localPosition != this.staticCameraPos)
         objectTrans.localPosition = this.staticCameraPos;
-      else if (objectTrans.position != this.staticCameraPos)
+      else if (!this.UseLocalSpace && objectTrans.position != this.staticCameraPos)
         objectTrans.position = this.staticCameraPos;
     }
     else
