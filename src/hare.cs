@@ -93,7 +93,7 @@ public class Hare : MonoBehaviour
             hare.SetBool("runleft", true);
             hare.SetBool("run", false);
             hare.SetBool("runright", false);
-            hare.SetBool("runright", false);
+            hare.SetBool("walk", false);
             hare.SetBool("walkright", false);
             hare.SetBool("walkleft", false);
             hare.SetBool("idle", false);
