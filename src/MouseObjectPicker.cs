@@ -118,6 +118,19 @@ public class MouseObjectPicker : MonoBehaviour
         RenderSettings.fog = true;
     }
 
+    protected virtual void OnDestroy()
+    {
+        // The textures are not freed with the object, so each closed portrait scene would keep its own.
+        if (pickerTexture != null)
+        {
+            Destroy(pickerTexture);
+        }
+        if (readTexture != null)
+        {
+            Destroy(readTexture);
+        }
+    }
+
     public DynamicObject DoMousePick(Vector2 pickPosition)
     {
         if (pickerCamera != null)
