@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -9,7 +10,7 @@ public abstract class BeamEffect : MonoBehaviour
 		// A missing or unparsable BeamLength destroys the beam instead of showing it at some
 		// default length.
 		float beamLength = -1f;
-		if (float.TryParse(UnityUtil.ExtractEffectArg(_effectArgs, "BeamLength"), out beamLength))
+		if (float.TryParse(UnityUtil.ExtractEffectArg(_effectArgs, "BeamLength"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out beamLength))
 		{
 			this.SetBeamLength(beamLength);
 		}

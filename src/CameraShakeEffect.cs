@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class CameraShakeEffect : MonoBehaviour
@@ -19,7 +20,7 @@ public class CameraShakeEffect : MonoBehaviour
 		{
 			// A missing Magnitude keeps the default 0.7. An unparsable one sets it to 0, so there
 			// is no shake.
-			float.TryParse(text, out this.shakeAmount);
+			float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out this.shakeAmount);
 		}
 		AutoDestroyParticle component = base.GetComponent<AutoDestroyParticle>();
 		// The shake lasts as long as the effect. This requires an AutoDestroyParticle on the same

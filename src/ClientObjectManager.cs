@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using CoreUtil;
 using CoreUtil.ShardEngineMath;
 using System.Linq;
+using System.Globalization;
 
 public class ClientObjectManager : MonoBehaviour
 {
@@ -1221,8 +1222,8 @@ public class ClientObjectManager : MonoBehaviour
             string radiusStr;
             if ((radiusStr = UnityUtil.ExtractEffectArg(_effectArgs, "Radius")) != null)
             {
-                // float.Parse uses the current culture and throws on text it cannot parse.
-                float radius = float.Parse(radiusStr);
+                // float.Parse uses the invariant culture and throws on text it cannot parse.
+                float radius = float.Parse(radiusStr, CultureInfo.InvariantCulture);
                 // Radius scales x and z only. Height is fixed at 2, so "Radius" 3 gives a scale of
                 // (3, 2, 3).
                 effectInst.transform.localScale = new Vector3(radius, 2.0f, radius);
@@ -1247,7 +1248,7 @@ public class ClientObjectManager : MonoBehaviour
             string lifetimeStr;
             if ((lifetimeStr = UnityUtil.ExtractEffectArg(_effectArgs, "Lifetime")) != null)
             {
-                float lifetime = float.Parse(lifetimeStr);
+                float lifetime = float.Parse(lifetimeStr, CultureInfo.InvariantCulture);
                 if (lifetime >= 0.0f)
                 {
                     // A Lifetime argument applies only to the ParticleSystem on the first child,

@@ -4,6 +4,7 @@ using HighlightingSystem;
 using CoreUtil.ShardEngineMath;
 using ShardsMessages.RegionToClient;
 using System.Linq;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -1526,14 +1527,14 @@ public class DynamicObject : MonoBehaviour
                 // When both are given, Scale is applied after Radius and replaces it.
                 if (radiusArg != null)
                 {
-                    float radius = float.Parse(radiusArg);
+                    float radius = float.Parse(radiusArg, CultureInfo.InvariantCulture);
                     effectGameObj.transform.localScale = new Vector3(radius, 2.0f, radius);
                 }
 
                 string scaleArg = UnityUtil.ExtractEffectArg(effectArgs, "Scale");
                 if (scaleArg != null)
                 {
-                    float scale = float.Parse(scaleArg);
+                    float scale = float.Parse(scaleArg, CultureInfo.InvariantCulture);
                     effectGameObj.transform.localScale = new Vector3(scale, scale, scale);
                 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -60,7 +61,7 @@ public class ShaderStateHandler : MonoBehaviour
     }
 
     void ChangeFacing(string newAngle) {
-        float angle = float.Parse(newAngle);
+        float angle = float.Parse(newAngle, CultureInfo.InvariantCulture);
         // The rotation is relative to the current facing, so repeated FACING commands add up.
         transform.Rotate(transform.up, angle);
     }
@@ -83,9 +84,9 @@ public class ShaderStateHandler : MonoBehaviour
 
     void ChangeSize(string[] coords) 
     {
-        float x = float.Parse(coords[0]);
-        float y = float.Parse(coords[1]);
-        float z = float.Parse(coords[2]);
+        float x = float.Parse(coords[0], CultureInfo.InvariantCulture);
+        float y = float.Parse(coords[1], CultureInfo.InvariantCulture);
+        float z = float.Parse(coords[2], CultureInfo.InvariantCulture);
         transform.localScale = new Vector3(x, y, z);
     }
 
