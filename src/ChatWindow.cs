@@ -109,16 +109,12 @@ public class ChatWindow : MonoBehaviour
 		this.LockSprite.spriteName = "unlock";
 		this.chatBG = this.transform.Find("MainElements/ChatBG").GetComponent<UISprite>();
 		this.chatBG.gameObject.AddComponent<UIEventListener>().onScroll = new UIEventListener.FloatDelegate(this.OnScroll);
-		int num = 0;
 		this.lineAlphaComps = new TweenAlpha[this.ChatLines.Length];
-		GameObject[] chatLines = this.ChatLines;
-		for (int i = 0; i < chatLines.Length; i++)
+		for (int i = 0; i < this.ChatLines.Length; i++)
 		{
-			GameObject gameObject = chatLines[i];
 			// lineAlphaComps is index-aligned with ChatLines. End() finishes each tween.
-			this.lineAlphaComps[num] = gameObject.GetComponent<TweenAlpha>();
-			this.lineAlphaComps[num].End();
-			num++;
+			this.lineAlphaComps[i] = this.ChatLines[i].GetComponent<TweenAlpha>();
+			this.lineAlphaComps[i].End();
 		}
 		// Entries added before Start restart their fade timer from now.
 		foreach (ChatWindow.ChatEntry current in this.allChat)
@@ -143,32 +139,30 @@ public class ChatWindow : MonoBehaviour
 		if (this.allCurTab.Count > 0)
 		{
 			// Scroll value 1 shows the newest lines and 0 the oldest. Example: 30 lines and 10
-			// widgets give b = 20, and value 0.25 skips floor(0.75 * 20) = 15 lines.
-			int b = Math.Max(0, this.numCurTab - this.ChatLines.Length);
-			int num = (int)Math.Floor((double)((1f - this.ScrollBar.value) * (float)b));
-			if (num != this.chatStartIndex)
+			// widgets give maxStartIndex = 20, and value 0.25 skips floor(0.75 * 20) = 15 lines.
+			int maxStartIndex = Math.Max(0, this.numCurTab - this.ChatLines.Length);
+			int startIndex = (int)Math.Floor((1f - this.ScrollBar.value) * maxStartIndex);
+			if (startIndex != this.chatStartIndex)
 			{
-				this.chatStartIndex = num;
+				this.chatStartIndex = startIndex;
 				this.UpdateChat(false);
 			}
 		}
 		// alwaysShowWindow holds the previous frame's result, so the two branches fire only on
 		// changes. Hover and drag count only while already shown, so hovering alone never reveals
 		// a faded window.
-		bool flag = this.isLocked || this.ChatEntryInput.isSelected || (this.alwaysShowWindow && (this.IsMouseOverPanel(Input.mousePosition) || this.ScrollBar.isDragging));
-		if (flag && !this.alwaysShowWindow)
+		bool showWindow = this.isLocked || this.ChatEntryInput.isSelected || (this.alwaysShowWindow && (this.IsMouseOverPanel(Input.mousePosition) || this.ScrollBar.isDragging));
+		if (showWindow && !this.alwaysShowWindow)
 		{
 			this.MainAlphaComp.value = 1f;
 			this.MainAlphaComp.enabled = false;
-			TweenAlpha[] array = this.lineAlphaComps;
-			for (int i = 0; i < array.Length; i++)
+			foreach (TweenAlpha tweenAlpha in this.lineAlphaComps)
 			{
-				TweenAlpha tweenAlpha = array[i];
 				tweenAlpha.value = 1f;
 				tweenAlpha.enabled = false;
 			}
 		}
-		else if (!flag && this.alwaysShowWindow)
+		else if (!showWindow && this.alwaysShowWindow)
 		{
 			this.MainAlphaComp.value = 1f;
 			this.MainAlphaComp.delay = 0f;
@@ -176,7 +170,7 @@ public class ChatWindow : MonoBehaviour
 			this.MainAlphaComp.Reset();
 			this.UpdateChatTweens();
 		}
-		this.alwaysShowWindow = flag;
+		this.alwaysShowWindow = showWindow;
 		// Enter sends when the input has focus and otherwise focuses it. It is ignored while
 		// another text field has focus.
 		if ((Input.GetKeyUp(KeyCode.Return) || Input.GetKeyUp(KeyCode.KeypadEnter)) && !DynamicWindowTextField.TextFieldHasFocus)
@@ -221,13 +215,13 @@ public class ChatWindow : MonoBehaviour
 		if (this.ChatEntryInput.isSelected)
 		{
 			// Up is +1 (older), Down is -1 (newer).
-			int num2 = (!Input.GetKeyUp(KeyCode.UpArrow)) ? ((!Input.GetKeyUp(KeyCode.DownArrow)) ? 0 : -1) : 1;
-			if (num2 != 0)
+			int historyStep = (!Input.GetKeyUp(KeyCode.UpArrow)) ? ((!Input.GetKeyUp(KeyCode.DownArrow)) ? 0 : -1) : 1;
+			if (historyStep != 0)
 			{
 				// The index cycles over 0..Count, where 0 is a blank input and i shows
 				// history[i-1]. The double modulo keeps it non-negative: with Count 3, Down from 0
 				// gives (-1 % 4 + 4) % 4 = 3, the oldest entry.
-				this.enterChatHistoryIndex = ((this.enterChatHistoryIndex + num2) % (this.enterChatHistory.Count + 1) + this.enterChatHistory.Count + 1) % (this.enterChatHistory.Count + 1);
+				this.enterChatHistoryIndex = ((this.enterChatHistoryIndex + historyStep) % (this.enterChatHistory.Count + 1) + this.enterChatHistory.Count + 1) % (this.enterChatHistory.Count + 1);
 				if (this.enterChatHistoryIndex == 0)
 				{
 					this.ChatEntryInput.value = "";
@@ -259,14 +253,14 @@ public class ChatWindow : MonoBehaviour
 
 	public void OnScrollUpClicked(GameObject _go)
 	{
-		int b = Math.Max(0, this.numCurTab - this.ChatLines.Length);
-		this.ScrollBar.value = Math.Min((float)b, this.ScrollBar.value - 1f / (float)b);
+		int maxStartIndex = Math.Max(0, this.numCurTab - this.ChatLines.Length);
+		this.ScrollBar.value = Math.Min((float)maxStartIndex, this.ScrollBar.value - 1f / maxStartIndex);
 	}
 
 	public void OnScrollDownClicked(GameObject _go)
 	{
-		int b = Math.Max(0, this.numCurTab - this.ChatLines.Length);
-		this.ScrollBar.value = Math.Max(0f, this.ScrollBar.value + 1f / (float)b);
+		int maxStartIndex = Math.Max(0, this.numCurTab - this.ChatLines.Length);
+		this.ScrollBar.value = Math.Max(0f, this.ScrollBar.value + 1f / maxStartIndex);
 	}
 
 	public void OnChatArrived(string charName, string chatStr)
@@ -349,12 +343,11 @@ public class ChatWindow : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		int num4 = 0;
-		GameObject gameObject = this.ChatLines[num3];
-		UILabel component = gameObject.transform.Find("Label").GetComponent<UILabel>();
+		int lineIndex = 0;
+		int widgetIndex = 0;
+		int widgetLineIndex = 0;
+		GameObject chatLine = this.ChatLines[widgetIndex];
+		UILabel label = chatLine.transform.Find("Label").GetComponent<UILabel>();
 		float time = Time.time;
 		foreach (ChatWindow.ChatEntry current in this.allCurTab)
 		{
@@ -363,75 +356,74 @@ public class ChatWindow : MonoBehaviour
 			// 2 lines. Only the shown tab's entries are measured and added to its total.
 			if (current.NumLines == -1)
 			{
-				component.text = current.ChatStr;
-				component.fontSize = ChatWindow.ChatFontSize;
-				current.NumLines = (int)Mathf.Round((float)component.height / ((float)component.fontSize * 1.375f));
+				label.text = current.ChatStr;
+				label.fontSize = ChatWindow.ChatFontSize;
+				current.NumLines = (int)Mathf.Round(label.height / (label.fontSize * 1.375f));
 				this.numCurTab += current.NumLines;
 			}
-			// num counts lines above this entry from the newest. The entry is drawn once its last
-			// line reaches chatStartIndex.
-			if (this.chatStartIndex <= num + (current.NumLines - 1))
+			// lineIndex counts lines above this entry from the newest. The entry is drawn once its
+			// last line reaches chatStartIndex.
+			if (this.chatStartIndex <= lineIndex + (current.NumLines - 1))
 			{
-				int num5 = num + current.NumLines - this.chatStartIndex;
+				int visibleLines = lineIndex + current.NumLines - this.chatStartIndex;
 				Debug.Log(string.Concat(new object[]
 				{
 					"entry ",
 					current.ChatStr.Substring(0, Math.Min(5, current.ChatStr.Length)),
 					", lineIndex: ",
-					num,
+					lineIndex,
 					", NumLines: ",
 					current.NumLines,
 					", WidgetLineIndex: ",
-					num4,
+					widgetLineIndex,
 					", ChatStartIndex ",
 					this.chatStartIndex,
 					", Visible Lines: ",
-					num + current.NumLines - this.chatStartIndex,
+					lineIndex + current.NumLines - this.chatStartIndex,
 					" Height: ",
-					component.height,
+					label.height,
 					", FontSize: ",
-					component.fontSize
+					label.fontSize
 				}));
 				// UpdateChatTweens parses this name back as an index.
-				gameObject.name = num.ToString();
-				component.text = current.ChatStr;
-				component.fontSize = ChatWindow.ChatFontSize;
+				chatLine.name = lineIndex.ToString();
+				label.text = current.ChatStr;
+				label.fontSize = ChatWindow.ChatFontSize;
 				// Offset is lines times (int)(fontSize * 1.375) plus 2 px per line. Example: 3
 				// lines at size 16 give 3 * 22 + 6 = 72.
-				int num6 = num5 * (int)((float)component.fontSize * 1.375f) + num5 * 2;
-				gameObject.transform.localPosition = new Vector3(0f, (float)num6, 0f);
-				gameObject.SetActive(true);
-				float num7 = time - current.TimeArrived;
+				int offsetY = visibleLines * (int)(label.fontSize * 1.375f) + visibleLines * 2;
+				chatLine.transform.localPosition = new Vector3(0f, offsetY, 0f);
+				chatLine.SetActive(true);
+				float age = time - current.TimeArrived;
 				if (!this.alwaysShowWindow)
 				{
-					if (num7 < ChatWindow.c_chatFadeDelay)
+					if (age < ChatWindow.c_chatFadeDelay)
 					{
-						this.lineAlphaComps[num3].delay = ChatWindow.c_chatFadeDelay - num7 / ChatWindow.c_chatFadeDelay;
-						this.lineAlphaComps[num3].enabled = true;
-						this.lineAlphaComps[num3].Reset();
+						this.lineAlphaComps[widgetIndex].delay = ChatWindow.c_chatFadeDelay - age / ChatWindow.c_chatFadeDelay;
+						this.lineAlphaComps[widgetIndex].enabled = true;
+						this.lineAlphaComps[widgetIndex].Reset();
 					}
 					else
 					{
-						this.lineAlphaComps[num3].value = 0f;
-						this.lineAlphaComps[num3].enabled = false;
+						this.lineAlphaComps[widgetIndex].value = 0f;
+						this.lineAlphaComps[widgetIndex].enabled = false;
 					}
 				}
-				num3++;
-				num4 += Math.Min(current.NumLines, num + current.NumLines - this.chatStartIndex);
+				widgetIndex++;
+				widgetLineIndex += Math.Min(current.NumLines, lineIndex + current.NumLines - this.chatStartIndex);
 				// Stops once the widget lines are filled. Widgets left over are hidden below.
-				if (num4 >= this.ChatLines.Length)
+				if (widgetLineIndex >= this.ChatLines.Length)
 				{
 					break;
 				}
-				gameObject = this.ChatLines[num3];
-				component = gameObject.transform.Find("Label").GetComponent<UILabel>();
+				chatLine = this.ChatLines[widgetIndex];
+				label = chatLine.transform.Find("Label").GetComponent<UILabel>();
 			}
-			num2++;
-			num += current.NumLines;
+			lineIndex += current.NumLines;
 		}
-		if (num3 < this.ChatLines.Length)
+		if (widgetIndex < this.ChatLines.Length)
 		{
-			for (int i = num3; i < this.ChatLines.Length; i++)
+			for (int i = widgetIndex; i < this.ChatLines.Length; i++)
 			{
 				this.ChatLines[i].gameObject.SetActive(false);
 			}
@@ -461,14 +453,12 @@ public class ChatWindow : MonoBehaviour
 	private void UpdateChatTweens()
 	{
 		float time = Time.time;
-		TweenAlpha[] array = this.lineAlphaComps;
-		for (int i = 0; i < array.Length; i++)
+		foreach (TweenAlpha tweenAlpha in this.lineAlphaComps)
 		{
-			TweenAlpha tweenAlpha = array[i];
-			int num;
-			if (int.TryParse(tweenAlpha.gameObject.name, out num) && num < this.allCurTab.Count && time - this.allCurTab[num].TimeArrived < ChatWindow.c_chatFadeDelay)
+			int index;
+			if (int.TryParse(tweenAlpha.gameObject.name, out index) && index < this.allCurTab.Count && time - this.allCurTab[index].TimeArrived < ChatWindow.c_chatFadeDelay)
 			{
-				tweenAlpha.delay = ChatWindow.c_chatFadeDelay - (time - this.allCurTab[num].TimeArrived) / ChatWindow.c_chatFadeDelay;
+				tweenAlpha.delay = ChatWindow.c_chatFadeDelay - (time - this.allCurTab[index].TimeArrived) / ChatWindow.c_chatFadeDelay;
 				tweenAlpha.enabled = true;
 				tweenAlpha.Reset();
 			}
@@ -488,21 +478,21 @@ public class ChatWindow : MonoBehaviour
 	/// </summary>
 	private bool IsMouseOverPanel(Vector3 _mousePosition)
 	{
-		float uIScale = GameObjectSingleton<ApplicationController>.Instance.GameUI.UIScale;
-		float num = _mousePosition.x * uIScale - base.transform.localPosition.x;
-		float num2 = _mousePosition.y * uIScale - base.transform.localPosition.y;
-		UIWidget component = this.chatBG.GetComponent<UIWidget>();
-		if (num >= 0f && num < (float)component.width && num2 >= 0f && num2 < (float)component.height)
+		float uiScale = GameObjectSingleton<ApplicationController>.Instance.GameUI.UIScale;
+		float x = _mousePosition.x * uiScale - base.transform.localPosition.x;
+		float y = _mousePosition.y * uiScale - base.transform.localPosition.y;
+		UIWidget widget = this.chatBG.GetComponent<UIWidget>();
+		if (x >= 0f && x < widget.width && y >= 0f && y < widget.height)
 		{
 			return true;
 		}
-		component = this.ChatButton.GetComponent<UIWidget>();
-		if (num >= component.transform.localPosition.x && num < component.transform.localPosition.x + (float)component.width && num2 >= component.transform.localPosition.y && num2 < component.transform.localPosition.y + (float)component.height)
+		widget = this.ChatButton.GetComponent<UIWidget>();
+		if (x >= widget.transform.localPosition.x && x < widget.transform.localPosition.x + widget.width && y >= widget.transform.localPosition.y && y < widget.transform.localPosition.y + widget.height)
 		{
 			return true;
 		}
-		component = this.SystemButton.GetComponent<UIWidget>();
-		return num >= component.transform.localPosition.x && num < component.transform.localPosition.x + (float)component.width && num2 >= component.transform.localPosition.y && num2 < component.transform.localPosition.y + (float)component.height;
+		widget = this.SystemButton.GetComponent<UIWidget>();
+		return x >= widget.transform.localPosition.x && x < widget.transform.localPosition.x + widget.width && y >= widget.transform.localPosition.y && y < widget.transform.localPosition.y + widget.height;
 	}
 
 	private void OnSystemClicked(GameObject _go)
