@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x02000531 RID: 1329
 public class BoneMap : MonoBehaviour
 {
-	// Token: 0x0600203D RID: 8253 RVA: 0x0009FED0 File Offset: 0x0009E0D0
 	public void Load(Transform objectRoot, SkinnedMeshRenderer skinnedRenderer)
 	{
 		// A missing root bone disables this object but still lets the bone list be applied.

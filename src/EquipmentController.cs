@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using UnityEngine;
 
-// Token: 0x02000536 RID: 1334
 public class EquipmentController : MonoBehaviour
 {
-	// Token: 0x0600204D RID: 8269 RVA: 0x000A06F8 File Offset: 0x0009E8F8
 	public bool CanShowEquipment(GameObject _meshGameObj, string _equipSlot)
 	{
 		SkinnedMeshRenderer componentInChildren = _meshGameObj.GetComponentInChildren<SkinnedMeshRenderer>();
@@ -27,7 +25,6 @@ public class EquipmentController : MonoBehaviour
 		return !(componentInChildren2 != null) || !(componentInChildren2.GetRootBoneTrans(base.transform) == null);
 	}
 
-	// Token: 0x0600204E RID: 8270 RVA: 0x000A0764 File Offset: 0x0009E964
 	public void OnEquip(GameObject equipmentObj)
 	{
 		SkinnedMeshRenderer[] componentsInChildren = equipmentObj.transform.GetComponentsInChildren<SkinnedMeshRenderer>();
@@ -79,7 +76,6 @@ public class EquipmentController : MonoBehaviour
 		}
 	}
 
-	// Token: 0x0600204F RID: 8271 RVA: 0x000A0914 File Offset: 0x0009EB14
 	public void OnUnequip(GameObject equipmentObj)
 	{
 		// The unequip order differs from equip: the bone maps return objects before MeshRenderer
@@ -110,9 +106,7 @@ public class EquipmentController : MonoBehaviour
 		}
 	}
 
-	// Token: 0x04001256 RID: 4694
 	public bool UsesHumanRig;
 
-	// Token: 0x04001257 RID: 4695
 	public string[] SkinnedOverride;
 }

@@ -3,22 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// Token: 0x0200023D RID: 573
 public class MeshReplacement : MonoBehaviour
 {
-	// Token: 0x06000F0C RID: 3852 RVA: 0x00045DE7 File Offset: 0x00043FE7
 	public void OnEquip(Transform objectRoot)
 	{
 		this.DoReplacement(objectRoot, false);
 	}
 
-	// Token: 0x06000F0D RID: 3853 RVA: 0x00045DF1 File Offset: 0x00043FF1
 	public void OnUnequip(Transform objectRoot)
 	{
 		this.DoReplacement(objectRoot, true);
 	}
 
-	// Token: 0x06000F0E RID: 3854 RVA: 0x00045DFC File Offset: 0x00043FFC
 	public bool Hides(Transform otherSkinnedMesh)
 	{
 		// Names must match exactly; ReplaceMeshes must not be null here.
@@ -32,7 +28,6 @@ public class MeshReplacement : MonoBehaviour
 		return false;
 	}
 
-	// Token: 0x06000F0F RID: 3855 RVA: 0x00045E34 File Offset: 0x00044034
 	private void DoReplacement(Transform objectRoot, bool isActive)
 	{
 		// Despite its name, isActive true means restore (unequip) and false means hide (equip).

@@ -1,10 +1,7 @@
 using UnityEngine;
 
-// Token: 0x02000112 RID: 274
 public class ReaperRayParent : MonoBehaviour
 {
-	// Token: 0x17000180 RID: 384
-	// (get) Token: 0x06000751 RID: 1873 RVA: 0x00031F54 File Offset: 0x00030154
 	public Transform target
 	{
 		get
@@ -19,12 +16,10 @@ public class ReaperRayParent : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06000752 RID: 1874 RVA: 0x00002050 File Offset: 0x00000250
 	private void Start()
 	{
 	}
 
-	// Token: 0x06000753 RID: 1875 RVA: 0x00031F74 File Offset: 0x00030174
 	private void LateUpdate()
 	{
 		// Children are toggled every frame, so they reappear as soon as a shield instance exists

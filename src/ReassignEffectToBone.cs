@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 
-// Token: 0x02000113 RID: 275
 public class ReassignEffectToBone : MonoBehaviour
 {
-	// Token: 0x06000755 RID: 1877 RVA: 0x00032010 File Offset: 0x00030210
 	private void Start()
 	{
 		// The bone search starts at the grandparent, so an unparented effect has no hierarchy to
@@ -24,7 +22,6 @@ public class ReassignEffectToBone : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06000756 RID: 1878 RVA: 0x00002050 File Offset: 0x00000250
 	private void OnDestroy()
 	{
 		// ObjToReassign may have been moved under another bone, so it is destroyed here or it

@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 
-// Token: 0x02000114 RID: 276
 public class SacredCactusEffect : ScreenEffect
 {
-	// Token: 0x06000758 RID: 1880 RVA: 0x000320A0 File Offset: 0x000302A0
 	private void Update()
 	{
 		// The counter rises by 1/framesPerUpdate per frame; at the default 10 it passes 5 after
@@ -32,7 +30,6 @@ public class SacredCactusEffect : ScreenEffect
 		}
 	}
 
-	// Token: 0x06000759 RID: 1881 RVA: 0x00032210 File Offset: 0x00030410
 	private void Start()
 	{
 		// This needs an object named "Main Camera" in the scene; without one gameObject is null
@@ -56,7 +53,6 @@ public class SacredCactusEffect : ScreenEffect
 		this.grainEffect.scratchTexture = (Resources.Load("DrugEffect") as Texture);
 	}
 
-	// Token: 0x0600075A RID: 1882 RVA: 0x0003230C File Offset: 0x0003050C
 	private void UpdateStrength()
 	{
 		// Strength is rounded to a whole frame count; a result of 0 makes the Update step
@@ -64,7 +60,6 @@ public class SacredCactusEffect : ScreenEffect
 		this.framesPerUpdate = (float)((int)Math.Round(this.strength));
 	}
 
-	// Token: 0x0600075B RID: 1883 RVA: 0x00032324 File Offset: 0x00030524
 	private void OnDestroy()
 	{
 		// Only the glow this effect added is removed, while the noise and vortex are always its
@@ -77,24 +72,17 @@ public class SacredCactusEffect : ScreenEffect
 		UnityEngine.Object.Destroy(this.vortexEffect);
 	}
 
-	// Token: 0x04000760 RID: 1888
 	private NoiseEffect grainEffect;
 
-	// Token: 0x04000761 RID: 1889
 	private GlowEffect glowEffect;
 
-	// Token: 0x04000762 RID: 1890
 	private VortexEffect vortexEffect;
 
-	// Token: 0x04000763 RID: 1891
 	private float counter;
 
-	// Token: 0x04000764 RID: 1892
 	private System.Random random = new System.Random();
 
-	// Token: 0x04000765 RID: 1893
 	private float framesPerUpdate = 10f;
 
-	// Token: 0x04000766 RID: 1894
 	private float DrugUpdate = 20f;
 }

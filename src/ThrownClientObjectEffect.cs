@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using UnityEngine;
 
-// Token: 0x02000118 RID: 280
 public class ThrownClientObjectEffect : ProjectileEffect
 {
-	// Token: 0x0600076C RID: 1900 RVA: 0x00032480 File Offset: 0x00030680
 	private void Start()
 	{
 		// Any arg read below is null when absent; float.Parse uses the invariant culture and throws
@@ -56,7 +54,6 @@ public class ThrownClientObjectEffect : ProjectileEffect
 		gameObject.GetComponent<DynamicObject>().Color = UnityUtil.ConvertToColor(uint.Parse(value3, NumberStyles.AllowHexSpecifier));
 	}
 
-	// Token: 0x0600076D RID: 1901 RVA: 0x000326C4 File Offset: 0x000308C4
 	private void Update()
 	{
 		base.DoUpdate();
@@ -71,7 +68,6 @@ public class ThrownClientObjectEffect : ProjectileEffect
 		this.projectile.transform.localEulerAngles = new Vector3(this.projectile.transform.localEulerAngles.x, this.projectile.transform.localEulerAngles.y + this.rotationSpeed * Time.deltaTime, this.projectile.transform.localEulerAngles.z);
 	}
 
-	// Token: 0x0600076E RID: 1902 RVA: 0x0000A888 File Offset: 0x00008A88
 	private void OnDestroy()
 	{
 		base.DoOnDestroy();
@@ -83,18 +79,13 @@ public class ThrownClientObjectEffect : ProjectileEffect
 		UnityEngine.Object.Destroy(this.projectile);
 	}
 
-	// Token: 0x04000770 RID: 1904
 	public float initialRotationZ = 90f;
 
-	// Token: 0x04000771 RID: 1905
 	private float rotationSpeed;
 
-	// Token: 0x04000772 RID: 1906
 	private GameObject projectile;
 
-	// Token: 0x04000773 RID: 1907
 	private bool hittingGround;
 
-	// Token: 0x04000774 RID: 1908
 	public AnimationCurve throwGround;
 }

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-// Token: 0x0200011A RID: 282
 public class VerticalDisplacement : MonoBehaviour
 {
-	// Token: 0x06000770 RID: 1904 RVA: 0x0003286C File Offset: 0x00030A6C
 	private void LateUpdate()
 	{
 		// If either wave value is zero the object sits at a fixed offset; this needs a parent.
@@ -16,12 +14,9 @@ public class VerticalDisplacement : MonoBehaviour
 		base.transform.position = base.transform.parent.position + new Vector3(0f, this.displacement, 0f);
 	}
 
-	// Token: 0x04000777 RID: 1911
 	public float displacement = 1f;
 
-	// Token: 0x04000778 RID: 1912
 	public float waveAmplitude;
 
-	// Token: 0x04000779 RID: 1913
 	public float waveFrequency;
 }

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-// Token: 0x0200011B RID: 283
 public class WispBeamEffect : BeamEffect
 {
-	// Token: 0x06000772 RID: 1906 RVA: 0x00032914 File Offset: 0x00030B14
 	public override void SetBeamLength(float _beamLength)
 	{
 		base.SetBeamLength(_beamLength);
@@ -23,15 +21,12 @@ public class WispBeamEffect : BeamEffect
 		shape.radius = _beamLength / 2f;
 	}
 
-	// Token: 0x04000781 RID: 1921
 	[SerializeField]
 	private LineRenderer beamRenderer;
 
-	// Token: 0x04000782 RID: 1922
 	[SerializeField]
 	private Transform beamEnd;
 
-	// Token: 0x04000783 RID: 1923
 	[SerializeField]
 	private ParticleSystem lightningEffect;
 }
