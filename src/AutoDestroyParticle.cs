@@ -53,8 +53,7 @@ public class AutoDestroyParticle : MonoBehaviour
 			base.StartCoroutine(this._WaitForSecondsThenDestroy(this.Lifetime));
 			if (this.EmitterLifetimePct < 1f)
 			{
-				ParticleSystem[] componentsInChildren = base.transform.GetComponentsInChildren<ParticleSystem>();
-				foreach (ParticleSystem ps in componentsInChildren)
+				foreach (ParticleSystem ps in base.transform.GetComponentsInChildren<ParticleSystem>())
 				{
 					// Emission stops early so the last particles can finish before the destroy.
 					// Lifetime 4, startLifetime 1 and pct 0.5 give min(3, 2) = 2 seconds.
@@ -62,8 +61,7 @@ public class AutoDestroyParticle : MonoBehaviour
 					base.StartCoroutine(this._WaitForSecondsThenStopEmitter(duration, ps));
 				}
 			}
-			FadeInOutShaderColor[] componentsInChildren2 = base.transform.GetComponentsInChildren<FadeInOutShaderColor>();
-			foreach (FadeInOutShaderColor fadeInOutShaderColor in componentsInChildren2)
+			foreach (FadeInOutShaderColor fadeInOutShaderColor in base.transform.GetComponentsInChildren<FadeInOutShaderColor>())
 			{
 				if (fadeInOutShaderColor.FadeOutSpeed != 0f)
 				{
@@ -82,8 +80,7 @@ public class AutoDestroyParticle : MonoBehaviour
 					}
 				}
 			}
-			LineRendererFadeInOut[] componentsInChildren3 = base.transform.GetComponentsInChildren<LineRendererFadeInOut>();
-			foreach (LineRendererFadeInOut lineRendererFadeInOut in componentsInChildren3)
+			foreach (LineRendererFadeInOut lineRendererFadeInOut in base.transform.GetComponentsInChildren<LineRendererFadeInOut>())
 			{
 				if (lineRendererFadeInOut.FadeOutSpeed != 0f)
 				{
@@ -100,16 +97,16 @@ public class AutoDestroyParticle : MonoBehaviour
 					lineRendererFadeInOut.Init();
 				}
 			}
-			RFX4_ShaderFloatCurve[] componentsInChildren4 = base.GetComponentsInChildren<RFX4_ShaderFloatCurve>();
-			for (int k = 0; k < componentsInChildren4.Length; k++)
+			RFX4_ShaderFloatCurve[] floatCurves = base.GetComponentsInChildren<RFX4_ShaderFloatCurve>();
+			for (int k = 0; k < floatCurves.Length; k++)
 			{
 				// Curves and gradients are stretched over Lifetime.
-				componentsInChildren4[k].GraphTimeMultiplier = this.Lifetime;
+				floatCurves[k].GraphTimeMultiplier = this.Lifetime;
 			}
-			RFX4_ShaderColorGradient[] componentsInChildren5 = base.GetComponentsInChildren<RFX4_ShaderColorGradient>();
-			for (int l = 0; l < componentsInChildren5.Length; l++)
+			RFX4_ShaderColorGradient[] colorGradients = base.GetComponentsInChildren<RFX4_ShaderColorGradient>();
+			for (int l = 0; l < colorGradients.Length; l++)
 			{
-				componentsInChildren5[l].TimeMultiplier = this.Lifetime;
+				colorGradients[l].TimeMultiplier = this.Lifetime;
 			}
 		}
 	}
@@ -119,15 +116,15 @@ public class AutoDestroyParticle : MonoBehaviour
 		// An empty array never triggers the destroy.
 		if (this.ps != null && this.ps.Length > 0)
 		{
-			bool flag = true;
+			bool allDead = true;
 			for (int i = 0; i < this.ps.Length; i++)
 			{
 				if (this.ps[i].IsAlive())
 				{
-					flag = false;
+					allDead = false;
 				}
 			}
-			if (flag)
+			if (allDead)
 			{
 				UnityEngine.Object.Destroy(base.gameObject);
 			}

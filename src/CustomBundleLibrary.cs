@@ -48,8 +48,7 @@ public class CustomBundleLibrary
 				if (customBundles[bundleData.ModBundleName].ModLoadError != null)
 				{
 					Debug.Log("[LoadCustomBundles] Version file error: " + customBundles[bundleData.ModBundleName].ModLoadError);
-					int num = retries;
-					retries = num - 1;
+					retries--;
 					if (retries > 0)
 					{
 						customBundles[bundleData.ModBundleName].ModLoadError = null;
@@ -70,8 +69,7 @@ public class CustomBundleLibrary
 					if (customBundles[bundleData.ModBundleName].ModLoadError != null)
 					{
 						Debug.Log("[LoadCustomBundles] Bundle file error: " + customBundles[bundleData.ModBundleName].ModLoadError);
-						int num = retries;
-						retries = num - 1;
+						retries--;
 						if (retries > 0)
 						{
 							CurBundleProgress = 0f;

@@ -6,8 +6,8 @@ public class EquipmentController : MonoBehaviour
 {
 	public bool CanShowEquipment(GameObject _meshGameObj, string _equipSlot)
 	{
-		SkinnedMeshRenderer componentInChildren = _meshGameObj.GetComponentInChildren<SkinnedMeshRenderer>();
-		if (componentInChildren != null)
+		SkinnedMeshRenderer skinnedMesh = _meshGameObj.GetComponentInChildren<SkinnedMeshRenderer>();
+		if (skinnedMesh != null)
 		{
 			// A skinned mesh on a non-human rig is shown only if its slot appears in
 			// SkinnedOverride.
@@ -19,47 +19,47 @@ public class EquipmentController : MonoBehaviour
 				}
 			}
 		}
-		ManualBoneMap componentInChildren2 = _meshGameObj.GetComponentInChildren<ManualBoneMap>();
+		ManualBoneMap boneMap = _meshGameObj.GetComponentInChildren<ManualBoneMap>();
 		// It passes when there is no ManualBoneMap, or when that map's root bone can be found
 		// under this character.
-		return !(componentInChildren2 != null) || !(componentInChildren2.GetRootBoneTrans(base.transform) == null);
+		return boneMap == null || boneMap.GetRootBoneTrans(base.transform) != null;
 	}
 
 	public void OnEquip(GameObject equipmentObj)
 	{
-		SkinnedMeshRenderer[] componentsInChildren = equipmentObj.transform.GetComponentsInChildren<SkinnedMeshRenderer>();
-		foreach (SkinnedMeshRenderer skinnedMeshRenderer in componentsInChildren)
+		SkinnedMeshRenderer[] skinnedMeshes = equipmentObj.transform.GetComponentsInChildren<SkinnedMeshRenderer>();
+		foreach (SkinnedMeshRenderer skinnedMeshRenderer in skinnedMeshes)
 		{
-			BoneMap component = skinnedMeshRenderer.GetComponent<BoneMap>();
-			if (component != null)
+			BoneMap boneMap = skinnedMeshRenderer.GetComponent<BoneMap>();
+			if (boneMap != null)
 			{
 				// Bones are bound before replacements run, while this character is the search
 				// root.
-				component.Load(base.transform, skinnedMeshRenderer);
+				boneMap.Load(base.transform, skinnedMeshRenderer);
 			}
-			MeshReplacement component2 = skinnedMeshRenderer.GetComponent<MeshReplacement>();
-			if (component2 != null)
+			MeshReplacement meshReplacement = skinnedMeshRenderer.GetComponent<MeshReplacement>();
+			if (meshReplacement != null)
 			{
-				component2.OnEquip(base.transform);
+				meshReplacement.OnEquip(base.transform);
 			}
 		}
 		foreach (MeshRenderer meshRenderer in equipmentObj.transform.GetComponentsInChildren<MeshRenderer>())
 		{
-			MeshReplacement component3 = meshRenderer.GetComponent<MeshReplacement>();
-			if (component3 != null)
+			MeshReplacement meshReplacement = meshRenderer.GetComponent<MeshReplacement>();
+			if (meshReplacement != null)
 			{
-				component3.OnEquip(base.transform);
+				meshReplacement.OnEquip(base.transform);
 			}
 		}
 		// The search covers the whole parent, so meshes hidden by gear already worn also hide
 		// parts of the new equipment.
-		MeshReplacement[] componentsInChildren3 = base.transform.parent.GetComponentsInChildren<MeshReplacement>();
+		MeshReplacement[] meshReplacements = base.transform.parent.GetComponentsInChildren<MeshReplacement>();
 		int j = 0;
-		while (j < componentsInChildren3.Length)
+		while (j < meshReplacements.Length)
 		{
-			MeshReplacement meshReplace = componentsInChildren3[j];
+			MeshReplacement meshReplace = meshReplacements[j];
 			// A replacement never hides its own renderer.
-			foreach (SkinnedMeshRenderer obj in componentsInChildren.Where((SkinnedMeshRenderer item) => item.transform != meshReplace.transform && meshReplace.Hides(item.transform)))
+			foreach (SkinnedMeshRenderer obj in skinnedMeshes.Where((SkinnedMeshRenderer item) => item.transform != meshReplace.transform && meshReplace.Hides(item.transform)))
 			{
 				obj.gameObject.SetActive(false);
 			}
@@ -82,10 +82,10 @@ public class EquipmentController : MonoBehaviour
 		// replacements are undone.
 		foreach (SkinnedMeshRenderer skinnedMeshRenderer in equipmentObj.transform.GetComponentsInChildren<SkinnedMeshRenderer>())
 		{
-			MeshReplacement component = skinnedMeshRenderer.GetComponent<MeshReplacement>();
-			if (component != null)
+			MeshReplacement meshReplacement = skinnedMeshRenderer.GetComponent<MeshReplacement>();
+			if (meshReplacement != null)
 			{
-				component.OnUnequip(base.transform);
+				meshReplacement.OnUnequip(base.transform);
 			}
 		}
 		ManualBoneMap[] components = equipmentObj.GetComponents<ManualBoneMap>();
@@ -98,10 +98,10 @@ public class EquipmentController : MonoBehaviour
 		}
 		foreach (MeshRenderer meshRenderer in equipmentObj.transform.GetComponentsInChildren<MeshRenderer>())
 		{
-			MeshReplacement component2 = meshRenderer.GetComponent<MeshReplacement>();
-			if (component2 != null)
+			MeshReplacement meshReplacement = meshRenderer.GetComponent<MeshReplacement>();
+			if (meshReplacement != null)
 			{
-				component2.OnUnequip(base.transform);
+				meshReplacement.OnUnequip(base.transform);
 			}
 		}
 	}

@@ -9,49 +9,49 @@ public class ThrownClientObjectEffect : ProjectileEffect
 		// Any arg read below is null when absent; float.Parse uses the invariant culture and throws
 		// on bad text.
 		base.DoStart();
-		string value = UnityUtil.ExtractEffectArg(this.EffectArgs, "ThrowOnGround");
-		string text = UnityUtil.ExtractEffectArg(this.EffectArgs, "DestroyDelay");
-		if (text != null)
+		string throwOnGroundArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "ThrowOnGround");
+		string destroyDelayArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "DestroyDelay");
+		if (destroyDelayArg != null)
 		{
-			this.DestroyDelay = float.Parse(text, CultureInfo.InvariantCulture);
+			this.DestroyDelay = float.Parse(destroyDelayArg, CultureInfo.InvariantCulture);
 		}
-		string text2 = UnityUtil.ExtractEffectArg(this.EffectArgs, "InitialRotation");
-		if (text2 != null)
+		string initialRotationArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "InitialRotation");
+		if (initialRotationArg != null)
 		{
-			this.initialRotationZ = float.Parse(text2, CultureInfo.InvariantCulture);
+			this.initialRotationZ = float.Parse(initialRotationArg, CultureInfo.InvariantCulture);
 		}
 		// ThrowOnGround only has to be present, its value is ignored, and it swaps the flight
 		// curve for throwGround.
-		if (value != null)
+		if (throwOnGroundArg != null)
 		{
 			this.hittingGround = true;
 			this.curveY = this.throwGround;
 		}
-		string text3 = UnityUtil.ExtractEffectArg(this.EffectArgs, "RotationSpeed");
-		string value2 = UnityUtil.ExtractEffectArg(this.EffectArgs, "ClientId");
-		string value3 = UnityUtil.ExtractEffectArg(this.EffectArgs, "Hue");
-		string text4 = UnityUtil.ExtractEffectArg(this.EffectArgs, "Scale");
-		if (text4 == null)
+		string rotationSpeedArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "RotationSpeed");
+		string clientIdArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "ClientId");
+		string hueArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "Hue");
+		string scaleArg = UnityUtil.ExtractEffectArg(this.EffectArgs, "Scale");
+		if (scaleArg == null)
 		{
 			// This default is never parsed in the code shown.
-			text4 = "1.0f";
+			scaleArg = "1.0f";
 		}
-		if (text3 != null)
+		if (rotationSpeedArg != null)
 		{
-			this.rotationSpeed = float.Parse(text3, CultureInfo.InvariantCulture);
+			this.rotationSpeed = float.Parse(rotationSpeedArg, CultureInfo.InvariantCulture);
 		}
 		string assetBundle = UnityUtil.ExtractEffectArg(this.EffectArgs, "CustomAssetBundle");
 		// ClientId and Hue have no fallback, so a missing one makes int.Parse or uint.Parse throw.
 		// The object spawns one unit below this effect.
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(ClientObjectManager.Instance.LoadClientObject(int.Parse(value2), assetBundle), base.gameObject.transform.position - new Vector3(0f, 1f, 0f), default(Quaternion));
-		gameObject.transform.parent = base.gameObject.transform;
+		GameObject thrownObj = UnityEngine.Object.Instantiate<GameObject>(ClientObjectManager.Instance.LoadClientObject(int.Parse(clientIdArg), assetBundle), base.gameObject.transform.position - new Vector3(0f, 1f, 0f), default(Quaternion));
+		thrownObj.transform.parent = base.gameObject.transform;
 		// The spin is applied to the local Y angle even though the field is named Z.
-		gameObject.transform.localEulerAngles = new Vector3(gameObject.transform.localEulerAngles.x, gameObject.transform.localEulerAngles.y + this.initialRotationZ, gameObject.transform.localEulerAngles.z);
-		this.projectile = gameObject;
+		thrownObj.transform.localEulerAngles = new Vector3(thrownObj.transform.localEulerAngles.x, thrownObj.transform.localEulerAngles.y + this.initialRotationZ, thrownObj.transform.localEulerAngles.z);
+		this.projectile = thrownObj;
 		// The template's DynamicObject has had no Initialize to link its ClientObject, which the hue's
 		// shader refresh reads. Hue is parsed as plain hex digits; a "0x" prefix is not accepted.
-		gameObject.GetComponent<DynamicObject>().ClientObjComp = gameObject.GetComponent<ClientObject>();
-		gameObject.GetComponent<DynamicObject>().Color = UnityUtil.ConvertToColor(uint.Parse(value3, NumberStyles.AllowHexSpecifier));
+		thrownObj.GetComponent<DynamicObject>().ClientObjComp = thrownObj.GetComponent<ClientObject>();
+		thrownObj.GetComponent<DynamicObject>().Color = UnityUtil.ConvertToColor(uint.Parse(hueArg, NumberStyles.AllowHexSpecifier));
 	}
 
 	private void Update()
