@@ -923,7 +923,7 @@ public class DynamicWindow : FloatingPanel
             width = (float)_actionFormat.Width;
             // The action icon width is clamped to the range 16 to 48 px for the default size, with
             // 64 as the upper limit. 48 is treated as the prefab's base size.
-            width = (float)Math.Max(16, Math.Min(64, width));
+            width = Math.Max(16, Math.Min(OBJECT_ICON_SIZE, width));
         }
 
         // Scale and position the action frame

@@ -1549,12 +1549,12 @@ public class InputController : MonoBehaviour
         // Check if we are in the world or not
         if (UICamera.hoveredObject == null && activePanel == null)
         {
-            if (Input.GetMouseButtonDown(0))
+            if (Input.GetMouseButtonDown(c_MousePrimaryButton))
             {
                 lastPrimaryClickInWorld = true;
             }
 
-            if (Input.GetMouseButtonDown(1))
+            if (Input.GetMouseButtonDown(c_MouseSecondaryButton))
             {
                 lastSecondaryClickInWorld = true;
             }
@@ -1602,12 +1602,12 @@ public class InputController : MonoBehaviour
         // We're over a non-world, non-container window of some type
         else
         {
-            if (Input.GetMouseButtonDown(0))
+            if (Input.GetMouseButtonDown(c_MousePrimaryButton))
             {
                 lastPrimaryClickInWorld = false;
             }
 
-            if (Input.GetMouseButtonDown(1))
+            if (Input.GetMouseButtonDown(c_MouseSecondaryButton))
             {
                 lastSecondaryClickInWorld = false;
             }
