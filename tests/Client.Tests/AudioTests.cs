@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // Job 28: FMOD components run by the player loop.
+    // FMOD components run by the player loop.
     public class AudioTests : EngineTest
     {
         private static void RunSeconds(float seconds) => StandInHost.RunFrames((int)Math.Ceiling(seconds / StandInHost.FrameTime));

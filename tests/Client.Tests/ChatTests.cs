@@ -8,7 +8,7 @@ using ToRegion = ShardsMessages.ClientToRegion;
 
 namespace Client.Tests
 {
-    // Job 11: chat typed in the chat window goes out as ChatMessage; chat and system text from the
+    // Chat typed in the chat window goes out as ChatMessage; chat and system text from the
     // server reach the chat window and the system panels.
     public class ChatTests : SessionTest
     {
@@ -111,7 +111,7 @@ namespace Client.Tests
             Pump(() => !overhead.GetComponentsInChildren<CombatMessageElement>().Any());
         }
 
-        // Job 12 (chat names): the server sets the channel list, picks a channel and pre-fills the chat input.
+        // The server sets the channel list, picks a channel and pre-fills the chat input.
         [Fact]
         public void ScriptMessagesSetChatChannelsAndEnterChat()
         {

@@ -11,7 +11,7 @@ using ToRegion = ShardsMessages.ClientToRegion;
 
 namespace Client.Tests
 {
-    // Job 26: a world entered in edit mode (WorldStateMessage.EditMode) from the game server.
+    // A world entered in edit mode (WorldStateMessage.EditMode) from the game server.
     public class EditModeWorldTests : SessionTest
     {
         public override void Dispose()
@@ -81,7 +81,7 @@ namespace Client.Tests
         }
     }
 
-    // Job 26: object handles, the transform editor and placement previews in the game scene.
+    // Object handles, the transform editor and placement previews in the game scene.
     public class EditToolTests : EngineTest
     {
         private readonly InputRig rig;
@@ -313,7 +313,7 @@ namespace Client.Tests
             Assert.True(Vector3.Distance(new Vector3(5f, 0f, 2f), UnityUtil.CreateFromVec3(answer.Loc)) < 0.01f, answer.Loc.ToString());
         }
 
-        // Job 16 in the same scene: a carried potion clicked onto open ground goes to the ground point under the mouse.
+        // In the same scene: a carried potion clicked onto open ground goes to the ground point under the mouse.
         [Fact]
         public void ACarriedItemClickedOntoTheGroundIsDroppedAtTheGroundPointUnderTheMouse()
         {
@@ -364,7 +364,7 @@ namespace Client.Tests
             Assert.Equal(new Color(1f, 0f, 0f, 0.2f), plot.CubeColor);
         }
 
-        // Job 21, hotbar drag and drop: an action dragged from a hotbar slot on page 3 and let go off
+        // Hotbar drag and drop: an action dragged from a hotbar slot on page 3 and let go off
         // the hotbar is dropped with no slot; let go over another slot it names that slot.
         [Fact]
         public void AnActionDraggedOffTheHotbarIsDroppedWithoutASlot()

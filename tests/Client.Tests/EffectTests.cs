@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // Job 27: effect components run by the player loop.
+    // Effect components run by the player loop.
     public class EffectTests : EngineTest
     {
         private static void RunSeconds(float seconds) => StandInHost.RunFrames((int)Math.Ceiling(seconds / StandInHost.FrameTime));

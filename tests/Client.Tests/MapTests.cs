@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // Job 24: the minimap under the player loop, fed by the server's "UpdateMapMarkers" script message.
+    // The minimap under the player loop, fed by the server's "UpdateMapMarkers" script message.
     public class MinimapTests : EngineTest
     {
         private static readonly Vector3 Home = new Vector3(100f, 0f, 200f);
@@ -132,7 +132,7 @@ namespace Client.Tests
         }
     }
 
-    // Job 24: the map element of a server window (DynamicWindowMapElement) with static and dynamic markers.
+    // The map element of a server window (DynamicWindowMapElement) with static and dynamic markers.
     public class MapWindowTests : UiTest
     {
         private const float Scale = 400f / 1024f;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // Job 29: state handlers and object property scripts react to their object's changes.
+    // State handlers and object property scripts react to their object's changes.
     public class ObjectScriptTests : EngineTest
     {
         private static void SetField(object target, string name, object value) =>

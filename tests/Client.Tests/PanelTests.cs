@@ -141,7 +141,7 @@ namespace Client.Tests
         }
     }
 
-    // Job 20: the game UI's target panel shows the target the server sets and hides when it is cleared.
+    // The game UI's target panel shows the target the server sets and hides when it is cleared.
     public class TargetPanelTests : SessionTest
     {
         [Fact]
@@ -161,7 +161,7 @@ namespace Client.Tests
             Pump(() => !panel.gameObject.activeSelf);
         }
 
-        // Job 25: another player off the screen gets an arrow on the screen's edge; it goes when the player does.
+        // Another player off the screen gets an arrow on the screen's edge; it goes when the player does.
         [Fact]
         public void AnOffScreenPlayerGetsAnEdgeArrow()
         {

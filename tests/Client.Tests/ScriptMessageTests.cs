@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Client.Tests
 {
-    // Job 12: IncomingScriptClientMessage -> ScriptMessageHandler, by groups of related names.
+    // IncomingScriptClientMessage -> ScriptMessageHandler, by groups of related names.
     public class ScriptMessageTests : SessionTest
     {
         private readonly LocalPlayer player;

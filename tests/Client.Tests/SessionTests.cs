@@ -96,7 +96,7 @@ namespace Client.Tests
 
     public class SessionTests : SessionTest
     {
-        // Job 8: WorldStateMessage for a new map -> loading screen, map scene, MapData, camera,
+        // WorldStateMessage for a new map -> loading screen, map scene, MapData, camera,
         // ClientObjectManager and GameUI, settings applied, GameLoadedMessage, HUD once a player exists.
         [Fact]
         public void WorldStateLoadsTheMapAndShowsTheHudOnceThePlayerExists()
@@ -139,7 +139,7 @@ namespace Client.Tests
             return dir;
         }
 
-        // Job 8: a mod bundle is fetched (version file, then the bundle) before the map loads.
+        // A mod bundle is fetched (version file, then the bundle) before the map loads.
         [Fact]
         public void ModBundleIsLoadedBeforeTheMap()
         {
@@ -152,8 +152,8 @@ namespace Client.Tests
             Assert.Equal("Town", ActiveScene);
         }
 
-        // Job 8 (error) and the CustomBundleLibrary.AddBundleToLoad mend: a bundle first listed on a
-        // second map is loaded too, and when it cannot be fetched the error is shown instead of a hang.
+        // A bundle first listed on a second map is loaded too, and when it cannot be fetched the
+        // error is shown instead of a hang.
         [Fact]
         public void BundleAddedOnASecondMapThatFailsShowsItsErrorAndConfirmReturnsToLogin()
         {
@@ -175,7 +175,7 @@ namespace Client.Tests
             Assert.Null(App.ClientModule);
         }
 
-        // Job 8 (error): a map served from a mod bundle that holds no scene is reported, not loaded.
+        // A map served from a mod bundle that holds no scene is reported, not loaded.
         [Fact]
         public void BundleMapWithoutAScene_ShowsAnError()
         {
@@ -186,7 +186,7 @@ namespace Client.Tests
             Assert.Equal(0, Server.Count(ToRegion.GameLoadedMessage.MessageName));
         }
 
-        // Job 9: a transfer to another map goes through the Loading scene and a new game link.
+        // A transfer to another map goes through the Loading scene and a new game link.
         [Fact]
         public void TransferToAnotherMapReloadsAndReconnects()
         {
@@ -203,7 +203,7 @@ namespace Client.Tests
             Assert.Equal(ApplicationController.GameState.Game, App.CurGameState);
         }
 
-        // Job 9: within the same map, remote objects are purged (the player kept), the screen stays
+        // Within the same map, remote objects are purged (the player kept), the screen stays
         // frozen while transferring, and the new link's WorldState ends it.
         [Fact]
         public void TransferWithinTheMapPurgesRemoteObjectsAndFreezesTheScreenUntilDone()
@@ -225,7 +225,7 @@ namespace Client.Tests
             Assert.True(player);
         }
 
-        // Job 9: a failed transfer unfreezes the screen.
+        // A failed transfer unfreezes the screen.
         [Fact]
         public void FailedTransferUnfreezesTheScreen()
         {

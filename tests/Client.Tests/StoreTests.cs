@@ -95,7 +95,7 @@ namespace Client.Tests
             Assert.False(Ui.InGameStorePanel.gameObject.activeSelf);
         }
 
-        // Mend (Part B): ClientModule.cs:1369,1404 Convert.ToUInt64 - the page's order id arrives boxed as an int.
+        // The page's order id arrives boxed as an int.
         [Fact]
         public void FinalizingAPurchaseSendsTheOrderIdAndARefusalIsNotForwarded()
         {

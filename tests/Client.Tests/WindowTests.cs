@@ -242,7 +242,7 @@ namespace Client.Tests
             Assert.True(Pump(() => Responses.Count == 1 && Responses[0].ResultString == "ok"));
         }
 
-        // Mend (Part A): DynamicWindowSkillSlider.cs passes its field as an array, as SendWindowResponse takes.
+        // The slider sends its field as an array, as SendWindowResponse takes.
         [Fact]
         public void ReleasingTheSkillCapSendsTheNewCapInSkillUnits()
         {

@@ -220,7 +220,7 @@ namespace Client.Tests
             Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
 
-        // Mend ClientObjectManager.cs:1829: a property the object did not have at creation.
+        // A property the object did not have at creation.
         [Fact]
         public void PropertyUpdateAddsAPropertyTheObjectDidNotHave()
         {
@@ -350,7 +350,7 @@ namespace Client.Tests
             Assert.Equal(1f, model.GetComponent<Animator>().GetFloat("MountType"));
         }
 
-        // Mend MobileInstance.cs:833: a mobile without a title keeps the name on its base line.
+        // A mobile without a title keeps the name on its base line.
         [Fact]
         public void MobileWithoutTitleKeepsItsNameOnTheBaseLine()
         {
@@ -405,7 +405,7 @@ namespace Client.Tests
             Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
         }
 
-        // Mend ThrownClientObjectEffect.cs:77: a thrown object's flight sound stops with it.
+        // A thrown object's flight sound stops with it.
         [Fact]
         public void ThrownObjectStopsItsFlightSoundWhenDestroyed()
         {
