@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ShardsMessages.ClientToRegion;
 using ShardsMessages.RegionToClient;
 using UnityEngine;
@@ -62,6 +63,27 @@ namespace Client.Tests
             StandInHost.SetAxis("Mouse ScrollWheel", 0f);
             StandInHost.RunFrames(60);
             Assert.True(Zoom() < zoom - 1f, "zoomed from " + zoom + " to " + Zoom());
+        }
+
+        [Fact]
+        public void HoldingTheMiddleButtonRightAfterEnteringTheWorldAndMovingTheMouseTurnsTheCameraWithoutAnError()
+        {
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Transform rotator = rig.Input.GetComponentInChildren<CameraRotation>().transform;
+            float yaw = rotator.eulerAngles.y;
+            Application.logMessageReceived += onLog;
+            StandInHost.SetMousePosition(new Vector3(960f, 540f, 0f));
+            StandInHost.SetMouseButton(2, true);
+            for (float x = 980f; x <= 1160f; x += 20f)
+            {
+                StandInHost.SetMousePosition(new Vector3(x, 540f, 0f));
+                StandInHost.RunFrame();
+            }
+            StandInHost.SetMouseButton(2, false);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
+            Assert.NotEqual(yaw, rotator.eulerAngles.y, 1);
         }
 
         [Fact]

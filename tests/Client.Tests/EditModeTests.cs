@@ -212,6 +212,26 @@ namespace Client.Tests
             Assert.Contains(door.gameObject, editor.SelectedObjects);
         }
 
+        [Fact]
+        public void WhenTheServerMovesTheObjectBeingEditedItShowsThereAndStaysInTheEdit()
+        {
+            ClientObjectTransformEditor editor = BuildTransformEditor();
+            DynamicObject door = AddItem(10, "Door", new Vector3(2f, 0f, 3f));
+            Edit(editor, door, true);
+            door.transform.localScale = new Vector3(4f, 4f, 4f);
+
+            rig.Send(ObjectUpdateMessage.MessageName, new ObjectUpdateMessage
+            {
+                ObjectUpdates = new[] { ObjectWorld.Update(10, new WorldPositionEntity { WorldPos = UnityUtil.ConvertToServerPos(new Vector3(6f, 0f, 5f)) }) }
+            });
+            rig.FlushToClient();
+            Assert.Empty(rig.Chat());
+            Assert.True(Vector3.Distance(new Vector3(6f, 0f, 5f), door.transform.position) < 0.01f, door.transform.position.ToString());
+            Assert.Equal(new Vector3(4f, 4f, 4f), door.transform.localScale);
+            Assert.Contains(door.gameObject, editor.SelectedObjects);
+            Assert.True(editor.TransformPanel.activeSelf);
+        }
+
         // A left-button drag from the selection's handle, as the user makes it.
         private static void DragGizmo(Vector3 _from, Vector3 _to)
         {
@@ -391,6 +411,23 @@ namespace Client.Tests
             StandInHost.SetMouseButton(0, false);
             StandInHost.RunFrames(2);
             Assert.Equal(new[] { ".xo 1 pickupAction hotbar Spell fireball 24", ".xo 1 dropAction hotbar Spell fireball", ".xo 1 pickupAction hotbar Spell fireball 24", ".xo 1 dropAction hotbar Spell fireball 26" }, rig.Chat());
+        }
+
+        [Fact]
+        public void DraggingFromAnEmptyHotbarSlotPicksNothingUpAndLogsNoError()
+        {
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+            UserActionElement empty = rig.UI.ActionPanel.HotbarSlots[2];
+            Application.logMessageReceived += onLog;
+            Drag(empty);
+            UICamera.Notify(empty.gameObject, "OnMouseExit", null);
+            StandInHost.SetMouseButton(0, false);
+            StandInHost.RunFrames(2);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
+            Assert.Empty(rig.Chat());
+            Assert.Null(Object.FindObjectOfType<CursorActionPanel>());
         }
 
         private static void Drag(UserActionElement _slot)

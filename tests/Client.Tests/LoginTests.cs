@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using CoreUtil.ShardEngineMath;
 using EasyAntiCheat.Client.Hydra;
 using GameServer;
 using ShardsMessages.ClientToLogin;
@@ -450,6 +451,52 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ServersBeyondTheRowsWhoseNamesDoNotResolveShowPing9999WithoutErrors()
+        {
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+            var names = new[] { "Alpha", "Beta", "Gamma", "Delta", "Epsilon", "Zeta" };
+            var list = new ServerListMessage { ServerList = names.Select(n => new ServerListItem { addressStr = n.ToLowerInvariant() + ".invalid:3000", serverName = n, maxPlayers = 50 }).ToArray() };
+            StartPeer((LoginHandshake.MessageName, LoginSuccessMessage.MessageName, new LoginSuccessMessage { UserId = "u1", NewsMessage = "" }),
+                (LoginHandshake.MessageName, ServerListMessage.MessageName, list));
+            StartClient();
+            Application.logMessageReceived += onLog;
+            LogIn("alice", "pw");
+            StandInHost.RunFrames(3);
+            Login.ServerList.ScrollBar.value = 1f;
+            StandInHost.RunFrames(2);
+            Application.logMessageReceived -= onLog;
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "2", "3", "4", "5" }, Login.ServerList.ServerEntries.Select(e => e.name));
+            Assert.All(Login.ServerList.ServerEntries, e => Assert.Equal("9999", e.transform.Find("Ping").GetComponent<UILabel>().text));
+        }
+
+        [Fact]
+        public void FreshServerListKeepsTheListScrolledDownOnTheSamePage()
+        {
+            var names = new[] { "Alpha", "Beta", "Gamma", "Delta", "Epsilon", "Zeta" };
+            var list = new ServerListMessage { ServerList = names.Select((n, i) => new ServerListItem { addressStr = "10.0.0." + (i + 1) + ":3000", serverName = n, maxPlayers = 50 }).ToArray() };
+            StartPeer((LoginHandshake.MessageName, LoginSuccessMessage.MessageName, new LoginSuccessMessage { UserId = "u1", NewsMessage = "" }),
+                (LoginHandshake.MessageName, ServerListMessage.MessageName, list));
+            StartClient();
+            LogIn("alice", "pw");
+            Login.ServerList.ScrollBar.value = 1f;
+            StandInHost.RunFrame();
+            string[] page = Login.ServerList.ServerEntries.Select(e => e.transform.Find("ServerName").GetComponent<UILabel>().text).ToArray();
+
+            foreach (ServerListItem item in list.ServerList)
+            {
+                item.maxPlayers = 0;
+            }
+            Peer.SendTo(Peer.Session, ServerListMessage.MessageName, list);
+            Assert.True(Until(() => Login.ServerList.ServerEntries[0].transform.Find("Players").GetComponent<UILabel>().text == "FULL"));
+            StandInHost.RunFrames(2);
+            Assert.Equal(new[] { "2", "3", "4", "5" }, Login.ServerList.ServerEntries.Select(e => e.name));
+            Assert.Equal(page, Login.ServerList.ServerEntries.Select(e => e.transform.Find("ServerName").GetComponent<UILabel>().text));
+        }
+
+        [Fact]
         public void CustomAddressGetsPort3000AndIsSaved()
         {
             StartWithThreeServers();
@@ -532,6 +579,37 @@ namespace Client.Tests
 
             Click("CharacterPanel/Characters/0");
             Assert.True(Until(() => Logged("SelectCharacterMessage CharacterIndex=0")));
+        }
+
+        [Fact]
+        public void FirstCharacterWithAnUnknownBodyShowsNoPreviewAndTheSecondCanStillBeSelected()
+        {
+            var characters = new CharacterListMessage
+            {
+                Characters = new[]
+                {
+                    new CharacterListEntry { CharacterName = "Ghost", HeaderData = new CharListHeaderData { HeaderObjects = new[] { new CharListObjectData { ClientId = 9999, Scale = new Vec3(1, 1, 1) } } } },
+                    new CharacterListEntry { CharacterName = "Hero", HeaderData = new CharListHeaderData { HeaderObjects = new[] { new CharListObjectData { ClientId = 1, Color = 0xFFFFFFFF, Scale = new Vec3(1, 1, 1), Variation = "mage" } } } },
+                },
+                AvailableImmortalType = "Immortal",
+                AllowedCharacterSlots = 4,
+            };
+            var list = new ServerListMessage { ServerList = new[] { new ServerListItem { addressStr = "10.0.0.1:3000", serverName = "Alpha", maxPlayers = 50 } } };
+            StartPeer((LoginHandshake.MessageName, LoginSuccessMessage.MessageName, new LoginSuccessMessage { UserId = "u1", NewsMessage = "" }),
+                (LoginHandshake.MessageName, ServerListMessage.MessageName, list),
+                (ServerSelected.MessageName, CharacterListMessage.MessageName, characters));
+            StartClient();
+            LogIn("alice", "pw");
+            Launch();
+            Assert.True(Until(() => Shown("CharacterPanel")));
+            Assert.False(Shown("ErrorDialog"));
+            Assert.Equal("2 / 4", Text("CharacterPanel/SlotsLabel"));
+            Assert.Empty(Find("CharacterPanel/Preview").GetComponentsInChildren<MobileInstance>());
+
+            Click("CharacterPanel/Characters/1");
+            MobileInstance shown = Find("CharacterPanel/Preview").GetComponentsInChildren<MobileInstance>().Single();
+            Assert.Equal("Human(Clone)", shown.name);
+            Assert.Equal("mage", shown.GetObjectProperty<string>("Variation"));
         }
 
         [Fact]

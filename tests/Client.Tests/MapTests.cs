@@ -105,6 +105,18 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AMarkerWithAnUnknownIconIsLeftOutAndTheOthersAreShown()
+        {
+            SendMarkers(Marker("no_such_icon", new Vector3(5f, 0f, 5f)), Marker("town", new Vector3(10f, 0f, 5f)));
+            StandInHost.RunFrame();
+
+            Transform town = minimap.MarkerParent.GetComponentsInChildren<UISprite>(true).First(s => s.spriteName == "town").transform;
+            Assert.True(town.gameObject.activeSelf);
+            Near(Turned(-45f, 20f, 10f), town.localPosition);
+            Assert.Equal(2, minimap.MarkerParent.transform.childCount);
+        }
+
+        [Fact]
         public void AnUnlockedMinimapTurnsWithTheCameraAndTheChoiceIsKept()
         {
             MinimapLockButton lockButton = minimap.GetComponentInChildren<MinimapLockButton>();

@@ -152,6 +152,12 @@ namespace Client.Tests
                 Change(world, 6, ObjectWorld.Str("VisualState", "Rotten"));
                 Assert.True(world.Pump(() => states[0].activeSelf));
                 Assert.Equal(new[] { true, false, false }, states.Select(g => g.activeSelf));
+
+                Change(world, 6, ObjectWorld.Str("VisualState", "Full"));
+                Assert.True(world.Pump(() => states[2].activeSelf));
+                Change(world, 6, ObjectWorld.Str("VisualState", ""));
+                Assert.True(world.Pump(() => states[0].activeSelf));
+                Assert.Equal(new[] { true, false, false }, states.Select(g => g.activeSelf));
             }
         }
 

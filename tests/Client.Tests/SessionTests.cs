@@ -175,6 +175,16 @@ namespace Client.Tests
             Assert.Null(App.ClientModule);
         }
 
+        [Fact]
+        public void WorldStateWithAnEmptyBundleListStillLoadsTheMap()
+        {
+            Send(WorldStateMessage.MessageName, new WorldStateMessage { WorldName = "Town", AccessLevel = "Mortal", LoadingText = "Entering Town", ModBundleData = new ServerBundle[0] });
+            Pump(() => Server.Count(ToRegion.GameLoadedMessage.MessageName) == 1, 2000);
+            Assert.Equal("Town", ActiveScene);
+            Assert.Equal(ApplicationController.GameState.Game, App.CurGameState);
+            Assert.Empty(App.CustomBundleLibrary.Bundles);
+        }
+
         // A map served from a mod bundle that holds no scene is reported, not loaded.
         [Fact]
         public void BundleMapWithoutAScene_ShowsAnError()

@@ -260,6 +260,16 @@ namespace Client.Tests
             Assert.True(Pump(() => Responses.Count == 1));
             Assert.Equal("SkillSlider|Swords", Responses[0].ResultString);
             Assert.Equal("SliderValue=50", string.Join(",", Responses[0].TextFields.Select(f => f.FieldId + "=" + f.FieldValue)));
+
+            // A slider at the default width (0) sends its cap the same way.
+            Open("skills0", 1000, new SkillSliderFormat { SkillName = "Swords", Width = 0, CurrentGainCap = 80, MaxSkillGained = 50 });
+            slider = Find(Panels.GetPanel("skills0").gameObject, "SkillSliderSwords");
+            thumb = Find(slider, "Thumb");
+            NGUIStandInHost.Press(thumb, true);
+            slider.GetComponent<DynamicWindowSkillSlider>().CapSlider.value = 0.6f;
+            NGUIStandInHost.Press(thumb, false);
+            Assert.True(Pump(() => Responses.Count == 2));
+            Assert.Equal("SkillSlider|Swords", Responses[1].ResultString);
         }
     }
 

@@ -235,6 +235,35 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AnObjectDestroyedBeforeItAppearsNeverShowsAndAnUpdateSentWithItsCreateIsApplied()
+        {
+            world.Objects(ObjectWorld.Item(30, 3, "Chest", new Vec3(1, 0, 1)), ObjectWorld.Destroy(30),
+                ObjectWorld.Item(31, 3, "Chest", new Vec3(2, 0, 2)), ObjectWorld.Update(31, ObjectWorld.Props(ObjectWorld.Bool("IsLocked", true))));
+            GameObject chest = world.WaitFor(31);
+            Assert.True(world.Pump(() => chest.GetComponent<DynamicObject>().GetObjectProperty<bool>("IsLocked"), 100));
+
+            // The destroy comes the frame after the create, while the chest's prefab still loads.
+            world.Objects(ObjectWorld.Item(32, 3, "Chest", new Vec3(3, 0, 3)));
+            Thread.Sleep(200);
+            StandInHost.RunFrame();
+            world.Objects(ObjectWorld.Destroy(32));
+            Thread.Sleep(200);
+            StandInHost.RunFrames(10);
+            Assert.Null(world.Com.GetObjectById(30));
+            Assert.Null(world.Com.GetObjectById(32));
+            Assert.Equal(new[] { chest }, UnityEngine.Object.FindObjectsOfType<DynamicObject>().Select(d => d.gameObject));
+        }
+
+        [Fact]
+        public void AWorldContainerChestIsCreatedWithoutErrors()
+        {
+            world.Objects(ObjectWorld.Item(12, 3, "Chest", new Vec3(1, 0, 1), 0, false, ObjectWorld.Bool("WorldContainer", true)));
+            GameObject chest = world.WaitFor(12);
+            Assert.Contains(chest.GetComponent<DynamicObject>(), world.Com.AllWorldObjects);
+            Assert.True(world.Errors.Count == 0, string.Join("\n", world.Errors.Take(2)));
+        }
+
+        [Fact]
         public void LocalPlayerIsMadeAtOnceAndSwitchedToAnotherMobile()
         {
             world.Objects(ObjectWorld.Mobile(2, 2, "Guard", new Vec3(4, 0, 0)), ObjectWorld.Mobile(1, 1, "Hero", new Vec3(0, 0, 0), true));
