@@ -29,14 +29,22 @@ public class AutoDestroyParticle : MonoBehaviour
 		}
 		else if (this.Lifetime > 0f && this.ps != null)
 		{
-			base.StartCoroutine(this._WaitForSecondsThenDestroy(this.endTime - Time.time));
-			if (this.EmitterLifetimePct < 1f)
+			this.StartTimers(Time.time - this.startTime);
+		}
+	}
+
+	// Starts the destroy and emitter timers for what is left after _elapsed seconds of Lifetime.
+	private void StartTimers(float _elapsed)
+	{
+		base.StartCoroutine(this._WaitForSecondsThenDestroy(this.Lifetime - _elapsed));
+		if (this.EmitterLifetimePct < 1f)
+		{
+			foreach (ParticleSystem ps in base.transform.GetComponentsInChildren<ParticleSystem>())
 			{
-				foreach (ParticleSystem ps in base.transform.GetComponentsInChildren<ParticleSystem>())
-				{
-					float duration = Mathf.Min(this.Lifetime - ps.startLifetime, this.Lifetime * this.EmitterLifetimePct);
-					base.StartCoroutine(this._WaitForSecondsThenStopEmitter(this.startTime + duration - Time.time, ps));
-				}
+				// Emission stops early so the last particles can finish before the destroy.
+				// Lifetime 4, startLifetime 1 and pct 0.5 give min(3, 2) = 2 seconds.
+				float duration = Mathf.Min(this.Lifetime - ps.startLifetime, this.Lifetime * this.EmitterLifetimePct);
+				base.StartCoroutine(this._WaitForSecondsThenStopEmitter(duration - _elapsed, ps));
 			}
 		}
 	}
@@ -50,17 +58,7 @@ public class AutoDestroyParticle : MonoBehaviour
 		if (this.Lifetime > 0f)
 		{
 			this.startTime = Time.time;
-			base.StartCoroutine(this._WaitForSecondsThenDestroy(this.Lifetime));
-			if (this.EmitterLifetimePct < 1f)
-			{
-				foreach (ParticleSystem ps in base.transform.GetComponentsInChildren<ParticleSystem>())
-				{
-					// Emission stops early so the last particles can finish before the destroy.
-					// Lifetime 4, startLifetime 1 and pct 0.5 give min(3, 2) = 2 seconds.
-					float duration = Mathf.Min(this.Lifetime - ps.startLifetime, this.Lifetime * this.EmitterLifetimePct);
-					base.StartCoroutine(this._WaitForSecondsThenStopEmitter(duration, ps));
-				}
-			}
+			this.StartTimers(0f);
 			foreach (FadeInOutShaderColor fadeInOutShaderColor in base.transform.GetComponentsInChildren<FadeInOutShaderColor>())
 			{
 				if (fadeInOutShaderColor.FadeOutSpeed != 0f)
