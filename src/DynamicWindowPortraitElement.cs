@@ -186,8 +186,6 @@ public class DynamicWindowPortraitElement : MonoBehaviour
 		{
 			Silhouette.gameObject.SetActive(false);
 			panel.enabled = true;
-			if (equipmentScene == null && renderTexture != null)
-				CreateEquipmentScene(mobileRef);
 			Debug.Log("Switched on portrait scene.");
 			switchedOn = true;
 		}
