@@ -936,10 +936,8 @@ public class DynamicWindow : FloatingPanel
         }
         else
         {
-            // This sets the widget size to a scale factor, not to pixels. For example, a width of
-            // 48 gives 1.
-            uiWidget.height = (int)(width / 48f);
-            uiWidget.width = (int)(width / 48f);
+            uiWidget.height = (int)width;
+            uiWidget.width = (int)width;
         }
 
         // Set some depth on the background because it renders above us :(
@@ -1040,9 +1038,11 @@ public class DynamicWindow : FloatingPanel
             return null;
         }
 
+        GameObject actionObj = NGUITools.AddChild(_parent, actionFrame);
+
         // Adjust depth of all contained panels relative to the window. This is necessary because NGUI sorts objects by depth before panels. 
         // This causes scrollView panels to render under their contents when a scroll view is housed in a dynamic window. This code fixes it.
-        UIPanel[] panels = actionFrame.GetComponentsInChildren<UIPanel>();
+        UIPanel[] panels = actionObj.GetComponentsInChildren<UIPanel>();
         if (panels.Length > 0)
         {
             // Panel depths are offset by the window panel's depth. NGUI sorts by panel before
@@ -1051,14 +1051,9 @@ public class DynamicWindow : FloatingPanel
             int panelDepth = GetComponent<UIPanel>().depth; // Depth of the window
             foreach (UIPanel panel in panels)
             {
-                // This raises the depth of the panels inside the prefab asset itself, not a copy,
-                // before it is instantiated. The offset therefore adds up on every call and
-                // carries into later windows that use the same prefab.
                 panel.depth = panelDepth + panel.depth; // Increment the depth of each panel of the scroll view by the depth of the window.
             }
         }
-
-        GameObject actionObj = NGUITools.AddChild(_parent, actionFrame);
 
         // Set name to action type to the name of the prefab.
         actionObj.name = actionFrame.name;
@@ -1093,8 +1088,8 @@ public class DynamicWindow : FloatingPanel
         }
         else
         {
-            uiWidget.height = (int)(width / defaultWidth);
-            uiWidget.width = (int)(width / defaultWidth);
+            uiWidget.height = (int)width;
+            uiWidget.width = (int)width;
         }
 
         // Set depth for AbilityIcon Components
