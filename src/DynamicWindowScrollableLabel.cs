@@ -37,14 +37,6 @@ public class DynamicWindowScrollableLabel : MonoBehaviour
 		widgetLabel = labelTrans.GetComponent<UILabel>();
 		widgetLabel.text = _text;
 
-		if (widgetLabel.bitmapFont.isDynamic)
-		{
-			// Dynamic fonts are drawn at three quarters of the requested size, e.g. 20 becomes 15.
-			_fontSize *= 0.75f;
-		}
-
-		fontSize = (int)_fontSize;
-
 		height = (int)_height;
 
 		UIEventListener listener = labelTrans.GetComponent<UIEventListener>();
@@ -77,6 +69,14 @@ public class DynamicWindowScrollableLabel : MonoBehaviour
 				}
 			}
 		}
+
+		if (widgetLabel.bitmapFont.isDynamic)
+		{
+			// Dynamic fonts are drawn at three quarters of the requested size, e.g. 20 becomes 15.
+			_fontSize *= 0.75f;
+		}
+
+		fontSize = (int)_fontSize;
 
 		widgetLabel.fontSize = (int)_fontSize;
 		// Leaves 30 units on the right for the scroll bar.
